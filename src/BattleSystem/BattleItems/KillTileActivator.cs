@@ -1,0 +1,31 @@
+using System;
+using VeldeFen.Highwater.BattleSystem.Core;
+using VeldeFen.Highwater.BattleSystem.Grid;
+using VeldeFen.Highwater.BattleSystem.Props;
+using VeldeFen.Highwater.BattleSystem.Units;
+
+namespace VeldeFen.Highwater.BattleSystem.BattleItems
+{
+    /// <summary>
+    /// Triggers a KillAllUnitsProp after recording the activating unit as its Owner.
+    /// </summary>
+    public class KillTileActivator : IActonActivators
+    {
+        public void Activate(string id, IActivate activate, IUnit unit, Node currentNode,
+            Action<IActivate> onActionActivateIsPossible, Action onFinished)
+        {
+            if (activate != null)
+            {
+                var buff = activate as KillAllUnitsProp;
+                // Owner is set before the check, so it is kept even if IsPossibleToMove returns
+                // false.
+                buff.Owner = unit;
+                if (buff.IsPossibleToMove(unit.currentNode))
+                {
+                    buff.Activate(currentNode, null, onFinished);
+                    onActionActivateIsPossible?.Invoke(buff);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using VeldeFen.Highwater.BattleSystem.BattleItems.Utils;
+using VeldeFen.Highwater.BattleSystem.Core;
+using VeldeFen.Highwater.BattleSystem.Grid;
+using VeldeFen.Highwater.BattleSystem.Props;
+using VeldeFen.Highwater.BattleSystem.Units;
+
+namespace VeldeFen.Highwater.BattleSystem.BattleItems
+{
+    /// <summary>
+    /// Fires a ProjectileProp when the unit's node allows it, then reports the activated prop.
+    /// </summary>
+    public class ProjectileActivator : IActonActivators
+    {
+        public void Activate(string id, IActivate activate, IUnit unit, Node currentNode,
+            Action<IActivate> onActionActivateIsPossible, Action onFinished)
+        {
+            if (activate != null)
+            {
+                // The target node is computed but never used, since Activate receives null.
+                var index = ActionPushTargetFinderUtils.FindMyNodeIndex(unit, activate.CurrentNode);
+                var targetNode = ActionPushTargetFinderUtils.FindTargetNode(index);
+
+                var buff = activate as ProjectileProp;
+
+                if (buff.IsPossibleToMove(unit.currentNode))
+                {
+                    buff.Activate(currentNode, null, onFinished);
+                    onActionActivateIsPossible?.Invoke(buff);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace VeldeFen.Highwater.BattleSystem.Traits
+{
+    /// <summary>
+    /// Always-active trait with a fixed value of 1.
+    /// </summary>
+    public class Coward : ITrait
+    {
+        public bool IsActive => true;
+        public int Value => 1;
+    }
+}

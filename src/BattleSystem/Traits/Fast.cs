@@ -1,0 +1,17 @@
+namespace VeldeFen.Highwater.BattleSystem.Traits
+{
+    /// <summary>
+    /// The value is fixed when the trait is constructed and is not changed afterwards.
+    /// </summary>
+    public class Fast : ITrait
+    {
+        private int value;
+
+        public Fast(int value)
+        {
+            this.value = value;
+        }
+        public bool IsActive => true;
+        public int Value => value;
+    }
+}

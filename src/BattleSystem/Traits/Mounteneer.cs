@@ -1,0 +1,11 @@
+namespace VeldeFen.Highwater.BattleSystem.Traits
+{
+    /// <summary>
+    /// Always-active trait that carries no value.
+    /// </summary>
+    public class Mounteneer : ITrait
+    {
+        public bool IsActive => true;
+        public int Value => 0;
+    }
+}

@@ -1,0 +1,11 @@
+namespace VeldeFen.Highwater.BattleSystem.Traits
+{
+    /// <summary>
+    /// Always-active immunity trait with no value.
+    /// </summary>
+    public class StinkImmunity : ITrait
+    {
+        public bool IsActive => true;
+        public int Value => 0;
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using VeldeFen.Highwater.Audio;
+using VeldeFen.Highwater.BattleSystem;
+using VeldeFen.Highwater.Cameras;
+using VeldeFen.Highwater.Game.SettingsManagement;
+using VeldeFen.Highwater.Graphics;
+using VeldeFen.Highwater.Inputs;
+using VeldeFen.Highwater.UI;
+using VeldeFen.Highwater.UI.BattleSystem;
+using VeldeFen.Highwater.UI.Overworld;
+using VeldeFen.Library;
+using PixelCrushers;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Playables;
+
+namespace VeldeFen.Highwater.Game
+{
+    /// <summary>
+    /// Groups the battle UI, battle root and its manager so they can be set together in the
+    /// inspector.
+    /// </summary>
+    [Serializable]
+    public class BattleTransitionSetup
+    {
+        public GameObject turnBaseUI;
+        public GameObject battle;
+        public BattleManager battleManager;
+    }
+}

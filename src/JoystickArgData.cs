@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Data holder for a stick direction plus active and cancel flags.
+/// </summary>
+public class JoystickArgData
+{
+    public Vector2 direction;
+    public bool isActive;
+    public bool isCancel;
+}

@@ -1,0 +1,12 @@
+namespace VeldeFen.Highwater.SaversSystem
+{
+    /// <summary>
+    /// Appending keeps existing serialized values valid.
+    /// </summary>
+    public enum ObservableItemType
+    {
+        Book,
+        Newspaper,
+        Booster,
+    }
+}

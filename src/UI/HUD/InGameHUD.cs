@@ -1,0 +1,25 @@
+using VeldeFen.Highwater.Game;
+using UnityEngine;
+
+namespace VeldeFen.Highwater.UI.HUD
+{
+    public class InGameHUD : MonoBehaviour
+    {
+        private void Awake()
+        {
+            LevelManager.OnGameStateChange += GameGameStateChanged;
+        }
+
+        private void OnDestroy()
+        {
+            LevelManager.OnGameStateChange -= GameGameStateChanged;
+        }
+
+        private void GameGameStateChanged(GameState newState)
+        {
+            // The HUD only shows in Level and Battle states and is deactivated for any other
+            // state.
+            gameObject.SetActive(newState is GameState.Level or GameState.Battle);
+        }
+    }
+}

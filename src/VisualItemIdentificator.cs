@@ -1,0 +1,19 @@
+using VeldeFen.Library;
+using VeldeFen.Library.Investigation;
+using VeldeFen.Library.SaveSystem;
+using UnityEngine;
+
+/// <summary>
+/// Start and Update are empty; the component has no behaviour.
+/// </summary>
+public class VisualItemIdentificator : MonoBehaviour
+{
+    void Start()
+    {
+    }
+
+    void Update()
+    {
+
+    }
+}
