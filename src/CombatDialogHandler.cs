@@ -1,7 +1,4 @@
-using VeldeFen.Highwater.BattleSystem.Controller;
 using VeldeFen.Highwater.BattleSystem.Units;
-using VeldeFen.Highwater.CoreGame.Realtime;
-using VeldeFen.Highwater.Game.Realtime.Inventory;
 using VeldeFen.Highwater.UI.Dialog;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;

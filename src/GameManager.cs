@@ -1,4 +1,3 @@
-using VeldeFen.Library.SaveSystem;
 using VeldeFen.Library.Utils;
 using VeldeFen.Library.Localization;
 using VeldeFen.Highwater.UI;
@@ -6,11 +5,8 @@ using VeldeFen.Highwater.Game;
 using VeldeFen.Highwater.Game.Realtime;
 using VeldeFen.Highwater.Game.Realtime.Boat;
 using VeldeFen.Highwater.Game.Realtime.DriveArea;
-using VeldeFen.Highwater.Game.RealtimeState;
-using VeldeFen.Highwater.SaversSystem.SaveState;
 using VeldeFen.Highwater.SaversSystem;
 using VeldeFen.Highwater.Game.Realtime.ObservableItems;
-using VeldeFen.Highwater.Game.Realtime.StoryItems;
 using PixelCrushers;
 using PixelCrushers.DialogueSystem;
 using System.Collections;

@@ -1,5 +1,4 @@
 using VeldeFen.Highwater.Game.Realtime;
-using VeldeFen.Highwater.Game.RealtimeState;
 using VeldeFen.Highwater.UI.QuestUI;
 using TMPro;
 using UnityEngine;

@@ -1,6 +1,3 @@
-using VeldeFen.Library;
-using VeldeFen.Library.Investigation;
-using VeldeFen.Library.SaveSystem;
 using UnityEngine;
 
 /// <summary>

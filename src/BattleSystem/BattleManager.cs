@@ -26,6 +26,7 @@ using VeldeFen.Highwater.Game.Characters;
 using VeldeFen.Highwater.Graphics;
 using VeldeFen.Highwater.UI;
 using VeldeFen.Highwater.UI.Tutorial;
+using VeldeFen.Highwater.UI.Dialog;
 using VeldeFen.Highwater.Social.Achievements;
 
 

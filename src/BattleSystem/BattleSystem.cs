@@ -3,16 +3,13 @@ using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using VeldeFen.Library;
 using VeldeFen;
 using VeldeFen.Highwater.Game.Characters;
 using VeldeFen.Highwater.BattleSystem.Grid;
 using VeldeFen.Highwater.BattleSystem;
 using VeldeFen.Highwater.BattleSystem.Units;
-using VeldeFen.Highwater.Environments;
 using VeldeFen.Highwater.BattleSystem.Core;
 using System;
-using VeldeFen.Highwater.Game.Utilities;
 using VeldeFen.Highwater.BattleSystem.BattleItems;
 
 namespace VeldeFen.Highwater.BattleSystem{

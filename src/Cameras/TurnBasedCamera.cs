@@ -106,6 +106,11 @@ namespace VeldeFen.Highwater.Cameras
             transposer.m_XAxis.Value += angle;
         }
 
+        public void Zoom(float scrollDelta)
+        {
+            transposer.m_FollowOffset.y = Mathf.Clamp(transposer.m_FollowOffset.y - scrollDelta, minY, maxY);
+        }
+
         public void Move(Vector3 deltaMove)
         {
             if (moveToCharacterCoroutine != null)

@@ -1,14 +1,9 @@
 using System;
-using VeldeFen.Highwater.Audio;
 using VeldeFen.Highwater.BattleSystem;
 using VeldeFen.Highwater.Cameras;
-using VeldeFen.Highwater.Game.SettingsManagement;
 using VeldeFen.Highwater.Graphics;
 using VeldeFen.Highwater.Inputs;
 using VeldeFen.Highwater.UI;
-using VeldeFen.Highwater.UI.BattleSystem;
-using VeldeFen.Highwater.UI.Overworld;
-using VeldeFen.Library;
 using PixelCrushers;
 using UnityEngine;
 using UnityEngine.EventSystems;

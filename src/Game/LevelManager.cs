@@ -1,4 +1,3 @@
-using VeldeFen.Highwater.Assets.Highwater.Scripts.SaversSystem;
 using VeldeFen.Highwater.BattleSystem;
 using VeldeFen.Highwater.BattleSystem.BattleItems;
 using VeldeFen.Highwater.BattleSystem.BattleItems.Inventory;
@@ -26,7 +25,6 @@ using VeldeFen.Highwater.UI.QuestUI;
 using VeldeFen.Highwater.UI.InventoryUI;
 using VeldeFen.Highwater.UI.Tutorial;
 using VeldeFen.Highwater.UI;
-using VeldeFen.Highwater.PlayerSettings;
 
 using BaseCharacter = VeldeFen.Highwater.Game.Characters.BaseCharacter;
 using VeldeFen.Highwater.Game.Realtime.ObservableItems;

@@ -2,7 +2,6 @@ using VeldeFen.Highwater.Cinematics;
 using VeldeFen.Highwater.Game.Characters;
 using VeldeFen.Highwater.Game.Realtime;
 using VeldeFen.Highwater.Game.Realtime.Docks;
-using VeldeFen.Highwater.Game.Realtime.Outpost;
 using VeldeFen.Highwater.Inputs;
 using VeldeFen.Highwater.SaversSystem;
 using VeldeFen.Highwater.UI;
@@ -266,7 +265,7 @@ namespace VeldeFen.Highwater.Game
                 var lead = levelManager.LeadCharacter;
 
                 //follow when in mode walk and not docked
-                if (LevelManager.CurrentGameState == GameState.REALTIME_WALK && !levelManager.Boat.CanDock())
+                if (LevelManager.CurrentGameState == GameState.Realtime && !levelManager.Boat.CanDock())
                 {
                     //get the speed of the lead character
                     float leadSpeed = lead.CurrentSpeed();

@@ -456,7 +456,7 @@ namespace VeldeFen.Highwater.Game
         {
             onBattleStart?.Invoke();
             OnGameStateChanged?.Invoke(GameState.PreparingForBattle);
-            battleSystem.BattleManager.BattleCamera.Activate();
+            battleSystem.BattleManager.BattleCamera.Activate(true);
             commandToFinish = 0;
             yield return StartCoroutine(MoveCharacters());
             pendingBattlePlayerUnitCount = battleSystem.BattleManager.Players

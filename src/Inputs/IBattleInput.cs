@@ -1,6 +1,5 @@
 using VeldeFen.Highwater.BattleSystem.Grid;
 using VeldeFen.Highwater.BattleSystem.Units;
-using VeldeFen.Highwater.Inputs.Impl;
 
 namespace VeldeFen.Highwater.Inputs
 {

@@ -6,6 +6,7 @@ using VeldeFen.Highwater.Game.Realtime;
 using VeldeFen.Highwater.Game.Realtime.ObservableItems;
 using VeldeFen.Highwater.Social.Achievements;
 using VeldeFen.Library.Localization;
+using VeldeFen.Library.Utils;
 using PixelCrushers;
 using UnityEngine;
 

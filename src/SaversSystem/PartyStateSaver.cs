@@ -148,7 +148,7 @@ namespace VeldeFen.Highwater.SaversSystem
                 {
                     if (!charactersInBattle.Contains(c.charcterID) && !c.isInBoat)
                     {
-                        var character = CharactersPool.GetCharacter(c.charcterID);
+                        var character = (BaseCharacter)CharactersPool.GetCharacter(c.charcterID);
 
                         character.transform.position = c.position;
                         // Warp also moves the NavMesh agent, so it does not pull the character
@@ -180,7 +180,7 @@ namespace VeldeFen.Highwater.SaversSystem
                 // position.
                 if (ignoreCharacters == null || !ignoreCharacters.Contains(c.charcterID))
                 {
-                    var partyChar = CharactersPool.GetCharacter(c.charcterID);
+                    var partyChar = (BaseCharacter)CharactersPool.GetCharacter(c.charcterID);
 
                     partyChar.transform.position = c.position;
 
@@ -198,7 +198,7 @@ namespace VeldeFen.Highwater.SaversSystem
                 }
             });
             
-            var fleetLeader = CharactersPool.GetCharacter(data.leaderData.charcterID);
+            var fleetLeader = (BaseCharacter)CharactersPool.GetCharacter(data.leaderData.charcterID);
 
             // The leader is changed here and checked again below after the move; the second check
             // runs only when the leader is not ignored.

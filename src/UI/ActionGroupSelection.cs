@@ -6,7 +6,7 @@ using VeldeFen.Highwater.BattleSystem.BattleItems.MoveActions;
 using VeldeFen.Highwater.BattleSystem.Core;
 using VeldeFen.Highwater.UI.Consts;
 using VeldeFen.Highwater.UI.Tutorial;
-using VeldeFen.Highwater.UI.Tutorial.TutorialData;
+using static VeldeFen.Highwater.UI.Tutorial.TutorialData;
 using VeldeFen.Library.Localization;
 using TMPro;
 using UnityEngine;

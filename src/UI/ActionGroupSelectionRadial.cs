@@ -9,7 +9,7 @@ namespace VeldeFen.Highwater.UI
     using BattleSystem.Core;
     using Consts;
     using Tutorial;
-    using Tutorial.TutorialData;
+    using static Tutorial.TutorialData;
     using Library.Localization;
     using TMPro;
     using UnityEngine.UI;

@@ -125,9 +125,9 @@ namespace VeldeFen.Highwater.UI
 
         public void OnSelected(bool clicked = false)
         {
-            // Each call steps the state up by one and stops at Mouse, so repeated selections
-            // settle on Mouse instead of running past the last value.
-            selectionState = selectionState >= ActionSelectionState.Mouse ? ActionSelectionState.Mouse : selectionState + 1;
+            // Each call steps the state up by one and stops at Activate, so repeated selections
+            // settle on Activate instead of running past the last value.
+            selectionState = selectionState >= ActionSelectionState.Activate ? ActionSelectionState.Activate : selectionState + 1;
 
             // The visuals are applied only on the first selection, but the callback fires every
             // time so listeners still see repeated clicks.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using VeldeFen.Library.Localization;
-using VeldeFen.Library.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

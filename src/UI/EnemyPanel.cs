@@ -86,13 +86,15 @@ namespace VeldeFen.Highwater.UI
                 {
                     enemy.Remove(healthBar);
                     // A team row with no remaining portraits has its container destroyed and its
-                    // slot removed from parentList.
+                    // slot removed from both lists, so they stay aligned.
                     if (enemy.Count == 0)
                     {
                         Destroy(parentList[(enemyPanelItemsSeparate.IndexOf(enemy))].gameObject);
                         parentList.RemoveAt(enemyPanelItemsSeparate.IndexOf(enemy));
+                        enemyPanelItemsSeparate.Remove(enemy);
                     }
                     Destroy(healthBar.gameObject);
+                    return;
                 }
             }
         }

@@ -1,5 +1,4 @@
 using System;
-using VeldeFen.Highwater.Backgrounds;
 using VeldeFen.Highwater.Game;
 using VeldeFen.Highwater.Scenes;
 using FMODUnity;

@@ -145,7 +145,7 @@ namespace VeldeFen.Highwater.UI
             
             if (mandatoryTutorialElement.actionType == TutorialData.ActionType.WeaponAdd)
             {
-                if (mandatoryTutorialElement.actionPhase == TutorialData.ActionPhase.Start)
+                if (mandatoryTutorialElement.actionPhase == TutorialData.ActionPhase.Selection)
                 {
                     inventoryUI.SelectCommonWeaponFromTutorial();
                 }

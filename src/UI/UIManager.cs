@@ -14,6 +14,8 @@ using VeldeFen.Highwater.BattleSystem.Units;
 using VeldeFen.Highwater.Game;
 using VeldeFen.Highwater.Graphics;
 using VeldeFen.Highwater.Sound;
+using VeldeFen.Highwater.UI.Elements;
+using VeldeFen.Highwater.UI.GridHandler;
 using VeldeFen.Highwater.UI.Tutorial;
 using VeldeFen.Library.Localization;
 using FMODUnity;
@@ -472,10 +474,10 @@ namespace VeldeFen.Highwater.UI
                 {
                     switch (mandatoryTutorialElement.actionPhase)
                     {
-                        // In the startup phase the tile click happens while the panel stays up,
+                        // In the selection phase the tile click happens while the panel stays up,
                         // and the panel moves to the next step. In the execution phase the panel
                         // is suspended before the click.
-                        case ActionPhase.Startup:
+                        case ActionPhase.Selection:
                             battleManager.GetHumanPlayer().NodeClicked(node);
 
                             tutorialPanel.ShowNext();
@@ -490,7 +492,7 @@ namespace VeldeFen.Highwater.UI
                     break;
                 case ActionType.Attack:
                 {
-                    if (mandatoryTutorialElement.actionPhase == ActionPhase.Startup)
+                    if (mandatoryTutorialElement.actionPhase == ActionPhase.Selection)
                     {
                         tutorialPanel.SuspendPanel();
                         attackActionsGroup.SelectCurrent();

@@ -13,10 +13,13 @@ using VeldeFen.Highwater.BattleSystem.Units;
 using VeldeFen.Highwater.BattleSystem.UndoSystem;
 using VeldeFen.Highwater.Game;
 using VeldeFen.Highwater.Sound;
+using VeldeFen.Highwater.UI.Elements;
+using VeldeFen.Highwater.UI.GridHandler;
 using VeldeFen.Highwater.UI.Tutorial;
 using VeldeFen.Library.Localization;
 using UnityEngine;
 using UnityEngine.UI;
+using static VeldeFen.Highwater.BattleSystem.TBPlayer;
 
 namespace VeldeFen.Highwater.UI
 {
@@ -435,7 +438,7 @@ namespace VeldeFen.Highwater.UI
         /// </summary>
         private void HideActivateActions(IActivate activate, bool setPhase)
         {
-            if ((activate != null && activate.ApplyOnActivate) || battleManager.SelectedPhase == BattleCard.Activities.ActionPhases.Attack)
+            if ((activate != null && activate.ApplyOnActivate) || battleManager.SelectedPhase == PlayerSelectedAction.Attack)
             {
                 if (battleManager.GetUnitAction(0).AttackActions.Find(p => ((AttackItemAction)p).IsTemporarily) != null)
                 {
@@ -458,7 +461,7 @@ namespace VeldeFen.Highwater.UI
             // After hiding a real prop's menu outside attack phase with no movement left, undo is
             // re-enabled, since opening the menu may have hidden it.
             if (activate != null &&
-                battleManager.SelectedPhase != BattleCard.Activities.ActionPhases.Attack &&
+                battleManager.SelectedPhase != PlayerSelectedAction.Attack &&
                 battleManager.GetHumanPlayer().GetCurrentUnit(0).GetMovementPoints() == 0)
             {
                 moveActionsGroup.EnableUndoAction(true);
@@ -1316,7 +1319,7 @@ namespace VeldeFen.Highwater.UI
             switch (actionType)
             {
                 case TutorialData.ActionType.Move:
-                    if (mandatoryTutorialElement.actionPhase == TutorialData.ActionPhase.Inplacing)
+                    if (mandatoryTutorialElement.actionPhase == TutorialData.ActionPhase.Selection)
                     {
                         battleManager.GetHumanPlayer().NodeClicked(node);
                         tutorial.ShowNext();
@@ -1328,7 +1331,7 @@ namespace VeldeFen.Highwater.UI
                     }
                     break;
                 case TutorialData.ActionType.Attack:
-                    if (mandatoryTutorialElement.actionPhase == TutorialData.ActionPhase.Inplacing)
+                    if (mandatoryTutorialElement.actionPhase == TutorialData.ActionPhase.Selection)
                     {
                         tutorial.SuspendPanel();
                         attackActionsGroup.SelectCurrent();
@@ -1370,7 +1373,7 @@ namespace VeldeFen.Highwater.UI
         /// </summary>
         private void OnTutorialItemPrepare(TutorialData.TutorialDataElement item)
         {
-            if (item.elementType != TutorialData.TutorialElementType.UiAction)
+            if (item.elementType != TutorialData.TutorialElementType.Mandatory)
             {
                 return;
             }

@@ -14,6 +14,9 @@ namespace VeldeFen.Highwater.BattleSystem.Animations
         ChangedWeapon,
         Dead,
         AnimationStarted,
-        DeadAttack
+        DeadAttack,
+        AnimationEnded,
+        EndTurn,
+        SwitchLevel
     }
 }

@@ -27,6 +27,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         public int TotalAttacks { get; protected set; } = -1;
         private const float TURN_SPEED = 360f;
         protected IUnit xg;
+        protected IUnit owner { get => xg; set => xg = value; }
         protected Node target;
         protected Action onActionFinished;
         protected int range;
@@ -40,7 +41,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             {
                 // The trait bonus applies only when the base damage is positive, so zero-damage
                 // items stay at zero even with a bonus trait.
-                DamageBonusTrait bonusTrait = xg?.GetTraitByType<DamageBonusTrait>();
+                DamageBonusTrait bonusTrait = xg?.GetTraitByType<DamageBonusTrait>() as DamageBonusTrait;
                 if (bonusTrait != null && _damage > 0)
                 {
                     return _damage + bonusTrait.bonusDamage;
@@ -71,13 +72,13 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         protected AnimationWaitingSystem animationWaitingSystem = new AnimationWaitingSystem();
         protected bool MarkedForRemoval;
 
-        public AttackItemAction(int range, int totalAtacks, AnimationUnitSetup animationSetup, IUnit owner,
+        public AttackItemAction(int range, int totalAttacks, AnimationUnitSetup animationSetup, IUnit owner,
             bool isTemporarily = false, bool isEquiptable = false, int cooldown = 0,
             WeaponItemType weaponItemType = WeaponItemType.None)
         {
             xg = owner;
             this.range = range;
-            TotalAttacks = totalAtacks;
+            TotalAttacks = totalAttacks;
             IsTemporarily = isTemporarily;
             this.animationSetup = animationSetup;
             IsEquiptable = isEquiptable;
@@ -333,7 +334,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 visualItem.gameObject.SetActive(false);
         }
 
-        public void ShowEffect(int id, Transform parent, Transform origin)
+        public void ShowEffect(int id, Transform parent, Transform origin = null)
         {
             VisuaItemObject visual = visualItem?.GetComponent<VisuaItemObject>();
             if (visual != null)

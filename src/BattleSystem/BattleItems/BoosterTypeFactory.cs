@@ -1,5 +1,4 @@
 using VeldeFen.Highwater.BattleSystem.BattleItems.Inventory;
-using VeldeFen.Highwater.BattleSystem.BattleItems.Inventory.BoosterItems;
 using VeldeFen.Highwater.Game.Realtime;
 using UnityEngine;
 

@@ -22,6 +22,16 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         private GameObject startedVisualEffect;
         public override string Name => alias;
 
+        public CrippleAndStunAction(int damage, int range, int cooldown, string alias, int totalAttacks,
+            AnimationUnitSetup animationUnitSetup, Inventory.WeaponItemType weaponItemType, IUnit owner)
+            : base(range, totalAttacks, animationUnitSetup, owner, false, false, cooldown, weaponItemType)
+        {
+            searchType = GridSearchType.SightReachable;
+            this.alias = alias.Length > 0 ? alias : "CrippleAndStun";
+            Damage = damage;
+            visualItem = VisualItemGenerator.Instance.Get(animationUnitSetup.visualItemType);
+        }
+
         public override bool CanExecuteOnTarget(IUnit owner, Node node)
         {
             // The target must be an enemy and attackable. Unlike the other actions, this check

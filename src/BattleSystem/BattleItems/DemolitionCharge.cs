@@ -1,12 +1,9 @@
 using VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator;
-using VeldeFen.Highwater.BattleSystem.Cameras;
 using VeldeFen.Highwater.BattleSystem.Character;
 using VeldeFen.Highwater.BattleSystem.Core;
 using VeldeFen.Highwater.BattleSystem.Grid;
-using VeldeFen.Highwater.BattleSystem.Managers;
 using VeldeFen.Highwater.BattleSystem.Props;
 using VeldeFen.Highwater.BattleSystem.Units;
-using VeldeFen.Highwater.BattleSystem.Units.Animators;
 using VeldeFen.Highwater.Sound;
 using VeldeFen.Library.Utils;
 using System;
@@ -30,6 +27,14 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         private System.Collections.Generic.List<Node> affectedNodes;
         private Transform bulletOriginalParent;
         private Vector3 originalLocalPos;
+
+        public FireballItemAttack(int range, int cooldown, string alias, int damage, IUnit owner, int totalAttacks,
+            AnimationUnitSetup animationUnitSetup, Inventory.WeaponItemType weaponItemType, bool isTemporarily = false,
+            GameObject prop = null) : base(range, alias, damage, owner, totalAttacks, animationUnitSetup,
+            weaponItemType, isTemporarily, prop, cooldown)
+        {
+            this.alias = alias.Length > 0 ? alias : "Fireball";
+        }
 
         protected override void StartItemAction(IUnit owner, Node nodeTarget)
         {
@@ -218,7 +223,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                     GetAttackBuffs(newNode.GetActiveObject() as IUnit));
         }
 
-        public override Node GetOriginNode() => xg.currentNode;
+        public Node GetOriginNode() => xg.currentNode;
         public override bool CanBeExecutedOnEmptyTile(Node node) => node != xg.currentNode;
 
         /// <summary>

@@ -25,10 +25,10 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         {
             // An empty name falls back to "Detonate", which is also the key used to look up its
             // particles.
-            this.name = name.Length > 0 ? name : "Detonate";
+            this.alias = name.Length > 0 ? name : "Detonate";
         }
 
-        public override string Name => name;
+        public override string Name => alias;
 
         public override void ApplyEffectsOnHit()
         {

@@ -26,6 +26,22 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
         private readonly BulletLineRendererTrail hook;
 
+        public HitAndPullItemAttack(int range, int cooldown, string alias, int damage, int totalAttacks,
+            ItemAnimator.AnimationUnitSetup animationUnitSetup, IUnit owner, Inventory.WeaponItemType weaponItemType) : base(
+            range, totalAttacks, animationUnitSetup, owner, false, false, cooldown, weaponItemType)
+        {
+            searchType = GridSearchType.SightReachableElevated;
+            this.alias = alias.Length > 0 ? alias : "Hit&Pull";
+            Damage = damage;
+            visualItem = VisualItemGenerator.Instance.Get(animationUnitSetup.visualItemType);
+            if (HasVisualItem && visualItem.GetBullet() != null)
+            {
+                bullet = visualItem.GetBullet();
+                hook = visualItem.GetHook();
+                hasBullet = true;
+            }
+        }
+
         public override void ApplyEffectsOnHit()
         {
             if (hasBullet)
@@ -468,7 +484,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         /// </summary>
         private bool CanMoveUnitFromNode(Node enemyNode, int direction)
         {
-            return enemyNode.NeighboursAll[direction] != null && enemyNode.NeighboursAll[direction].tileType == Node.NodeType.Tile
+            return enemyNode.NeighboursAll[direction] != null && enemyNode.NeighboursAll[direction].tileType == TileType.Passable
                     && enemyNode.NeighboursAll[direction].tileLevel <= enemyNode.tileLevel && !enemyNode.NeighboursAll[direction].TileCharacteristics.disabled && enemyNode.NeighboursAll[direction].GridTile.enabled;
         }
 

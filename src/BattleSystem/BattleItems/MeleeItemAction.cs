@@ -2,7 +2,6 @@ using VeldeFen.Highwater.BattleSystem.Animations;
 using VeldeFen.Highwater.BattleSystem.BattleItems.Inventory;
 using VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator;
 using VeldeFen.Highwater.BattleSystem.BattleItems.Utils;
-using VeldeFen.Highwater.BattleSystem.BattleItems.Weapon;
 using VeldeFen.Highwater.BattleSystem.Character;
 using VeldeFen.Highwater.BattleSystem.Core;
 using VeldeFen.Highwater.BattleSystem.Grid;
@@ -101,7 +100,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             // Damage is computed before the Evasive check, so the Bloodlust test below uses the
             // final value.
             int calculatedDamage = CalculateMeleeDamage(owner, attackabletarget, targetNode, out bool isFromBehind);
-            ITrait evasiveTrait = owner.GetTraitByType<Evasive>() as Evasive;
+            Evasive evasiveTrait = owner.GetTraitByType<Evasive>() as Evasive;
 
             // An active Evasive trait on the attacker replaces the whole hit with the trait's
             // activation, so no damage is dealt.

@@ -26,11 +26,11 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         private bool shouldCallback = true;
 
         public PullItemAttack(int range, string alias, int damage, int totalAttacks, IUnit owner,
-            ItemAnimator.ItemAnimator.AnimationUnitSetup animationUnitSetup,
+            ItemAnimator.AnimationUnitSetup animationUnitSetup,
             Inventory.WeaponItemType weaponItemType) : base(range, totalAttacks, animationUnitSetup, owner, false,
             false, 0, weaponItemType)
         {
-            searchType = Grid.Grid.GridSearchType.SightReachableElevated;
+            searchType = GridSearchType.SightReachableElevated;
             this.alias = alias.Length > 0 ? alias : "Pull";
             Damage = damage;
             visualItem = VisualItemGenerator.Instance.Get(animationUnitSetup.visualItemType);
@@ -384,7 +384,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         private bool CanMoveUnitFromNode(Node enemyNode, int requiredNode)
         {
             return enemyNode.Neighbours[requiredNode] != null &&
-                (enemyNode.Neighbours[requiredNode].tileType == Node.NodeTileType.None) &&
+                (enemyNode.Neighbours[requiredNode].tileType == TileType.Passable) &&
                 enemyNode.Neighbours[requiredNode].tileLevel <= enemyNode.tileLevel &&
                 enemyNode.Neighbours[requiredNode].GridTile.enabled;
         }

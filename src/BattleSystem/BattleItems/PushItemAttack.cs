@@ -7,7 +7,6 @@ using VeldeFen.Highwater.BattleSystem.Core;
 using VeldeFen.Highwater.BattleSystem.Grid;
 using VeldeFen.Highwater.BattleSystem.Props;
 using VeldeFen.Highwater.BattleSystem.Units;
-using VeldeFen.Library.Utils;
 using UnityEngine;
 
 namespace VeldeFen.Highwater.BattleSystem.BattleItems
@@ -19,12 +18,12 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         private Unit targetUnit;
 
         public PushItemAttack(int range, string alias, int damage, int totalAttacks,
-            ItemAnimator.ItemAnimator.AnimationUnitSetup animationUnitSetup, IUnit owner, bool isEquiptable = false,
+            ItemAnimator.AnimationUnitSetup animationUnitSetup, IUnit owner, bool isEquiptable = false,
             WeaponItemType weaponItemType = WeaponItemType.None) : base(range, totalAttacks, animationUnitSetup,
             owner,
             false, isEquiptable, 0, weaponItemType)
         {
-            searchType = Grid.Grid.GridSearchType.SightReachableElevated;
+            searchType = GridSearchType.SightReachableElevated;
             this.alias = alias.Length > 0 ? alias : "Push";
             Damage = damage;
         }
@@ -48,7 +47,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             // Uses NeighboursAll, not Neighbours as in MarkMoveNode, so the two lookups can differ
             // for the same index.
             return enemyNode.NeighboursAll[requiredNode] != null &&
-                (enemyNode.NeighboursAll[requiredNode].tileType == Node.NodeTileType.None) &&
+                (enemyNode.NeighboursAll[requiredNode].tileType == TileType.Passable) &&
                 enemyNode.NeighboursAll[requiredNode].tileLevel <= enemyNode.tileLevel &&
                 enemyNode.NeighboursAll[requiredNode].GridTile.enabled;
         }

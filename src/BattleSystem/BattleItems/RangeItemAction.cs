@@ -146,7 +146,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         /// Lucky lowers damage by one, never below 1, against non-adjacent shots only. TurnCount -1
         /// means unlimited; otherwise it must be positive.
         /// </summary>
-        protected void SetLucky(ref int calculatedDamage, Node target, bool isEstimate)
+        protected void SetLucky(ref int calculatedDamage, Node target, bool isEstimate = false)
         {
             var unit = target?.GetActiveObject() as IUnit;
             if (unit is null) return;

@@ -1,5 +1,4 @@
 using VeldeFen.Highwater.BattleSystem.Animations;
-using VeldeFen.Highwater.BattleSystem.Battle;
 using VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator;
 using VeldeFen.Highwater.BattleSystem.Grid;
 using VeldeFen.Highwater.BattleSystem.Props;

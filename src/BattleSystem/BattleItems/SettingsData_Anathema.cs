@@ -132,7 +132,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems {
         /// </summary>
         protected override bool CanBeApplied(IUnit unit) {
             if (unit is AIUnit aiUnit) {
-                return !aiUnit.IsRobot && !aiUnit.IsSpecificType(BattleSystem.AI.Core.DecisionTreeType.RobotAI);
+                return !aiUnit.IsRobot && !aiUnit.IsSpecificType(AI.Core.DecisionTreeType.RobotAI);
             }
 
             return unit != null;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using VeldeFen.Highwater.BattleSystem.BattleItems.Inventory;
 using VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator;

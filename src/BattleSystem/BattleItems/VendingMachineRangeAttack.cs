@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using VeldeFen.Highwater.BattleSystem.Character;
+using VeldeFen.Highwater.BattleSystem.Core;
 using VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator;
 using VeldeFen.Highwater.BattleSystem.Props;
 using VeldeFen.Highwater.BattleSystem.Units;

@@ -19,7 +19,7 @@ namespace VeldeFen.Highwater.BattleSystem.Core
         Node currentNode { get; set; }
         void SetStartPosition(Node node);
         Vector3 WorldPos();
-        void SetTargetable(bool isVisible);
+        void SetTargetable(bool isVisible = true);
         bool IsTargetable { get; }
         int GetHealthPoints();
         int GetInitialHealthPoints();

@@ -18,5 +18,6 @@ namespace VeldeFen.Highwater.BattleSystem.Grid
         AllCharactersInRangeFromAir,
         AllNodes,
         LosVisibleIncluding,
+        Elevated = SightReachableElevated,
     }
 }

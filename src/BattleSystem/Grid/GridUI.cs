@@ -30,7 +30,7 @@ namespace VeldeFen.Highwater.BattleSystem.Grid
         /// </summary>
         public void DrawPath(List<Node> path)
         {
-            if (currentPlayerUIData.GetCurrentUnit(0).GetCurrentState() != BattleUnitState.Idle)
+            if (currentPlayerUIData.GetCurrentUnit(0).GetCurrentState() != UnitTurnState.Idle)
                 return;
 
 

@@ -3,14 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using VeldeFen.Highwater.BattleSystem.BattleItems;
 using VeldeFen.Highwater.BattleSystem.Core;
-using VeldeFen.Highwater.BattleSystem.StateMachine;
 using VeldeFen.Highwater.BattleSystem.Units;
 using VeldeFen.Highwater.BattleSystem.UndoSystem;
 using VeldeFen.Highwater.BattleSystem.UndoSystem.Mementos;
 using VeldeFen.Highwater.UI;
-using VeldeFen.Highwater.UI.Helpers;
 using VeldeFen.Highwater.UI.Tutorial;
-using VeldeFen.Library.BattleSystem.Utils;
 using UnityEngine;
 
 namespace VeldeFen.Highwater.BattleSystem.Grid

@@ -7,6 +7,10 @@ namespace VeldeFen.Highwater.BattleSystem.Grid
     {
         Sunken = -1,
         Ground = 0,
-        Elevated = 1
+        Elevated = 1,
+        Default = Ground,
+        Normal = Ground,
+        Flat = Ground,
+        Hill = Elevated
     }
 }

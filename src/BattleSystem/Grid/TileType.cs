@@ -7,6 +7,9 @@ namespace VeldeFen.Highwater.BattleSystem.Grid
     {
         Passable = 0,
         Occupied = 1,
-        Disabled = 2
+        Disabled = 2,
+        Free = Passable,
+        Ground = Passable,
+        Normal = Passable
     }
 }

@@ -1,5 +1,4 @@
 using VeldeFen.Highwater.BattleSystem.Units;
-using VeldeFen.Library.BattleSystem.Utils;
 using UnityEngine;
 
 namespace VeldeFen.Highwater.BattleSystem.Grid

@@ -130,7 +130,7 @@ namespace VeldeFen.Highwater.BattleSystem.Props
             // instead of throwing.
             return requiredNode < node.Neighbours.Length &&
                    node.Neighbours[requiredNode] != null &&
-                   node.Neighbours[requiredNode].tileType == TileProps.TileType.Walkable &&
+                   node.Neighbours[requiredNode].tileType == TileType.Passable &&
                    node.Neighbours[requiredNode].tileLevel <= node.tileLevel &&
                    node.Neighbours[requiredNode].GridTile.enabled;
         }

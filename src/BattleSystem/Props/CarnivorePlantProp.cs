@@ -3,7 +3,6 @@ using VeldeFen.Highwater.BattleSystem.BattleItems;
 using VeldeFen.Highwater.BattleSystem.Character;
 using VeldeFen.Highwater.BattleSystem.Core;
 using VeldeFen.Highwater.BattleSystem.Grid;
-using VeldeFen.Highwater.BattleSystem.Undead;
 using VeldeFen.Highwater.BattleSystem.Units;
 using VeldeFen.Highwater.Sound;
 using UnityEngine;

@@ -3,7 +3,6 @@ using VeldeFen.Highwater.BattleSystem.Animations;
 using VeldeFen.Highwater.BattleSystem.BattleItems.Utils;
 using VeldeFen.Highwater.BattleSystem.Character;
 using VeldeFen.Highwater.BattleSystem.Traits;
-using VeldeFen.Highwater.BattleSystem.Undead;
 using VeldeFen.Highwater.BattleSystem.Units;
 using VeldeFen.Highwater.Sound;
 using UnityEngine;
@@ -278,7 +277,7 @@ namespace VeldeFen.Highwater.BattleSystem.Props
             }
             if (activeObject is Unit)
             {
-                propTransform = activeObject.GetTransform();
+                propTransform = ((Unit)activeObject).transform;
             }
            
         }

@@ -4,7 +4,6 @@ using VeldeFen.Highwater.BattleSystem.Character;
 using VeldeFen.Highwater.BattleSystem.Core;
 using VeldeFen.Highwater.BattleSystem.Grid;
 using VeldeFen.Highwater.BattleSystem.Units;
-using VeldeFen.Highwater.BattleSystem.Utils;
 using VeldeFen.Highwater.Sound;
 
 using UnityEngine;

@@ -9,7 +9,6 @@ using VeldeFen.Highwater.BattleSystem.Character;
 using VeldeFen.Highwater.BattleSystem.Core;
 using VeldeFen.Highwater.BattleSystem.Grid;
 using VeldeFen.Highwater.BattleSystem.Units;
-using VeldeFen.Highwater.BattleSystem.Utils;
 using VeldeFen.Highwater.Sound;
 
 using UnityEngine;
@@ -102,7 +101,7 @@ namespace VeldeFen.Highwater.BattleSystem.Props
             unit.AddTemporaryAttackaction(new CanRangeItemAction(true, gameObject, turns, range, "Burning film", damage, unit, 1, new()
             {
                 animationClipType = AnimationClipType.ThrowCan,
-                visualItemType = Inventory.WeaponItemType.BurningReel
+                visualItemType = BattleItems.Inventory.WeaponItemType.BurningReel
             },
             true));
 

@@ -9,7 +9,6 @@ using VeldeFen.Highwater.BattleSystem.Core;
 using VeldeFen.Highwater.BattleSystem.Grid;
 using VeldeFen.Highwater.BattleSystem.Traits;
 using VeldeFen.Highwater.BattleSystem.Units;
-using VeldeFen.Highwater.BattleSystem.Utils;
 using VeldeFen.Highwater.Sound;
 
 using FMOD.Studio;

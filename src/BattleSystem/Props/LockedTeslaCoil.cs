@@ -1,5 +1,4 @@
 using VeldeFen.Highwater.BattleSystem.Units;
-using VeldeFen.Highwater.Events;
 using System;
 using UnityEngine;
 

@@ -5,7 +5,7 @@ using VeldeFen.Highwater.BattleSystem.BattleItems;
 using VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator;
 using VeldeFen.Highwater.BattleSystem.Grid;
 using VeldeFen.Highwater.BattleSystem.Units;
-using VeldeFen.Highwater.BattleSystem.Units.UnitEquipPositions;
+using static VeldeFen.Highwater.BattleSystem.Units.UnitEquipPositions;
 using UnityEngine;
 
 namespace VeldeFen.Highwater.BattleSystem.Props

@@ -11,7 +11,7 @@ using VeldeFen.Highwater.Sound;
 using UnityEngine;
 using ItemAnimatorController = VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator.ItemAnimatorController;
 using AnimationClipType = VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator.AnimationClipType;
-using UnitEquipPositions = VeldeFen.Highwater.BattleSystem.Units.UnitEquipPositions.UnitEquipPositions;
+using UnitEquipPositions = VeldeFen.Highwater.BattleSystem.Units.UnitEquipPositions;
 using AnimationUnitSetup =
     VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator.AnimationUnitSetup;
 

@@ -4,7 +4,7 @@ using VeldeFen.Highwater.BattleSystem.BattleItems;
 using VeldeFen.Highwater.BattleSystem.BattleItems.Inventory;
 using VeldeFen.Highwater.BattleSystem.Character;
 using VeldeFen.Highwater.BattleSystem.Grid;
-using VeldeFen.Highwater.BattleSystem.Units.UnitEquipPositions;
+using UnitEquipPositions = VeldeFen.Highwater.BattleSystem.Units.UnitEquipPositions;
 using VeldeFen.Highwater.Sound;
 using UnityEngine;
 using ItemAnimatorController = VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator.ItemAnimatorController;

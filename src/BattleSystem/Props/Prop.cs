@@ -12,7 +12,7 @@ namespace VeldeFen.Highwater.BattleSystem.Props
     /// Base for grid props: it tracks the node, the team, glow and model swaps, and the fall damage
     /// shared by subclasses.
     /// </summary>
-    public abstract class Prop : MonoBehaviour, IProp
+    public abstract class Prop : MonoBehaviour, IProp, IActiveObject
     {
         [SerializeField]
         protected GameObject glowingEffect;

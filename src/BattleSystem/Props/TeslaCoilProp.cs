@@ -11,7 +11,6 @@ using VeldeFen.Highwater.BattleSystem.Units;
 using FMOD.Studio;
 using VeldeFen.Highwater.Sound;
 using UnityEngine;
-using VeldeFen.Library.Animations;
 
 namespace VeldeFen.Highwater.BattleSystem.Props
 {

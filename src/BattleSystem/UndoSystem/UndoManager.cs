@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using VeldeFen.Highwater.BattleSystem.BattleItems;
+using VeldeFen.Highwater.BattleSystem.BattleItems.MoveActions;
 using VeldeFen.Highwater.BattleSystem.Core;
 using VeldeFen.Highwater.BattleSystem.Grid;
 using VeldeFen.Highwater.BattleSystem.Props;

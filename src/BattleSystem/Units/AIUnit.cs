@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using VeldeFen.Highwater.BattleSystem.AI.Actions;
 using VeldeFen.Highwater.BattleSystem.AI.Core;
 using VeldeFen.Highwater.BattleSystem.AI.DecisionTree;
 using VeldeFen.Highwater.BattleSystem.BattleItems;
@@ -9,8 +8,6 @@ using VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator;
 using VeldeFen.Highwater.BattleSystem.Character;
 using VeldeFen.Highwater.BattleSystem.Core;
 using VeldeFen.Highwater.BattleSystem.Grid;
-using VeldeFen.Highwater.Core;
-using VeldeFen.Highwater.Localization;
 using VeldeFen.Highwater.Sound;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;

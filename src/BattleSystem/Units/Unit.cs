@@ -527,7 +527,7 @@ namespace VeldeFen.Highwater.BattleSystem.Units
             // entirely. UnitResetBloodLust listeners are expected to give back the points.
             if (GetTraitByType<Bloodlust>() is Bloodlust {IsActive: true} trait)
             {
-                TraitActivated(TraitsType.Bloodlust);
+                TraitActivated(Traits.TraitsType.Bloodlust);
                 trait.SetActivated();
                 UnitResetBloodLust?.Invoke();
                 return;
@@ -583,7 +583,7 @@ namespace VeldeFen.Highwater.BattleSystem.Units
             // refreshed and prop activators are cleared, because the action point has been spent.
             if (GetTraitByType<HitAndRun>() != null && movementPoints > 0)
             {
-                TraitActivated(TraitsType.HitAndRun);
+                TraitActivated(Traits.TraitsType.HitAndRun);
                 onMoveActionsListChanged?.Invoke();
                 enabledActivators.Clear();
                 onActionActivateIsPossible?.Invoke(enabledActivators);
@@ -747,6 +747,10 @@ namespace VeldeFen.Highwater.BattleSystem.Units
             currentNode.ActivePropObject = equiptedProp as IActivate;
             switch (equiptedProp)
             {
+                case CarDoorProp carDoorProp:
+                    carDoorProp.GetVisualItem().transform.SetParent(null, true);
+                    ResetProp(carDoorProp);
+                    break;
                 case ShieldProp shieldProp:
                     // Shield and car-door visuals are detached from the unit's hierarchy while
                     // keeping their world position, so they survive the unit being hidden or
@@ -754,10 +758,6 @@ namespace VeldeFen.Highwater.BattleSystem.Units
                     shieldProp.GetVisualItem().transform.SetParent(null, true);
                     ResetProp(shieldProp);
                     shieldProp.DroppedDown();
-                    break;
-                case CarDoorProp carDoorProp:
-                    carDoorProp.GetVisualItem().transform.SetParent(null, true);
-                    ResetProp(carDoorProp);
                     break;
                 default:
                     ResetProp(equiptedProp);
@@ -1453,7 +1453,7 @@ namespace VeldeFen.Highwater.BattleSystem.Units
             // traits. It fires on every hit taken at or below half of initial health. Example:
             // initial 9 gives a threshold of 4, because of integer division.
             if (healthPoints <= (initialHelathPoints / 2)
-                && traitsType.Find(i => i.traitsType == TraitsType.Berseker) != null)
+                && traitsType.Find(i => i.traitsType == Traits.TraitsType.Berseker) != null)
             {
                 OnTraitHasChanged(new Berseker(), true);
             }
@@ -2074,7 +2074,7 @@ namespace VeldeFen.Highwater.BattleSystem.Units
             if (equipProp is CarDoorProp carDoorProp)
             { 
                 var invokeTransform = carDoorProp.GetVisualItem();
-                if (carDoorProp.AttackAction == CarDoorProp.AttackType.Hit)
+                if (carDoorProp.AttackAction == AttackActionType.Melee)
                 {
                     AddAttackAction(
                         new MeleItemAttackWithObject(invokeTransform, 1, "Shield", carDoorProp.Damage, -1,
@@ -2096,7 +2096,7 @@ namespace VeldeFen.Highwater.BattleSystem.Units
             else if (equipProp is ShieldProp shieldProp)
             {
                 var invokeTransform = shieldProp.GetVisualItem();
-                if (shieldProp.AttackAction == CarDoorProp.AttackType.Hit)
+                if (shieldProp.AttackAction == AttackActionType.Melee)
                 {
                     AddAttackAction(
                         new MeleItemAttackWithObject(invokeTransform, 1, "Shield", shieldProp.Damage, -1,

@@ -1,7 +1,6 @@
 using System;
 using Cinemachine;
 using VeldeFen.Highwater.Game.Characters;
-using VeldeFen.Library.Utils;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;

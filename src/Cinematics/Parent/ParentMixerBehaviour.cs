@@ -42,7 +42,7 @@ namespace VeldeFen.Highwater.Cinematics.Parent
         /// </summary>
         public override void OnPlayableDestroy(Playable playable)
         {
-            Character?.SetParent(null);
+            Character?.SetParent(null, false);
         }
     }
 }

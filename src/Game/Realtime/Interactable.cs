@@ -168,14 +168,14 @@ namespace VeldeFen.Highwater.Game.Realtime
         }
 
         /// <summary>
-        /// Runs every frame while enabled, but only in Explore state, and raises NearBy only when
+        /// Runs every frame while enabled, but only in Realtime state, and raises NearBy only when
         /// the near/far result flips, so listeners see transitions, not repeats.
         /// </summary>
         protected IEnumerator PeriodicCharacterCheck()
         {
             while(enabled)
             {
-                if (LevelManager.CurrentGameState == GameState.Explore && InteractingTarget != null)
+                if (LevelManager.CurrentGameState == GameState.Realtime && InteractingTarget != null)
                 {
                     bool currentNearBy = AreCloseEnough();
                     // lastNearBy is left unchanged while interaction is not allowed, so a

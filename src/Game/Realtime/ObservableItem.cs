@@ -41,6 +41,7 @@ namespace VeldeFen.Highwater.Game.Realtime
         AlgaeSchnapps = 43,
         MeteorFe = 44,
         AlphaCans = 45,
+        Drigem = 46,
         /// <summary>
         /// None sits at 1000, outside the item range, so new items can be added below it without
         /// clashing.

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using VeldeFen.Highwater.Dialogue;
 using VeldeFen.Highwater.Game.Characters;
-using VeldeFen.Highwater.Game.Characters.PartySystem;
 using VeldeFen.Highwater.Game.Realtime.Docks;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;

@@ -4,7 +4,6 @@ using VeldeFen.Highwater.Scenes;
 using VeldeFen.Highwater.UI.Settings;
 using VeldeFen.Library.Localization;
 using VeldeFen.Library.Subtitles;
-using VeldeFen.Library.Utils;
 using FMOD.Studio;
 using FMODUnity;
 using JetBrains.Annotations;
@@ -143,7 +142,7 @@ namespace VeldeFen.Highwater.Sound.Radio
         // A cinematic may ask to keep the radio on once; the flag is cleared at the end of every
         // state change, used or not.
         bool skipCinematicPause = state == GameState.Cinematic && shouldSkipNextCinematicPause;
-        if (!skipCinematicPause && state != GameState.Exploration)
+        if (!skipCinematicPause && state != GameState.Realtime)
         {
           // Marks that the pause came from the game state, so only such a pause is undone on
           // return to exploration.
@@ -151,7 +150,7 @@ namespace VeldeFen.Highwater.Sound.Radio
           PlayPauseRadio(false);
         }
       }
-      else if (state == GameState.Exploration && !IsPlaying && wasGamePaused)
+      else if (state == GameState.Realtime && !IsPlaying && wasGamePaused)
       {
         wasGamePaused = false;
         PlayPauseRadio(true);

@@ -1,7 +1,6 @@
 using VeldeFen.Highwater.Game;
 using VeldeFen.Highwater.Game.Characters;
 using VeldeFen.Highwater.Sound;
-using VeldeFen.Highwater.Tools;
 using VeldeFen.Highwater.UI.Settings;
 using VeldeFen.Library.Localization;
 using PixelCrushers.DialogueSystem;

@@ -1,4 +1,3 @@
-using VeldeFen.Highwater.Tools;
 using VeldeFen.Highwater.UI.Settings;
 using VeldeFen.Library.Localization;
 using PixelCrushers.DialogueSystem;

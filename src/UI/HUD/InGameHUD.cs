@@ -17,9 +17,9 @@ namespace VeldeFen.Highwater.UI.HUD
 
         private void GameGameStateChanged(GameState newState)
         {
-            // The HUD only shows in Level and Battle states and is deactivated for any other
+            // The HUD only shows in Realtime and Battle states and is deactivated for any other
             // state.
-            gameObject.SetActive(newState is GameState.Level or GameState.Battle);
+            gameObject.SetActive(newState is GameState.Realtime or GameState.Battle);
         }
     }
 }

@@ -46,8 +46,8 @@ namespace VeldeFen.Highwater.UI.InventoryUI
             gameObject.SetActive(true);
             // The lists come from the shared Inventory instance; SetForBoosters and SetForWeapons
             // read whatever they hold at the time.
-            boosters = Inventory.Inventory.instance.GetCharacterInventory(character.GetCharacterId()).boosterItems;
-            weapons = Inventory.Inventory.instance.GetCharacterInventory(character.GetCharacterId()).weaponItems;
+            boosters = Inventory.instance.GetCharacterInventory(character.GetCharacterId()).boosterItems;
+            weapons = Inventory.instance.GetCharacterInventory(character.GetCharacterId()).weaponItems;
             characterName.text = LocalizationManager.Instance.GetString("character_name_" + character.GetCharacterId());
             // Handlers are added on every Setup call and never removed here, so calling Setup
             // twice raises each event twice.

@@ -1,6 +1,5 @@
 using VeldeFen.Highwater.BattleSystem.Units;
 using VeldeFen.Highwater.Inputs;
-using VeldeFen.Highwater.Model.Character;
 using VeldeFen.Highwater.Sound;
 using TMPro;
 using UnityEngine;

@@ -1,14 +1,10 @@
 using System;
 using VeldeFen.Highwater.BattleSystem.BattleItems;
 using VeldeFen.Highwater.BattleSystem.BattleItems.Inventory;
-using VeldeFen.Highwater.LocalizationTool.Core;
 using VeldeFen.Highwater.Sound;
-using VeldeFen.Highwater.UI.SaveUI.Inventory;
 using VeldeFen.Library.Localization;
-using VeldeFen.Library.Saving.ReferenceResolver;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -99,7 +95,7 @@ namespace VeldeFen.Highwater.UI.InventoryUI
                     {
                         // The fist never shows an add, swap or remove marker; the early return
                         // also leaves ItemState at its previous value.
-                        if (weaponInventoryItem.Weapon == GunType.fist)
+                        if (weaponInventoryItem.Weapon == WeaponItemType.Fist)
                         {
                             stateIcon.gameObject.SetActive(false);
                             return;

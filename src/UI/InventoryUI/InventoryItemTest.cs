@@ -4,6 +4,7 @@ using VeldeFen.Highwater.Sound;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using static VeldeFen.Highwater.UI.InventoryUI.InventoryItem;
 
 namespace VeldeFen.Highwater.UI.InventoryUI
 {
@@ -13,14 +14,6 @@ namespace VeldeFen.Highwater.UI.InventoryUI
     /// </summary>
     public class InventoryItemTest : MonoBehaviour
     {
-        public enum InventoryItemState
-        {
-            None,
-            Remove,
-            Add,
-            Swap,
-        }
-        
         private const string InventoryItemSelected = "event:/UI/Menu/Inventory Item Select";
         
         public const string INVENTORY_ITEM = "inventory_";
@@ -73,7 +66,7 @@ namespace VeldeFen.Highwater.UI.InventoryUI
         {
             // Empty weapon slots never show a badge, and their stored state is left unchanged, so
             // ItemState may still hold a value from before.
-            if (_item is { Weapon: WeaponItemType.NONE })
+            if (_item is { Weapon: WeaponItemType.None })
             {
                 stateIcon.gameObject.SetActive(false);
                 return;

@@ -7,14 +7,10 @@ using VeldeFen.Highwater.BattleSystem.BattleItems;
 using VeldeFen.Highwater.BattleSystem.BattleItems.Inventory;
 using VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator;
 using VeldeFen.Highwater.BattleSystem.Units;
-using VeldeFen.Highwater.Core;
 using VeldeFen.Highwater.Game;
-using VeldeFen.Highwater.Game.Controls;
-using VeldeFen.Highwater.Game.Data;
 using VeldeFen.Highwater.Sound;
 using VeldeFen.Highwater.UI.Consts;
 using VeldeFen.Library.Localization;
-using Highwater.Scripts.Data;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -218,7 +214,7 @@ namespace VeldeFen.Highwater.UI.InventoryUI
         {
             // Matches by reference, so this holds only while the rows still hold the same weapon
             // instances.
-            if (selectedInventoryItem != null && selectedInventoryItem._item == weapon && selectedInventoryItem.ItemState == InventoryItemTest.InventoryItemState.Remove)
+            if (selectedInventoryItem != null && selectedInventoryItem._item == weapon && selectedInventoryItem.ItemState == InventoryItem.InventoryItemState.Remove)
             {
                 (_selectedCharacter as Unit).RemoveWeaponRuntime(weapon);
                 ClearInventoryItems();
@@ -228,9 +224,9 @@ namespace VeldeFen.Highwater.UI.InventoryUI
             else
             {
                 MarkClicked(weapon);
-                var charInventory = Inventory.Inventory.instance;
+                var charInventory = Inventory.instance;
                 var unit = _selectedCharacter.UnitName;
-                characterInvetoryItemTemplates.ForEach(p => p.SetState(InventoryItemTest.InventoryItemState.None));
+                characterInvetoryItemTemplates.ForEach(p => p.SetState(InventoryItem.InventoryItemState.None));
                 
                 // Replacement badges are worked out only on the first pick after ShowWeapons
                 // resets selectedInventoryItem; later picks only clear the badges.
@@ -240,18 +236,18 @@ namespace VeldeFen.Highwater.UI.InventoryUI
                     WeaponInventoryDedicated replacementWeapon = null;
                     selectedInventoryItem =
                         characterInvetoryItemTemplates.Find(p => p._item == weapon);
-                    selectedInventoryItem.SetState(InventoryItemTest.InventoryItemState.Remove);
+                    selectedInventoryItem.SetState(InventoryItem.InventoryItemState.Remove);
 
                     inventoryItemTemplates.ForEach(p =>
                     {
-                        if (Inventory.Inventory.instance.CanBeAddedToUnitInventory(_selectedCharacter.UnitName,
+                        if (Inventory.instance.CanBeAddedToUnitInventory(_selectedCharacter.UnitName,
                                 p._item))
                         {
                             // An empty slot gets Add badges on the stored weapons, a filled slot
                             // gets Swap.
-                            p.SetState((weapon.Weapon == WeaponItemType.NONE)
-                                ? InventoryItemTest.InventoryItemState.Add
-                                : InventoryItemTest.InventoryItemState.Swap);
+                            p.SetState((weapon.Weapon == WeaponItemType.None)
+                                ? InventoryItem.InventoryItemState.Add
+                                : InventoryItem.InventoryItemState.Swap);
                             // The first stored weapon that fits becomes the focus target for
                             // controller navigation.
                             if (!hasFoundReplacement)
@@ -364,7 +360,7 @@ namespace VeldeFen.Highwater.UI.InventoryUI
                 itemStats.text = LocalizationManager.Instance.GetString(ITEM_INFO_HINT);
                 itemDescription.text = "";
             }
-            else if(inventoryItem is {Weapon: not WeaponItemType.NONE}weapon)
+            else if(inventoryItem is {Weapon: not WeaponItemType.None}weapon)
             {
                 // Only the first attack action is shown and it must exist; an empty list throws
                 // here. Zero or negative stats are left out, e.g. damage 3, range 0, ammo 2 gives

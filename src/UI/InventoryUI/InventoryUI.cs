@@ -9,9 +9,8 @@ using VeldeFen.Highwater.Inputs;
 using VeldeFen.Highwater.SaversSystem;
 using VeldeFen.Highwater.Sound;
 using VeldeFen.Highwater.UI.Consts;
-using VeldeFen.Highwater.UI.General.Main;
 using VeldeFen.Highwater.UI.Tutorial;
-using VeldeFen.Highwater.UI.Tutorial.TutorialData;
+using static VeldeFen.Highwater.UI.Tutorial.TutorialData;
 using VeldeFen.Library.Localization;
 using VeldeFen.Library.UI;
 using PixelCrushers;
@@ -241,7 +240,7 @@ namespace VeldeFen.Highwater.UI.InventoryUI
                 {
                     p.SetState(InventoryItem.InventoryItemState.Swap);
                     if (p._item is WeaponInventoryDedicated weapon && !hasFoundEmpty &&
-                        weapon.Weapon == PlayerWeapon.NONE)
+                        weapon.Weapon == WeaponItemType.None)
                     {
                         hasFoundEmpty = true;
                         target = p;
@@ -274,7 +273,7 @@ namespace VeldeFen.Highwater.UI.InventoryUI
             // Reached on a second click: either the same booster again, or a pick that is an empty
             // booster slot. Both mean "put this into the character".
             if (selectedInventoryItem._item == booster ||
-                (selectedInventoryItem._item as BoosterInventoryDedicated).inventoryType == BoosterInventoryType.NONE)
+                (selectedInventoryItem._item as BoosterInventoryDedicated).inventoryType == InventoryType.None)
             {
                 // Both checks must pass before the stock loses the item. It is removed only after
                 // the add succeeds, so a failed add leaves the item in stock.
@@ -313,7 +312,7 @@ namespace VeldeFen.Highwater.UI.InventoryUI
 
         /// <summary>
         /// Weapon version of CommonBoosterSelected, with the same branch order. An empty slot is
-        /// marked by PlayerWeapon.NONE.
+        /// marked by WeaponItemType.None.
         /// </summary>
         private void CommonWeaponSelected(WeaponInventoryDedicated weapon)
         {
@@ -342,7 +341,7 @@ namespace VeldeFen.Highwater.UI.InventoryUI
                     p.SetState(InventoryItem.InventoryItemState.Swap);
                     if (p._item is WeaponInventoryDedicated characterWeapon &&
                         !hasFoundEmpty && characterWeapon.Weapon ==
-                        PlayerWeapon.NONE)
+                        WeaponItemType.None)
                     {
                         hasFoundEmpty = true;
                         target = p;
@@ -370,7 +369,7 @@ namespace VeldeFen.Highwater.UI.InventoryUI
             // The same weapon again, or an empty weapon slot picked first: move the weapon into
             // the character.
             if (selectedInventoryItem._item == weapon ||
-                (selectedInventoryItem._item as WeaponInventoryDedicated).Weapon == PlayerWeapon.NONE)
+                (selectedInventoryItem._item as WeaponInventoryDedicated).Weapon == WeaponItemType.None)
             {
                 if (!inventory.CanBeAddedToUnitInventory(characterId, weapon))
                     return;
@@ -432,7 +431,7 @@ namespace VeldeFen.Highwater.UI.InventoryUI
                     {
                         // An empty slot shows stock items as Add targets, and a filled slot shows
                         // them as Swap targets.
-                        p.SetState(weapon.Weapon == PlayerWeapon.NONE ? InventoryItem.InventoryItemState.Add : InventoryItem.InventoryItemState.Swap);
+                        p.SetState(weapon.Weapon == WeaponItemType.None ? InventoryItem.InventoryItemState.Add : InventoryItem.InventoryItemState.Swap);
                         if (!hasFoundReplacement)
                         {
                             // Only the first allowed stock item gets focus.
@@ -452,7 +451,7 @@ namespace VeldeFen.Highwater.UI.InventoryUI
             if (selectedInventoryItem._item == weapon)
             {
                 // An empty slot clicked twice does nothing, because there is nothing to return.
-                if (weapon.Weapon == PlayerWeapon.NONE)
+                if (weapon.Weapon == WeaponItemType.None)
                     return;
 
                 if (_selectedCharacter != null)
@@ -465,7 +464,7 @@ namespace VeldeFen.Highwater.UI.InventoryUI
                 return;
             }
 
-            if (weapon.Weapon == PlayerWeapon.NONE)
+            if (weapon.Weapon == WeaponItemType.None)
             {
                 // If the picked item cannot go to this character, the pick moves to the empty slot
                 // and nothing changes.
@@ -507,7 +506,7 @@ namespace VeldeFen.Highwater.UI.InventoryUI
 
         /// <summary>
         /// Booster version of CharacterWeaponSelected. An empty slot is marked by
-        /// BoosterInventoryType.NONE.
+        /// InventoryType.None.
         /// </summary>
         private void CharacterBoosterSelected(BoosterInventoryDedicated booster)
         {
@@ -531,7 +530,7 @@ namespace VeldeFen.Highwater.UI.InventoryUI
                 {
                     if (Inventory.instance.CanBeAddedToUnitInventory(_selectedCharacter.GetCharacterId(), p._item))
                     {
-                        p.SetState(booster.inventoryType == BoosterInventoryType.NONE ? InventoryItem.InventoryItemState.Add : InventoryItem.InventoryItemState.Swap);
+                        p.SetState(booster.inventoryType == InventoryType.None ? InventoryItem.InventoryItemState.Add : InventoryItem.InventoryItemState.Swap);
                         if (!hasFoundReplacement)
                         {
                             replacementWeapon = p._item as BoosterInventoryDedicated;
@@ -549,7 +548,7 @@ namespace VeldeFen.Highwater.UI.InventoryUI
 
             if (selectedInventoryItem._item == booster)
             {
-                if (booster.inventoryType == BoosterInventoryType.NONE)
+                if (booster.inventoryType == InventoryType.None)
                     return;
 
                 if (_selectedCharacter != null)
@@ -562,7 +561,7 @@ namespace VeldeFen.Highwater.UI.InventoryUI
                 return;
             }
 
-            if (booster.inventoryType == BoosterInventoryType.NONE)
+            if (booster.inventoryType == InventoryType.None)
             {
                 if (!inventory.CanBeAddedToUnitInventory(characterId, selectedInventoryItem._item))
                 {
@@ -845,7 +844,7 @@ namespace VeldeFen.Highwater.UI.InventoryUI
             }
             if (inventoryItem is WeaponInventoryDedicated weaponInventoryDedicated)
             {
-                if (weaponInventoryDedicated.Weapon == PlayerWeapon.NONE)
+                if (weaponInventoryDedicated.Weapon == WeaponItemType.None)
                 {
                     itemTitle.text = "";
                     itemStats.text = "";
@@ -875,7 +874,7 @@ namespace VeldeFen.Highwater.UI.InventoryUI
                     ? LocalizationManager.Instance.GetString("ammo_label") + ": " + attackActionTypeDedicated.totalAttacks.ToString() + "; "
                     : string.Empty;
 
-                // Localisation keys use the enum name as a suffix, so renaming a PlayerWeapon
+                // Localisation keys use the enum name as a suffix, so renaming a WeaponItemType
                 // value needs matching string keys.
                 var itemDesc = LocalizationManager.Instance.GetString("large_desc_" + weaponInventoryDedicated.Weapon);
                 var titleText = LocalizationManager.Instance.GetString("item_title_" + weaponInventoryDedicated.Weapon);

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using VeldeFen.Highwater.Game.Audio;
 using VeldeFen.Highwater.Inputs;
 using VeldeFen.Library.Localization;
 using TMPro;

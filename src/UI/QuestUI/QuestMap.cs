@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using VeldeFen.Highwater.Game;
 using VeldeFen.Highwater.Game.Realtime;
 using VeldeFen.Highwater.Sound;
-using VeldeFen.Highwater.UI.Inventory;
 using VeldeFen.Library.Localization;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
-using UnityEngine.PlayerLoop;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 

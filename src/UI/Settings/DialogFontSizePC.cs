@@ -28,8 +28,9 @@ namespace VeldeFen.Highwater.UI.Settings
             LocalizationManager.Instance.OnLanguageChange += SetOptions;
         }
 
-        private void OnDestroy()
+        protected override void OnDestroy()
         {
+            base.OnDestroy();
             LocalizationManager.Instance.OnLanguageChange -= SetOptions;
         }
 

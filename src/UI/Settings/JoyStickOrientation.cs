@@ -1,5 +1,4 @@
 using System;
-using VeldeFen.Library.Localization;
 
 namespace VeldeFen.Highwater.UI.Settings
 {

@@ -20,8 +20,9 @@ namespace VeldeFen.Highwater.UI.Settings
             LocalizationManager.Instance.OnLanguageChange += SetOptions;
         }
 
-        private void OnDestroy()
+        protected override void OnDestroy()
         {
+            base.OnDestroy();
             LocalizationManager.Instance.OnLanguageChange -= SetOptions;
         }
 

@@ -25,7 +25,7 @@ namespace VeldeFen.Highwater.UI.Settings
         {
             // Both lists are filled by reference and rebuilt on each call, so indices passed to
             // OnValueChange refer to the latest list.
-            DisplaySettings.GetResolutionsAndRefreshRate(ref resolutions, ref refreshRates);
+            DisplaySettings.GetResolutionsAndRefreshRate(out resolutions, out refreshRates);
 
             List<string> onScreenResoluations = new();
 

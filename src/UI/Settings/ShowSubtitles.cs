@@ -1,4 +1,3 @@
-using VeldeFen.Library.Settings;
 using PixelCrushers.DialogueSystem;
 using System;
 using UnityEngine;

@@ -12,12 +12,6 @@ namespace VeldeFen.Highwater.UI.Settings
     public class SubtitleSizePC : LeftRightOptions
     {
         public static event Action<bool> SubtitleSizeSet;
-        public enum SubtitleFontSize
-        {
-            NORMAL,
-            LARGE
-        }
-
         private const string SUBTITLE_FONT_SIZE = "subtitle_font_size";
 
         protected override void Awake()
@@ -26,8 +20,9 @@ namespace VeldeFen.Highwater.UI.Settings
             LocalizationManager.Instance.OnLanguageChange += SetOptions;
         }
 
-        private void OnDestroy()
+        protected override void OnDestroy()
         {
+            base.OnDestroy();
             LocalizationManager.Instance.OnLanguageChange -= SetOptions;
         }
 

@@ -1,4 +1,3 @@
-using VeldeFen.Library.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -44,7 +44,7 @@ namespace VeldeFen.Highwater.UI.Tutorial
         /// </summary>
         private void OnGameStateChange(GameState obj)
         {
-            if (obj == GameState.Gameplay)
+            if (obj == GameState.Realtime)
             {
                 OnLanguageChange();
             }

@@ -34,7 +34,11 @@ namespace VeldeFen.Highwater.UI.Tutorial
             WeaponAdd,
             Compass,
             BoosterUse,
-            BoosterTypes
+            BoosterTypes,
+            Tile,
+            Cliff,
+            AttackElements,
+            Disarm
         }
 
         public enum ActionPhase

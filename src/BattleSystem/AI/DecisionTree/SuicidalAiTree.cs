@@ -1,7 +1,6 @@
 using System;
 using VeldeFen.Highwater.BattleSystem.AI.Queries;
 using VeldeFen.Highwater.BattleSystem.Core;
-using VeldeFen.Highwater.BattleSystem.EventSystem;
 using VeldeFen.Highwater.BattleSystem.Grid;
 using VeldeFen.Highwater.BattleSystem.Units;
 using VeldeFen.Highwater.Game.VisualProps;

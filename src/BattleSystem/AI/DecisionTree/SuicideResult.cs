@@ -2,7 +2,6 @@ using VeldeFen.Highwater.BattleSystem.Animations;
 using VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator;
 using VeldeFen.Highwater.BattleSystem.Grid;
 using VeldeFen.Highwater.BattleSystem.Units;
-using VeldeFen.Highwater.BattleSystem.UnitType;
 using VeldeFen.Highwater.Game.VisualProps;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;

@@ -2,7 +2,6 @@ using VeldeFen.Highwater.BattleSystem.Core;
 using VeldeFen.Highwater.BattleSystem.Grid;
 using VeldeFen.Highwater.BattleSystem.Props;
 using VeldeFen.Highwater.BattleSystem.Units;
-using VeldeFen.Highwater.BattleSystem.UnitType;
 using System.Collections.Generic;
 
 namespace VeldeFen.Highwater.BattleSystem.AI.DecisionTree

@@ -2,6 +2,7 @@ using System;
 using VeldeFen.Highwater.BattleSystem.BattleItems.Inventory;
 using VeldeFen.Highwater.BattleSystem.Core;
 using VeldeFen.Highwater.BattleSystem.Grid;
+using VeldeFen.Highwater.BattleSystem.Props;
 using VeldeFen.Highwater.BattleSystem.Units;
 
 namespace VeldeFen.Highwater.BattleSystem.BattleItems.Activators

@@ -1,8 +1,6 @@
-using VeldeFen.Highwater.BattleSystem.Action;
 using VeldeFen.Highwater.BattleSystem.Animations;
 using VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator;
 using VeldeFen.Highwater.BattleSystem.Grid;
-using VeldeFen.Highwater.BattleSystem.Grid.Items;
 using VeldeFen.Highwater.BattleSystem.Units;
 using VeldeFen.Highwater.Game.Realtime;
 using UnityEngine;

@@ -14,6 +14,8 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems.Inventory
     HealthWithMoveReductionBoost,
     MeleeDamageWithHealthReductionBoost,
     MeleeDamageWithMoveReductionBoost,
-    DamageReductionWithMoveReductionBoost
+    DamageReductionWithMoveReductionBoost,
+    None,
+    hobobouncer
   }
 }

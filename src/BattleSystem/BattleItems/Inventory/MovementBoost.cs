@@ -1,6 +1,5 @@
 using VeldeFen.Highwater.BattleSystem.BattleItems.Inventory;
 using VeldeFen.Highwater.BattleSystem.Grid;
-using VeldeFen.Highwater.BattleSystem.Grid.Items;
 using VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator;
 using VeldeFen.Highwater.BattleSystem.Units;
 using VeldeFen.Highwater.Game.Realtime;

@@ -35,6 +35,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems.Inventory
     RayGun,
     StunGun,
     Fireball,
-    FryingPan
+    FryingPan,
+    Fist
   }
     }

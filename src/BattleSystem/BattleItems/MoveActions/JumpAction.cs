@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator;
 using VeldeFen.Highwater.BattleSystem.Character;
 using VeldeFen.Highwater.BattleSystem.Grid;
-using VeldeFen.Highwater.BattleSystem.Sound.Characters;
 using VeldeFen.Highwater.BattleSystem.Units;
 using VeldeFen.Library.Utils;
 using VeldeFen.Highwater.BattleSystem.Animations;

@@ -5,7 +5,6 @@ using Cinemachine;
 using VeldeFen.Highwater.Game.Characters;
 using VeldeFen.Highwater.Game.Realtime.DriveArea;
 using VeldeFen.Highwater.Game.Realtime.Docks;
-using VeldeFen.Highwater.Launcher;
 using VeldeFen.Highwater.SaversSystem;
 using VeldeFen.Highwater.Sound.Radio;
 using VeldeFen.Library.Utils;

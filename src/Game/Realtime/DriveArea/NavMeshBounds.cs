@@ -103,8 +103,8 @@ namespace VeldeFen.Highwater.Game.Realtime.DriveArea
                 if (!CheckIfInBounds())
                 {
                     // No out-of-bounds event or dialog is raised during a return manoeuvre or
-                    // outside the InGame state.
-                    if (!InReturnManoeuvre && LevelManager.CurrentGameState == LevelManager.GameState.InGame)
+                    // outside the Realtime state.
+                    if (!InReturnManoeuvre && LevelManager.CurrentGameState == GameState.Realtime)
                     {
                         OutOfBounds?.Invoke();
             
@@ -116,7 +116,7 @@ namespace VeldeFen.Highwater.Game.Realtime.DriveArea
                 }
                 else
                 {
-                    if (!InReturnManoeuvre && LevelManager.CurrentGameState == LevelManager.GameState.InGame)
+                    if (!InReturnManoeuvre && LevelManager.CurrentGameState == GameState.Realtime)
                     {
                         if (!Boat.IsStuck() && !Boat.IsTeleporting)
                         {
@@ -158,7 +158,7 @@ namespace VeldeFen.Highwater.Game.Realtime.DriveArea
             Vector3 forwardRayStart = position + 5f*forward + right;
             Vector3 backRayStart = position + 5f*forward - right;
 
-            int waterLayer = LayerMask.NameToLayer("Default") << 1 & LayerMask.NameToLayer("HasReflection") << 1;
+            int waterLayer = 1 << LayerMask.NameToLayer("Default") | 1 << LayerMask.NameToLayer("HasReflection");
 
             return !Physics.Linecast(rightRayStart, rightRayStart + Vector3.down * 6f, waterLayer) &&
                    !Physics.Linecast(leftRayStart, leftRayStart + Vector3.down * 6f, waterLayer) &&

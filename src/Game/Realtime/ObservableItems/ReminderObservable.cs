@@ -1,5 +1,3 @@
-using VeldeFen.Highwater.Dialogue;
-using VeldeFen.Library.Localization;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
 

@@ -1,0 +1,53 @@
+// Stand-in for UnityEngine (Unity engine core): LayerMask and the engine's plain enums.
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct LayerMask
+    {
+        private static readonly string[] Names = new string[32];
+
+        static LayerMask()
+        {
+            Names[0] = "Default";
+            Names[1] = "TransparentFX";
+            Names[2] = "Ignore Raycast";
+            Names[4] = "Water";
+            Names[5] = "UI";
+            Names[8] = "Unit";
+            Names[9] = "Interactable";
+            Names[10] = "HasReflection";
+        }
+
+        private int m_Mask;
+
+        public int value { get => m_Mask; set => m_Mask = value; }
+
+        public static implicit operator int(LayerMask m) => m.m_Mask;
+        public static implicit operator LayerMask(int i) => new LayerMask { m_Mask = i };
+
+        public static int NameToLayer(string layerName) => Array.IndexOf(Names, layerName);
+        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? Names[layer] ?? "" : "";
+
+        public static int GetMask(params string[] layerNames)
+        {
+            int mask = 0;
+            foreach (string n in layerNames)
+            {
+                int l = NameToLayer(n);
+                if (l >= 0)
+                    mask |= 1 << l;
+            }
+            return mask;
+        }
+    }
+
+    public enum SystemLanguage
+    {
+        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian,
+        Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean,
+        Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish,
+        Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
+    }
+}

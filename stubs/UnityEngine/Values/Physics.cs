@@ -1,0 +1,313 @@
+// Stand-in for UnityEngine (Unity engine core): colliders, Rigidbody and Physics queries over the colliders that exist; no simulation.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
+
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+
+        internal bool Live => enabled && !isDestroyed && gameObject != null && gameObject.activeInHierarchy;
+
+        /// <summary>The world-space box around the collider.</summary>
+        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
+
+        internal virtual Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
+
+        internal bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            hitInfo = default;
+            if (!Live || !Intersect(ray, out float d, out Vector3 n) || d > maxDistance)
+                return false;
+            hitInfo = new RaycastHit { point = ray.GetPoint(d), normal = n, distance = d, collider = this };
+            return true;
+        }
+
+        internal virtual bool Intersect(Ray ray, out float distance, out Vector3 normal)
+        {
+            normal = -ray.direction;
+            return bounds.IntersectRay(ray, out distance);
+        }
+
+        internal static Bounds WorldBox(Transform t, Vector3 center, Vector3 size)
+        {
+            Matrix4x4 m = t.localToWorldMatrix;
+            var b = new Bounds(m.MultiplyPoint3x4(center), Vector3.zero);
+            for (int i = 0; i < 8; i++)
+                b.Encapsulate(m.MultiplyPoint3x4(center + Vector3.Scale(size * 0.5f, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1))));
+            return b;
+        }
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+
+        public override Bounds bounds => WorldBox(transform, center, size);
+
+        internal override Vector3 ClosestPoint(Vector3 position)
+        {
+            Vector3 local = transform.InverseTransformPoint(position) - center, h = size * 0.5f;
+            var c = new Vector3(Mathf.Clamp(local.x, -h.x, h.x), Mathf.Clamp(local.y, -h.y, h.y), Mathf.Clamp(local.z, -h.z, h.z));
+            return transform.TransformPoint(c + center);
+        }
+
+        /// <summary>Exact for rotated and scaled boxes: the test runs in the box's own space.</summary>
+        internal override bool Intersect(Ray ray, out float distance, out Vector3 normal)
+        {
+            normal = Vector3.zero;
+            distance = 0f;
+            Vector3 o = transform.InverseTransformPoint(ray.origin), e = transform.InverseTransformPoint(ray.origin + ray.direction);
+            var local = new Ray(o, e - o);
+            if (!new Bounds(center, size).IntersectRay(local, out float ld))
+                return false;
+            Vector3 lp = local.GetPoint(ld), wp = transform.TransformPoint(lp);
+            distance = Vector3.Distance(ray.origin, wp);
+            Vector3 rel = lp - center, h = size * 0.5f;
+            int axis = 0;
+            float best = -1f;
+            for (int i = 0; i < 3; i++)
+            {
+                float f = h[i] > 0f ? Mathf.Abs(rel[i]) / h[i] : 1f;
+                if (f > best)
+                {
+                    best = f;
+                    axis = i;
+                }
+            }
+            var ln = Vector3.zero;
+            ln[axis] = Mathf.Sign(rel[axis]);
+            normal = transform.TransformDirection(ln).normalized;
+            return true;
+        }
+    }
+
+    public class SphereCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+
+        private float WorldRadius
+        {
+            get
+            {
+                Vector3 s = transform.lossyScale;
+                return radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z));
+            }
+        }
+
+        public override Bounds bounds => new Bounds(transform.TransformPoint(center), Vector3.one * (2f * WorldRadius));
+
+        internal override Vector3 ClosestPoint(Vector3 position)
+        {
+            Vector3 c = transform.TransformPoint(center), d = position - c;
+            float r = WorldRadius;
+            return d.sqrMagnitude <= r * r ? position : c + d.normalized * r;
+        }
+
+        internal override bool Intersect(Ray ray, out float distance, out Vector3 normal)
+        {
+            Vector3 c = transform.TransformPoint(center), oc = ray.origin - c;
+            float r = WorldRadius, b = Vector3.Dot(oc, ray.direction), q = oc.sqrMagnitude - r * r, disc = b * b - q;
+            distance = 0f;
+            normal = Vector3.zero;
+            if (disc < 0f || (q > 0f && b > 0f))
+                return false;
+            distance = Mathf.Max(0f, -b - Mathf.Sqrt(disc));
+            normal = (ray.GetPoint(distance) - c).normalized;
+            return true;
+        }
+    }
+
+    public class CapsuleCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2f;
+        public int direction { get; set; } = 1;
+
+        public override Bounds bounds
+        {
+            get
+            {
+                var size = new Vector3(radius * 2f, radius * 2f, radius * 2f);
+                size[direction] = Mathf.Max(height, radius * 2f);
+                return WorldBox(transform, center, size);
+            }
+        }
+    }
+
+    public class MeshCollider : Collider
+    {
+        public override Bounds bounds => WorldBox(transform, Vector3.zero, Vector3.one);
+    }
+
+    public class Rigidbody : Component
+    {
+        public Vector3 velocity { get; set; }
+        public Vector3 angularVelocity { get; set; }
+        public float mass { get; set; } = 1f;
+        public float drag { get; set; }
+        public float maxAngularVelocity { get; set; } = 7f;
+        public bool isKinematic { get; set; }
+        public RigidbodyInterpolation interpolation { get; set; }
+
+        public Vector3 position { get => transform.position; set => transform.position = value; }
+
+        public void MovePosition(Vector3 p) => transform.position = p;
+
+        private Vector3 Change(Vector3 f, ForceMode mode) => mode switch
+        {
+            ForceMode.Force => f / mass * Time.fixedDeltaTime,
+            ForceMode.Acceleration => f * Time.fixedDeltaTime,
+            ForceMode.Impulse => f / mass,
+            _ => f
+        };
+
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        {
+            if (!isKinematic)
+                velocity += Change(force, mode);
+        }
+
+        private void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
+        {
+            if (!isKinematic)
+                angularVelocity = Vector3.ClampMagnitude(angularVelocity + Change(torque, mode), maxAngularVelocity);
+        }
+
+        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)
+        {
+            AddForce(force, mode);
+            AddTorque(Vector3.Cross(position - transform.position, force), mode);
+        }
+    }
+
+    public struct RaycastHit
+    {
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+        public Collider collider { get; internal set; }
+        public Transform transform => collider != null ? collider.transform : null;
+    }
+
+    public struct ContactPoint
+    {
+        public Vector3 point { get; }
+
+        public ContactPoint(Vector3 point) => this.point = point;
+    }
+
+    /// <summary>What OnCollision* receives; built by whoever raises the message.</summary>
+    public class Collision
+    {
+        private readonly ContactPoint[] contactPoints;
+
+        public Collision(Collider collider, params ContactPoint[] contacts)
+        {
+            this.collider = collider;
+            contactPoints = contacts ?? new ContactPoint[0];
+        }
+
+        public Collider collider { get; }
+        public ContactPoint GetContact(int index) => contactPoints[index];
+    }
+
+    public static class Physics
+    {
+        public const int DefaultRaycastLayers = ~4;
+        public const int AllLayers = -1;
+
+        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        public static bool queriesHitTriggers { get; set; } = true;
+
+        private static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction q)
+        {
+            bool triggers = q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+            return Object.FindObjectsOfType<Collider>().Where(c => c.Live && (layerMask & (1 << c.gameObject.layer)) != 0 && (triggers || !c.isTrigger));
+        }
+
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            var hits = new List<RaycastHit>();
+            foreach (Collider c in Candidates(layerMask, q))
+                if (c.Raycast(ray, out RaycastHit h, maxDistance))
+                    hits.Add(h);
+            return hits.OrderBy(h => h.distance).ToArray();
+        }
+
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            RaycastAll(new Ray(origin, direction), maxDistance, layerMask, q);
+
+        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            RaycastHit[] all = RaycastAll(ray, maxDistance, layerMask, q);
+            int n = Math.Min(all.Length, results.Length);
+            Array.Copy(all, results, n);
+            return n;
+        }
+
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            RaycastHit[] all = RaycastAll(ray, maxDistance, layerMask, q);
+            hitInfo = all.Length > 0 ? all[0] : default;
+            return all.Length > 0;
+        }
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask, q);
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            Raycast(new Ray(origin, direction), out _, maxDistance, layerMask, q);
+
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            Raycast(new Ray(start, end - start), out hitInfo, Vector3.Distance(start, end), layerMask, q);
+
+        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            Linecast(start, end, out _, layerMask, q);
+
+        /// <summary>Approximated by a ray test against the colliders' boxes grown by the radius.</summary>
+        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            hitInfo = default;
+            float best = float.PositiveInfinity;
+            foreach (Collider c in Candidates(layerMask, q))
+            {
+                Bounds b = c.bounds;
+                b.Expand(radius * 2f);
+                if (b.IntersectRay(ray, out float d) && d <= maxDistance && d < best)
+                {
+                    best = d;
+                    Vector3 centre = ray.GetPoint(d), p = c.ClosestPoint(centre);
+                    hitInfo = new RaycastHit { point = p, normal = (centre - p).sqrMagnitude > 0f ? (centre - p).normalized : -ray.direction, distance = d, collider = c };
+                }
+            }
+            return hitInfo.collider != null;
+        }
+
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            SphereCast(new Ray(origin, direction), radius, out hitInfo, maxDistance, layerMask, q);
+
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            Candidates(layerMask, q).Where(c => (c.ClosestPoint(position) - position).sqrMagnitude <= radius * radius).ToArray();
+
+        /// <summary>Tests the colliders' world boxes against the box's world box.</summary>
+        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            var box = new Bounds(center, Vector3.zero);
+            for (int i = 0; i < 8; i++)
+                box.Encapsulate(center + orientation * Vector3.Scale(halfExtents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1)));
+            return Candidates(layerMask, q).Where(c => c.bounds.Intersects(box)).ToArray();
+        }
+
+    }
+}

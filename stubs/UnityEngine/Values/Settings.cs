@@ -1,0 +1,102 @@
+// Stand-in for UnityEngine (Unity engine core): Screen, QualitySettings, RenderSettings and their enums; they keep their values.
+using System;
+using UnityEngine.Rendering;
+
+namespace UnityEngine
+{
+    public struct Resolution
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+        public int refreshRate { get; set; }
+
+        public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
+    }
+
+    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+
+    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
+
+    public static class Screen
+    {
+        private static readonly Resolution[] Modes =
+        {
+            new Resolution { width = 1280, height = 720, refreshRate = 60 },
+            new Resolution { width = 1600, height = 900, refreshRate = 60 },
+            new Resolution { width = 1920, height = 1080, refreshRate = 60 },
+            new Resolution { width = 2560, height = 1440, refreshRate = 60 },
+            new Resolution { width = 3840, height = 2160, refreshRate = 60 }
+        };
+
+        public static int width { get; private set; } = 1920;
+        public static int height { get; private set; } = 1080;
+        public static float dpi => 96f;
+        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
+        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
+        public static int sleepTimeout { get; set; }
+
+        public static bool fullScreen
+        {
+            get => fullScreenMode != FullScreenMode.Windowed;
+            set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
+        }
+
+        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
+        public static Resolution[] resolutions => (Resolution[])Modes.Clone();
+        public static Rect safeArea => new Rect(0, 0, width, height);
+
+        public static void SetResolution(int w, int h, bool full)
+        {
+            width = w;
+            height = h;
+            fullScreen = full;
+        }
+
+        public static void SetResolution(int w, int h, FullScreenMode mode)
+        {
+            width = w;
+            height = h;
+            fullScreenMode = mode;
+        }
+    }
+
+    public static class QualitySettings
+    {
+        private static int level = 2;
+
+        public static string[] names => new[] { "Low", "Medium", "High", "Ultra" };
+        public static int vSyncCount { get; set; } = 1;
+        public static float lodBias { get; set; } = 1f;
+        public static int maximumLODLevel { get; set; }
+        public static int antiAliasing { get; set; }
+        public static float shadowDistance { get; set; } = 50f;
+
+        public static int GetQualityLevel() => level;
+        public static void SetQualityLevel(int index) => SetQualityLevel(index, true);
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => level = Mathf.Clamp(index, 0, names.Length - 1);
+    }
+
+    public enum FogMode { Linear = 1, Exponential, ExponentialSquared }
+
+    public static class RenderSettings
+    {
+        public static bool fog { get; set; }
+        public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
+        public static Color fogColor { get; set; } = Color.gray;
+        public static float fogDensity { get; set; } = 0.01f;
+        public static float fogStartDistance { get; set; }
+        public static float fogEndDistance { get; set; } = 300f;
+        public static AmbientMode ambientMode { get; set; } = AmbientMode.Skybox;
+        public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
+        public static Color subtractiveShadowColor { get; set; } = new Color(0.42f, 0.48f, 0.63f, 1f);
+        public static Material skybox { get; set; }
+        public static Light sun { get; set; }
+    }
+
+    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3, Custom = 4 }
+}
