@@ -158,12 +158,7 @@ namespace PixelCrushers.DialogueSystem
             conversation = null;
             subtitle = null;
             awaitingResponse = false;
-            var ui = standardDialogueUI;
-            if (ui != null)
-            {
-                ui.HideResponses();
-                ui.Close();
-            }
+            standardDialogueUI?.Close();
             instance?.RaiseConversationEnded(actor);
         }
 
@@ -229,7 +224,7 @@ namespace PixelCrushers.DialogueSystem
                 if (destination == null || !Lua.IsTrue(destination.conditionsString)) continue;
                 if (database.GetActor(destination.ActorID)?.IsPlayer == true)
                 {
-                    responses.Add(new Response(FormattedText.Parse(destination.DialogueText), destination, true));
+                    responses.Add(new Response(FormattedText.Parse(destination.DialogueText), destination));
                 }
                 else
                 {

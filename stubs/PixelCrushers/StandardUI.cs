@@ -120,6 +120,7 @@ namespace PixelCrushers.DialogueSystem
         {
             Close();
             yield return null;
+            if (!DialogueManager.isConversationActive) yield break;
             Open();
             SetContent(subtitle);
         }
@@ -257,7 +258,6 @@ namespace PixelCrushers.DialogueSystem
                 responseButton.response = responses[i];
                 responseButton.target = this;
                 responseButton.SetFormattedText(responses[i].formattedText);
-                if (responseButton.button != null) responseButton.button.interactable = responses[i].enabled;
             }
         }
 

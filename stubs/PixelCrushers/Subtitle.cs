@@ -33,13 +33,11 @@ namespace PixelCrushers.DialogueSystem
     {
         public FormattedText formattedText;
         public DialogueEntry destinationEntry;
-        public bool enabled;
 
-        public Response(FormattedText formattedText, DialogueEntry destinationEntry, bool enabled)
+        public Response(FormattedText formattedText, DialogueEntry destinationEntry)
         {
             this.formattedText = formattedText;
             this.destinationEntry = destinationEntry;
-            this.enabled = enabled;
         }
     }
 

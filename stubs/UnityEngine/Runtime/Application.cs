@@ -14,7 +14,6 @@ namespace UnityEngine
 
         public static event Action quitting;
 
-        public static bool isPlaying => true;
         public static bool isEditor => false;
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
         public static string dataPath => Path.Combine(AppContext.BaseDirectory, "Data");

@@ -27,66 +27,37 @@ namespace UnityEngine
 
     public sealed class WaitForFixedUpdate : YieldInstruction { }
 
-    public abstract class CustomYieldInstruction : IEnumerator
+    public class WaitForSecondsRealtime : IEnumerator
     {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
+        private readonly float waitTime;
         private float until = -1f;
-        public float waitTime { get; set; }
+
         public WaitForSecondsRealtime(float time) { waitTime = time; }
 
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (until < 0f) until = Time.realtimeSinceStartup + waitTime;
-                if (Time.realtimeSinceStartup < until) return true;
-                until = -1f;
-                return false;
-            }
-        }
-    }
+        public object Current => null;
+        public void Reset() { }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
+        public bool MoveNext()
+        {
+            if (until < 0f) until = Time.realtimeSinceStartup + waitTime;
+            if (Time.realtimeSinceStartup < until) return true;
+            until = -1f;
+            return false;
+        }
     }
 
     public class AsyncOperation : YieldInstruction
     {
         internal Action run;
-        private Action<AsyncOperation> completedHandlers;
 
-        public bool isDone { get; internal set; }
+        public bool isDone { get; private set; }
         public float progress => isDone ? 1f : 0.9f;
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (isDone) value(this);
-                else completedHandlers += value;
-            }
-            remove => completedHandlers -= value;
-        }
 
         internal void Complete()
         {
-            var r = run;
-            run = null;
-            r?.Invoke();
+            run();
             isDone = true;
-            completedHandlers?.Invoke(this);
         }
     }
 }

@@ -47,7 +47,14 @@ namespace UnityEngine
                 if (op.allowSceneActivation)
                 {
                     operations.Remove(op);
-                    op.Complete();
+                    try
+                    {
+                        op.Complete();
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                    }
                 }
             }
             RunStarts();

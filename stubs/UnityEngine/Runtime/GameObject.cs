@@ -31,6 +31,7 @@ namespace UnityEngine
         }
 
         public Transform transform => tr;
+        public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public bool activeSelf => activeSelfField;

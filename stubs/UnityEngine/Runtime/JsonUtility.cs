@@ -26,14 +26,12 @@ namespace UnityEngine
             return Encoding.UTF8.GetString(stream.ToArray());
         }
 
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-
-        public static object FromJson(string json, Type type)
+        public static T FromJson<T>(string json)
         {
-            if (string.IsNullOrEmpty(json)) return null;
-            var obj = New(type);
+            if (string.IsNullOrEmpty(json)) return default;
+            var obj = New(typeof(T));
             FromJsonOverwrite(json, obj);
-            return obj;
+            return (T)obj;
         }
 
         public static void FromJsonOverwrite(string json, object objectToOverwrite)

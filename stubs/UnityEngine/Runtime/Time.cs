@@ -10,7 +10,6 @@ namespace UnityEngine
         public static float deltaTime => inFixedStep ? fixedDeltaTime : captureDeltaTime * timeScale;
         public static float unscaledTime => (float)unscaledD;
         public static float unscaledDeltaTime => captureDeltaTime;
-        public static float fixedTime => (float)fixedD;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }

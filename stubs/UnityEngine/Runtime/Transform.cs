@@ -141,8 +141,8 @@ namespace UnityEngine
 
         public void SetParent(Transform p, bool worldPositionStays)
         {
-            if (p == this || (p != null && p.IsChildOf(this))) return;
-            if (p == parentT) return;
+            if (!p) p = null;
+            if (p == parentT || p != null && p.IsChildOf(this)) return;
             Vector3 wp = position, ws = lossyScale;
             Quaternion wr = rotation;
             bool wasActive = go.activeInHierarchy;

@@ -27,13 +27,7 @@ namespace UnityEngine
     {
         private readonly Dictionary<AnimationClip, AnimationClip> overrides = new Dictionary<AnimationClip, AnimationClip>();
 
-        public AnimatorOverrideController(RuntimeAnimatorController controller)
-        {
-            runtimeAnimatorController = controller;
-            clips = controller != null ? controller.animationClips : new AnimationClip[0];
-        }
-
-        public RuntimeAnimatorController runtimeAnimatorController { get; }
+        public AnimatorOverrideController(RuntimeAnimatorController controller) => clips = controller != null ? controller.animationClips : new AnimationClip[0];
 
         public int overridesCount => clips.Length;
 
@@ -89,16 +83,11 @@ namespace UnityEngine
         private T Get<T>(int id) => parameters.TryGetValue(id, out object v) && v is T t ? t : default;
 
         public void SetFloat(int id, float v) => parameters[id] = v;
-        public void SetFloat(string name, float v) => SetFloat(StringToHash(name), v);
         public void SetFloat(int id, float v, float dampTime, float deltaTime) => SetFloat(id, v);
         public float GetFloat(int id) => Get<float>(id);
-        public float GetFloat(string name) => GetFloat(StringToHash(name));
         public void SetInteger(int id, int v) => parameters[id] = v;
-        public void SetInteger(string name, int v) => SetInteger(StringToHash(name), v);
         public void SetBool(int id, bool v) => parameters[id] = v;
-        public void SetBool(string name, bool v) => SetBool(StringToHash(name), v);
         public bool GetBool(int id) => Get<bool>(id);
-        public bool GetBool(string name) => GetBool(StringToHash(name));
         /// <summary>Kept as a set flag; no state machine consumes it here.</summary>
         public void SetTrigger(int id) => parameters[id] = true;
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));

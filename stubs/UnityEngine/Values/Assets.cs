@@ -205,8 +205,6 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
-        public TextAsset() : this("") { }
-
         public TextAsset(string text)
         {
             objectName = "";
@@ -215,6 +213,5 @@ namespace UnityEngine
 
         public string text { get; }
         public byte[] bytes => Encoding.UTF8.GetBytes(text);
-        public override string ToString() => text;
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity engine core): LayerMask and the engine's plain enums.
+// Stand-in for UnityEngine (Unity engine core): LayerMask (the layer names src uses) and SystemLanguage.
 using System;
 
 namespace UnityEngine
@@ -6,21 +6,9 @@ namespace UnityEngine
     [Serializable]
     public struct LayerMask
     {
-        private static readonly string[] Names = new string[32];
+        private static readonly string[] Names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null, "Unit", "Interactable", "HasReflection" };
 
-        static LayerMask()
-        {
-            Names[0] = "Default";
-            Names[1] = "TransparentFX";
-            Names[2] = "Ignore Raycast";
-            Names[4] = "Water";
-            Names[5] = "UI";
-            Names[8] = "Unit";
-            Names[9] = "Interactable";
-            Names[10] = "HasReflection";
-        }
-
-        private int m_Mask;
+        [SerializeField] private int m_Mask;
 
         public int value { get => m_Mask; set => m_Mask = value; }
 
@@ -28,7 +16,7 @@ namespace UnityEngine
         public static implicit operator LayerMask(int i) => new LayerMask { m_Mask = i };
 
         public static int NameToLayer(string layerName) => Array.IndexOf(Names, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? Names[layer] ?? "" : "";
+        public static string LayerToName(int layer) => layer >= 0 && layer < Names.Length ? Names[layer] ?? "" : "";
 
         public static int GetMask(params string[] layerNames)
         {

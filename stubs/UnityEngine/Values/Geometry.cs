@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity engine core): Bounds, Rect, Ray, Plane.
+// Stand-in for UnityEngine (Unity engine core): Bounds, Rect, Ray.
 using System;
 
 namespace UnityEngine
@@ -6,8 +6,8 @@ namespace UnityEngine
     [Serializable]
     public struct Bounds : IEquatable<Bounds>
     {
-        private Vector3 m_Center;
-        private Vector3 m_Extents;
+        [SerializeField] private Vector3 m_Center;
+        [SerializeField] private Vector3 m_Extents;
 
         public Bounds(Vector3 center, Vector3 size) { m_Center = center; m_Extents = size * 0.5f; }
 
@@ -17,7 +17,7 @@ namespace UnityEngine
         public Vector3 min { get => m_Center - m_Extents; set => SetMinMax(value, max); }
         public Vector3 max { get => m_Center + m_Extents; set => SetMinMax(min, value); }
 
-        public void SetMinMax(Vector3 mn, Vector3 mx)
+        private void SetMinMax(Vector3 mn, Vector3 mx)
         {
             m_Extents = (mx - mn) * 0.5f;
             m_Center = mn + m_Extents;
@@ -31,7 +31,6 @@ namespace UnityEngine
         }
 
         public void Expand(float amount) => m_Extents += new Vector3(amount, amount, amount) * 0.5f;
-        public void Expand(Vector3 amount) => m_Extents += amount * 0.5f;
 
         public bool Contains(Vector3 p)
         {
@@ -46,8 +45,6 @@ namespace UnityEngine
         }
 
         public Vector3 ClosestPoint(Vector3 p) => Vector3.Min(Vector3.Max(p, min), max);
-
-        public float SqrDistance(Vector3 p) => (ClosestPoint(p) - p).sqrMagnitude;
 
         /// <summary>Slab test; distance is the entry distance along the ray (0 when it starts inside).</summary>
         public bool IntersectRay(Ray ray, out float distance)
@@ -75,53 +72,32 @@ namespace UnityEngine
             return true;
         }
 
-        public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
-
-        public static bool operator ==(Bounds a, Bounds b) => a.center == b.center && a.extents == b.extents;
-        public static bool operator !=(Bounds a, Bounds b) => !(a == b);
         public bool Equals(Bounds o) => m_Center.Equals(o.m_Center) && m_Extents.Equals(o.m_Extents);
         public override bool Equals(object o) => o is Bounds b && Equals(b);
         public override int GetHashCode() => HashCode.Combine(m_Center, m_Extents);
-        public override string ToString() => $"Center: {m_Center}, Extents: {m_Extents}";
     }
 
     [Serializable]
     public struct Rect : IEquatable<Rect>
     {
-        private float m_XMin;
-        private float m_YMin;
-        private float m_Width;
-        private float m_Height;
+        [SerializeField] private float m_XMin;
+        [SerializeField] private float m_YMin;
+        [SerializeField] private float m_Width;
+        [SerializeField] private float m_Height;
 
         public Rect(float x, float y, float width, float height) { m_XMin = x; m_YMin = y; m_Width = width; m_Height = height; }
-        public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
-
-        public static Rect zero => new Rect(0, 0, 0, 0);
 
         public float x { get => m_XMin; set => m_XMin = value; }
         public float y { get => m_YMin; set => m_YMin = value; }
         public float width { get => m_Width; set => m_Width = value; }
         public float height { get => m_Height; set => m_Height = value; }
-        public Vector2 position { get => new Vector2(m_XMin, m_YMin); set { m_XMin = value.x; m_YMin = value.y; } }
         public Vector2 size { get => new Vector2(m_Width, m_Height); set { m_Width = value.x; m_Height = value.y; } }
-        public Vector2 center { get => new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f); set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; } }
-        public Vector2 min => new Vector2(xMin, yMin);
-        public Vector2 max => new Vector2(xMax, yMax);
-        public float xMin { get => m_XMin; set { float mx = xMax; m_XMin = value; m_Width = mx - m_XMin; } }
-        public float yMin { get => m_YMin; set { float my = yMax; m_YMin = value; m_Height = my - m_YMin; } }
-        public float xMax { get => m_XMin + m_Width; set => m_Width = value - m_XMin; }
-        public float yMax { get => m_YMin + m_Height; set => m_Height = value - m_YMin; }
 
-        public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
-        public bool Contains(Vector3 p) => Contains((Vector2)p);
-        public bool Overlaps(Rect o) => o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax;
+        public bool Contains(Vector2 p) => p.x >= m_XMin && p.x < m_XMin + m_Width && p.y >= m_YMin && p.y < m_YMin + m_Height;
 
-        public static bool operator ==(Rect a, Rect b) => a.Equals(b);
-        public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
         public bool Equals(Rect o) => m_XMin.Equals(o.m_XMin) && m_YMin.Equals(o.m_YMin) && m_Width.Equals(o.m_Width) && m_Height.Equals(o.m_Height);
         public override bool Equals(object o) => o is Rect r && Equals(r);
         public override int GetHashCode() => HashCode.Combine(m_XMin, m_YMin, m_Width, m_Height);
-        public override string ToString() => $"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})";
     }
 
     public struct Ray
@@ -135,34 +111,5 @@ namespace UnityEngine
         public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
 
         public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
-        public override string ToString() => $"Origin: {m_Origin}, Dir: {m_Direction}";
-    }
-
-    public struct Plane
-    {
-        private Vector3 m_Normal;
-        private float m_Distance;
-
-        public Plane(Vector3 inNormal, Vector3 inPoint) { m_Normal = inNormal.normalized; m_Distance = -Vector3.Dot(m_Normal, inPoint); }
-        public Plane(Vector3 inNormal, float d) { m_Normal = inNormal.normalized; m_Distance = d; }
-
-        public Vector3 normal { get => m_Normal; set => m_Normal = value; }
-        public float distance { get => m_Distance; set => m_Distance = value; }
-
-        public float GetDistanceToPoint(Vector3 p) => Vector3.Dot(m_Normal, p) + m_Distance;
-        public bool GetSide(Vector3 p) => GetDistanceToPoint(p) > 0f;
-        public Vector3 ClosestPointOnPlane(Vector3 p) => p - m_Normal * GetDistanceToPoint(p);
-
-        public bool Raycast(Ray ray, out float enter)
-        {
-            float vdot = Vector3.Dot(ray.direction, m_Normal), ndot = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
-            if (Mathf.Approximately(vdot, 0f))
-            {
-                enter = 0f;
-                return false;
-            }
-            enter = ndot / vdot;
-            return enter > 0f;
-        }
     }
 }

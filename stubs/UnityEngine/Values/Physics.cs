@@ -30,10 +30,11 @@ namespace UnityEngine
             return true;
         }
 
+        /// <summary>A ray that starts inside a collider does not hit it, as in the engine.</summary>
         internal virtual bool Intersect(Ray ray, out float distance, out Vector3 normal)
         {
             normal = -ray.direction;
-            return bounds.IntersectRay(ray, out distance);
+            return bounds.IntersectRay(ray, out distance) && distance > 0f;
         }
 
         internal static Bounds WorldBox(Transform t, Vector3 center, Vector3 size)
@@ -67,7 +68,7 @@ namespace UnityEngine
             distance = 0f;
             Vector3 o = transform.InverseTransformPoint(ray.origin), e = transform.InverseTransformPoint(ray.origin + ray.direction);
             var local = new Ray(o, e - o);
-            if (!new Bounds(center, size).IntersectRay(local, out float ld))
+            if (!new Bounds(center, size).IntersectRay(local, out float ld) || ld <= 0f)
                 return false;
             Vector3 lp = local.GetPoint(ld), wp = transform.TransformPoint(lp);
             distance = Vector3.Distance(ray.origin, wp);
@@ -119,35 +120,12 @@ namespace UnityEngine
             float r = WorldRadius, b = Vector3.Dot(oc, ray.direction), q = oc.sqrMagnitude - r * r, disc = b * b - q;
             distance = 0f;
             normal = Vector3.zero;
-            if (disc < 0f || (q > 0f && b > 0f))
+            if (disc < 0f || q <= 0f || b > 0f)
                 return false;
-            distance = Mathf.Max(0f, -b - Mathf.Sqrt(disc));
+            distance = -b - Mathf.Sqrt(disc);
             normal = (ray.GetPoint(distance) - c).normalized;
             return true;
         }
-    }
-
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        public int direction { get; set; } = 1;
-
-        public override Bounds bounds
-        {
-            get
-            {
-                var size = new Vector3(radius * 2f, radius * 2f, radius * 2f);
-                size[direction] = Mathf.Max(height, radius * 2f);
-                return WorldBox(transform, center, size);
-            }
-        }
-    }
-
-    public class MeshCollider : Collider
-    {
-        public override Bounds bounds => WorldBox(transform, Vector3.zero, Vector3.one);
     }
 
     public class Rigidbody : Component
@@ -178,10 +156,12 @@ namespace UnityEngine
                 velocity += Change(force, mode);
         }
 
-        private void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
+        private void AddTorque(Vector3 torque, ForceMode mode)
         {
-            if (!isKinematic)
-                angularVelocity = Vector3.ClampMagnitude(angularVelocity + Change(torque, mode), maxAngularVelocity);
+            if (isKinematic)
+                return;
+            Vector3 w = angularVelocity + Change(torque, mode);
+            angularVelocity = w.magnitude > maxAngularVelocity ? w.normalized * maxAngularVelocity : w;
         }
 
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)

@@ -15,10 +15,6 @@ namespace UnityEngine
 
         public static Quaternion identity => new Quaternion(0, 0, 0, 1);
 
-        public void Set(float nx, float ny, float nz, float nw) { x = nx; y = ny; z = nz; w = nw; }
-
-        public Quaternion normalized => Normalize(this);
-
         public Vector3 eulerAngles
         {
             get => ToEuler(this);
@@ -46,16 +42,6 @@ namespace UnityEngine
                 return identity;
             float h = angle * Mathf.Deg2Rad * 0.5f, s = MathF.Sin(h);
             return new Quaternion(axis.x * s, axis.y * s, axis.z * s, MathF.Cos(h));
-        }
-
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            Quaternion q = Normalize(this);
-            if (q.w < 0f)
-                q = new Quaternion(-q.x, -q.y, -q.z, -q.w);
-            angle = 2f * MathF.Acos(Mathf.Clamp(q.w, -1f, 1f)) * Mathf.Rad2Deg;
-            float s = MathF.Sqrt(MathF.Max(0f, 1f - q.w * q.w));
-            axis = s < 1e-6f ? Vector3.right : new Vector3(q.x / s, q.y / s, q.z / s);
         }
 
         public static Quaternion Euler(float x, float y, float z)
@@ -113,7 +99,7 @@ namespace UnityEngine
         }
 
         /// <summary>The rotation whose matrix has the columns r, u, f.</summary>
-        internal static Quaternion FromBasis(Vector3 r, Vector3 u, Vector3 f)
+        private static Quaternion FromBasis(Vector3 r, Vector3 u, Vector3 f)
         {
             float m00 = r.x, m10 = r.y, m20 = r.z, m01 = u.x, m11 = u.y, m21 = u.z, m02 = f.x, m12 = f.y, m22 = f.z;
             float t = m00 + m11 + m22;
@@ -155,9 +141,6 @@ namespace UnityEngine
             Vector3 c = Vector3.Cross(a, b);
             return Normalize(new Quaternion(c.x, c.y, c.z, 1f + d));
         }
-
-        public void SetFromToRotation(Vector3 from, Vector3 to) => this = FromToRotation(from, to);
-        public void SetLookRotation(Vector3 view, Vector3 up) => this = LookRotation(view, up);
 
         public static float Angle(Quaternion a, Quaternion b)
         {

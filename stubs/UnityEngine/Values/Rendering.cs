@@ -185,6 +185,26 @@ namespace UnityEngine
         }
 
         public void Render() { }
+
+        /// <summary>Takes on the other camera's settings and its place.</summary>
+        public void CopyFrom(Camera other)
+        {
+            fieldOfView = other.fieldOfView;
+            nearClipPlane = other.nearClipPlane;
+            farClipPlane = other.farClipPlane;
+            orthographic = other.orthographic;
+            orthographicSize = other.orthographicSize;
+            cullingMask = other.cullingMask;
+            depth = other.depth;
+            targetTexture = other.targetTexture;
+            cameraType = other.cameraType;
+            allowMSAA = other.allowMSAA;
+            allowHDR = other.allowHDR;
+            aspectSet = other.aspectSet;
+            worldToCamera = other.worldToCamera;
+            projection = other.projection;
+            transform.SetPositionAndRotation(other.transform.position, other.transform.rotation);
+        }
     }
 
     public static class Graphics

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine (Unity engine core): Screen, QualitySettings, RenderSettings and their enums; they keep their values.
-using System;
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -9,13 +8,7 @@ namespace UnityEngine
         public int width { get; set; }
         public int height { get; set; }
         public int refreshRate { get; set; }
-
-        public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
     }
-
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
-
-    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
 
     public static class Screen
     {
@@ -30,33 +23,16 @@ namespace UnityEngine
 
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static float dpi => 96f;
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-        public static int sleepTimeout { get; set; }
-
-        public static bool fullScreen
-        {
-            get => fullScreenMode != FullScreenMode.Windowed;
-            set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
-        }
+        public static bool fullScreen { get; set; } = true;
 
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
         public static Resolution[] resolutions => (Resolution[])Modes.Clone();
-        public static Rect safeArea => new Rect(0, 0, width, height);
 
         public static void SetResolution(int w, int h, bool full)
         {
             width = w;
             height = h;
             fullScreen = full;
-        }
-
-        public static void SetResolution(int w, int h, FullScreenMode mode)
-        {
-            width = w;
-            height = h;
-            fullScreenMode = mode;
         }
     }
 
@@ -68,8 +44,6 @@ namespace UnityEngine
         public static int vSyncCount { get; set; } = 1;
         public static float lodBias { get; set; } = 1f;
         public static int maximumLODLevel { get; set; }
-        public static int antiAliasing { get; set; }
-        public static float shadowDistance { get; set; } = 50f;
 
         public static int GetQualityLevel() => level;
         public static void SetQualityLevel(int index) => SetQualityLevel(index, true);
@@ -92,8 +66,6 @@ namespace UnityEngine
         public static Material skybox { get; set; }
         public static Light sun { get; set; }
     }
-
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 }
 
 namespace UnityEngine.Rendering

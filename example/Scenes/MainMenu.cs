@@ -1,0 +1,121 @@
+// The main menu scene: the menu with its buttons, panels, savers, input and localization, as the scene holds them.
+using System.Collections.Generic;
+using PixelCrushers.DialogueSystem;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using VeldeFen.Highwater.SaversSystem;
+using VeldeFen.Highwater.Scenes;
+using VeldeFen.Highwater.Sound.Banks;
+using VeldeFen.Highwater.UI;
+using VeldeFen.Highwater.UI.Settings;
+using VeldeFen.Library.Localization;
+using VeldeFen.Library.UI;
+using static Example.Scenes.Kit;
+using Menu = VeldeFen.Highwater.UI.MainMenu;
+
+namespace Example.Scenes
+{
+    public static class MainMenu
+    {
+        public static void Build()
+        {
+            Add<EventSystem>(Go("EventSystem"));
+            Add<PixelCrushers.SaveSystem>(Go("Save System"));
+            var loader = Add<SceneLoader>(Go("SceneLoader"), "banksMap", EmptyBanks());
+            var input = Actions();
+
+            var menuGo = Go("MainMenu", null, false);
+            menuGo.AddComponent<CanvasGroup>();
+            menuGo.AddComponent<Animator>();
+            Add<MainMenuLookSwitcher>(menuGo, "defaultMenuLookInfo", Look(), "arkMenuLookInfo", Look(), "aftermathMenuLookInfo", Look());
+            Add<PlayerInput>(menuGo, "m_Actions", input, "m_DefaultActionMap", "UI");
+            var menu = menuGo.AddComponent<Menu>();
+            input["UI/Cancel"].performed += menu.OnCancelPressed;
+            input["UI/SecondaryMove"].performed += menu.SecondaryMove;
+
+            var confirmation = Go("ConfirmationPanel", null, false);
+            var confirm = Add<ConfirmationPanel>(confirmation);
+            Button(confirmation, "Yes", confirm.Confirm);
+            Button(confirmation, "No", confirm.OnCancelPressed);
+
+            var chapters = Go("ChaptersMenu", null, false);
+            var chaptersRect = chapters.AddComponent<RectTransform>();
+            var list = Go("Chapters", chapters);
+            var listRect = list.AddComponent<RectTransform>();
+            var prefab = Button(list, "Chapter", null, false);
+            Add<UITextLocalization>(prefab.GetComponentInChildren<TMPro.TextMeshProUGUI>(true).gameObject);
+            prefab.gameObject.AddComponent<ScrollMoveButton>();
+            var chaptersMenu = Add<ChaptersMenu>(chapters, "mainMenu", menu, "buttonPrefab", prefab,
+                "buttonParent", listRect, "moveScrollRect", Add<MoveScrollRect>(Go("Scroll", chapters)),
+                "parentRect", chaptersRect);
+            Button(chapters, "Close", chaptersMenu.OnCancelPressed);
+
+            var settings = Settings.Build(input);
+
+            var buttons = Go("Buttons", menuGo);
+            var extra = Button(buttons, "Extra Stories", menu.OnExtraStory);
+            Set(menu, "sceneLoader", loader);
+            Set(menu, "loadingScreen", Go("LoadingScreen", menuGo, false));
+            Set(menu, "localization", Languages());
+            Set(menu, "buttonParent", buttons);
+            Set(menu, "continueButton", Button(buttons, "Continue", menu.ContinueGame));
+            Set(menu, "newGameButton", Button(buttons, "New Game", menu.StartGame));
+            Set(menu, "ChaptersButton", Button(buttons, "Chapters", () => chapters.SetActive(true)));
+            Set(menu, "CollectablesButton", Button(buttons, "Collectables", null));
+            Button(buttons, "Settings", () => settings.SetActive(true));
+            Set(menu, "creditsButton", Button(buttons, "Credits", null));
+            Set(menu, "extraStoryButton", extra);
+            Set(menu, "extraStoryAnim", Add<Image>(Go("Highlight", extra.gameObject)));
+            var stories = Go("Stories", extra.gameObject);
+            Button(stories, "Ark", menu.OnArk);
+            Button(stories, "Aftermath", menu.OnAftermath);
+            Set(menu, "backToMainButton", Button(buttons, "Back", menu.OnBackToMain));
+            Button(buttons, "Quit", menu.QuitGame);
+            Set(menu, "dialogueSystemSaver", Add<DialogueSystemSaver>(Go("Dialogue Manager", menuGo), "_internalKeyValue", "dialogue"));
+            Set(menu, "observableSaver", Add<ObservableSaver>(Go("Observables", menuGo), "_internalKeyValue", "observables"));
+            var info = Go("ObservableInfo", menuGo, false);
+            Set(menu, "observableInfoMainMenu", Add<ObservableInfoMainMenu>(info, "title", Text(info, ""), "lore", Text(info, ""), "background", info.AddComponent<Image>()));
+            Set(menu, "dlcInfoPopupPanel", Add<DlcInfoPopupPanel>(Go("DlcInfoPopup", menuGo, false)));
+            Set(menu, "inputActionAsset", input);
+            Set(menu, "confirmationPanel", confirm);
+            menuGo.SetActive(true);
+        }
+
+        /// <summary>The game's input actions, as its action asset lists them (the ones the menus and settings use).</summary>
+        public static InputActionAsset Actions()
+        {
+            var asset = ScriptableObject.CreateInstance<InputActionAsset>();
+            var ui = asset.AddActionMap("UI");
+            ui.AddAction("Cancel", InputActionType.Button, "<Keyboard>/escape");
+            ui.AddAction("SecondaryMove", InputActionType.Value, "<Keyboard>/tab");
+            var player = asset.AddActionMap("Player");
+            player.AddAction("Interact", InputActionType.Button, "<Keyboard>/e");
+            player.AddAction("Pause", InputActionType.Button, "<Keyboard>/escape");
+            return asset;
+        }
+
+        /// <summary>The languages offered; a language without a file reads the one shipped with the game.</summary>
+        public static LocalizationSettings Languages()
+        {
+            var settings = ScriptableObject.CreateInstance<LocalizationSettings>();
+            settings.languageList.Add(new Language { languageID = SystemLanguage.English });
+            return settings;
+        }
+
+        public static BanksMap EmptyBanks()
+        {
+            var banks = ScriptableObject.CreateInstance<BanksMap>();
+            Set(banks, "map", new List<BanksMap.SceneBanks>());
+            return banks;
+        }
+
+        private static MainMenuLookInfo Look()
+        {
+            var look = new MainMenuLookInfo();
+            Set(look, "switchingObjects", new List<GameObject>());
+            return look;
+        }
+    }
+}

@@ -1,0 +1,246 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Cinemachine;
+using UnityEngine;
+using UnityEngine.AI;
+using VeldeFen.Highwater.BattleSystem;
+using VeldeFen.Highwater.BattleSystem.AI.Core;
+using VeldeFen.Highwater.BattleSystem.Animations;
+using VeldeFen.Highwater.BattleSystem.BattleItems;
+using VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator;
+using VeldeFen.Highwater.BattleSystem.Character;
+using VeldeFen.Highwater.BattleSystem.Grid;
+using VeldeFen.Highwater.BattleSystem.Traits;
+using VeldeFen.Highwater.BattleSystem.Units;
+using VeldeFen.Highwater.Cameras;
+using VeldeFen.Highwater.Game.Characters;
+using VeldeFen.Highwater.SaversSystem;
+using BattleInventory = VeldeFen.Highwater.BattleSystem.BattleItems.Inventory.Inventory;
+using GridT = VeldeFen.Highwater.BattleSystem.Grid.Grid;
+
+namespace VeldeFen.Highwater.Tests.Battle
+{
+    /// <summary>
+    /// A battle scene as its scene file holds it: the shared animation/visual/inventory objects, a board whose grid
+    /// nodes carry their tiles, a camera, a human and an AI player, and units (character + Unit + agent + animator).
+    /// Serialized private fields are set by reflection before the objects wake, as scene loading does.
+    /// </summary>
+    public sealed class BattleScene
+    {
+        public readonly BattleManager Manager;
+        public readonly BattleBoard Board;
+        public readonly TBPlayerHuman Human;
+        public readonly TBPlayerAI Enemy;
+
+        public BattleScene(int width = 5, int length = 5)
+        {
+            var shared = Inactive("Shared");
+            var map = ScriptableObject.CreateInstance<AnimationMap>();
+            Set(map, "animations", Enum.GetValues(typeof(AnimationClipType)).Cast<AnimationClipType>()
+                .Select(k => new AnimatorOverrideParameters { key = k }).ToList());
+            Set(shared.AddComponent<ItemAnimatorController>(), "animationMap", map);
+            shared.AddComponent<VisualItemGenerator>();
+            var inventoryData = ScriptableObject.CreateInstance<CharacterInventoryData>();
+            Set(inventoryData, "_items", new List<CharacterInventoryDataItem>());
+            Set(shared.AddComponent<BattleInventory>(), "inventoryDataSo", inventoryData);
+            shared.SetActive(true);
+
+            var boardGo = Inactive("BattleBoard");
+            Board = boardGo.AddComponent<BattleBoard>();
+            Board.grid = new GridT();
+            Board.grid.CreateGrid(width, length);
+            Board.grid.SetNodePositions(Vector3.zero, boardGo.transform);
+            foreach (var node in Board.grid.GetAllNodes())
+            {
+                var tile = new GameObject(node.name).AddComponent<Tile>();
+                tile.transform.SetParent(boardGo.transform);
+                tile.transform.position = node.WorldPosition;
+                var mesh = tile.gameObject.AddComponent<MeshRenderer>();
+                mesh.sharedMaterial = new Material((Shader)null);
+                Set(tile, "meshRenderer", mesh);
+                Set(tile, "buffIcon", new GameObject("Buff").AddComponent<SpriteRenderer>());
+                Set(node, "gridTile", tile);
+                Set(node, "tileCharacteristics", new TileCharacteristics());
+            }
+            Board.gridTile = new GameObject("TileTemplate").AddComponent<Tile>();
+            boardGo.SetActive(true);
+
+            var cameraGo = Inactive("BattleCamera");
+            var vcam = new GameObject("VCam").AddComponent<CinemachineVirtualCamera>();
+            vcam.AddCinemachineComponent<CinemachineOrbitalTransposer>();
+            var camera = cameraGo.AddComponent<TurnBasedCamera>();
+            Set(camera, "virtualCamera", vcam);
+            Set(camera, "activityCamera", new GameObject("ActivityCam").AddComponent<CinemachineVirtualCamera>());
+            Set(camera, "target", new GameObject("CameraTarget").transform);
+            cameraGo.SetActive(true);
+
+            Human = new GameObject("Human").AddComponent<TBPlayerHuman>();
+            Human.units = new List<Unit>();
+            Enemy = new GameObject("Enemy").AddComponent<TBPlayerAI>();
+            Enemy.units = new List<Unit>();
+
+            var managerGo = Inactive("BattleManager");
+            Manager = managerGo.AddComponent<BattleManager>();
+            Set(Manager, "players", new List<TBPlayer> { Human, Enemy });
+            Set(Manager, "battleBoard", Board);
+            Set(Manager, "battleCamera", camera);
+            managerGo.SetActive(true);
+        }
+
+        /// <summary>A unit as a character prefab holds it: character, Unit (AIUnit for the AI), agent, animator and its event receiver.</summary>
+        public Unit AddUnit(TBPlayer player, string name, string node, int health = 5, int move = 3,
+            params AttackActionTypeDedicated[] attacks)
+        {
+            var go = Inactive(name);
+            go.transform.position = Board.grid.GetNode(node).WorldPosition;
+            var animator = go.AddComponent<Animator>();
+            var receiver = go.AddComponent<AnimationEventReceiver>();
+            go.AddComponent<UnitTurnBaseAgent>();
+            go.AddComponent<UnitAnimatorBaseController>();
+            Unit unit = player is TBPlayerAI ? go.AddComponent<AIUnit>() : go.AddComponent<Unit>();
+            Set(unit, "animator", animator);
+            Set(unit, "animationEventReceiver", receiver);
+            Set(unit, "unitName", name);
+            Set(unit, "initialHelathPoints", health);
+            Set(unit, "initialMovementPoint", move);
+            Set(unit, "movementPoints", move);
+            Set(unit, "traitsType", new List<TraitsDedicated>());
+            Set(unit, "weaponInventoryItems", new List<WeaponInventoryDedicated>());
+            Set(unit, "boosterInventoryItems", new List<BoosterInventoryDedicated>());
+            Set(unit, "moveActionsType", new List<MoveActionTypeDedicate>
+            {
+                new MoveActionTypeDedicate { moveActionType = MoveActionType.Move, range = move, animationUnitSetup = new AnimationUnitSetup() }
+            });
+            Set(unit, "attackActionsType", (attacks.Length > 0 ? attacks : new[] { Melee() }).ToList());
+            var character = go.AddComponent<NpcCharacter>();
+            Set(character, "character", name);
+            character.turnBased = unit;
+            character.animator = animator;
+            character.navMeshAgent = go.AddComponent<NavMeshAgent>();
+            go.AddComponent<ClipPlayback>();
+            go.transform.SetParent(player.transform);
+            go.SetActive(true);
+            player.units.Add(unit);
+            return unit;
+        }
+
+        public static AttackActionTypeDedicated Melee(int damage = 2, string alias = "Kick") => new AttackActionTypeDedicated
+        {
+            attackActionType = AttackActionType.Melee, range = 1, damage = damage, alias = alias, totalAttacks = 1,
+            animationUnitSetup = new AnimationUnitSetup()
+        };
+
+        public Node Node(string name) => Board.grid.GetNode(name);
+
+        /// <summary>Starts the battle and runs frames until the human may give input.</summary>
+        public void Start()
+        {
+            Manager.StartBattle();
+            Settle();
+        }
+
+        /// <summary>Runs frames until the battle waits for the human (or is over).</summary>
+        public bool Settle(int maxFrames = 6000) => EngineLoop.RunUntil(() => Manager.IsInputAllowed, maxFrames);
+
+        /// <summary>A player's click on a tile, twice to confirm as the game asks.</summary>
+        public void ClickTwice(Node node)
+        {
+            Manager.OnNodeClick(node);
+            Manager.OnNodeClick(node);
+            Settle();
+        }
+
+        public static GameObject Inactive(string name)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            return go;
+        }
+
+        public static void Set(object target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (f == null) continue;
+                f.SetValue(target, value);
+                return;
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        public static T Get<T>(object target, string field)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (f != null) return (T)f.GetValue(target);
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+    }
+
+    /// <summary>
+    /// Plays the unit's animator controller as the engine would: a trigger enters its state on the turn-based layer,
+    /// the clip raises its events through the unit's AnimationEventReceiver (HitTarget mid-clip, AnimationFinished at
+    /// the end) and returns to EmptyHands after one second.
+    /// </summary>
+    public class ClipPlayback : MonoBehaviour
+    {
+        private Animator animator;
+        private AnimationEventReceiver receiver;
+        private int state;
+        private float start;
+        private bool hit, finished;
+
+        private void Awake()
+        {
+            animator = GetComponent<Animator>();
+            receiver = GetComponent<AnimationEventReceiver>();
+        }
+
+        private void Update()
+        {
+            if (Consume(AnimatorParameters.HIT_ACTION_DEFAULT)) Enter(AnimatorParameters.States.IN_DEFAULT_HIT);
+            else if (Consume(AnimatorParameters.HIT_REACTION)) Enter(AnimatorParameters.States.HIT_REACTION);
+            else if (Consume(AnimatorParameters.RESURRECTING)) Enter(AnimatorParameters.States.RESURRECT);
+            else if (animator.GetBool(AnimatorParameters.IS_DEAD) && state != AnimatorParameters.States.DEAD)
+                Enter(AnimatorParameters.States.DEAD);
+
+            float t = Time.time - start;
+            if (state == AnimatorParameters.States.IN_DEFAULT_HIT && !hit && t >= 0.5f)
+            {
+                hit = true;
+                receiver.HitTarget();
+            }
+            if (state != 0 && !finished && t >= 1f)
+            {
+                finished = true;
+                if (state == AnimatorParameters.States.DEAD) receiver.OnDead();
+                receiver.AnimationFinished();
+            }
+            if (state != 0 && state != AnimatorParameters.States.DEAD && t >= 1.2f)
+            {
+                state = 0;
+                animator.Play(AnimatorParameters.States.EMPTY_HANDS, 1);
+            }
+        }
+
+        private bool Consume(int trigger)
+        {
+            if (!animator.GetBool(trigger)) return false;
+            animator.SetBool(trigger, false);
+            return true;
+        }
+
+        private void Enter(int newState)
+        {
+            state = newState;
+            start = Time.time;
+            hit = finished = false;
+            animator.Play(newState, 1);
+        }
+    }
+}

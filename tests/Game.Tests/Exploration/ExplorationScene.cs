@@ -1,0 +1,327 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Cinemachine;
+using PixelCrushers;
+using PixelCrushers.DialogueSystem;
+using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using VeldeFen.Highwater.Cameras;
+using VeldeFen.Highwater.Game;
+using VeldeFen.Highwater.Game.Characters;
+using VeldeFen.Highwater.Game.Realtime;
+using VeldeFen.Highwater.Game.Realtime.Boat;
+using VeldeFen.Highwater.Game.Realtime.Docks;
+using VeldeFen.Highwater.Game.Realtime.DriveArea;
+using VeldeFen.Highwater.Game.Realtime.Locations;
+using VeldeFen.Highwater.Inputs;
+using VeldeFen.Highwater.SaversSystem;
+using VeldeFen.Highwater.Scenes;
+using VeldeFen.Highwater.Sound.Banks;
+using VeldeFen.Highwater.Sound.Radio;
+using VeldeFen.Highwater.UI;
+using Object = UnityEngine.Object;
+
+namespace VeldeFen.Highwater.Tests.Exploration
+{
+    /// <summary>
+    /// Builds what the exploration scenes hold, the way the scene files set them up: objects with their
+    /// serialized fields set, loaded through the engine's scene loading so Awake runs after the build.
+    /// </summary>
+    public static class ExplorationScene
+    {
+        public const string Chapter1 = "Chapter_01_SunriseOverTheWasteland";
+        public const string Chapter2 = "Chapter_02_BrutalistPlayground";
+
+        /// <summary>Sets a serialized field (private or public, in the type or its bases).</summary>
+        public static T Set<T>(this T target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f == null) continue;
+                f.SetValue(target, value);
+                return target;
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        public static object Get(this object target, string field)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f != null) return f.GetValue(target);
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        public static T Add<T>(string name, Component parent = null, bool active = true) where T : Component
+        {
+            var go = new GameObject(name);
+            if (parent != null) go.transform.SetParent(parent.transform, false);
+            go.SetActive(active);
+            return go.AddComponent<T>();
+        }
+
+        /// <summary>
+        /// Fills the references a scene file would hold and a test does not care about: engine components
+        /// and game objects get new children, strings "", lists empty, serializable classes new; the game's
+        /// own components only down to <paramref name="depth"/>. Fields named in skip stay empty.
+        /// </summary>
+        public static T Fill<T>(T c, int depth = 1, params string[] skip) where T : Component
+        {
+            FillFields(c, c.transform, depth, skip, 0);
+            return c;
+        }
+
+        private static void FillFields(object target, Transform parent, int depth, string[] skip, int nest)
+        {
+            for (var t = target.GetType(); t != null && t.Assembly != typeof(Object).Assembly && t != typeof(object); t = t.BaseType)
+            {
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (skip.Contains(f.Name) || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsDefined(typeof(NonSerializedAttribute))) continue;
+                    object value = f.GetValue(target);
+                    if (value is Object o ? o != null : value != null) continue;
+                    value = Create(f.FieldType, f.Name, parent, depth, nest);
+                    if (value != null) f.SetValue(target, value);
+                }
+            }
+        }
+
+        private static object Create(Type type, string name, Transform parent, int depth, int nest)
+        {
+            if (type == typeof(string)) return "";
+            if (type == typeof(GameObject))
+            {
+                var go = new GameObject(name);
+                go.transform.SetParent(parent, false);
+                return go;
+            }
+            if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                bool engine = type.Assembly != typeof(ExplorationScene).Assembly && !type.Assembly.GetName().Name.StartsWith("Game");
+                if (type.IsAbstract || !(engine || depth > 0)) return null;
+                var go = new GameObject(name);
+                go.transform.SetParent(parent, false);
+                var c = type == typeof(Transform) ? go.transform : go.AddComponent(type);
+                if (!engine) FillFields(c, go.transform, depth - 1, Array.Empty<string>(), 0);
+                return c;
+            }
+            if (typeof(Object).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface || type.IsValueType || type.IsGenericType
+                || !type.IsDefined(typeof(SerializableAttribute)) || type.GetConstructor(Type.EmptyTypes) == null || nest > 3) return null;
+            object obj = Activator.CreateInstance(type);
+            FillFields(obj, parent, 0, Array.Empty<string>(), nest + 1);
+            return obj;
+        }
+
+        /// <summary>Registers the scene's builder and loads it, as the game loads a scene by name.</summary>
+        public static void Load(string scene, Action build)
+        {
+            EngineLoop.RegisterScene(scene, build);
+            SceneManager.LoadScene(scene);
+            EngineLoop.Frame();
+        }
+
+        /// <summary>The input asset the scene's PlayerInput holds, with the actions the handlers read.</summary>
+        public static InputActionAsset InputActions()
+        {
+            var asset = ScriptableObject.CreateInstance<InputActionAsset>();
+            var exploration = asset.AddActionMap("Exploration");
+            exploration.AddAction("Move");
+            exploration.AddAction("MoveGround");
+            exploration.AddAction("Interact", InputActionType.Button);
+            exploration.AddAction("Unstuck", InputActionType.Button);
+            exploration.AddAction("Inventory", InputActionType.Button);
+            exploration.AddAction("Map", InputActionType.Button);
+            asset.AddActionMap("UI").AddAction("Cancel", InputActionType.Button);
+            asset.AddActionMap("Cinematic").AddAction("Skip", InputActionType.Button);
+            asset.AddActionMap("Dialog").AddAction("Continue", InputActionType.Button);
+            asset.AddActionMap("Battle");
+            asset.AddActionMap("TakePhoto").AddAction("TakePhoto", InputActionType.Button);
+            return asset;
+        }
+
+        /// <summary>Raises the physics messages of an object entering another's trigger.</summary>
+        public static void Enter(Component trigger, Component other) => trigger.gameObject.SendMessage("OnTriggerEnter", other.GetComponent<Collider>() ?? other.gameObject.AddComponent<BoxCollider>());
+
+        /// <summary>Lines the engine logged as errors or exceptions while the action ran.</summary>
+        public static string Errors(Action action)
+        {
+            var old = Console.Error;
+            var sw = new StringWriter();
+            Console.SetError(sw);
+            try { action(); }
+            finally { Console.SetError(old); }
+            return sw.ToString();
+        }
+
+        /// <summary>Starts a game of the main story in the state the main menu leaves it in.</summary>
+        public static void NewGame()
+        {
+            SaveSystem.ResetGameState();
+            SaveSystemValues.StoryType = StoryType.Main;
+            SaveSystemValues.SetIsShouldSave();
+            SaveSystemValues.SetNotLoading();
+            TransitionManager.SHOULD_LOAD_BATTLE = false;
+        }
+    }
+
+    /// <summary>A chapter level as its scene holds it: level manager, boat with driver, leader, a companion, a dock.</summary>
+    public class Level
+    {
+        public LevelManager Manager;
+        public RealtimeManager Realtime;
+        public InputManager Input;
+        public InputActionAsset Actions;
+        public BoatController Boat;
+        public BoatEngine Engine;
+        public PlayableCharacterController Leader;
+        public CompanionCharacterController Companion;
+        public Dock Dock;
+        public RealtimeUIManager Hud;
+        public Hint Hint;
+        public RadioPlayer Radio;
+        public SceneLoader Loader;
+        public LoadSceneArea Exit;
+        public LevelSaver LevelSaver;
+        public LevelBounds Bounds;
+        public PartyStateSaver PartySaver;
+        public GameObject Root;
+
+        public const string LeaderId = CharacterId.NIKOS;
+        public const string CompanionId = CharacterId.GEORGE;
+
+        /// <summary>Builds the level into the scene being loaded; extra adds the job's own objects.</summary>
+        public static Level Build(Action<Level> extra = null)
+        {
+            var l = new Level();
+            l.Root = new GameObject("Level");
+            new GameObject("Water") { tag = "Water" }.transform.position = new Vector3(0, 0, 0);
+            new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+            Add<SaveSystem>("Save System");
+            Add<CharactersPool>("Characters Pool");
+            Add<LocationsPool>("Locations Pool");
+            new GameObject("Brain", typeof(CinemachineBrain));
+
+            l.Radio = ExplorationScene.Fill(Add<RadioPlayer>("Radio"));
+
+            l.Boat = Add<BoatController>("Boat");
+            l.Boat.gameObject.AddComponent<Rigidbody>();
+            l.Boat.transform.position = new Vector3(0, 0, 0);
+            l.Engine = l.Boat.GetComponent<BoatEngine>();
+            var rudder = Add<Transform>("Rudder", l.Boat);
+            rudder.localPosition = new Vector3(0, -0.5f, -2);
+            l.Engine.Set("rudder", rudder).Set("propeller", Add<Transform>("Propeller", l.Boat)).Set("maxPropellerRotationSpeed", 100f);
+            ExplorationScene.Fill(l.Boat.gameObject.AddComponent<BoatSoundController>(), 0);
+            l.Boat.seats = new List<Transform> { Add<Transform>("0", l.Boat), Add<Transform>("1", l.Boat), Add<Transform>("2", l.Boat) };
+            ExplorationScene.Fill(l.Boat, 0);
+
+            l.Leader = Character<PlayableCharacterController>(LeaderId, new Vector3(0, 0, 0));
+            l.Leader.gameObject.AddComponent<Driver>();
+            l.Companion = Character<CompanionCharacterController>(CompanionId, new Vector3(1, 0, 0));
+
+            l.Dock = Add<Dock>("Dock");
+            l.Dock.transform.position = new Vector3(0, 0, 20);
+            l.Dock.Set("groundPosition", new Vector3(0, 0, 5)).Set("dockingBounds", new Bounds(new Vector3(0, 0, -5), new Vector3(10, 4, 10)))
+                .Set("dockingBoundsGround", new Bounds(new Vector3(0, 0, 5), new Vector3(6, 4, 6))).Set("shouldSave", true);
+            ExplorationScene.Fill(l.Dock, 0, "fastTravel", "cinematicOnUnDock");
+
+            l.Exit = Add<LoadSceneArea>("Exit");
+            l.Exit.transform.position = new Vector3(0, 0, -200);
+            l.Exit.Set("dockingBounds", new Bounds(Vector3.zero, new Vector3(20, 4, 20))).Set("sceneToLoad", new GameScene { name = Chapter2Name });
+            ExplorationScene.Fill(l.Exit, 0, "exitCinematic", "exitCamera");
+
+            var cameras = Add<BoatCameras>("Boat Cameras");
+            cameras.boatVirtualCamera = Add<CinemachineFreeLook>("Boat Camera", cameras);
+            cameras.boatReverseVirtualCamera = Add<CinemachineFreeLook>("Boat Reverse Camera", cameras);
+            cameras.Set("boatEngine", l.Engine);
+            ExplorationScene.Fill(cameras, 1);
+
+            var level = l.Root;
+            l.Manager = level.AddComponent<LevelManager>();
+            l.Hud = ExplorationScene.Fill(Add<RealtimeUIManager>("HUD", l.Manager), 2, "tutorialPanel");
+            l.Hint = (Hint)l.Hud.Get("hintManager").Get("_hint");
+            level.AddComponent<HintManager>().Set("_hint", l.Hint);
+            l.LevelSaver = level.AddComponent<LevelSaver>();
+            l.PartySaver = level.AddComponent<PartyStateSaver>();
+            l.Realtime = level.GetComponent<RealtimeManager>() ?? level.AddComponent<RealtimeManager>();
+            l.Realtime.Set("rtUiManager", l.Hud).Set("forbiddenFollowZones", new BoxCollider[0]);
+            ExplorationScene.Fill(l.Realtime, 1, "questmap", "levelStartCinematic");
+            l.Bounds = Add<LevelBounds>("Level Bounds");
+            var area = Add<DriveArea>("Drive Area", l.Bounds);
+            area.Shape = AreaShape.Circle;
+            area.Width = 100;
+            l.Bounds.areas = new List<DriveArea> { area };
+            var banks = ScriptableObject.CreateInstance<BanksMap>();
+            var uiPc = Add<UIManagerPC>("UI PC", null, false);
+            l.Manager.Set("boat", l.Boat).Set("leadCharacterId", LeaderId).Set("partyCharacters", new List<string> { CompanionId })
+                .Set("boatCameras", cameras).Set("levelBounds", l.Bounds).Set("banksMap", banks).Set("uiManagerPC", uiPc)
+                .Set("loadSceneAreas", new List<LoadSceneArea> { l.Exit });
+            ExplorationScene.Fill(l.Manager, 1, "levelBounds", "uiManager", "uiManagerPC", "explorationCameraTriggers");
+
+            l.Loader = Add<SceneLoader>("Scene Loader").Set("banksMap", banks).Set("simulateLoadDelay", false);
+            ((Scenes.SceneLoadEvent)l.Manager.Get("sceneLoadEvent")).AddListener(l.Loader.LoadScene);
+
+            l.Actions = ExplorationScene.InputActions();
+            var input = Add<PlayerInput>("Input", l.Manager);
+            input.actions = l.Actions;
+            input.defaultActionMap = "Exploration";
+            l.Input = level.AddComponent<InputManager>().Set("input", input);
+            ExplorationScene.Fill(l.Input, 1, "input");
+            var map = l.Actions.FindActionMap("Exploration");
+            map["Move"].performed += l.Input.Move;
+            map["Move"].canceled += l.Input.Move;
+            map["MoveGround"].performed += l.Input.MoveGround;
+            map["MoveGround"].canceled += l.Input.MoveGround;
+            map["Interact"].performed += l.Input.Interact;
+            map["Unstuck"].performed += l.Input.Unstuck;
+            extra?.Invoke(l);
+            return l;
+        }
+
+        public const string Chapter2Name = ExplorationScene.Chapter2;
+
+        private static T Add<T>(string name, Component parent = null, bool active = true) where T : Component => ExplorationScene.Add<T>(name, parent, active);
+
+        private static T Character<T>(string id, Vector3 position) where T : BaseCharacter
+        {
+            var go = new GameObject(id);
+            go.transform.position = position;
+            var agent = go.AddComponent<NavMeshAgent>();
+            var animator = go.AddComponent<Animator>();
+            var c = go.AddComponent<T>();
+            c.navMeshAgent = agent;
+            c.animator = animator;
+            c.Set("character", id);
+            return c;
+        }
+
+        /// <summary>Loads the level as the scene of that name and runs its first frames.</summary>
+        public static Level Load(string scene = ExplorationScene.Chapter1, Action<Level> extra = null)
+        {
+            Level l = null;
+            ExplorationScene.Load(scene, () => l = Build(extra));
+            EngineLoop.Run(10);
+            return l;
+        }
+
+        public InputAction Action(string name) => Actions.FindAction(name);
+
+        /// <summary>A player's press of a button action.</summary>
+        public void Press(string name)
+        {
+            Action(name).Trigger(1f);
+            Action(name).Release();
+        }
+    }
+}
