@@ -1,3 +1,4 @@
+// Part of the Joystick Pack (on-screen joystick), kept with its stand-in: what a joystick reports to its listeners.
 using UnityEngine;
 
 /// <summary>

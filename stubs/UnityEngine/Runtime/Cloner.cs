@@ -26,7 +26,11 @@ namespace UnityEngine
                     root.objectName = src.objectName + "(Clone)";
                     foreach (var pair in map)
                     {
-                        if (pair.Key is Component) CopyFields(pair.Key, pair.Value, map, 0);
+                        if (pair.Key is Component)
+                        {
+                            CopyFields(pair.Key, pair.Value, map, 0);
+                            FillDefaults(pair.Value, 0);
+                        }
                     }
                     var t = root.tr;
                     if (position.HasValue)
@@ -121,6 +125,31 @@ namespace UnityEngine
             return (t.Attributes & TypeAttributes.Serializable) != 0 || t.Assembly == Engine && t.IsValueType;
         }
 
+        /// <summary>Gives null saved lists, arrays and [Serializable] objects an empty value, as Unity's serializer does.</summary>
+        internal static void FillDefaults(object obj, int depth)
+        {
+            for (var t = obj.GetType(); t != null && !IsBase(t) && t.Assembly != Engine; t = t.BaseType)
+            {
+                foreach (var f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    var ft = f.FieldType;
+                    if (!Serialized(f) || f.GetValue(obj) != null || ft == typeof(string) || typeof(Object).IsAssignableFrom(ft)) continue;
+                    if (ft.IsArray) f.SetValue(obj, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (ft.IsGenericType || !ft.IsValueType && depth < 7)
+                    {
+                        var v = New(ft);
+                        if (!ft.IsGenericType) FillDefaults(v, depth + 1);
+                        f.SetValue(obj, v);
+                    }
+                }
+            }
+        }
+
+        internal static object New(Type t) =>
+            t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null
+                ? RuntimeHelpers.GetUninitializedObject(t)
+                : Activator.CreateInstance(t, true);
+
         private static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth)
         {
             for (var t = src.GetType(); t != null && !IsBase(t); t = t.BaseType)
@@ -162,9 +191,7 @@ namespace UnityEngine
                 return nd;
             }
             if (t.Assembly == Engine ? t.IsValueType : (t.Attributes & TypeAttributes.Serializable) == 0 || t.Assembly == typeof(object).Assembly) return v;
-            var n = t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null
-                ? RuntimeHelpers.GetUninitializedObject(t)
-                : Activator.CreateInstance(t, true);
+            var n = New(t);
             CopyFields(v, n, map, depth);
             return n;
         }

@@ -66,6 +66,7 @@ namespace UnityEngine
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
             so.objectName = "";
+            Cloner.FillDefaults(so, 0);
             EngineLoop.assets.Add(so);
             EngineLoop.CallMessage(so, "Awake");
             EngineLoop.CallMessage(so, "OnEnable");

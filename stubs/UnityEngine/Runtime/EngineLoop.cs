@@ -136,6 +136,7 @@ namespace UnityEngine
         internal static void Added(Component c)
         {
             if (!(c is MonoBehaviour mb)) return;
+            Cloner.FillDefaults(mb, 0);
             behaviours.Add(mb);
             if (deferDepth > 0)
             {

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.Json;
 
@@ -29,7 +28,7 @@ namespace UnityEngine
         public static T FromJson<T>(string json)
         {
             if (string.IsNullOrEmpty(json)) return default;
-            var obj = New(typeof(T));
+            var obj = Cloner.New(typeof(T));
             FromJsonOverwrite(json, obj);
             return (T)obj;
         }
@@ -40,11 +39,6 @@ namespace UnityEngine
             using var doc = JsonDocument.Parse(json);
             ReadObject(doc.RootElement, objectToOverwrite);
         }
-
-        private static object New(Type t) =>
-            t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null
-                ? RuntimeHelpers.GetUninitializedObject(t)
-                : Activator.CreateInstance(t, true);
 
         private static IEnumerable<FieldInfo> Fields(Type type)
         {
@@ -97,7 +91,7 @@ namespace UnityEngine
                 w.WriteEndArray();
             }
             else if (depth > 10) w.WriteNullValue();
-            else WriteObject(w, v ?? New(t), depth);
+            else WriteObject(w, v ?? Cloner.New(t), depth);
         }
 
         private static void ReadObject(JsonElement e, object obj)
@@ -139,7 +133,7 @@ namespace UnityEngine
                 foreach (var item in items) list.Add(item);
                 return list;
             }
-            var obj = current ?? New(t);
+            var obj = current ?? Cloner.New(t);
             ReadObject(e, obj);
             return obj;
         }

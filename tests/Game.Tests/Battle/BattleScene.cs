@@ -9,6 +9,7 @@ using VeldeFen.Highwater.BattleSystem;
 using VeldeFen.Highwater.BattleSystem.AI.Core;
 using VeldeFen.Highwater.BattleSystem.Animations;
 using VeldeFen.Highwater.BattleSystem.BattleItems;
+using VeldeFen.Highwater.BattleSystem.BattleItems.Inventory;
 using VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator;
 using VeldeFen.Highwater.BattleSystem.Character;
 using VeldeFen.Highwater.BattleSystem.Grid;
