@@ -15,13 +15,16 @@ namespace Example
 
         static Player() => SceneManager.sceneLoaded += (scene, mode) => lastLoad = Time.frameCount;
 
-        /// <summary>The active buttons, by their object name or label.</summary>
-        public static Button Shown(string label) => Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.isActiveAndEnabled &&
-            (b.name == label || b.GetComponentsInChildren<TMP_Text>().Any(t => t.text == label)));
+        /// <summary>The shown buttons and toggles: active, and not behind a panel that took the focus.</summary>
+        public static Selectable[] ShownAll() =>
+            Object.FindObjectsOfType<Selectable>().Where(b => (b is Button || b is Toggle) && b.isActiveAndEnabled && b.IsInteractable()).ToArray();
 
-        public static string[] ShownLabels() => Object.FindObjectsOfType<Button>().Where(b => b.isActiveAndEnabled).Select(b => b.name).ToArray();
+        /// <summary>The shown button or toggle, by its object name or label.</summary>
+        public static Selectable Shown(string label) => ShownAll().FirstOrDefault(b => b.name == label || b.GetComponentInChildren<TMP_Text>()?.text == label);
 
-        /// <summary>Clicks the shown button of that name or label, else triggers and releases the enabled input action of that name.</summary>
+        public static string[] ShownLabels() => ShownAll().Select(b => b.GetComponentInChildren<TMP_Text>()?.text ?? b.name).ToArray();
+
+        /// <summary>Clicks the shown button or toggle of that name or label, else triggers and releases the enabled input action of that name.</summary>
         public static bool Press(string name)
         {
             var button = Shown(name);

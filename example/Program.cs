@@ -14,13 +14,16 @@ public static class Program
         SceneManager.LoadScene("Splash");
         EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 3600);
         Player.Settle();
-        Console.WriteLine("Scene: " + SceneManager.GetActiveScene().name + "; buttons shown: " + string.Join(", ", Player.ShownLabels()));
+        Show();
         foreach (var name in args)
         {
             Console.WriteLine("> " + name + (Player.Press(name) ? "" : " (not shown)"));
             Player.Settle();
-            Console.WriteLine("Scene: " + SceneManager.GetActiveScene().name);
+            Show();
         }
         return 0;
     }
+
+    private static void Show() =>
+        Console.WriteLine("Scene: " + SceneManager.GetActiveScene().name + "; buttons shown: " + string.Join(", ", Player.ShownLabels()));
 }

@@ -1,7 +1,6 @@
 // The intro message scene: FirstTimeMessage with its message, camera, text and skip label, and the scene loader it hands over with.
 using System.Collections.Generic;
 using Cinemachine;
-using UnityEngine;
 using UnityEngine.EventSystems;
 using VeldeFen.Highwater.Scenes;
 using VeldeFen.Highwater.UI.HUD;

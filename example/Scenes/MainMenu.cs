@@ -9,7 +9,6 @@ using VeldeFen.Highwater.SaversSystem;
 using VeldeFen.Highwater.Scenes;
 using VeldeFen.Highwater.Sound.Banks;
 using VeldeFen.Highwater.UI;
-using VeldeFen.Highwater.UI.Settings;
 using VeldeFen.Library.Localization;
 using VeldeFen.Library.UI;
 using static Example.Scenes.Kit;
@@ -31,7 +30,7 @@ namespace Example.Scenes
             menuGo.AddComponent<Animator>();
             Add<MainMenuLookSwitcher>(menuGo, "defaultMenuLookInfo", Look(), "arkMenuLookInfo", Look(), "aftermathMenuLookInfo", Look());
             Add<PlayerInput>(menuGo, "m_Actions", input, "m_DefaultActionMap", "UI");
-            var menu = menuGo.AddComponent<Menu>();
+            var menu = Add<Menu>(menuGo);
             input["UI/Cancel"].performed += menu.OnCancelPressed;
             input["UI/SecondaryMove"].performed += menu.SecondaryMove;
 
@@ -88,12 +87,18 @@ namespace Example.Scenes
         {
             var asset = ScriptableObject.CreateInstance<InputActionAsset>();
             var ui = asset.AddActionMap("UI");
-            ui.AddAction("Cancel", InputActionType.Button, "<Keyboard>/escape");
-            ui.AddAction("SecondaryMove", InputActionType.Value, "<Keyboard>/tab");
+            Bind(ui.AddAction("Cancel", InputActionType.Button), 1, "<Keyboard>/escape");
+            Bind(ui.AddAction("SecondaryMove"), 2, "<Keyboard>/tab");
             var player = asset.AddActionMap("Player");
-            player.AddAction("Interact", InputActionType.Button, "<Keyboard>/e");
-            player.AddAction("Pause", InputActionType.Button, "<Keyboard>/escape");
+            Bind(player.AddAction("Interact", InputActionType.Button), 3, "<Keyboard>/e");
+            Bind(player.AddAction("Pause", InputActionType.Button), 4, "<Keyboard>/escape");
             return asset;
+        }
+
+        /// <summary>A binding keeps the id the asset gave it, so saved overrides find it again.</summary>
+        private static void Bind(InputAction action, int id, string path)
+        {
+            action.AddBinding(new InputBinding(path) { id = new System.Guid(id, 0, 0, new byte[8]) });
         }
 
         /// <summary>The languages offered; a language without a file reads the one shipped with the game.</summary>

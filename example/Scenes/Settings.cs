@@ -35,7 +35,8 @@ namespace Example.Scenes
             var controls = Go("Controls", pc);
             var keyboard = Go("Keyboard", controls);
             var scroll = keyboard.AddComponent<MoveScrollRect>();
-            var rebind = Add<KeyBidingUI>(Go("Interact", keyboard), "label", Text(keyboard, ""));
+            var rebindGo = Go("Interact", keyboard);
+            var rebind = Add<KeyBidingUI>(rebindGo, "label", Text(rebindGo, ""));
             Set(rebind, "button", rebind.gameObject.AddComponent<Button>());
             var interact = input["Player/Interact"];
             rebind.actionReference = InputActionReference.Create(interact);

@@ -1241,7 +1241,7 @@ namespace VeldeFen.Highwater.BattleSystem
             TurnProp currentProp = propsToActivate.First();
             propsToActivate.Remove(currentProp);
 
-            StartCoroutine(ActivateProp(currentProp));
+            StartCoroutine(ActivateProp(currentProp, ActivateNextProp));
         }
 
 
@@ -1264,22 +1264,21 @@ namespace VeldeFen.Highwater.BattleSystem
             TurnProp currentProp = humanPropsToActivate.First();
             humanPropsToActivate.Remove(currentProp);
 
-            StartCoroutine(ActivateProp(currentProp));
+            StartCoroutine(ActivateProp(currentProp, ActivateNextHumanProp));
         }
 
         /// <summary>
         /// Focuses the camera only for props with visible activity. The prop is then told to end
-        /// its turn with ActivateNextProp as its callback, so even props from the human queue
-        /// continue through ActivateNextProp.
+        /// its turn with the next step of its own queue as its callback.
         /// </summary>
-        IEnumerator ActivateProp(TurnProp currentProp)
+        IEnumerator ActivateProp(TurnProp currentProp, Action activateNext)
         {
             if (currentProp.HasVisibleActivity())
             {
                 yield return battleCamera.Focus(currentProp.WorldPos());    
             }
 
-            currentProp.OnTurnEnd(ActivateNextProp);
+            currentProp.OnTurnEnd(activateNext);
         }
 
         void OnEndTurnPropAnimationFinished()

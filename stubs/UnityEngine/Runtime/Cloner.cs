@@ -59,8 +59,8 @@ namespace UnityEngine
                 }
                 return map[original];
             }
-            var copy = (Object)RuntimeHelpers.GetUninitializedObject(original.GetType());
-            copy.instanceId = Object.NewId();
+            var copy = (Object)New(original.GetType());
+            if (copy.instanceId == 0) copy.instanceId = Object.NewId();
             map[original] = copy;
             CopyFields(original, copy, map, 0);
             copy.objectName = original.objectName + "(Clone)";

@@ -92,15 +92,16 @@ namespace UnityEngine
         public T GetComponentInParent<T>() => (T)(object)InParent(typeof(T)).FirstOrDefault();
         public T[] GetComponentsInParent<T>() => InParent(typeof(T)).Cast<T>().ToArray();
 
+        /// <summary>The object itself always, then its children that are active below it (all with includeInactive).</summary>
         internal IEnumerable<Component> InChildren(Type type, bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
             foreach (var c in components.ToArray())
             {
                 if (!c.isDestroyed && type.IsInstanceOfType(c)) yield return c;
             }
             foreach (var child in tr.children.ToArray())
             {
+                if (!includeInactive && !child.go.activeSelfField) continue;
                 foreach (var c in child.go.InChildren(type, includeInactive)) yield return c;
             }
         }

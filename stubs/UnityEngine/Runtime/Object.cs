@@ -54,6 +54,7 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object => (T)Cloner.Clone(original, parent, instantiateInWorldSpace, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Clone(original, null, false, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false, position, rotation);
+
         public static void Destroy(Object obj) => Destroy(obj, 0f);
 
         public static void Destroy(Object obj, float t)
@@ -78,31 +79,18 @@ namespace UnityEngine
 
         internal static IEnumerable<Object> Find(Type type, bool includeInactive)
         {
-            if (type == typeof(GameObject) || type == typeof(Object))
+            foreach (var go in EngineLoop.objects.ToArray())
             {
-                foreach (var go in EngineLoop.objects.ToArray())
+                if (go.isDestroyed || !includeInactive && !go.activeInHierarchy) continue;
+                if (type.IsInstanceOfType(go)) yield return go;
+                foreach (var c in go.components.ToArray())
                 {
-                    if (!go.isDestroyed && (includeInactive || go.activeInHierarchy)) yield return go;
-                }
-                if (type == typeof(GameObject)) yield break;
-            }
-            if (typeof(Component).IsAssignableFrom(type) || type.IsInterface || type == typeof(Object))
-            {
-                foreach (var go in EngineLoop.objects.ToArray())
-                {
-                    if (go.isDestroyed || (!includeInactive && !go.activeInHierarchy)) continue;
-                    foreach (var c in go.components.ToArray())
-                    {
-                        if (!c.isDestroyed && type.IsInstanceOfType(c)) yield return c;
-                    }
+                    if (!c.isDestroyed && type.IsInstanceOfType(c)) yield return c;
                 }
             }
-            if (!typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject))
+            foreach (var a in EngineLoop.assets.ToArray())
             {
-                foreach (var a in EngineLoop.assets.ToArray())
-                {
-                    if (!a.isDestroyed && type.IsInstanceOfType(a)) yield return a;
-                }
+                if (!a.isDestroyed && type.IsInstanceOfType(a)) yield return a;
             }
         }
     }

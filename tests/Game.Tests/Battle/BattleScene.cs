@@ -5,6 +5,10 @@ using System.Reflection;
 using Cinemachine;
 using UnityEngine;
 using UnityEngine.AI;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using TMPro;
+using VeldeFen.Highwater.UI;
 using VeldeFen.Highwater.BattleSystem;
 using VeldeFen.Highwater.BattleSystem.AI.Core;
 using VeldeFen.Highwater.BattleSystem.Animations;
@@ -35,8 +39,12 @@ namespace VeldeFen.Highwater.Tests.Battle
         public readonly TBPlayerHuman Human;
         public readonly TBPlayerAI Enemy;
 
+        /// <summary>What the game wrote to the error console (exceptions caught by the frame loop); still echoed there.</summary>
+        public readonly System.IO.StringWriter Errors = new System.IO.StringWriter();
+
         public BattleScene(int width = 5, int length = 5)
         {
+            Console.SetError(new Echo(Errors, BattleSceneConsole.Original));
             var shared = Inactive("Shared");
             var map = ScriptableObject.CreateInstance<AnimationMap>();
             Set(map, "animations", Enum.GetValues(typeof(AnimationClipType)).Cast<AnimationClipType>()
@@ -87,15 +95,17 @@ namespace VeldeFen.Highwater.Tests.Battle
             Set(Manager, "players", new List<TBPlayer> { Human, Enemy });
             Set(Manager, "battleBoard", Board);
             Set(Manager, "battleCamera", camera);
+            Manager.boatPusherPosition = new BattlePosition("", 0, 0, 0);
             managerGo.SetActive(true);
         }
 
         /// <summary>A unit as a character prefab holds it: character, Unit (AIUnit for the AI), agent, animator and its event receiver.</summary>
-        public Unit AddUnit(TBPlayer player, string name, string node, int health = 5, int move = 3,
-            params AttackActionTypeDedicated[] attacks)
+        public Unit AddUnit(TBPlayer player, string name, string node, int health = 5, int move = 3, int facing = 0,
+            TraitsType[] traits = null, params AttackActionTypeDedicated[] attacks)
         {
             var go = Inactive(name);
             go.transform.position = Board.grid.GetNode(node).WorldPosition;
+            go.transform.eulerAngles = new Vector3(0, facing * 45, 0);
             var animator = go.AddComponent<Animator>();
             var receiver = go.AddComponent<AnimationEventReceiver>();
             go.AddComponent<UnitTurnBaseAgent>();
@@ -107,9 +117,12 @@ namespace VeldeFen.Highwater.Tests.Battle
             Set(unit, "initialHelathPoints", health);
             Set(unit, "initialMovementPoint", move);
             Set(unit, "movementPoints", move);
-            Set(unit, "traitsType", new List<TraitsDedicated>());
+            Set(unit, "traitsType", (traits ?? new TraitsType[0]).Select(t => new TraitsDedicated { traitsType = t }).ToList());
             Set(unit, "weaponInventoryItems", new List<WeaponInventoryDedicated>());
-            Set(unit, "boosterInventoryItems", new List<BoosterInventoryDedicated>());
+            Set(unit, "boosterInventoryItems", new List<BoosterInventoryDedicated>
+            {
+                new BoosterInventoryDedicated { inventoryType = InventoryType.HealthBoost, healthPoints = 2, turnCount = 1 }
+            });
             Set(unit, "moveActionsType", new List<MoveActionTypeDedicate>
             {
                 new MoveActionTypeDedicate { moveActionType = MoveActionType.Move, range = move, animationUnitSetup = new AnimationUnitSetup() }
@@ -125,6 +138,59 @@ namespace VeldeFen.Highwater.Tests.Battle
             go.SetActive(true);
             player.units.Add(unit);
             return unit;
+        }
+
+        /// <summary>A prop standing on a board node, listed in the board's props.</summary>
+        public T AddProp<T>(string node) where T : VeldeFen.Highwater.BattleSystem.Props.Prop
+        {
+            var go = Inactive(typeof(T).Name);
+            var prop = go.AddComponent<T>();
+            prop.currentNode = Node(node);
+            Board.AddProp(prop);
+            go.SetActive(true);
+            return prop;
+        }
+
+        /// <summary>The HUD's health bars as the battle canvas holds them: a main camera and an inactive bar template of image pips.</summary>
+        public static Healthbars AddHealthbars()
+        {
+            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            var go = Inactive("Healthbars");
+            var template = Inactive("Healthbar");
+            template.transform.SetParent(go.transform);
+            var pip = Inactive("Pip");
+            pip.transform.SetParent(template.transform);
+            var image = pip.AddComponent<Image>();
+            Set(pip.AddComponent<HelathbarIndicator>(), "indicatorImage", image);
+            var background = new GameObject("Background").AddComponent<Image>();
+            background.transform.SetParent(template.transform);
+            var bar = template.AddComponent<Healthbar>();
+            Set(bar, "indicatorTemplate", pip);
+            Set(bar, "background", background.gameObject);
+            var bars = go.AddComponent<Healthbars>();
+            Set(bars, "healthbarTemplate", template);
+            go.SetActive(true);
+            return bars;
+        }
+
+        /// <summary>The result panel, shown with the battle's result as the battle UI does.</summary>
+        public GameresultScreen AddResultScreen()
+        {
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            var screen = Inactive("GameResult").AddComponent<GameresultScreen>();
+            Set(screen, "animator", screen.gameObject.AddComponent<Animator>());
+            foreach (var text in new[] { "title", "message" }) Set(screen, text, new GameObject(text).AddComponent<TextMeshProUGUI>());
+            Set(screen, "background", new GameObject("Background").AddComponent<Image>());
+            foreach (var sprite in new[] { "victory", "defeat" }) Set(screen, sprite, Sprite.Create(null, default, default));
+            foreach (var button in new[] { "button", "fullScreenButton", "inventoryButton" }) Set(screen, button, new GameObject(button).AddComponent<Button>());
+            Set(screen, "winColor", Color.green);
+            Set(screen, "loseColor", Color.red);
+            Manager.OnGameResult += win =>
+            {
+                screen.SetScreenState(win);
+                screen.gameObject.SetActive(true);
+            };
+            return screen;
         }
 
         public static AttackActionTypeDedicated Melee(int damage = 2, string alias = "Kick") => new AttackActionTypeDedicated
@@ -145,11 +211,14 @@ namespace VeldeFen.Highwater.Tests.Battle
         /// <summary>Runs frames until the battle waits for the human (or is over).</summary>
         public bool Settle(int maxFrames = 6000) => EngineLoop.RunUntil(() => Manager.IsInputAllowed, maxFrames);
 
-        /// <summary>A player's click on a tile, twice to confirm as the game asks.</summary>
+        /// <summary>A player's clicks on a tile in later frames: the first selects it, the second confirms.</summary>
         public void ClickTwice(Node node)
         {
+            EngineLoop.Frame();
             Manager.OnNodeClick(node);
+            EngineLoop.Frame();
             Manager.OnNodeClick(node);
+            EngineLoop.Frame();
             Settle();
         }
 
@@ -181,6 +250,22 @@ namespace VeldeFen.Highwater.Tests.Battle
             }
             throw new MissingFieldException(target.GetType().Name, field);
         }
+    }
+
+    internal sealed class Echo : System.IO.StringWriter
+    {
+        private readonly System.IO.TextWriter copy, original;
+        public Echo(System.IO.TextWriter copy, System.IO.TextWriter original) => (this.copy, this.original) = (copy, original);
+        public override void Write(char value)
+        {
+            copy.Write(value);
+            original.Write(value);
+        }
+    }
+
+    internal static class BattleSceneConsole
+    {
+        public static readonly System.IO.TextWriter Original = Console.Error;
     }
 
     /// <summary>

@@ -12,6 +12,7 @@ using UnityEngine.AI;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using VeldeFen.Highwater.BattleSystem.BattleItems.Inventory;
 using VeldeFen.Highwater.Cameras;
 using VeldeFen.Highwater.Game;
 using VeldeFen.Highwater.Game.Characters;
@@ -26,6 +27,10 @@ using VeldeFen.Highwater.Scenes;
 using VeldeFen.Highwater.Sound.Banks;
 using VeldeFen.Highwater.Sound.Radio;
 using VeldeFen.Highwater.UI;
+using VeldeFen.Highwater.UI.Dialog;
+using VeldeFen.Highwater.UI.InventoryUI;
+using VeldeFen.Highwater.UI.QuestUI;
+using VeldeFen.Highwater.UI.HUD;
 using Object = UnityEngine.Object;
 
 namespace VeldeFen.Highwater.Tests.Exploration
@@ -70,15 +75,25 @@ namespace VeldeFen.Highwater.Tests.Exploration
             return go.AddComponent<T>();
         }
 
+        private static readonly List<Action> pendingFills = new List<Action>();
+
         /// <summary>
-        /// Fills the references a scene file would hold and a test does not care about: engine components
-        /// and game objects get new children, strings "", lists empty, serializable classes new; the game's
-        /// own components only down to <paramref name="depth"/>. Fields named in skip stay empty.
+        /// Fills, once the scene's own objects exist, the references a scene file would hold and a test does not
+        /// care about: a game component the scene already has is referenced, else one is created down to
+        /// <paramref name="depth"/>; engine components get new children, strings "", lists empty, serializable
+        /// classes new. Fields named in skip stay empty.
         /// </summary>
         public static T Fill<T>(T c, int depth = 1, params string[] skip) where T : Component
         {
-            FillFields(c, c.transform, depth, skip, 0);
+            pendingFills.Add(() => FillFields(c, c.transform, depth, skip, 0));
             return c;
+        }
+
+        /// <summary>Fills an asset's lists and strings as its file would.</summary>
+        public static T FillAsset<T>(T asset)
+        {
+            FillFields(asset, null, 0, Array.Empty<string>(), 0);
+            return asset;
         }
 
         private static void FillFields(object target, Transform parent, int depth, string[] skip, int nest)
@@ -96,25 +111,27 @@ namespace VeldeFen.Highwater.Tests.Exploration
             }
         }
 
+        private static bool IsGame(Type type) => type.Assembly.GetName().Name == "Game";
+
         private static object Create(Type type, string name, Transform parent, int depth, int nest)
         {
             if (type == typeof(string)) return "";
-            if (type == typeof(GameObject))
-            {
-                var go = new GameObject(name);
-                go.transform.SetParent(parent, false);
-                return go;
-            }
+            if (type == typeof(GameObject)) return Child(name, parent);
             if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
             if (typeof(Component).IsAssignableFrom(type))
             {
-                bool engine = type.Assembly != typeof(ExplorationScene).Assembly && !type.Assembly.GetName().Name.StartsWith("Game");
-                if (type.IsAbstract || !(engine || depth > 0)) return null;
-                var go = new GameObject(name);
-                go.transform.SetParent(parent, false);
-                var c = type == typeof(Transform) ? go.transform : go.AddComponent(type);
-                if (!engine) FillFields(c, go.transform, depth - 1, Array.Empty<string>(), 0);
+                if (type.IsAbstract)
+                {
+                    var concrete = type.Assembly.GetTypes().Where(x => type.IsAssignableFrom(x) && !x.IsAbstract).ToArray();
+                    type = concrete.Length == 1 ? concrete[0] : concrete.FirstOrDefault(x => x.Name.EndsWith("UGUI")) ?? type;
+                }
+                if (type.IsAbstract) return null;
+                if (!IsGame(type)) return type == typeof(Transform) || type == typeof(RectTransform) ? Child(name, parent).transform : Child(name, parent).AddComponent(type);
+                var existing = ((IEnumerable)typeof(Object).GetMethod("FindObjectsOfType", new[] { typeof(bool) }).MakeGenericMethod(type).Invoke(null, new object[] { true })).Cast<Object>().FirstOrDefault();
+                if (existing != null || depth <= 0) return existing;
+                var c = Child(name, parent).AddComponent(type);
+                FillFields(c, c.transform, depth - 1, Array.Empty<string>(), 0);
                 return c;
             }
             if (typeof(Object).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface || type.IsValueType || type.IsGenericType
@@ -124,10 +141,30 @@ namespace VeldeFen.Highwater.Tests.Exploration
             return obj;
         }
 
+        private static GameObject Child(string name, Transform parent)
+        {
+            var go = new GameObject(name);
+            go.AddComponent<RectTransform>();
+            go.transform.SetParent(parent, false);
+            return go;
+        }
+
+        /// <summary>Registers a scene's builder, as the scene file the game loads by that name.</summary>
+        public static void Register(string scene, Action build)
+        {
+            EngineLoop.RegisterScene(scene, () =>
+            {
+                pendingFills.Clear();
+                build();
+                pendingFills.ForEach(f => f());
+                pendingFills.Clear();
+            });
+        }
+
         /// <summary>Registers the scene's builder and loads it, as the game loads a scene by name.</summary>
         public static void Load(string scene, Action build)
         {
-            EngineLoop.RegisterScene(scene, build);
+            Register(scene, build);
             SceneManager.LoadScene(scene);
             EngineLoop.Frame();
         }
@@ -143,7 +180,10 @@ namespace VeldeFen.Highwater.Tests.Exploration
             exploration.AddAction("Unstuck", InputActionType.Button);
             exploration.AddAction("Inventory", InputActionType.Button);
             exploration.AddAction("Map", InputActionType.Button);
-            asset.AddActionMap("UI").AddAction("Cancel", InputActionType.Button);
+            var ui = asset.AddActionMap("UI");
+            ui.AddAction("Cancel", InputActionType.Button);
+            ui.AddAction("Inventory", InputActionType.Button);
+            ui.AddAction("Map", InputActionType.Button);
             asset.AddActionMap("Cinematic").AddAction("Skip", InputActionType.Button);
             asset.AddActionMap("Dialog").AddAction("Continue", InputActionType.Button);
             asset.AddActionMap("Battle");
@@ -168,6 +208,13 @@ namespace VeldeFen.Highwater.Tests.Exploration
         /// <summary>Starts a game of the main story in the state the main menu leaves it in.</summary>
         public static void NewGame()
         {
+            DialogueManager.StopConversation();
+            var db = DialogueManager.databaseManager.DefaultDatabase;
+            db.conversations.Clear();
+            db.items.Clear();
+            db.variables.Clear();
+            db.actors.Clear();
+            typeof(ObservableSaver).GetField("_observedData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new List<ObservableSaver.ObservableDataItem>());
             SaveSystem.ResetGameState();
             SaveSystemValues.StoryType = StoryType.Main;
             SaveSystemValues.SetIsShouldSave();
@@ -195,6 +242,11 @@ namespace VeldeFen.Highwater.Tests.Exploration
         public LoadSceneArea Exit;
         public LevelSaver LevelSaver;
         public LevelBounds Bounds;
+        public ObservableInfoPanel Observables;
+        public HWStandardDialogUI DialogueUi;
+        public QuestMap Map;
+        public InventoryUI Inventory;
+        public CollectablesIconData Collectables;
         public PartyStateSaver PartySaver;
         public GameObject Root;
 
@@ -212,8 +264,28 @@ namespace VeldeFen.Highwater.Tests.Exploration
             Add<CharactersPool>("Characters Pool");
             Add<LocationsPool>("Locations Pool");
             new GameObject("Brain", typeof(CinemachineBrain));
+            var dialogue = Add<DialogueSystemController>("Dialogue Manager");
+            l.DialogueUi = ExplorationScene.Fill(Add<HWStandardDialogUI>("Dialogue UI"), 0);
+            foreach (string speaker in new[] { "NPC", "PC" })
+            {
+                var bubble = Add<Bubble>(speaker + " Bubble", l.DialogueUi);
+                bubble.subtitleText = Text(bubble);
+                bubble.portraitName = Text(bubble);
+                if (speaker == "NPC") l.DialogueUi.npcSubtitlePanel = bubble; else l.DialogueUi.pcSubtitlePanel = bubble;
+            }
+            var buttons = new List<StandardUIResponseButton>();
+            for (int i = 0; i < 2; i++)
+            {
+                var button = Add<DialogResponseButton>("Response", l.DialogueUi);
+                button.button = button.gameObject.AddComponent<Button>();
+                button.label = Text(button);
+                buttons.Add(button);
+            }
+            l.DialogueUi.responseButtons = buttons.ToArray();
+            dialogue.dialogueUI = l.DialogueUi;
+            Add<UnityEngine.EventSystems.EventSystem>("Event System");
 
-            l.Radio = ExplorationScene.Fill(Add<RadioPlayer>("Radio"));
+            l.Radio = ExplorationScene.Fill(Add<RadioPlayer>("Radio"), 2);
 
             l.Boat = Add<BoatController>("Boat");
             l.Boat.gameObject.AddComponent<Rigidbody>();
@@ -244,30 +316,46 @@ namespace VeldeFen.Highwater.Tests.Exploration
             var cameras = Add<BoatCameras>("Boat Cameras");
             cameras.boatVirtualCamera = Add<CinemachineFreeLook>("Boat Camera", cameras);
             cameras.boatReverseVirtualCamera = Add<CinemachineFreeLook>("Boat Reverse Camera", cameras);
-            cameras.Set("boatEngine", l.Engine);
+            cameras.Set("boatEngine", l.Engine).Set("boatCamera", cameras.boatVirtualCamera.gameObject.AddComponent<BoatCamera>())
+                .Set("reverseBoatCamera", cameras.boatReverseVirtualCamera.gameObject.AddComponent<BoatCamera>());
             ExplorationScene.Fill(cameras, 1);
 
             var level = l.Root;
             l.Manager = level.AddComponent<LevelManager>();
+var transition = Add<TransitionScreen>("Transition", l.Manager);
+            transition.gameObject.AddComponent<Image>();
             l.Hud = ExplorationScene.Fill(Add<RealtimeUIManager>("HUD", l.Manager), 2, "tutorialPanel");
-            l.Hint = (Hint)l.Hud.Get("hintManager").Get("_hint");
-            level.AddComponent<HintManager>().Set("_hint", l.Hint);
+            var compass = Add<CompassUI>("Compass", l.Hud);
+            compass.gameObject.AddComponent<Image>();
+            compass.Set("markers", new List<Image> { Add<Image>("Marker", compass), Add<Image>("Marker", compass) });
+            l.Hud.Set("compassUI", ExplorationScene.Fill(compass, 0));
+            l.Hint = Add<Hint>("Hint", l.Hud).Set("messageText", Add<TMPro.TextMeshProUGUI>("Text", l.Hud));
+            var hints = level.AddComponent<HintManager>().Set("_hint", l.Hint);
+            l.Hud.Set("hintManager", hints);
             l.LevelSaver = level.AddComponent<LevelSaver>();
             l.PartySaver = level.AddComponent<PartyStateSaver>();
             l.Realtime = level.GetComponent<RealtimeManager>() ?? level.AddComponent<RealtimeManager>();
-            l.Realtime.Set("rtUiManager", l.Hud).Set("forbiddenFollowZones", new BoxCollider[0]);
+            l.Realtime.Set("rtUiManager", l.Hud).Set("transitionScreen", transition).Set("putInBoat", true).Set("forbiddenFollowZones", new BoxCollider[0]);
             ExplorationScene.Fill(l.Realtime, 1, "questmap", "levelStartCinematic");
             l.Bounds = Add<LevelBounds>("Level Bounds");
             var area = Add<DriveArea>("Drive Area", l.Bounds);
             area.Shape = AreaShape.Circle;
             area.Width = 100;
             l.Bounds.areas = new List<DriveArea> { area };
-            var banks = ScriptableObject.CreateInstance<BanksMap>();
+            var banks = ExplorationScene.FillAsset(ScriptableObject.CreateInstance<BanksMap>());
+
             var uiPc = Add<UIManagerPC>("UI PC", null, false);
+            l.Observables = ExplorationScene.Fill(Add<ObservableInfoPanel>("Observable Panel"), 1, "dialogResponder", "inventoryUI");
+            l.Observables.Set("levelManager", l.Manager);
+            l.Collectables = ExplorationScene.FillAsset(ScriptableObject.CreateInstance<CollectablesIconData>());
+            l.Manager.Set("weaponsData", ExplorationScene.FillAsset(ScriptableObject.CreateInstance<WeaponsCollectionMap>()))
+                .Set("boostersData", ExplorationScene.FillAsset(ScriptableObject.CreateInstance<BoostersCollectionMap>()))
+                .Set("attackActionsCollectionMap", ExplorationScene.FillAsset(ScriptableObject.CreateInstance<AttackActionsCollectionMap>()))
+                .Set("collectablesIconData", l.Collectables).Set("observablePanel", l.Observables);
             l.Manager.Set("boat", l.Boat).Set("leadCharacterId", LeaderId).Set("partyCharacters", new List<string> { CompanionId })
                 .Set("boatCameras", cameras).Set("levelBounds", l.Bounds).Set("banksMap", banks).Set("uiManagerPC", uiPc)
                 .Set("loadSceneAreas", new List<LoadSceneArea> { l.Exit });
-            ExplorationScene.Fill(l.Manager, 1, "levelBounds", "uiManager", "uiManagerPC", "explorationCameraTriggers");
+            ExplorationScene.Fill(l.Manager, 2, "levelBounds", "uiManager", "uiManagerPC", "explorationCameraTriggers");
 
             l.Loader = Add<SceneLoader>("Scene Loader").Set("banksMap", banks).Set("simulateLoadDelay", false);
             ((Scenes.SceneLoadEvent)l.Manager.Get("sceneLoadEvent")).AddListener(l.Loader.LoadScene);
@@ -276,7 +364,10 @@ namespace VeldeFen.Highwater.Tests.Exploration
             var input = Add<PlayerInput>("Input", l.Manager);
             input.actions = l.Actions;
             input.defaultActionMap = "Exploration";
-            l.Input = level.AddComponent<InputManager>().Set("input", input);
+            l.Map = Add<QuestMap>("Quest Map", null, false);
+            l.Inventory = Add<InventoryUI>("Inventory", null, false);
+            l.Realtime.Set("questmap", l.Map);
+            l.Input = level.AddComponent<InputManager>().Set("input", input).Set("questMap", l.Map).Set("inventoryUI", l.Inventory);
             ExplorationScene.Fill(l.Input, 1, "input");
             var map = l.Actions.FindActionMap("Exploration");
             map["Move"].performed += l.Input.Move;
@@ -285,13 +376,22 @@ namespace VeldeFen.Highwater.Tests.Exploration
             map["MoveGround"].canceled += l.Input.MoveGround;
             map["Interact"].performed += l.Input.Interact;
             map["Unstuck"].performed += l.Input.Unstuck;
+            foreach (var actions in new[] { map, l.Actions.FindActionMap("UI") })
+            {
+                actions["Map"].performed += l.Input.OnMapPressed;
+                actions["Inventory"].performed += l.Input.OnInventoryPressed;
+            }
             extra?.Invoke(l);
+            ExplorationScene.Fill(l.Map, 1);
+            ExplorationScene.Fill(l.Inventory, 1);
             return l;
         }
 
         public const string Chapter2Name = ExplorationScene.Chapter2;
 
         private static T Add<T>(string name, Component parent = null, bool active = true) where T : Component => ExplorationScene.Add<T>(name, parent, active);
+
+        private static UITextField Text(Component parent) => new UITextField { textMeshProUGUI = Add<TMPro.TextMeshProUGUI>("Text", parent) };
 
         private static T Character<T>(string id, Vector3 position) where T : BaseCharacter
         {
@@ -315,7 +415,17 @@ namespace VeldeFen.Highwater.Tests.Exploration
             return l;
         }
 
-        public InputAction Action(string name) => Actions.FindAction(name);
+        /// <summary>Sails the boat into the dock's area and docks: the party is ashore.</summary>
+        public void DockBoat()
+        {
+            Boat.transform.position = new Vector3(0, 0, 14);
+            EngineLoop.Run(5);
+            Press("Interact");
+            EngineLoop.Run(5);
+        }
+
+        /// <summary>The action of that name in the map the player's input has on.</summary>
+        public InputAction Action(string name) => Actions.actionMaps.Select(m => m.FindAction(name)).FirstOrDefault(a => a != null && a.enabled) ?? Actions.FindAction(name);
 
         /// <summary>A player's press of a button action.</summary>
         public void Press(string name)

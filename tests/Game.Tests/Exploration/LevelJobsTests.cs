@@ -1,5 +1,6 @@
 using PixelCrushers;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using VeldeFen.Highwater.Game;
 using VeldeFen.Highwater.SaversSystem;
 using VeldeFen.Highwater.UI;
@@ -46,6 +47,82 @@ namespace VeldeFen.Highwater.Tests.Exploration
             Assert.True(EngineLoop.RunUntil(() => !level.Bounds.InReturnManoeuvre, 1000));
             Assert.True(level.Bounds.CheckIfInBounds());
             Assert.Equal(GameState.Realtime, LevelManager.CurrentGameState);
+        }
+    
+        [Fact]
+        public void Job12_DockAndWalk_PartyLeavesTheBoatAndFollowsTheLeader()
+        {
+            ExplorationScene.NewGame();
+            var level = Level.Load();
+
+            level.Boat.transform.position = new Vector3(0, 0, 14);
+            EngineLoop.Run(5);
+            level.Press("Interact");
+            EngineLoop.Run(2);
+
+            Assert.False(level.Leader.IsInBoat());
+            Assert.False(level.Boat.CanDock());
+            Assert.Equal(new Vector3(0, 0, 25), level.Leader.transform.position);
+            Assert.Equal(new[] { "", "", "" }, level.Boat.GetBoatPassangers());
+
+            level.Action("MoveGround").Trigger(new Vector2(0, 1));
+            EngineLoop.Run(120);
+            level.Action("MoveGround").Release();
+            EngineLoop.Run(120);
+
+            Assert.True(level.Leader.transform.position.z > 30);
+            Assert.True(Vector3.Distance(level.Companion.transform.position, level.Leader.transform.position) < 4);
+
+            level.Leader.transform.position = new Vector3(0, 0, 25);
+            EngineLoop.Run(5);
+            level.Press("Interact");
+            EngineLoop.Run(2);
+
+            Assert.True(level.Leader.IsInBoat());
+            Assert.True(level.Boat.CanDock());
+            Assert.Equal(Level.CompanionId, level.Boat.GetBoatPassangers()[1]);
+        }
+    
+        [Fact]
+        public void Job16_LevelTransition_LoadsNextScene()
+        {
+            ExplorationScene.NewGame();
+            var level = Level.Load();
+            Level next = null;
+            ExplorationScene.Register(ExplorationScene.Chapter2, () => next = Level.Build());
+
+            level.Boat.transform.position = new Vector3(0, 0, -200);
+            EngineLoop.Run(10);
+            Assert.True(level.Hud.IsInteractVisible());
+            level.Press("Interact");
+            EngineLoop.RunUntil(() => next != null, 600);
+            EngineLoop.Run(10);
+
+            Assert.Equal(ExplorationScene.Chapter2, SceneManager.GetActiveScene().name);
+            Assert.True(next.Leader.IsInBoat());
+            Assert.Equal(ExplorationScene.Chapter2, SaveSystem.storer.RetrieveSavedGameData(0).sceneName);
+        }
+    
+        [Fact]
+        public void Job20_SaveAndLoad_SaversRestoreTheDockedParty()
+        {
+            ExplorationScene.NewGame();
+            var level = Level.Load();
+            level.DockBoat();
+            level.Leader.transform.position = new Vector3(3, 0, 27);
+            level.LevelSaver.JustSaveGame();
+
+            Level loaded = null;
+            ExplorationScene.Register(ExplorationScene.Chapter1, () => loaded = Level.Build());
+            SaveSystemValues.LoadGame();
+            EngineLoop.Run(30);
+
+            Assert.NotSame(level, loaded);
+            Assert.False(SaveSystemValues.IsLoading);
+            Assert.False(loaded.Leader.IsInBoat());
+            Assert.Equal(new Vector3(3, 0, 27), loaded.Leader.transform.position);
+            Assert.Equal(14, loaded.Boat.transform.position.z, 3);
+            Assert.False(loaded.Boat.CanDock());
         }
     }
 }

@@ -1,0 +1,89 @@
+using System.Collections.Generic;
+using PixelCrushers.DialogueSystem;
+using Steamworks;
+using UnityEngine;
+using VeldeFen.Highwater.Game;
+using VeldeFen.Highwater.Game.Realtime.ObservableItems;
+using VeldeFen.Highwater.SaversSystem;
+using VeldeFen.Highwater.UI;
+using VeldeFen.Highwater.Social.Achievements;
+using VeldeFen.Highwater.Social.Achievements.Implementation;
+using VeldeFen.Highwater.Social.Platforms;
+using Xunit;
+
+namespace VeldeFen.Highwater.Tests.Exploration
+{
+    public class InteractJobsTests : EngineTest
+    {
+        public override void Dispose()
+        {
+            SteamManager.Initialized = false;
+            base.Dispose();
+        }
+
+        private static CommonObservable Book(Level l)
+        {
+            var book = ExplorationScene.Add<CommonObservable>("Book");
+            book.transform.position = new Vector3(10, 0, 25);
+            book.itemTitle = "ch1_book_title";
+            book.flavorText = "ch1_book_lore";
+            book.mandatoryQuest.quest = "Chapter_01/ReadTheBook";
+            ExplorationScene.Fill(book, 0);
+            var db = DialogueManager.databaseManager.DefaultDatabase;
+            db.items.Add(new Item { Name = "Chapter_01/ReadTheBook", Description = "Read the old book", State = QuestState.Active });
+            l.Collectables.Set("collectablesIconPairs", new List<CollectablesIconData.CollectablesIconPair> { new CollectablesIconData.CollectablesIconPair { id = "ch1_book_title" } });
+            return book;
+        }
+
+        [Fact]
+        public void Job13_Interact_ObservableShowsHintPanelAndCompletesItsQuest()
+        {
+            ExplorationScene.NewGame();
+            CommonObservable book = null;
+            var level = Level.Load(extra: l => book = Book(l));
+            QuestLog.SetQuestState("Chapter_01/ReadTheBook", QuestState.Active);
+            level.DockBoat();
+
+            level.Action("MoveGround").Trigger(new Vector2(1, 0));
+            EngineLoop.RunUntil(() => level.Leader.transform.position.x >= 9, 600);
+            level.Action("MoveGround").Release();
+            EngineLoop.Run(2);
+            Assert.Equal("Read the old book", ((TMPro.TMP_Text)level.Hint.Get("messageText")).text);
+            Assert.True(level.Hud.IsInteractVisible());
+
+            level.Press("Interact");
+            EngineLoop.Run(2);
+            Assert.True(level.Observables.IsShowing());
+            Assert.Equal(GameState.GamePaused, LevelManager.CurrentGameState);
+            Assert.Equal(QuestState.Success, QuestLog.GetQuestState("Chapter_01/ReadTheBook"));
+
+            level.Observables.CloseObservable();
+            EngineLoop.Run(3);
+            Assert.False(level.Observables.IsShowing());
+            Assert.Equal(GameState.Realtime, LevelManager.CurrentGameState);
+            Assert.Contains(ObservableSaver.BooksAndNewspapers, i => i.itemTitle == "ch1_book_title");
+        }
+    
+        [Fact]
+        public void Job21_Achievements_TriggerUnlocksTheAchievementOnSteam()
+        {
+            SteamManager.Initialized = true;
+            AchievementTrigger trigger = null;
+            var level = Level.Load(extra: l =>
+            {
+                var prefab = ExplorationScene.Add<SteamPlatform>("Steam Platform Prefab");
+                var platform = new Platform().Set("target", SocialPlatformTarget.Steam).Set("prefab", prefab);
+                var platforms = ScriptableObject.CreateInstance<SocialPlatforms>().Set("platforms", new List<Platform> { platform });
+                ExplorationScene.Add<AchievementManager>("Achievements").Set("socialPlatforms", platforms);
+                trigger = ExplorationScene.Add<AchievementTrigger>("Ferris Wheel").Set("tagToTrigger", "Player").Set("achievementId", AchievementId.Hurricane);
+                l.Leader.tag = "Player";
+            });
+
+            ExplorationScene.Enter(trigger, level.Leader);
+
+            SteamUserStats.GetAchievement(nameof(AchievementId.Hurricane), out bool achieved);
+            Assert.True(achieved);
+            Assert.False(trigger.gameObject.activeSelf);
+        }
+    }
+}

@@ -1,0 +1,83 @@
+using System.Collections.Generic;
+using System.Linq;
+using PixelCrushers.DialogueSystem;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using VeldeFen.Highwater.Game;
+using VeldeFen.Highwater.Game.Realtime;
+using VeldeFen.Highwater.UI.Dialog;
+using VeldeFen.Highwater.UI.QuestUI;
+using Xunit;
+
+namespace VeldeFen.Highwater.Tests.Exploration
+{
+    public class QuestJobsTests : EngineTest
+    {
+        private static QuestConversationItem Quest(string name) => new QuestConversationItem { quest = name };
+
+        [Fact]
+        public void Job17_Quests_CompletionPlaysItsConversationAndShowsOnTheMap()
+        {
+            ExplorationScene.NewGame();
+            QuestMap map = null;
+            var level = Level.Load(extra: l =>
+            {
+                var db = DialogueManager.databaseManager.DefaultDatabase;
+                db.items.Add(new Item { Name = "Ch1/FindFuel", Description = "Find fuel for the boat", State = QuestState.Active });
+                db.items.Add(new Item { Name = "Ch1/GoHome", Description = "Sail home" });
+                db.items.Add(new Item { Name = "Ch1/Secret", Description = "A secret" });
+                var talk = new Conversation { id = 7, Title = "Ch1/FuelFound", ActorID = 1, ConversantID = 2 };
+                talk.dialogueEntries.Add(new DialogueEntry { id = 0, DialogueText = "", conditionsString = "", userScript = "" });
+                talk.dialogueEntries.Add(new DialogueEntry { id = 4, ActorID = 2, DialogueText = "Got it!", Sequence = "", conditionsString = "", userScript = "Variable[\"FuelLine\"] = true" });
+                db.conversations.Add(talk);
+
+                var fuel = ExplorationScene.Add<QuestCollectable>("Fuel");
+                fuel.transform.position = new Vector3(10, 0, 25);
+                fuel.mandatoryQuest = new QuestConversationItem { quest = "Ch1/FindFuel", conversation = "Ch1/FuelFound", entry = "Got it!", questToUnlock = "Ch1/GoHome" };
+                ExplorationScene.Fill(fuel, 0, "collectableBoatSaver");
+                var info = ExplorationScene.Add<FlavourDialogResponder>("Quest Info Dialog");
+                info.Set("activationTriger", info.gameObject.AddComponent<DialogueSystemTrigger>());
+                l.Manager.Set("questInfoDialogResponder", ExplorationScene.Fill(info, 1, "dialogCamera"));
+
+                var quests = ScriptableObject.CreateInstance<LevelQuestData>().Set("levelQuestList", new List<LevelQuestPair>
+                {
+                    new LevelQuestPair
+                    {
+                        scene = ExplorationScene.Chapter1, markers = new List<LevelQuestMarker>(),
+                        mandatoryQuests = new List<QuestConversationItem> { Quest("Ch1/FindFuel"), Quest("Ch1/GoHome") },
+                        optionalQuests = new List<QuestConversationItem> { Quest("Ch1/Secret") },
+                    },
+                });
+                map = l.Map.Set("levelQuestData", quests);
+                map.Set("questTaskPrefab", ExplorationScene.Fill(ExplorationScene.Add<QuestTask>("Task", map, false), 0));
+            });
+            QuestLog.SetQuestState("Ch1/FindFuel", QuestState.Active);
+            level.DockBoat();
+
+            level.Action("MoveGround").Trigger(new Vector2(1, 0));
+            EngineLoop.RunUntil(() => level.Leader.transform.position.x >= 9, 600);
+            level.Action("MoveGround").Release();
+            EngineLoop.Run(2);
+            level.Press("Interact");
+            EngineLoop.Run(2);
+
+            Assert.Equal(QuestState.Success, QuestLog.GetQuestState("Ch1/FindFuel"));
+            Assert.Equal(QuestState.Active, QuestLog.GetQuestState("Ch1/GoHome"));
+            Assert.Equal("Ch1/FuelFound", DialogueManager.instance.LastConversationStarted);
+            Assert.True(DialogueLua.GetVariable("FuelLine").asBool);
+
+            level.Press("Map");
+            EngineLoop.Run(2);
+            var tasks = map.GetComponentsInChildren<QuestTask>();
+            Assert.Equal(GameState.GamePaused, LevelManager.CurrentGameState);
+            Assert.Equal(new[] { "Find fuel for the boat", "Sail home" }, tasks.Select(t => ((TMP_Text)t.Get("taskDescription")).text));
+            Assert.Equal(new[] { true, false }, tasks.Select(t => ((Image)t.Get("done")).gameObject.activeSelf));
+
+            level.Press("Map");
+            EngineLoop.Run(2);
+            Assert.False(map.gameObject.activeSelf);
+            Assert.Equal(GameState.Realtime, LevelManager.CurrentGameState);
+        }
+    }
+}

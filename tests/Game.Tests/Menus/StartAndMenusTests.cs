@@ -1,0 +1,195 @@
+using Example;
+using Example.Scenes;
+using FMODUnity;
+using PixelCrushers;
+using PixelCrushers.DialogueSystem;
+using TMPro;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using VeldeFen.Highwater.SaversSystem;
+using VeldeFen.Highwater.UI;
+using VeldeFen.Highwater.UI.Messages;
+using VeldeFen.Highwater.UI.Settings;
+using Xunit;
+using static Example.Scenes.Kit;
+
+namespace VeldeFen.Highwater.Tests.Menus
+{
+    public class StartAndMenusTests : MenuTest
+    {
+        [Fact]
+        public void Job01_Start_SplashHandsOverToMainMenu()
+        {
+            SceneManager.LoadScene("Splash");
+            EngineLoop.RunUntil(() => Time.time >= Splash.TimelineSeconds - 0.5f);
+            Assert.Equal("Splash", Scene);
+
+            EngineLoop.RunUntil(() => Scene == "MainMenu", 600);
+            Player.Settle();
+
+            Assert.True(Shown("New Game"));
+            Assert.False(Shown("Continue"));
+            Assert.False(Shown("Chapters"));
+        }
+
+        [Fact]
+        public void Job02_NewGame_IntroThenChapterOneAskingFirstWhenASaveExists()
+        {
+            StartGame();
+            Press("New Game");
+            Assert.Equal(new[] { "Splash", "MainMenu", "Chapter_00_IntroMessage", Chapter1 }, Loaded);
+            Assert.True(SaveSystem.HasSavedGameInSlot(0));
+
+            Restart();
+            Press("New Game");
+            Assert.Equal("MainMenu", Scene);
+            Loaded.Clear();
+            Press("Yes");
+            Assert.Equal(new[] { "Chapter_00_IntroMessage", Chapter1 }, Loaded);
+        }
+
+        [Fact]
+        public void Job03_Continue_LoadsTheSavedSceneWithItsSavers()
+        {
+            StartGame();
+            Press("New Game");
+            Object.FindObjectOfType<LevelSaver>().SaveGameAfterCinematic(); // as the opening's end signal calls it
+            EngineLoop.Run(5);
+
+            Restart();
+            Assert.True(Shown("Continue"));
+            Press("Continue");
+
+            Assert.Equal(Chapter1, Scene);
+            Assert.True(Object.FindObjectOfType<LevelSaver>().HasFinishedLevelStart);
+        }
+
+        [Fact]
+        public void Job04_Chapters_ButtonPerSavedChapterLoadsItsSlot()
+        {
+            StartGame();
+            Press("New Game");
+            Restart();
+
+            Press("Chapters");
+            Press("Sunrise Over the Wasteland");
+
+            Assert.Equal(Chapter1, Scene);
+            Assert.Equal(Chapter1, SaveSystem.currentSavedGameData.sceneName);
+        }
+
+        [Fact]
+        public void Job05_StorySwitch_ExtraStoriesOnceTheGameIsFinished()
+        {
+            StartGame();
+            Assert.False(Shown("Extra Stories"));
+            SettingsValues.SetGameFinished();
+            Restart();
+
+            Press("Extra Stories");
+            Press("Ark");
+            Assert.Equal(100, SaveSystemValues.CurrentSaveSlot);
+            Assert.Equal(FogMode.Linear, RenderSettings.fogMode);
+            Assert.True(Shown("Back"));
+            Assert.False(Shown("Extra Stories"));
+
+            Press("Back");
+            Assert.Equal(0, SaveSystemValues.CurrentSaveSlot);
+            Assert.True(Shown("Extra Stories"));
+        }
+
+        [Fact]
+        public void Job06_PauseMenu_PausesResumesAndLeavesAfterConfirmation()
+        {
+            StartGame();
+            Press("New Game");
+
+            Press("Pause");
+            RuntimeManager.GetBus("bus:/Music").getPaused(out bool musicPaused);
+            Assert.True(musicPaused);
+            Assert.Equal(0f, Time.timeScale);
+            Press("God Mode");
+            Assert.True(IngameMenu.godMode);
+
+            Press("Resume");
+            RuntimeManager.GetBus("bus:/Music").getPaused(out musicPaused);
+            Assert.False(musicPaused);
+            Assert.Equal(1f, Time.timeScale);
+
+            Press("Pause");
+            Press("Main Menu");
+            Assert.Equal(Chapter1, Scene);
+            Press("Yes");
+            Assert.Equal("MainMenu", Scene);
+        }
+
+        [Fact]
+        public void Job07_Settings_ChangesAreSavedAndShownAgain()
+        {
+            StartGame();
+            Press("Settings");
+            Object.FindObjectOfType<Slider>().value = 5f;
+            Press("Game Tab");
+            Press("Subtitles");
+            Assert.Equal(0.5f, PlayerPrefs.GetFloat("bus_vol_Master"));
+            Assert.Equal(0, PlayerPrefs.GetInt("subtitle_"));
+
+            Restart();
+            Press("Settings");
+            Assert.Equal(5f, Object.FindObjectOfType<Slider>().value);
+            Press("Game Tab");
+            Assert.False(((Toggle)Player.Shown("Subtitles")).isOn);
+        }
+
+        [Fact]
+        public void Job08_KeyBindings_RebindSavedReloadedAndReset()
+        {
+            StartGame();
+            Press("Settings");
+            Press("Controls Tab");
+            Press("Interact");
+            InputActionRebindingExtensions.RebindingOperation.Actuate("<Keyboard>/f");
+            Player.Settle();
+            Assert.Equal("f", Player.Shown("Interact").GetComponentInChildren<TMP_Text>().text);
+            Press("Audio Tab");
+
+            Restart();
+            var interact = Object.FindObjectOfType<PlayerInput>().actions["Player/Interact"];
+            Assert.Equal("<Keyboard>/f", interact.bindings[0].effectivePath);
+            Press("Settings");
+            Press("Controls Tab");
+            Press("Reset Controls");
+            Assert.Equal("<Keyboard>/e", interact.bindings[0].effectivePath);
+            Assert.False(PlayerPrefs.HasKey("key_bindings"));
+        }
+
+        [Fact]
+        public void Job09_EndMessagesAndCredits_FinishingTheGameOffersCredits()
+        {
+            DialogueLua.SetVariable("BattleWon", true);
+            GameObject win = null, lose = null;
+            EngineLoop.RegisterScene("Ending", () =>
+            {
+                var ending = Go("Ending");
+                Add<SetCreditsTrue>(ending, "winCinematic", win = Go("Win Cinematic", ending), "looseCinematic", lose = Go("Lose Cinematic", ending),
+                    "coditionWinLoose", "Variable[\"BattleWon\"] == true");
+                Add<GameEndMessage>(ending, "textMeshProUGUI", Text(ending, ""), "fadeInTime", 0.5f, "fadeOutTime", 0.5f,
+                    "winMessages", new System.Collections.Generic.List<MessageBase> { new MessageBase { messageID = "victory_label", duration = 1f } });
+            });
+            SceneManager.LoadScene("Ending");
+            EngineLoop.Frame();
+            Object.FindObjectOfType<GameEndMessage>().ShowEndMessage(true);
+            EngineLoop.Run(60);
+
+            Assert.True(win.activeSelf);
+            Assert.False(lose.activeSelf);
+            var text = Object.FindObjectOfType<TextMeshProUGUI>();
+            Assert.Equal(("Victory", 1f), (text.text, text.color.a));
+
+            StartGame();
+            Assert.True(Shown("Credits"));
+        }
+    }
+}
