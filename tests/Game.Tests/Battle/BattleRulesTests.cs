@@ -5,6 +5,9 @@ using VeldeFen.Highwater.BattleSystem;
 using VeldeFen.Highwater.BattleSystem.Grid;
 using VeldeFen.Highwater.BattleSystem.Props;
 using VeldeFen.Highwater.BattleSystem.Traits;
+using VeldeFen.Highwater.BattleSystem.AI.Queries;
+using VeldeFen.Highwater.BattleSystem.UndoSystem;
+using VeldeFen.Highwater.BattleSystem.Units;
 using Xunit;
 
 namespace VeldeFen.Highwater.Tests.Battle
@@ -46,6 +49,79 @@ namespace VeldeFen.Highwater.Tests.Battle
             scene.ClickTwice(scene.Node("C2"));
 
             Assert.Equal(foeHealthAfter, foe.GetHealthPoints());
+        }
+
+        [Theory]
+        [InlineData(null, 0, false, 3)]
+        [InlineData("A2", 2, false, 5)]
+        [InlineData("B3", 2, false, 3)]
+        [InlineData("A2", 5, true, 5)]
+        public void RangedDamage_HalfCoverBesideTargetOnTheLineReducesItToAtLeastOne(string cover, int reduce, bool destroyable, int foeHealthAfter)
+        {
+            var scene = new BattleScene();
+            scene.AddUnit(scene.Human, "Hero", "A0", attacks: new[] { BattleScene.Ranged(damage: 3) });
+            var foe = scene.AddUnit(scene.Enemy, "Foe", "A3", health: 6, facing: 4);
+            HalfCover halfCover = null;
+            if (cover != null)
+            {
+                halfCover = scene.AddProp<HalfCover>(cover);
+                halfCover.SetDamageReduce(reduce);
+                halfCover.IsDestroyable = destroyable;
+                BattleScene.Set(halfCover, "destroyParticles", new ParticleSystem[0]);
+                BattleScene.Set(halfCover, "indicatorDebug", new GameObject("CoverIndicator"));
+            }
+            scene.Start();
+
+            scene.Manager.SelectAttackPhase();
+            scene.Manager.SelectAttackAction(0);
+            scene.ClickTwice(scene.Node("A3"));
+
+            Assert.Equal("", scene.Errors.ToString());
+            Assert.Equal(foeHealthAfter, foe.GetHealthPoints());
+            if (cover != null) Assert.Equal(!destroyable, scene.Node(cover).GetActiveObject() == (object)halfCover);
+        }
+
+        /// <summary>Undo after a move over a crumbling tile restores the tile along with the unit.</summary>
+        [Fact]
+        public void Undo_RestoresTileThatCrumbledUnderTheMove()
+        {
+            var scene = new BattleScene();
+            var hero = scene.AddUnit(scene.Human, "Hero", "A0");
+            scene.AddUnit(scene.Enemy, "Foe", "E4");
+            var crumbling = scene.Node("A1").TileCharacteristics;
+            crumbling.destroyedOnTraversal = crumbling.descructable = true;
+            scene.Start();
+            scene.Manager.SelectMoveAction(0);
+            scene.ClickTwice(scene.Node("A2"));
+            var mesh = scene.Node("A1").GridTile.GetComponent<MeshRenderer>();
+            bool crumbled = crumbling.disabled && !mesh.enabled;
+
+            scene.Manager.RemoveTemporaryActions(UndoManager.Undo, false);
+            scene.Settle();
+
+            Assert.Equal("", scene.Errors.ToString());
+            Assert.True(crumbled);
+            Assert.False(crumbling.disabled);
+            Assert.True(mesh.enabled);
+            Assert.Same(scene.Node("A0"), hero.currentNode);
+        }
+
+        [Theory]
+        [InlineData("ranged", "C1", false, true)]
+        [InlineData("ranged", "C0", false, false)]
+        [InlineData("ranged", "C1", true, false)]
+        [InlineData("melee", "C1", false, false)]
+        [InlineData("athletic", "C1", false, false)]
+        public void AiShouldMoveZoc_OnlyRangedUnitsBesideAnEnemyOnTheirLevel(string foeKind, string heroNode, bool heroElevated, bool expected)
+        {
+            var scene = new BattleScene();
+            scene.AddUnit(scene.Human, "Hero", heroNode);
+            if (heroElevated) scene.Node(heroNode).tileLevel = TileLevel.Elevated;
+            var foe = scene.AddUnit(scene.Enemy, "Foe", "C2", traits: foeKind == "athletic" ? new[] { TraitsType.Athletic } : null,
+                attacks: new[] { foeKind == "melee" ? BattleScene.Melee() : BattleScene.Ranged() });
+            scene.Start();
+
+            Assert.Equal(expected, new ShouldMoveZOC().Decide((AIUnit)foe));
         }
 
         /// <summary>Props that act between players (as the librarian does) each act once, and the cycle's end runs only once per cycle.</summary>

@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Cinemachine;
+using TMPro;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using TMPro;
-using VeldeFen.Highwater.UI;
 using VeldeFen.Highwater.BattleSystem;
 using VeldeFen.Highwater.BattleSystem.AI.Core;
 using VeldeFen.Highwater.BattleSystem.Animations;
@@ -22,6 +21,7 @@ using VeldeFen.Highwater.BattleSystem.Units;
 using VeldeFen.Highwater.Cameras;
 using VeldeFen.Highwater.Game.Characters;
 using VeldeFen.Highwater.SaversSystem;
+using VeldeFen.Highwater.UI;
 using BattleInventory = VeldeFen.Highwater.BattleSystem.BattleItems.Inventory.Inventory;
 using GridT = VeldeFen.Highwater.BattleSystem.Grid.Grid;
 
@@ -61,6 +61,8 @@ namespace VeldeFen.Highwater.Tests.Battle
             Board.grid = new GridT();
             Board.grid.CreateGrid(width, length);
             Board.grid.SetNodePositions(Vector3.zero, boardGo.transform);
+            var buffIcons = ScriptableObject.CreateInstance<BuffIconData>();
+            Set(buffIcons, "buffIconPairs", new List<BuffIconData.BuffIconPair>());
             foreach (var node in Board.grid.GetAllNodes())
             {
                 var tile = new GameObject(node.name).AddComponent<Tile>();
@@ -70,6 +72,7 @@ namespace VeldeFen.Highwater.Tests.Battle
                 mesh.sharedMaterial = new Material((Shader)null);
                 Set(tile, "meshRenderer", mesh);
                 Set(tile, "buffIcon", new GameObject("Buff").AddComponent<SpriteRenderer>());
+                Set(tile, "buffIconData", buffIcons);
                 Set(node, "gridTile", tile);
                 Set(node, "tileCharacteristics", new TileCharacteristics());
             }
@@ -196,6 +199,12 @@ namespace VeldeFen.Highwater.Tests.Battle
         public static AttackActionTypeDedicated Melee(int damage = 2, string alias = "Kick") => new AttackActionTypeDedicated
         {
             attackActionType = AttackActionType.Melee, range = 1, damage = damage, alias = alias, totalAttacks = 1,
+            animationUnitSetup = new AnimationUnitSetup()
+        };
+
+        public static AttackActionTypeDedicated Ranged(int damage = 3, int range = 4) => new AttackActionTypeDedicated
+        {
+            attackActionType = AttackActionType.Range, range = range, damage = damage, alias = "Shot", totalAttacks = 1,
             animationUnitSetup = new AnimationUnitSetup()
         };
 

@@ -51,6 +51,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
             EngineLoop.Run(2);
 
             Assert.Equal(GameState.Dialog, LevelManager.CurrentGameState);
+            Assert.False(level.Radio.IsPlaying);
             Assert.Equal("Where to?", ui.npcSubtitlePanel.subtitleText.text);
             Assert.Equal(Level.CompanionId, ui.npcSubtitlePanel.portraitName.text);
             ui.OnContinue();
@@ -68,6 +69,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
             Assert.False(DialogueManager.isConversationActive);
             Assert.True(DialogueLua.GetVariable("WentSouth").asBool);
             Assert.Equal(GameState.Realtime, LevelManager.CurrentGameState);
+            Assert.True(level.Radio.IsPlaying);
             Assert.True(level.Companion.ShouldFollow);
         }
     }

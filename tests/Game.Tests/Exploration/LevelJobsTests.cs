@@ -95,6 +95,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
             EngineLoop.Run(10);
             Assert.True(level.Hud.IsInteractVisible());
             level.Press("Interact");
+            Assert.False(level.Radio.IsPlaying);
             EngineLoop.RunUntil(() => next != null, 600);
             EngineLoop.Run(10);
 

@@ -1,0 +1,286 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using PixelCrushers;
+using PixelCrushers.DialogueSystem;
+using UnityEngine;
+using VeldeFen.Highwater.Cinematics;
+using VeldeFen.Highwater.Game.Realtime;
+using VeldeFen.Highwater.SaversSystem;
+using VeldeFen.Library.Localization;
+using VeldeFen.Library.Utils;
+using Xunit;
+
+namespace VeldeFen.Highwater.Tests.Exploration
+{
+    public class ExplorationRulesTests : EngineTest
+    {
+        [Theory]
+        [InlineData(0, 0, 0, 0, 10, 0.2f, 0.3f, true)]
+        [InlineData(0, 0, 0, 0.3f, 0, 0.4f, 0.5f, true)]
+        [InlineData(0, 0, 0, 1, -3, 1, 1.4f, false)]
+        public void GeometryUtils_CloseEnoughHorizontally_IgnoresHeight(float ax, float ay, float az, float bx, float by, float bz, float tolerance, bool close)
+        {
+            var a = new Vector3(ax, ay, az);
+            var b = new Vector3(bx, by, bz);
+            Assert.Equal(close, GeometryUtils.AreCloseEnoughHorizontally(a, b, tolerance));
+            Assert.Equal(Mathf.Sqrt((ax - bx) * (ax - bx) + (az - bz) * (az - bz)), GeometryUtils.HorizontalDistance(a, b), 4);
+        }
+
+        [Theory]
+        [InlineData(45, 45)]
+        [InlineData(190, -170)]
+        [InlineData(-190, 170)]
+        [InlineData(540, 180)]
+        [InlineData(-180, 180)]
+        [InlineData(-720, 0)]
+        public void GeometryUtils_GetAngle180_WrapsIntoHalfOpenRange(float angle, float expected)
+        {
+            Assert.Equal(expected, angle.GetAngle180(), 4);
+        }
+
+        [Theory]
+        [InlineData(-5, 0, 5, 0, true)]
+        [InlineData(-5, 3, 5, 3, false)]
+        [InlineData(-0.5f, 0.5f, 0.5f, -0.5f, true)]
+        [InlineData(-5, 2, 5, 2, true)]
+        [InlineData(-5, -5, -1.5f, 5, false)]
+        [InlineData(0.5f, -5, 0.5f, 5, true)]
+        [InlineData(3, -5, 3, 5, false)]
+        [InlineData(-5, 6, 5, -6, true)]
+        public void GeometryUtils_LineIntersectsRectHorizontal_ClipsTheSegmentToTheRect(float ax, float az, float bx, float bz, bool crosses)
+        {
+            // A 2 (x) by 4 (z) rectangle around (0, 0): a segment that only touches its border counts.
+            Assert.Equal(crosses, GeometryUtils.LineIntersectsRectHorizontal(new Vector3(ax, 7, az), new Vector3(bx, -7, bz), Vector3.zero, 2, 4));
+        }
+
+        [Fact]
+        public void Localization_StringsComeFromTheLanguageFileAndChangeWithTheLanguage()
+        {
+            var settings = ScriptableObject.CreateInstance<LocalizationSettings>();
+            settings.languageList.Add(new Language { languageID = SystemLanguage.English, languageFile = new TextAsset("# comment=no\ndock_label=Dock the boat\nlines=one\\ntwo\n") });
+            settings.languageList.Add(new Language { languageID = SystemLanguage.German, languageFile = new TextAsset("dock_label=Anlegen\n") });
+            var localization = LocalizationManager.Instance;
+            int changes = 0;
+            Action changed = () => changes++;
+            localization.OnLanguageChange += changed;
+            try
+            {
+                localization.currentLanguage = SystemLanguage.English;
+                localization.InitializeLocalization(settings);
+                Assert.Equal("Dock the boat", localization.GetString("dock_label"));
+                Assert.Equal("one\ntwo", localization.GetString("lines"));
+                Assert.Equal("missing_label", localization.GetString("missing_label"));
+                Assert.Equal("# comment", localization.GetString("# comment"));
+
+                localization.ChangeLanguage(SystemLanguage.German);
+                Assert.Equal(1, changes);
+                Assert.Equal(SystemLanguage.German, localization.currentLanguage);
+                Assert.Equal("Anlegen", localization.GetString("dock_label"));
+            }
+            finally
+            {
+                localization.OnLanguageChange -= changed;
+                typeof(LocalizationManager).GetField("settings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(localization, null);
+                ((Dictionary<string, string>)typeof(LocalizationManager).GetField("strings", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(localization)).Clear();
+                localization.currentLanguage = SystemLanguage.English;
+            }
+        }
+
+        private static T Cinematic<T>(string name) where T : CinematicPlayer
+        {
+            var player = ExplorationScene.Add<T>(name).Set("stopsGameplay", false);
+            var director = player.GetComponent<UnityEngine.Playables.PlayableDirector>();
+            director.playableAsset = ScriptableObject.CreateInstance<UnityEngine.Timeline.TimelineAsset>();
+            ((UnityEngine.Timeline.TimelineAsset)director.playableAsset).durationMode = UnityEngine.Timeline.TimelineAsset.DurationMode.FixedLength;
+            ((UnityEngine.Timeline.TimelineAsset)director.playableAsset).fixedDuration = 0.5;
+            director.extrapolationMode = UnityEngine.Playables.DirectorWrapMode.None;
+            return player.Set("director", director);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void QuestObstacle_LuaConditionOnADialogueVariableDecidesIfItClears(bool hasKey)
+        {
+            ExplorationScene.NewGame();
+            QuestObstacle gate = null;
+            CinematicPlayer locked = null, opened = null;
+            var level = Level.Load(extra: l =>
+            {
+                gate = ExplorationScene.Add<QuestObstacle>("Gate").Set("conditionToFinishQuest", "Variable[\"HasKey\"] == true");
+                gate.gameObject.AddComponent<UnityEngine.AI.NavMeshObstacle>();
+                gate.transform.position = new Vector3(10, 0, 25);
+                gate.mandatoryQuest.quest = "Ch1/OpenGate";
+                locked = Cinematic<CinematicPlayer>("Locked");
+                opened = Cinematic<CinematicPlayer>("Opened");
+                ExplorationScene.Fill(gate.Set("firstEncounter", locked).Set("lastEncounter", opened), 0);
+            });
+            QuestLog.SetQuestState("Ch1/OpenGate", QuestState.Active);
+            DialogueLua.SetVariable("HasKey", hasKey);
+            bool lockedPlayed = false, openedPlayed = false;
+            CinematicPlayer.CinematicFinishedPlaying += Played;
+            void Played(CinematicPlayer c) { lockedPlayed |= c == locked; openedPlayed |= c == opened; }
+            level.DockBoat();
+            try
+            {
+                level.Action("MoveGround").Trigger(new Vector2(1, 0));
+                EngineLoop.RunUntil(() => level.Leader.transform.position.x >= 9, 600);
+                level.Action("MoveGround").Release();
+                EngineLoop.Run(2);
+                level.Press("Interact");
+                EngineLoop.Run(60);
+            }
+            finally
+            {
+                CinematicPlayer.CinematicFinishedPlaying -= Played;
+            }
+
+            Assert.Equal(!hasKey, gate.IsActive);
+            Assert.Equal(hasKey ? QuestState.Success : QuestState.Active, QuestLog.GetQuestState("Ch1/OpenGate"));
+            Assert.Equal(hasKey, openedPlayed);
+            Assert.Equal(!hasKey, lockedPlayed);
+        }
+
+        [Theory]
+        [InlineData(StoryType.Main, 0)]
+        [InlineData(StoryType.Ark, 100)]
+        [InlineData(StoryType.Aftermath, 200)]
+        public void SaveSlots_EachStoryRoundTripsItsSaversThroughItsOwnSlot(StoryType story, int slot)
+        {
+            ExplorationScene.NewGame();
+            SaveSystemValues.StoryType = story;
+            LevelSaver saver = null;
+            ExplorationScene.Load("Chapter_Save", () =>
+            {
+                ExplorationScene.Add<SaveSystem>("Save System");
+                saver = ExplorationScene.Add<LevelSaver>("Level");
+            });
+            saver.HasFinishedLevelStart = true;
+            SaveSystemValues.SaveGame();
+            var saved = saver;
+            saved.HasFinishedLevelStart = false;
+
+            SaveSystemValues.LoadGame();
+            EngineLoop.Run(3);
+
+            Assert.True(SaveSystem.HasSavedGameInSlot(slot));
+            Assert.Equal(story == StoryType.Main, SaveSystem.HasSavedGameInSlot(0));
+            Assert.NotSame(saved, saver);
+            Assert.True(saver.HasFinishedLevelStart);
+            SaveSystemValues.StoryType = StoryType.Main;
+        }
+    
+        [Fact]
+        public void LevelBounds_SafePositionsAreOpenWaterOnly_AndUnstuckReturnsThere()
+        {
+            ExplorationScene.NewGame();
+            var level = Level.Load(extra: l =>
+            {
+                var island = ExplorationScene.Add<BoxCollider>("Island");
+                island.transform.position = new Vector3(20, 0, 0);
+                island.size = new Vector3(10, 1, 10);
+            });
+            var water = new Vector3(-20, -0.1f, 0);
+
+            level.Boat.transform.position = water;
+            EngineLoop.Run(360);
+            level.Boat.transform.position = new Vector3(20, -0.1f, 0);
+            EngineLoop.Run(360);
+            Assert.Equal(water, level.Bounds.LastKnowSafePosition);
+
+            level.Boat.transform.position = new Vector3(20, 1, 0);
+            EngineLoop.Run(200);
+            Assert.True(level.Boat.IsStuck());
+            Assert.True(((UnityEngine.UI.Button)level.Hud.Get("unstuckButton")).gameObject.activeSelf);
+
+            level.Press("Unstuck");
+            EngineLoop.Run(60);
+            Assert.Equal(0, Vector3.Distance(water + new Vector3(0, 0, 0.2f), level.Boat.transform.position), 2);
+            Assert.False(level.Boat.IsTeleporting);
+        }
+    
+        [Fact]
+        public void LaserDoors_PanelSwapsTheOpenColour_AndTheSaverKeepsIt()
+        {
+            ExplorationScene.NewGame();
+            LaserDoor red = null, blue = null;
+            void Doors(Level l)
+            {
+                var manager = ExplorationScene.Add<LaserDoorsManager>("Laser Doors").Set("currentDoorState", DoorType.Red);
+                manager.gameObject.AddComponent<LaserDoorsManagerSaver>();
+                red = Door(DoorType.Red);
+                blue = Door(DoorType.Blue);
+                var panel = ExplorationScene.Add<LaserDoorsPanelButton>("Panel").Set("doorTypeInControl", DoorType.Blue);
+                panel.transform.position = new Vector3(10, 0, 25);
+                ExplorationScene.Fill(panel, 0);
+            }
+            var level = Level.Load(extra: Doors);
+            Assert.False(red.GetComponent<UnityEngine.AI.NavMeshObstacle>().enabled);
+            Assert.True(blue.GetComponent<UnityEngine.AI.NavMeshObstacle>().enabled);
+
+            level.DockBoat();
+            level.Action("MoveGround").Trigger(new Vector2(1, 0));
+            EngineLoop.RunUntil(() => level.Leader.transform.position.x >= 9, 600);
+            level.Action("MoveGround").Release();
+            EngineLoop.Run(2);
+            level.Press("Interact");
+            Assert.True(red.GetComponent<UnityEngine.AI.NavMeshObstacle>().enabled);
+            Assert.False(blue.GetComponent<UnityEngine.AI.NavMeshObstacle>().enabled);
+
+            SaveSystemValues.SaveGame();
+            ExplorationScene.Register(ExplorationScene.Chapter1, () => Level.Build(Doors));
+            SaveSystemValues.LoadGame();
+            EngineLoop.Run(10);
+            Assert.True(red.GetComponent<UnityEngine.AI.NavMeshObstacle>().enabled);
+            Assert.False(blue.GetComponent<UnityEngine.AI.NavMeshObstacle>().enabled);
+            Assert.True(blue.GetComponentInChildren<Animator>().GetBool(LaserDoorsManager.IsOpen));
+        }
+
+        private static LaserDoor Door(DoorType colour)
+        {
+            var door = ExplorationScene.Add<LaserDoor>(colour + " Door").Set("doorType", colour);
+            door.gameObject.AddComponent<UnityEngine.AI.NavMeshObstacle>();
+            return ExplorationScene.Fill(door.Set("gateAnimator", ExplorationScene.Add<Animator>("Gate", door)), 0);
+        }
+    
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void Elevator_PlaysTheOptionalCinematicOnlyWhenItsConditionHolds(bool metTheGuard)
+        {
+            ExplorationScene.NewGame();
+            CinematicPlayer ride = null, up = null;
+            ConditionalCinematic guard = null;
+            var level = Level.Load(extra: l =>
+            {
+                ride = Cinematic<CinematicPlayer>("Ride");
+                up = Cinematic<CinematicPlayer>("Up");
+                guard = Cinematic<ConditionalCinematic>("Guard").Set("condition", "Variable[\"MetGuard\"] == true");
+                var elevator = ExplorationScene.Add<HightowerElevator>("Elevator").Set("elevator", ride).Set("optional", guard).Set("upCinematic", up).Set("ignoreQuestConditions", true);
+                elevator.transform.position = new Vector3(10, 0, 25);
+                ExplorationScene.Fill(elevator, 0);
+            });
+            DialogueLua.SetVariable("MetGuard", metTheGuard);
+            var played = new List<string>();
+            void Played(CinematicPlayer c) => played.Add(c.name);
+            CinematicPlayer.CinematicFinishedPlaying += Played;
+            level.DockBoat();
+            try
+            {
+                level.Action("MoveGround").Trigger(new Vector2(1, 0));
+                EngineLoop.RunUntil(() => level.Leader.transform.position.x >= 9, 600);
+                level.Action("MoveGround").Release();
+                EngineLoop.Run(2);
+                level.Press("Interact");
+                EngineLoop.Run(180);
+            }
+            finally
+            {
+                CinematicPlayer.CinematicFinishedPlaying -= Played;
+            }
+
+            Assert.Equal(metTheGuard ? new[] { "Ride", "Guard", "Up" } : new[] { "Ride", "Up" }, played);
+        }
+    }
+}
