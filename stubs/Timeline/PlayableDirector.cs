@@ -92,8 +92,8 @@ namespace UnityEngine.Playables
                 return;
             }
             time = duration;
-            Process(dt);
-            Stop();
+            try { Process(dt); }
+            finally { Stop(); }
         }
 
         private void OnDestroy() => graph.Destroy();

@@ -68,5 +68,31 @@ namespace VeldeFen.Highwater.Tests.Exploration
             Assert.Equal(GameState.Realtime, LevelManager.CurrentGameState);
             Assert.Null(level.Companion.transform.parent);
         }
+
+        [Fact]
+        public void CinematicPlayer_FinishesWhenItsDirectorStops()
+        {
+            var cinematic = ExplorationScene.Add<CinematicPlayer>("Cinematic");
+            var director = cinematic.GetComponent<PlayableDirector>();
+            var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+            timeline.durationMode = TimelineAsset.DurationMode.FixedLength;
+            timeline.fixedDuration = 1;
+            director.playableAsset = timeline;
+            GameState state = GameState.Realtime;
+            System.Action<GameState> onState = s => state = s;
+            CinematicPlayer.OnGameStateChanged += onState;
+            bool finished = false;
+            cinematic.OnCinematicFinished += () => finished = true;
+
+            cinematic.Play();
+            EngineLoop.Run(30);
+            Assert.Equal(GameState.Cinematic, state);
+            Assert.False(finished);
+
+            EngineLoop.Run(60);
+            CinematicPlayer.OnGameStateChanged -= onState;
+            Assert.True(finished);
+            Assert.Equal(GameState.Realtime, state);
+        }
     }
 }

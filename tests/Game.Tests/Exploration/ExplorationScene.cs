@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using Cinemachine;
@@ -181,11 +180,10 @@ namespace VeldeFen.Highwater.Tests.Exploration
             exploration.AddAction("Inventory", InputActionType.Button);
             exploration.AddAction("Map", InputActionType.Button);
             var ui = asset.AddActionMap("UI");
-            ui.AddAction("Cancel", InputActionType.Button);
             ui.AddAction("Inventory", InputActionType.Button);
             ui.AddAction("Map", InputActionType.Button);
             asset.AddActionMap("Cinematic").AddAction("Skip", InputActionType.Button);
-            asset.AddActionMap("Dialog").AddAction("Continue", InputActionType.Button);
+            asset.AddActionMap("Dialog");
             asset.AddActionMap("Battle");
             asset.AddActionMap("TakePhoto").AddAction("TakePhoto", InputActionType.Button);
             return asset;
@@ -193,17 +191,6 @@ namespace VeldeFen.Highwater.Tests.Exploration
 
         /// <summary>Raises the physics messages of an object entering another's trigger.</summary>
         public static void Enter(Component trigger, Component other) => trigger.gameObject.SendMessage("OnTriggerEnter", other.GetComponent<Collider>() ?? other.gameObject.AddComponent<BoxCollider>());
-
-        /// <summary>Lines the engine logged as errors or exceptions while the action ran.</summary>
-        public static string Errors(Action action)
-        {
-            var old = Console.Error;
-            var sw = new StringWriter();
-            Console.SetError(sw);
-            try { action(); }
-            finally { Console.SetError(old); }
-            return sw.ToString();
-        }
 
         /// <summary>Starts a game of the main story in the state the main menu leaves it in.</summary>
         public static void NewGame()
@@ -220,6 +207,8 @@ namespace VeldeFen.Highwater.Tests.Exploration
             SaveSystemValues.SetIsShouldSave();
             SaveSystemValues.SetNotLoading();
             TransitionManager.SHOULD_LOAD_BATTLE = false;
+            InputManager.IsControllerInUse = InputManager.IsKeyboardInUse = false;
+            VeldeFen.Library.Localization.LocalizationManager.Instance.currentLanguage = SystemLanguage.English;
         }
     }
 
@@ -227,8 +216,6 @@ namespace VeldeFen.Highwater.Tests.Exploration
     public class Level
     {
         public LevelManager Manager;
-        public RealtimeManager Realtime;
-        public InputManager Input;
         public InputActionAsset Actions;
         public BoatController Boat;
         public BoatEngine Engine;
@@ -238,8 +225,6 @@ namespace VeldeFen.Highwater.Tests.Exploration
         public RealtimeUIManager Hud;
         public Hint Hint;
         public RadioPlayer Radio;
-        public SceneLoader Loader;
-        public LoadSceneArea Exit;
         public LevelSaver LevelSaver;
         public LevelBounds Bounds;
         public ObservableInfoPanel Observables;
@@ -247,7 +232,6 @@ namespace VeldeFen.Highwater.Tests.Exploration
         public QuestMap Map;
         public InventoryUI Inventory;
         public CollectablesIconData Collectables;
-        public PartyStateSaver PartySaver;
         public GameObject Root;
 
         public const string LeaderId = CharacterId.NIKOS;
@@ -308,10 +292,10 @@ namespace VeldeFen.Highwater.Tests.Exploration
                 .Set("dockingBoundsGround", new Bounds(new Vector3(0, 0, 5), new Vector3(6, 4, 6))).Set("shouldSave", true);
             ExplorationScene.Fill(l.Dock, 0, "fastTravel", "cinematicOnUnDock");
 
-            l.Exit = Add<LoadSceneArea>("Exit");
-            l.Exit.transform.position = new Vector3(0, 0, -200);
-            l.Exit.Set("dockingBounds", new Bounds(Vector3.zero, new Vector3(20, 4, 20))).Set("sceneToLoad", new GameScene { name = Chapter2Name });
-            ExplorationScene.Fill(l.Exit, 0, "exitCinematic", "exitCamera");
+            var exit = Add<LoadSceneArea>("Exit");
+            exit.transform.position = new Vector3(0, 0, -200);
+            exit.Set("dockingBounds", new Bounds(Vector3.zero, new Vector3(20, 4, 20))).Set("sceneToLoad", new GameScene { name = ExplorationScene.Chapter2 });
+            ExplorationScene.Fill(exit, 0, "exitCinematic", "exitCamera");
 
             var cameras = Add<BoatCameras>("Boat Cameras");
             cameras.boatVirtualCamera = Add<CinemachineFreeLook>("Boat Camera", cameras);
@@ -322,7 +306,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
 
             var level = l.Root;
             l.Manager = level.AddComponent<LevelManager>();
-var transition = Add<TransitionScreen>("Transition", l.Manager);
+            var transition = Add<TransitionScreen>("Transition", l.Manager);
             transition.gameObject.AddComponent<Image>();
             l.Hud = ExplorationScene.Fill(Add<RealtimeUIManager>("HUD", l.Manager), 2, "tutorialPanel");
             var compass = Add<CompassUI>("Compass", l.Hud);
@@ -333,10 +317,10 @@ var transition = Add<TransitionScreen>("Transition", l.Manager);
             var hints = level.AddComponent<HintManager>().Set("_hint", l.Hint);
             l.Hud.Set("hintManager", hints);
             l.LevelSaver = level.AddComponent<LevelSaver>();
-            l.PartySaver = level.AddComponent<PartyStateSaver>();
-            l.Realtime = level.GetComponent<RealtimeManager>() ?? level.AddComponent<RealtimeManager>();
-            l.Realtime.Set("rtUiManager", l.Hud).Set("transitionScreen", transition).Set("putInBoat", true).Set("forbiddenFollowZones", new BoxCollider[0]);
-            ExplorationScene.Fill(l.Realtime, 1, "questmap", "levelStartCinematic");
+            level.AddComponent<PartyStateSaver>();
+            var realtime = level.AddComponent<RealtimeManager>();
+            realtime.Set("rtUiManager", l.Hud).Set("transitionScreen", transition).Set("putInBoat", true).Set("forbiddenFollowZones", new BoxCollider[0]);
+            ExplorationScene.Fill(realtime, 1, "questmap", "levelStartCinematic");
             l.Bounds = Add<LevelBounds>("Level Bounds");
             var area = Add<DriveArea>("Drive Area", l.Bounds);
             area.Shape = AreaShape.Circle;
@@ -354,11 +338,11 @@ var transition = Add<TransitionScreen>("Transition", l.Manager);
                 .Set("collectablesIconData", l.Collectables).Set("observablePanel", l.Observables);
             l.Manager.Set("boat", l.Boat).Set("leadCharacterId", LeaderId).Set("partyCharacters", new List<string> { CompanionId })
                 .Set("boatCameras", cameras).Set("levelBounds", l.Bounds).Set("banksMap", banks).Set("uiManagerPC", uiPc)
-                .Set("loadSceneAreas", new List<LoadSceneArea> { l.Exit });
+                .Set("loadSceneAreas", new List<LoadSceneArea> { exit });
             ExplorationScene.Fill(l.Manager, 2, "levelBounds", "uiManager", "uiManagerPC", "explorationCameraTriggers");
 
-            l.Loader = Add<SceneLoader>("Scene Loader").Set("banksMap", banks).Set("simulateLoadDelay", false);
-            ((Scenes.SceneLoadEvent)l.Manager.Get("sceneLoadEvent")).AddListener(l.Loader.LoadScene);
+            var loader = Add<SceneLoader>("Scene Loader").Set("banksMap", banks).Set("simulateLoadDelay", false);
+            ((SceneLoadEvent)l.Manager.Get("sceneLoadEvent")).AddListener(loader.LoadScene);
 
             l.Actions = ExplorationScene.InputActions();
             var input = Add<PlayerInput>("Input", l.Manager);
@@ -366,28 +350,26 @@ var transition = Add<TransitionScreen>("Transition", l.Manager);
             input.defaultActionMap = "Exploration";
             l.Map = Add<QuestMap>("Quest Map", null, false);
             l.Inventory = Add<InventoryUI>("Inventory", null, false);
-            l.Realtime.Set("questmap", l.Map);
-            l.Input = level.AddComponent<InputManager>().Set("input", input).Set("questMap", l.Map).Set("inventoryUI", l.Inventory);
-            ExplorationScene.Fill(l.Input, 1, "input");
+            realtime.Set("questmap", l.Map);
+            var inputManager = level.AddComponent<InputManager>().Set("input", input).Set("questMap", l.Map).Set("inventoryUI", l.Inventory);
+            ExplorationScene.Fill(inputManager, 1, "input");
             var map = l.Actions.FindActionMap("Exploration");
-            map["Move"].performed += l.Input.Move;
-            map["Move"].canceled += l.Input.Move;
-            map["MoveGround"].performed += l.Input.MoveGround;
-            map["MoveGround"].canceled += l.Input.MoveGround;
-            map["Interact"].performed += l.Input.Interact;
-            map["Unstuck"].performed += l.Input.Unstuck;
+            map["Move"].performed += inputManager.Move;
+            map["Move"].canceled += inputManager.Move;
+            map["MoveGround"].performed += inputManager.MoveGround;
+            map["MoveGround"].canceled += inputManager.MoveGround;
+            map["Interact"].performed += inputManager.Interact;
+            map["Unstuck"].performed += inputManager.Unstuck;
             foreach (var actions in new[] { map, l.Actions.FindActionMap("UI") })
             {
-                actions["Map"].performed += l.Input.OnMapPressed;
-                actions["Inventory"].performed += l.Input.OnInventoryPressed;
+                actions["Map"].performed += inputManager.OnMapPressed;
+                actions["Inventory"].performed += inputManager.OnInventoryPressed;
             }
             extra?.Invoke(l);
             ExplorationScene.Fill(l.Map, 1);
             ExplorationScene.Fill(l.Inventory, 1);
             return l;
         }
-
-        public const string Chapter2Name = ExplorationScene.Chapter2;
 
         private static T Add<T>(string name, Component parent = null, bool active = true) where T : Component => ExplorationScene.Add<T>(name, parent, active);
 
