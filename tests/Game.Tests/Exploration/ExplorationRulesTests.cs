@@ -124,10 +124,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
             level.DockBoat();
             try
             {
-                level.Action("MoveGround").Trigger(new Vector2(1, 0));
-                EngineLoop.RunUntil(() => level.Leader.transform.position.x >= 9, 600);
-                level.Action("MoveGround").Release();
-                EngineLoop.Run(2);
+                level.WalkRight();
                 level.Press("Interact");
                 EngineLoop.Run(60);
             }
@@ -220,10 +217,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
             Assert.True(blue.GetComponent<UnityEngine.AI.NavMeshObstacle>().enabled);
 
             level.DockBoat();
-            level.Action("MoveGround").Trigger(new Vector2(1, 0));
-            EngineLoop.RunUntil(() => level.Leader.transform.position.x >= 9, 600);
-            level.Action("MoveGround").Release();
-            EngineLoop.Run(2);
+            level.WalkRight();
             level.Press("Interact");
             Assert.True(red.GetComponent<UnityEngine.AI.NavMeshObstacle>().enabled);
             Assert.False(blue.GetComponent<UnityEngine.AI.NavMeshObstacle>().enabled);
@@ -268,10 +262,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
             level.DockBoat();
             try
             {
-                level.Action("MoveGround").Trigger(new Vector2(1, 0));
-                EngineLoop.RunUntil(() => level.Leader.transform.position.x >= 9, 600);
-                level.Action("MoveGround").Release();
-                EngineLoop.Run(2);
+                level.WalkRight();
                 level.Press("Interact");
                 EngineLoop.Run(180);
             }

@@ -406,6 +406,15 @@ namespace VeldeFen.Highwater.Tests.Exploration
             EngineLoop.Run(5);
         }
 
+        /// <summary>Walks the leader right along the shore until x reaches 9, where the tests put what he meets.</summary>
+        public void WalkRight()
+        {
+            Action("MoveGround").Trigger(new Vector2(1, 0));
+            EngineLoop.RunUntil(() => Leader.transform.position.x >= 9, 600);
+            Action("MoveGround").Release();
+            EngineLoop.Run(2);
+        }
+
         /// <summary>The action of that name in the map the player's input has on.</summary>
         public InputAction Action(string name) => Actions.actionMaps.Select(m => m.FindAction(name)).FirstOrDefault(a => a != null && a.enabled) ?? Actions.FindAction(name);
 

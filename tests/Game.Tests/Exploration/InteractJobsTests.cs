@@ -44,10 +44,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
             QuestLog.SetQuestState("Chapter_01/ReadTheBook", QuestState.Active);
             level.DockBoat();
 
-            level.Action("MoveGround").Trigger(new Vector2(1, 0));
-            EngineLoop.RunUntil(() => level.Leader.transform.position.x >= 9, 600);
-            level.Action("MoveGround").Release();
-            EngineLoop.Run(2);
+            level.WalkRight();
             Assert.Equal("Read the old book", ((TMPro.TMP_Text)level.Hint.Get("messageText")).text);
             Assert.True(level.Hud.IsInteractVisible());
 

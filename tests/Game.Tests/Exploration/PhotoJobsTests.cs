@@ -39,10 +39,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
             });
             level.DockBoat();
 
-            level.Action("MoveGround").Trigger(new Vector2(1, 0));
-            EngineLoop.RunUntil(() => level.Leader.transform.position.x >= 9, 600);
-            level.Action("MoveGround").Release();
-            EngineLoop.Run(2);
+            level.WalkRight();
             level.Press("Interact");
             EngineLoop.Run(2);
             Assert.Equal(GameState.TakePhoto, LevelManager.CurrentGameState);

@@ -55,10 +55,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
             QuestLog.SetQuestState("Ch1/FindFuel", QuestState.Active);
             level.DockBoat();
 
-            level.Action("MoveGround").Trigger(new Vector2(1, 0));
-            EngineLoop.RunUntil(() => level.Leader.transform.position.x >= 9, 600);
-            level.Action("MoveGround").Release();
-            EngineLoop.Run(2);
+            level.WalkRight();
             level.Press("Interact");
             EngineLoop.Run(2);
 
