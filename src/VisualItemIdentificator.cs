@@ -1,3 +1,4 @@
+using VeldeFen.Library;
 using UnityEngine;
 
 /// <summary>

@@ -3,6 +3,7 @@ using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
+using VeldeFen.Library;
 using VeldeFen;
 using VeldeFen.Highwater.Game.Characters;
 using VeldeFen.Highwater.BattleSystem.Grid;

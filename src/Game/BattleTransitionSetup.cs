@@ -4,6 +4,7 @@ using VeldeFen.Highwater.Cameras;
 using VeldeFen.Highwater.Graphics;
 using VeldeFen.Highwater.Inputs;
 using VeldeFen.Highwater.UI;
+using VeldeFen.Library;
 using PixelCrushers;
 using UnityEngine;
 using UnityEngine.EventSystems;

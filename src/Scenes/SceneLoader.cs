@@ -3,6 +3,7 @@ using System.Collections;
 using VeldeFen.Highwater.Game;
 using VeldeFen.Highwater.SaversSystem;
 using VeldeFen.Highwater.Sound.Banks;
+using VeldeFen.Library.Utils;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.SceneManagement;

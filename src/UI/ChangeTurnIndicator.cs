@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using VeldeFen.Library.Localization;
+using VeldeFen.Library.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -10,6 +10,7 @@ using VeldeFen.Highwater.BattleSystem.UndoSystem;
 using VeldeFen.Highwater.BattleSystem.UndoSystem.Mementos;
 using VeldeFen.Highwater.BattleSystem.Units;
 using VeldeFen.Highwater.UI.Tutorial;
+using VeldeFen.Library.Localization;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;

@@ -7,6 +7,7 @@ using VeldeFen.Highwater.BattleSystem.Core;
 using VeldeFen.Highwater.BattleSystem.Grid;
 using VeldeFen.Highwater.BattleSystem.Props;
 using VeldeFen.Highwater.BattleSystem.Units;
+using VeldeFen.Library.Utils;
 using UnityEngine;
 
 namespace VeldeFen.Highwater.BattleSystem.BattleItems

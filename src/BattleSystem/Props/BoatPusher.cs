@@ -10,6 +10,7 @@ using VeldeFen.Highwater.BattleSystem.Units;
 using VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator;
 using VeldeFen.Highwater.Sound;
 using UnityEngine;
+using VeldeFen.Library.Utils;
 using UnityEngine.Events;
 
 namespace VeldeFen.Highwater.BattleSystem.Props

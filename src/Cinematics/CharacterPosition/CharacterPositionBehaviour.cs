@@ -1,6 +1,7 @@
 using System;
 using Cinemachine;
 using VeldeFen.Highwater.Game.Characters;
+using VeldeFen.Library.Utils;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;

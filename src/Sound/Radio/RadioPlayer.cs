@@ -4,6 +4,7 @@ using VeldeFen.Highwater.Scenes;
 using VeldeFen.Highwater.UI.Settings;
 using VeldeFen.Library.Localization;
 using VeldeFen.Library.Subtitles;
+using VeldeFen.Library.Utils;
 using FMOD.Studio;
 using FMODUnity;
 using JetBrains.Annotations;

@@ -1,4 +1,5 @@
 using System;
+using VeldeFen.Library.Localization;
 
 namespace VeldeFen.Highwater.UI.Settings
 {

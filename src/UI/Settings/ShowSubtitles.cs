@@ -1,3 +1,4 @@
+using VeldeFen.Library.Settings;
 using PixelCrushers.DialogueSystem;
 using System;
 using UnityEngine;

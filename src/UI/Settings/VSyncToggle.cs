@@ -1,3 +1,4 @@
+using VeldeFen.Library.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,3 +1,4 @@
+using VeldeFen.Library.Localization;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
 
