@@ -4,7 +4,6 @@ using VeldeFen.Highwater.Sound;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static VeldeFen.Highwater.UI.InventoryUI.InventoryItem;
 
 namespace VeldeFen.Highwater.UI.InventoryUI
 {
@@ -14,6 +13,14 @@ namespace VeldeFen.Highwater.UI.InventoryUI
     /// </summary>
     public class InventoryItemTest : MonoBehaviour
     {
+        public enum InventoryItemState
+        {
+            None,
+            Remove,
+            Add,
+            Swap,
+        }
+        
         private const string InventoryItemSelected = "event:/UI/Menu/Inventory Item Select";
         
         public const string INVENTORY_ITEM = "inventory_";

@@ -214,7 +214,7 @@ namespace VeldeFen.Highwater.UI.InventoryUI
         {
             // Matches by reference, so this holds only while the rows still hold the same weapon
             // instances.
-            if (selectedInventoryItem != null && selectedInventoryItem._item == weapon && selectedInventoryItem.ItemState == InventoryItem.InventoryItemState.Remove)
+            if (selectedInventoryItem != null && selectedInventoryItem._item == weapon && selectedInventoryItem.ItemState == InventoryItemTest.InventoryItemState.Remove)
             {
                 (_selectedCharacter as Unit).RemoveWeaponRuntime(weapon);
                 ClearInventoryItems();
@@ -226,7 +226,7 @@ namespace VeldeFen.Highwater.UI.InventoryUI
                 MarkClicked(weapon);
                 var charInventory = Inventory.instance;
                 var unit = _selectedCharacter.UnitName;
-                characterInvetoryItemTemplates.ForEach(p => p.SetState(InventoryItem.InventoryItemState.None));
+                characterInvetoryItemTemplates.ForEach(p => p.SetState(InventoryItemTest.InventoryItemState.None));
                 
                 // Replacement badges are worked out only on the first pick after ShowWeapons
                 // resets selectedInventoryItem; later picks only clear the badges.
@@ -236,7 +236,7 @@ namespace VeldeFen.Highwater.UI.InventoryUI
                     WeaponInventoryDedicated replacementWeapon = null;
                     selectedInventoryItem =
                         characterInvetoryItemTemplates.Find(p => p._item == weapon);
-                    selectedInventoryItem.SetState(InventoryItem.InventoryItemState.Remove);
+                    selectedInventoryItem.SetState(InventoryItemTest.InventoryItemState.Remove);
 
                     inventoryItemTemplates.ForEach(p =>
                     {
@@ -246,8 +246,8 @@ namespace VeldeFen.Highwater.UI.InventoryUI
                             // An empty slot gets Add badges on the stored weapons, a filled slot
                             // gets Swap.
                             p.SetState((weapon.Weapon == WeaponItemType.None)
-                                ? InventoryItem.InventoryItemState.Add
-                                : InventoryItem.InventoryItemState.Swap);
+                                ? InventoryItemTest.InventoryItemState.Add
+                                : InventoryItemTest.InventoryItemState.Swap);
                             // The first stored weapon that fits becomes the focus target for
                             // controller navigation.
                             if (!hasFoundReplacement)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using VeldeFen.Library.Localization;
 using VeldeFen.Library.UI;
-using static VeldeFen.Highwater.UI.Settings.DialogFontSizePC;
 
 namespace VeldeFen.Highwater.UI.Settings
 {
@@ -14,6 +13,12 @@ namespace VeldeFen.Highwater.UI.Settings
     {
         private const string FONT_SIZE = "dialog_font_size";
         public static event Action<bool> FontSizeSet;
+
+        public enum FontSize
+        {
+            NORMAL = 0,
+            LARGE
+        }
 
         protected override void Awake()
         {

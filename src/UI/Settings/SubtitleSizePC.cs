@@ -12,6 +12,12 @@ namespace VeldeFen.Highwater.UI.Settings
     public class SubtitleSizePC : LeftRightOptions
     {
         public static event Action<bool> SubtitleSizeSet;
+        public enum SubtitleFontSize
+        {
+            NORMAL,
+            LARGE
+        }
+
         private const string SUBTITLE_FONT_SIZE = "subtitle_font_size";
 
         protected override void Awake()
