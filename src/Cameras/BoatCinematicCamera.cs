@@ -16,7 +16,6 @@ namespace VeldeFen.Highwater.Cameras
         [Range(-0.5f,0.5f)]
         private float screenX, screenY;
 
-        [SerializeField]
         private Transform boatTransform;
         private Camera mainCamera;
         private void Start()
