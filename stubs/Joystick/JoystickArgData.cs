@@ -1,4 +1,4 @@
-// Part of the Joystick Pack (on-screen joystick), kept with its stand-in: what a joystick reports to its listeners.
+// The game's own src/JoystickArgData.cs of the first commit, moved here unchanged but for this line: the joystick stand-in's Joystick uses it, and Stubs.csproj can't reference the game.
 using UnityEngine;
 
 /// <summary>
