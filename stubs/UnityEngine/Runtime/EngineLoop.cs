@@ -76,6 +76,7 @@ namespace UnityEngine
                 if (b.started && !b.isDestroyed && b.isActiveAndEnabled) CallMessage(b, "Update");
             }
             StepCoroutines(1);
+            Animator.UpdateAll();
             foreach (var b in behaviours.ToArray())
             {
                 if (b.started && !b.isDestroyed && b.isActiveAndEnabled) CallMessage(b, "LateUpdate");

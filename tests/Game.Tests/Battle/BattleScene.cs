@@ -110,6 +110,7 @@ namespace VeldeFen.Highwater.Tests.Battle
             go.transform.position = Board.grid.GetNode(node).WorldPosition;
             go.transform.eulerAngles = new Vector3(0, facing * 45, 0);
             var animator = go.AddComponent<Animator>();
+            animator.runtimeAnimatorController = ControllerAssets.Unit();
             var receiver = go.AddComponent<AnimationEventReceiver>();
             go.AddComponent<UnitTurnBaseAgent>();
             go.AddComponent<UnitAnimatorBaseController>();
@@ -136,7 +137,6 @@ namespace VeldeFen.Highwater.Tests.Battle
             character.turnBased = unit;
             character.animator = animator;
             character.navMeshAgent = go.AddComponent<NavMeshAgent>();
-            go.AddComponent<ClipPlayback>();
             go.transform.SetParent(player.transform);
             go.SetActive(true);
             player.units.Add(unit);
@@ -277,65 +277,38 @@ namespace VeldeFen.Highwater.Tests.Battle
         public static readonly System.IO.TextWriter Original = Console.Error;
     }
 
-    /// <summary>
-    /// Plays the unit's animator controller as the engine would: a trigger enters its state on the turn-based layer,
-    /// the clip raises its events through the unit's AnimationEventReceiver (HitTarget mid-clip, AnimationFinished at
-    /// the end) and returns to EmptyHands after one second.
-    /// </summary>
-    public class ClipPlayback : MonoBehaviour
+    /// <summary>The content of the scene's controller assets, which the engine's Animator plays.</summary>
+    public static class ControllerAssets
     {
-        private Animator animator;
-        private AnimationEventReceiver receiver;
-        private int state;
-        private float start;
-        private bool hit, finished;
-
-        private void Awake()
+        /// <summary>
+        /// A unit: the turn-based layer (1) stands in EmptyHands; a trigger (or IsDead) enters a one-second clip whose events
+        /// the unit's AnimationEventReceiver takes, and all but Dead go back to EmptyHands.
+        /// </summary>
+        public static AnimatorController Unit() => new AnimatorController(new AnimatorControllerLayer(), new AnimatorControllerLayer(
+            new AnimatorState("EmptyHands", Clip("EmptyHandsIdle")),
+            new AnimatorState("Hit-Default", Clip("HitDefault", (0.5f, "HitTarget"), (1f, "AnimationFinished")), "EmptyHands"),
+            new AnimatorState("ReactToHit", Clip("EmptyHandsReact", (1f, "AnimationFinished")), "EmptyHands"),
+            new AnimatorState("Resurrect", Clip("Resurrect", (1f, "AnimationFinished")), "EmptyHands"),
+            new AnimatorState("Dead", Clip("Death", (1f, "OnDead"), (1f, "AnimationFinished"))))
         {
-            animator = GetComponent<Animator>();
-            receiver = GetComponent<AnimationEventReceiver>();
-        }
-
-        private void Update()
-        {
-            if (Consume(AnimatorParameters.HIT_ACTION_DEFAULT)) Enter(AnimatorParameters.States.IN_DEFAULT_HIT);
-            else if (Consume(AnimatorParameters.HIT_REACTION)) Enter(AnimatorParameters.States.HIT_REACTION);
-            else if (Consume(AnimatorParameters.RESURRECTING)) Enter(AnimatorParameters.States.RESURRECT);
-            else if (animator.GetBool(AnimatorParameters.IS_DEAD) && state != AnimatorParameters.States.DEAD)
-                Enter(AnimatorParameters.States.DEAD);
-
-            float t = Time.time - start;
-            if (state == AnimatorParameters.States.IN_DEFAULT_HIT && !hit && t >= 0.5f)
+            transitions = new[]
             {
-                hit = true;
-                receiver.HitTarget();
+                new AnimatorTransition(null, "Hit-Default", "HitActionDefault"), new AnimatorTransition(null, "ReactToHit", "HitReaction"),
+                new AnimatorTransition(null, "Resurrect", "Resurrecting"), new AnimatorTransition(null, "Dead", "IsDead")
             }
-            if (state != 0 && !finished && t >= 1f)
-            {
-                finished = true;
-                if (state == AnimatorParameters.States.DEAD) receiver.OnDead();
-                receiver.AnimationFinished();
-            }
-            if (state != 0 && state != AnimatorParameters.States.DEAD && t >= 1.2f)
-            {
-                state = 0;
-                animator.Play(AnimatorParameters.States.EMPTY_HANDS, 1);
-            }
-        }
+        });
 
-        private bool Consume(int trigger)
+        /// <summary>The PC action bar: hidden until Show, then action_bar_show plays a quarter second and holds; Show off hides it.</summary>
+        public static AnimatorController ActionBar() => new AnimatorController(new AnimatorControllerLayer(
+            new AnimatorState("action_bar_hidden", Clip("action_bar_hidden")),
+            new AnimatorState("action_bar_show", new AnimationClip { name = "action_bar_show", length = 0.25f }))
         {
-            if (!animator.GetBool(trigger)) return false;
-            animator.SetBool(trigger, false);
-            return true;
-        }
+            transitions = new[] { new AnimatorTransition(null, "action_bar_show", "Show"), new AnimatorTransition("action_bar_show", "action_bar_hidden", "Show", false) }
+        });
 
-        private void Enter(int newState)
+        private static AnimationClip Clip(string name, params (float time, string function)[] events) => new AnimationClip
         {
-            state = newState;
-            start = Time.time;
-            hit = finished = false;
-            animator.Play(newState, 1);
-        }
+            name = name, events = events.Select(e => new AnimationEvent { time = e.time, functionName = e.function }).ToArray()
+        };
     }
 }
