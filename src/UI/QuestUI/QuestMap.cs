@@ -28,6 +28,7 @@ namespace VeldeFen.Highwater.UI.QuestUI
         [SerializeField] private QuestTask questTaskPrefab;
 
         [SerializeField] private Image image;
+        [SerializeField] private MapPositions mapPositions;
 
         [SerializeField] private CharacterIconsData iconsData;
         [SerializeField] private TMPro.TextMeshProUGUI levelTitle;
@@ -111,6 +112,8 @@ namespace VeldeFen.Highwater.UI.QuestUI
             // Activation comes after the null check, so a scene without quest data logs an error
             // and the map stays hidden.
             gameObject.SetActive(true);
+            mapPositions.Show(questData, levelManager.Boat.transform.position, levelManager.LeadCharacter.transform.position,
+                iconsData.GetCharacterIcon(levelManager.LeadCharacter.GetCharacterId()));
             
             // A single index walks mandatory quests first and then optional ones. With 3 mandatory
             // and 2 optional quests, indices 0 to 2 are mandatory and 3 to 4 map to optional 0 to

@@ -20,7 +20,7 @@ namespace VeldeFen.Highwater.UI.QuestUI
         public void SetUp(string taskName, string taskDes, bool isDone, bool isMandatory)
         {
             done.gameObject.SetActive(isDone);
-            this.taskName.text = $"";
+            this.taskName.text = isMandatory ? $"{taskName} ({LocalizationManager.Instance.GetString(MANDATORY_LABEL)})" : taskName;
             if (LocalizationManager.Instance.currentLanguage == SystemLanguage.Thai)
             {
                 taskDescription.text = ThaiFontAdjuster.Adjust(taskDes);

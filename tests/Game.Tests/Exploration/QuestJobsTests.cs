@@ -8,6 +8,7 @@ using VeldeFen.Highwater.Game;
 using VeldeFen.Highwater.Game.Realtime;
 using VeldeFen.Highwater.UI.Dialog;
 using VeldeFen.Highwater.UI.QuestUI;
+using VeldeFen.Library.Localization;
 using Xunit;
 
 namespace VeldeFen.Highwater.Tests.Exploration
@@ -21,10 +22,11 @@ namespace VeldeFen.Highwater.Tests.Exploration
         {
             ExplorationScene.NewGame();
             QuestMap map = null;
+            MapPositions icons = null;
             var level = Level.Load(extra: l =>
             {
                 var db = DialogueManager.databaseManager.DefaultDatabase;
-                db.items.Add(new Item { Name = "Ch1/FindFuel", Description = "Find fuel for the boat", State = QuestState.Active });
+                db.items.Add(new Item { Name = "Ch1/FindFuel", DisplayName = "Fuel", Description = "Find fuel for the boat", State = QuestState.Active });
                 db.items.Add(new Item { Name = "Ch1/GoHome", Description = "Sail home" });
                 db.items.Add(new Item { Name = "Ch1/Secret", Description = "A secret" });
                 var talk = new Conversation { id = 7, Title = "Ch1/FuelFound", ActorID = 1, ConversantID = 2 };
@@ -44,16 +46,37 @@ namespace VeldeFen.Highwater.Tests.Exploration
                 {
                     new LevelQuestPair
                     {
-                        scene = ExplorationScene.Chapter1, markers = new List<LevelQuestMarker>(),
+                        scene = ExplorationScene.Chapter1, mapOrientationAngle = 90,
+                        markers = new List<LevelQuestMarker>
+                        {
+                            new LevelQuestMarker { mapMarkerPos = new Vector2(0, 0), worldMarkerPos = new Vector3(0, 0, 0) },
+                            new LevelQuestMarker { mapMarkerPos = new Vector2(200, 0), worldMarkerPos = new Vector3(0, 0, 100) },
+                        },
                         mandatoryQuests = new List<QuestConversationItem> { Quest("Ch1/FindFuel"), Quest("Ch1/GoHome") },
                         optionalQuests = new List<QuestConversationItem> { Quest("Ch1/Secret") },
                     },
                 });
-                map = l.Map.Set("levelQuestData", quests);
+                icons = ExplorationScene.Fill(ExplorationScene.Add<MapPositions>("Positions", l.Map), 0);
+                map = l.Map.Set("levelQuestData", quests).Set("mapPositions", icons)
+                    .Set("iconsData", ExplorationScene.FillAsset(ScriptableObject.CreateInstance<CharacterIconsData>()));
                 map.Set("questTaskPrefab", ExplorationScene.Fill(ExplorationScene.Add<QuestTask>("Task", map, false), 0));
             });
             QuestLog.SetQuestState("Ch1/FindFuel", QuestState.Active);
             level.DockBoat();
+            void MapShowsBoatAndLeader()
+            {
+                // 2 map units a world unit, turned 90 degrees: world (x, z) stands at map (2z, -2x).
+                foreach (var (icon, body) in new[] { ("boat", (Component)level.Boat), ("leadCharacter", level.Leader) })
+                {
+                    var p = body.transform.position;
+                    Assert.True(Vector2.Distance(new Vector2(2 * p.z, -2 * p.x), ((Image)icons.Get(icon)).rectTransform.anchoredPosition) < 0.01f);
+                }
+            }
+            level.Press("Map");
+            EngineLoop.Run(2);
+            MapShowsBoatAndLeader();
+            level.Press("Map");
+            EngineLoop.Run(2);
 
             level.WalkRight();
             level.Press("Interact");
@@ -70,6 +93,8 @@ namespace VeldeFen.Highwater.Tests.Exploration
             Assert.Equal(GameState.GamePaused, LevelManager.CurrentGameState);
             Assert.Equal(new[] { "Find fuel for the boat", "Sail home" }, tasks.Select(t => ((TMP_Text)t.Get("taskDescription")).text));
             Assert.Equal(new[] { true, false }, tasks.Select(t => ((Image)t.Get("done")).gameObject.activeSelf));
+            Assert.Equal($"Fuel ({LocalizationManager.Instance.GetString(QuestTask.MANDATORY_LABEL)})", ((TMP_Text)tasks[0].Get("taskName")).text);
+            MapShowsBoatAndLeader();
 
             level.Press("Map");
             EngineLoop.Run(2);
