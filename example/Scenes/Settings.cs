@@ -1,8 +1,10 @@
 // The settings panel of the main menu scene: the PC panel's tabs (audio, game, controls) and their controls.
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using VeldeFen.Highwater.UI;
+using VeldeFen.Highwater.UI.ControllerIcon;
 using VeldeFen.Highwater.UI.Settings;
 using VeldeFen.Library.UI;
 using static Example.Scenes.Kit;
@@ -31,19 +33,34 @@ namespace Example.Scenes
             subtitles.onValueChanged.AddListener(Add<ShowSubtitles>(subtitles.gameObject, "toggle", subtitles).OnValueChange);
             var shake = Toggle(game, "Camera Shake");
             shake.onValueChanged.AddListener(Add<CameraShakeToggle>(shake.gameObject, "toggle", shake).OnValueChange);
+            var fullScreen = Toggle(game, "Full Screen");
+            fullScreen.onValueChanged.AddListener(Add<FullScreenToggle>(fullScreen.gameObject, "toggle", fullScreen).OnValueChange);
+            var resolution = Go("Resolution", game);
+            Add<ResolutionSettingsPC>(resolution, "valueLabel", Text(resolution, ""));
+            var quality = Go("Quality", game);
+            Add<QualitySettingsDropDownPC>(quality, "valueLabel", Text(quality, ""));
 
             var controls = Go("Controls", pc);
             var keyboard = Go("Keyboard", controls);
             var scroll = keyboard.AddComponent<MoveScrollRect>();
-            var rebindGo = Go("Interact", keyboard);
-            var rebind = Add<KeyBidingUI>(rebindGo, "label", Text(rebindGo, ""));
-            Set(rebind, "button", rebind.gameObject.AddComponent<Button>());
-            var interact = input["Player/Interact"];
-            rebind.actionReference = InputActionReference.Create(interact);
-            rebind.bindingId = interact.bindings[0].id.ToString();
+            var pair = new KeyboardBindBlockingActions.ActionPair { actionPairs = new List<InputActionReference>() };
+            var blocking = ScriptableObject.CreateInstance<KeyboardBindBlockingActions>();
+            Set(blocking, "explorationActionPairs", new List<KeyboardBindBlockingActions.ActionPair> { pair });
+            Set(blocking, "combatActionPairs", new List<KeyboardBindBlockingActions.ActionPair>());
+            var rows = new List<KeyBidingUI>();
+            foreach (var name in new[] { "Interact", "Pause" })
+            {
+                var rowGo = Go(name, keyboard);
+                var row = Add<KeyBidingUI>(rowGo, "label", Text(rowGo, ""), "blockingActions", blocking);
+                Set(row, "button", rowGo.AddComponent<Button>());
+                var action = input["Player/" + name];
+                pair.actionPairs.Add(row.actionReference = InputActionReference.Create(action));
+                row.bindingId = action.bindings[0].id.ToString();
+                rows.Add(row);
+            }
             var prompt = Go("KeyBindPrompt", controls, false);
             Add<KeyBindUIPanel>(prompt, "label", Text(prompt, ""));
-            var bindings = Add<KeyBindings>(controls, "firstToSelect", rebind.gameObject, "firstToSelectGamepad", rebind.gameObject,
+            var bindings = Add<KeyBindings>(controls, "firstToSelect", rows[0].gameObject, "firstToSelectGamepad", rows[0].gameObject,
                 "keyboardBindings", keyboard, "gamepadBindings", Go("Gamepad", controls, false), "moveScrollRect", scroll);
             Button(controls, "Reset Controls", bindings.ResetAllControls);
 

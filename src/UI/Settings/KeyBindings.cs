@@ -47,6 +47,8 @@ namespace VeldeFen.Highwater.UI.Settings
         public void ResetAllControls()
         {
             SettingsValues.ResetAllBindings();
+            foreach (var row in GetComponentsInChildren<KeyBidingUI>())
+                row.RefreshLabel();
         }
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity engine core): Screen, QualitySettings, RenderSettings and their enums; they keep their values.
+// Stand-in for UnityEngine (Unity engine core): Screen, QualitySettings, RenderSettings and their enums; they keep their values, resolution, full screen and quality level in PlayerPrefs across starts.
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -21,33 +21,36 @@ namespace UnityEngine
             new Resolution { width = 3840, height = 2160, refreshRate = 60 }
         };
 
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
-        public static bool fullScreen { get; set; } = true;
+        public static int width => PlayerPrefs.GetInt("Screen.width", 1920);
+        public static int height => PlayerPrefs.GetInt("Screen.height", 1080);
+
+        public static bool fullScreen
+        {
+            get => PlayerPrefs.GetInt("Screen.fullScreen", 1) != 0;
+            set => PlayerPrefs.SetInt("Screen.fullScreen", value ? 1 : 0);
+        }
 
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
         public static Resolution[] resolutions => (Resolution[])Modes.Clone();
 
         public static void SetResolution(int w, int h, bool full)
         {
-            width = w;
-            height = h;
+            PlayerPrefs.SetInt("Screen.width", w);
+            PlayerPrefs.SetInt("Screen.height", h);
             fullScreen = full;
         }
     }
 
     public static class QualitySettings
     {
-        private static int level = 2;
-
         public static string[] names => new[] { "Low", "Medium", "High", "Ultra" };
         public static int vSyncCount { get; set; } = 1;
         public static float lodBias { get; set; } = 1f;
         public static int maximumLODLevel { get; set; }
 
-        public static int GetQualityLevel() => level;
+        public static int GetQualityLevel() => PlayerPrefs.GetInt("QualitySettings.level", 2);
         public static void SetQualityLevel(int index) => SetQualityLevel(index, true);
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => level = Mathf.Clamp(index, 0, names.Length - 1);
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => PlayerPrefs.SetInt("QualitySettings.level", Mathf.Clamp(index, 0, names.Length - 1));
     }
 
     public enum FogMode { Linear = 1, Exponential, ExponentialSquared }

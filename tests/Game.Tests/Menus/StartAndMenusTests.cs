@@ -5,6 +5,7 @@ using PixelCrushers;
 using PixelCrushers.DialogueSystem;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -133,6 +134,9 @@ namespace VeldeFen.Highwater.Tests.Menus
             Object.FindObjectOfType<Slider>().value = 5f;
             Press("Game Tab");
             Press("Subtitles");
+            Press("Full Screen");
+            MoveLeft<ResolutionSettingsPC>();
+            MoveLeft<QualitySettingsDropDownPC>();
             Assert.Equal(0.5f, PlayerPrefs.GetFloat("bus_vol_Master"));
             Assert.Equal(0, PlayerPrefs.GetInt("subtitle_"));
 
@@ -141,6 +145,17 @@ namespace VeldeFen.Highwater.Tests.Menus
             Assert.Equal(5f, Object.FindObjectOfType<Slider>().value);
             Press("Game Tab");
             Assert.False(((Toggle)Player.Shown("Subtitles")).isOn);
+            Assert.False(((Toggle)Player.Shown("Full Screen")).isOn);
+            Assert.Equal("1600x900", Object.FindObjectOfType<ResolutionSettingsPC>().GetComponentInChildren<TMP_Text>().text);
+            Assert.Equal("Medium", Object.FindObjectOfType<QualitySettingsDropDownPC>().GetComponentInChildren<TMP_Text>().text);
+        }
+
+        /// <summary>The player's left arrow on a left/right option row.</summary>
+        private static void MoveLeft<T>() where T : Component
+        {
+            var row = Object.FindObjectOfType<T>().gameObject;
+            ExecuteEvents.Execute(row, new AxisEventData(EventSystem.current) { moveDir = MoveDirection.Left }, ExecuteEvents.moveHandler);
+            Player.Settle();
         }
 
         [Fact]
@@ -149,10 +164,9 @@ namespace VeldeFen.Highwater.Tests.Menus
             StartGame();
             Press("Settings");
             Press("Controls Tab");
-            Press("Interact");
-            InputActionRebindingExtensions.RebindingOperation.Actuate("<Keyboard>/f");
-            Player.Settle();
-            Assert.Equal("f", Player.Shown("Interact").GetComponentInChildren<TMP_Text>().text);
+            Rebind("Interact", "f");
+            Rebind("Pause", "p");
+            Assert.Equal("f", Label("Interact"));
             Press("Audio Tab");
 
             Restart();
@@ -160,10 +174,25 @@ namespace VeldeFen.Highwater.Tests.Menus
             Assert.Equal("<Keyboard>/f", interact.bindings[0].effectivePath);
             Press("Settings");
             Press("Controls Tab");
+            Assert.Equal(("f", "p"), (Label("Interact"), Label("Pause")));
+            Rebind("Interact", "p");
+            Assert.Equal("<Keyboard>/f", interact.bindings[0].effectivePath);
+            Assert.Equal("f", Label("Interact"));
+
             Press("Reset Controls");
             Assert.Equal("<Keyboard>/e", interact.bindings[0].effectivePath);
+            Assert.Equal(("e", "escape"), (Label("Interact"), Label("Pause")));
             Assert.False(PlayerPrefs.HasKey("key_bindings"));
         }
+
+        private static void Rebind(string row, string key)
+        {
+            Press(row);
+            InputActionRebindingExtensions.RebindingOperation.Actuate("<Keyboard>/" + key);
+            Player.Settle();
+        }
+
+        private static string Label(string row) => Player.Shown(row).GetComponentInChildren<TMP_Text>().text;
 
         [Fact]
         public void Job09_EndMessagesAndCredits_FinishingTheGameOffersCredits()
