@@ -239,8 +239,8 @@ namespace VeldeFen.Highwater.UI.InventoryUI
                 characterInvetoryItemTemplates.ForEach(p =>
                 {
                     p.SetState(InventoryItem.InventoryItemState.Swap);
-                    if (p._item is WeaponInventoryDedicated weapon && !hasFoundEmpty &&
-                        weapon.Weapon == WeaponItemType.None)
+                    if (p._item is BoosterInventoryDedicated slot && !hasFoundEmpty &&
+                        slot.inventoryType == InventoryType.None)
                     {
                         hasFoundEmpty = true;
                         target = p;

@@ -21,5 +21,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems.Inventory
         /// found-item lookup.
         /// </summary>
         [SerializeField] public ObservableItem observableItem = ObservableItem.None;
+
+        public BoosterInventoryDedicated() => inventoryType = InventoryType.None;
     }
 }
