@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using VeldeFen.Highwater.BattleSystem.BattleItems;
 using VeldeFen.Highwater.BattleSystem.BattleItems.Inventory;
@@ -19,28 +20,34 @@ namespace VeldeFen.Highwater.Tests.Exploration
         private static InventoryItem Slot(string name, Component parent, InventoryIconHolder icons)
         {
             var slot = ExplorationScene.Add<InventoryItem>(name, parent, false).Set("iconHolder", icons);
-            slot.gameObject.AddComponent<Button>();
+            slot.gameObject.AddComponent<Button>().onClick.AddPersistentListener(slot, nameof(InventoryItem.OnSelectedItem));
             slot.gameObject.AddComponent<ScrollMoveButton>();
             return ExplorationScene.Fill(slot, 0);
         }
 
         private static RectTransform Content(ScrollRect scroll) => scroll.content = ExplorationScene.Add<RectTransform>("Content", scroll);
 
+        private static void Click(Component target) =>
+            ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+
         [Fact]
-        public void Job22_Inventory_MovesAWeaponToACharacterAndABoosterBackToStock()
+        public void Job22_Inventory_MovesAWeaponAndABoosterFromStockToACharacter()
         {
             ExplorationScene.NewGame();
             SaveSystemValues.IsNewGame = true;
             var crowbar = new WeaponInventoryDedicated { Weapon = WeaponItemType.Crowbar, AttackActions = { new AttackActionTypeDedicated() } };
+            var harpoon = new WeaponInventoryDedicated { Weapon = WeaponItemType.Harpoon, EquiptableByCharacters = { Level.CompanionId } };
+            var tea = new BoosterInventoryDedicated { inventoryType = InventoryType.MovementBoost, observableItem = ObservableItem.Coffee };
             var soup = new BoosterInventoryDedicated { inventoryType = InventoryType.HealthBoost, observableItem = ObservableItem.None };
             Inventory inventory = null;
+            Button boostersTab = null;
             var level = Level.Load(extra: l =>
             {
                 var icons = ExplorationScene.FillAsset(ScriptableObject.CreateInstance<InventoryIconHolder>());
                 ((System.Collections.IList)icons.Get("weaponIcons")).Add(new InventoryIconHolder.WeaponIcon());
                 var start = ScriptableObject.CreateInstance<CharacterInventoryData>().Set("_items", new List<CharacterInventoryDataItem>
                 {
-                    new CharacterInventoryDataItem { CharacterId = Level.LeaderId, boosterItems = { soup } },
+                    new CharacterInventoryDataItem { CharacterId = Level.LeaderId, boosterItems = { tea } },
                     new CharacterInventoryDataItem { CharacterId = Level.CompanionId },
                 });
                 inventory = ExplorationScene.Add<Inventory>("Inventory Data").Set("inventoryDataSo", start);
@@ -49,7 +56,10 @@ namespace VeldeFen.Highwater.Tests.Exploration
                 var row = ExplorationScene.Add<CharacterInventoryItem>("Character", ui, false);
                 row.inventoryItems = new List<InventoryItem> { Slot("Slot 1", row, icons), Slot("Slot 2", row, icons) };
                 row.Set("characterIconsData", ExplorationScene.FillAsset(ScriptableObject.CreateInstance<CharacterIconsData>()));
+                row.gameObject.AddComponent<Button>().onClick.AddPersistentListener(row, nameof(CharacterInventoryItem.OnCharacterSelected));
                 ExplorationScene.Fill(row, 0);
+                boostersTab = ExplorationScene.Add<Button>("Boosters", ui);
+                boostersTab.onClick.AddPersistentListener(ui, nameof(InventoryUI.ShowBoosters));
                 var characters = ExplorationScene.Add<ScrollRect>("Characters", ui);
                 var own = ExplorationScene.Add<ScrollRect>("Character Items", ui);
                 var stock = ExplorationScene.Add<MoveScrollRect>("Stock", ui);
@@ -62,27 +72,30 @@ namespace VeldeFen.Highwater.Tests.Exploration
             });
             var stockRows = level.Inventory.Get("_commonInventoryScroll") as ScrollRect;
             inventory.AddToInventory(crowbar);
+            inventory.AddToInventory(harpoon);
+            inventory.AddToInventory(soup);
 
             level.Press("Inventory");
             EngineLoop.Run(2);
             Assert.True(level.Inventory.gameObject.activeSelf);
             Assert.Equal(GameState.GamePaused, LevelManager.CurrentGameState);
 
-            var crowbarRow = stockRows.content.GetComponentsInChildren<InventoryItem>().Single();
-            crowbarRow.OnSelectedItem();
-            crowbarRow.OnSelectedItem();
+            var crowbarRow = stockRows.content.GetComponentsInChildren<InventoryItem>().Single(r => r._item == crowbar);
+            Click(crowbarRow);
+            Click(crowbarRow);
             EngineLoop.Run(1);
             Assert.Equal(new[] { crowbar }, inventory.GetCharacterInventory(Level.LeaderId).weaponItems);
-            Assert.Empty(inventory.WeaponInventoryItems);
+            Assert.Equal(new[] { harpoon }, inventory.WeaponInventoryItems);
 
-            level.Inventory.ShowBoosters();
-            var soupSlot = level.Inventory.GetComponentsInChildren<CharacterInventoryItem>().First().inventoryItems[0];
-            Assert.Same(soup, soupSlot._item);
-            soupSlot.OnSelectedItem();
-            soupSlot.OnSelectedItem();
+            Click(boostersTab);
             EngineLoop.Run(1);
-            Assert.Empty(inventory.GetCharacterInventory(Level.LeaderId).boosterItems);
-            Assert.Equal(new[] { soup }, inventory.BoosterInventoryItems);
+            var nikos = level.Inventory.GetComponentsInChildren<CharacterInventoryItem>().First();
+            Assert.Same(tea, nikos.inventoryItems[0]._item);
+            Click(stockRows.content.GetComponentsInChildren<InventoryItem>().Single());
+            Click(nikos.inventoryItems[1]);
+            EngineLoop.Run(1);
+            Assert.Equal(new[] { tea, soup }, inventory.GetCharacterInventory(Level.LeaderId).boosterItems);
+            Assert.Empty(inventory.BoosterInventoryItems);
 
             level.Press("Inventory");
             EngineLoop.Run(2);
