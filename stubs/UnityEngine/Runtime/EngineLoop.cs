@@ -67,6 +67,7 @@ namespace UnityEngine
                 {
                     if (b.started && !b.isDestroyed && b.isActiveAndEnabled) CallMessage(b, "FixedUpdate");
                 }
+                Physics.Step(Time.fixedDeltaTime);
                 StepCoroutines(2);
                 Time.inFixedStep = false;
             }

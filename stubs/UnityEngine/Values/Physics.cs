@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity engine core): colliders, Rigidbody and Physics queries over the colliders that exist; no simulation.
+// Stand-in for UnityEngine (Unity engine core): colliders, Rigidbody and Physics queries over the colliders that exist; bodies move by their velocities and triggers send their messages, no collision response.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -134,6 +134,7 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
+        public float angularDrag { get; set; } = 0.05f;
         public float maxAngularVelocity { get; set; } = 7f;
         public bool isKinematic { get; set; }
         public RigidbodyInterpolation interpolation { get; set; }
@@ -168,6 +169,19 @@ namespace UnityEngine
         {
             AddForce(force, mode);
             AddTorque(Vector3.Cross(position - transform.position, force), mode);
+        }
+
+        /// <summary>One fixed step: the velocities are damped by the drags, then move and turn the body (world axis, radians per second).</summary>
+        internal void Step(float dt)
+        {
+            if (isKinematic)
+                return;
+            velocity *= 1f / (1f + drag * dt);
+            angularVelocity *= 1f / (1f + angularDrag * dt);
+            transform.position += velocity * dt;
+            float speed = angularVelocity.magnitude;
+            if (speed > 0f)
+                transform.rotation = Quaternion.AngleAxis(speed * dt * Mathf.Rad2Deg, angularVelocity / speed) * transform.rotation;
         }
     }
 
@@ -209,6 +223,44 @@ namespace UnityEngine
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers { get; set; } = true;
+
+        private static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+
+        /// <summary>
+        /// The fixed step's simulation: the bodies move, then each pair of overlapping colliders of which one is a trigger
+        /// and one has a body sends OnTriggerEnter, OnTriggerStay while it lasts and OnTriggerExit when it ends.
+        /// </summary>
+        internal static void Step(float dt)
+        {
+            foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>())
+                body.Step(dt);
+            Collider[] live = Object.FindObjectsOfType<Collider>().Where(c => c.Live).ToArray();
+            Rigidbody[] bodies = live.Select(c => c.GetComponentInParent<Rigidbody>()).ToArray();
+            var now = new HashSet<(Collider, Collider)>();
+            for (int i = 0; i < live.Length; i++)
+            {
+                for (int j = i + 1; j < live.Length; j++)
+                {
+                    if ((live[i].isTrigger || live[j].isTrigger) && (bodies[i] != null || bodies[j] != null) && bodies[i] != bodies[j]
+                        && live[i].bounds.Intersects(live[j].bounds))
+                        now.Add((live[i], live[j]));
+                }
+            }
+            var ended = touching;
+            touching = now;
+            foreach (var pair in now)
+                SendTrigger(pair, ended.Remove(pair) ? "OnTriggerStay" : "OnTriggerEnter");
+            foreach (var pair in ended)
+                SendTrigger(pair, "OnTriggerExit");
+        }
+
+        private static void SendTrigger((Collider a, Collider b) pair, string message)
+        {
+            if (pair.a.gameObject != null && pair.a.gameObject.activeInHierarchy)
+                EngineLoop.SendMessage(pair.a.gameObject, message, pair.b, false);
+            if (pair.b.gameObject != null && pair.b.gameObject.activeInHierarchy)
+                EngineLoop.SendMessage(pair.b.gameObject, message, pair.a, false);
+        }
 
         private static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction q)
         {

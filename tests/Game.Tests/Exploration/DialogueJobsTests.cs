@@ -37,8 +37,10 @@ namespace VeldeFen.Highwater.Tests.Exploration
                 db.conversations.Add(talk);
 
                 spot = ExplorationScene.Add<CharacterDialogPosition>("George Spot").Set("character", Level.CompanionId).transform;
-                spot.position = new Vector3(-6, 0, 25);
+                spot.position = new Vector3(4, 0, 30);
                 responder = ExplorationScene.Fill(ExplorationScene.Add<InteractiveDialogueResponder>("George Talk"), 0, "dialogCamera");
+                responder.transform.position = new Vector3(10, 0, 25);
+                responder.gameObject.AddComponent<BoxCollider>().isTrigger = true;
                 responder.Set("activationTriger", responder.gameObject.AddComponent<DialogueSystemTrigger>())
                     .Set("characterPositions", new List<CharacterDialogPosition> { spot.GetComponent<CharacterDialogPosition>() });
                 ((DialogueSystemTrigger)responder.Get("activationTriger")).conversation = "Ch1/GeorgeTalk";
@@ -47,7 +49,9 @@ namespace VeldeFen.Highwater.Tests.Exploration
             var ui = level.DialogueUi;
             level.DockBoat();
 
-            ExplorationScene.Enter(responder, level.Leader);
+            level.Action("MoveGround").Trigger(new Vector2(1, 0));
+            EngineLoop.RunUntil(() => DialogueManager.isConversationActive, 600);
+            level.Action("MoveGround").Release();
             EngineLoop.Run(2);
 
             Assert.Equal(GameState.Dialog, LevelManager.CurrentGameState);

@@ -189,9 +189,6 @@ namespace VeldeFen.Highwater.Tests.Exploration
             return asset;
         }
 
-        /// <summary>Raises the physics messages of an object entering another's trigger.</summary>
-        public static void Enter(Component trigger, Component other) => trigger.gameObject.SendMessage("OnTriggerEnter", other.GetComponent<Collider>() ?? other.gameObject.AddComponent<BoxCollider>());
-
         /// <summary>Starts a game of the main story in the state the main menu leaves it in.</summary>
         public static void NewGame()
         {
@@ -272,11 +269,14 @@ namespace VeldeFen.Highwater.Tests.Exploration
             l.Radio = ExplorationScene.Fill(Add<RadioPlayer>("Radio"), 2);
 
             l.Boat = Add<BoatController>("Boat");
-            l.Boat.gameObject.AddComponent<Rigidbody>();
+            var body = l.Boat.gameObject.AddComponent<Rigidbody>();
+            body.mass = 1500;
+            body.angularDrag = 1;
+            l.Boat.gameObject.AddComponent<BoxCollider>().size = new Vector3(1.6f, 1, 5);
             l.Boat.transform.position = new Vector3(0, 0, 0);
             l.Engine = l.Boat.GetComponent<BoatEngine>();
             var rudder = Add<Transform>("Rudder", l.Boat);
-            rudder.localPosition = new Vector3(0, -0.5f, -2);
+            rudder.localPosition = new Vector3(0, -0.2f, -2);
             l.Engine.Set("rudder", rudder).Set("propeller", Add<Transform>("Propeller", l.Boat)).Set("maxPropellerRotationSpeed", 100f);
             ExplorationScene.Fill(l.Boat.gameObject.AddComponent<BoatSoundController>(), 0);
             l.Boat.seats = new List<Transform> { Add<Transform>("0", l.Boat), Add<Transform>("1", l.Boat), Add<Transform>("2", l.Boat) };
@@ -381,6 +381,8 @@ namespace VeldeFen.Highwater.Tests.Exploration
             go.transform.position = position;
             var agent = go.AddComponent<NavMeshAgent>();
             var animator = go.AddComponent<Animator>();
+            go.AddComponent<Rigidbody>().isKinematic = true;
+            go.AddComponent<BoxCollider>();
             var c = go.AddComponent<T>();
             c.navMeshAgent = agent;
             c.animator = animator;

@@ -73,10 +73,13 @@ namespace VeldeFen.Highwater.Tests.Exploration
                 var platforms = ScriptableObject.CreateInstance<SocialPlatforms>().Set("platforms", new List<Platform> { platform });
                 ExplorationScene.Add<AchievementManager>("Achievements").Set("socialPlatforms", platforms);
                 trigger = ExplorationScene.Add<AchievementTrigger>("Ferris Wheel").Set("tagToTrigger", "Player").Set("achievementId", AchievementId.Hurricane);
+                trigger.transform.position = new Vector3(0, 0, 8);
+                trigger.gameObject.AddComponent<BoxCollider>().isTrigger = true;
                 l.Leader.tag = "Player";
             });
 
-            ExplorationScene.Enter(trigger, level.Leader);
+            level.Action("Move").Trigger(new Vector2(0, 1));
+            EngineLoop.RunUntil(() => !trigger.gameObject.activeSelf, 600);
 
             SteamUserStats.GetAchievement(nameof(AchievementId.Hurricane), out bool achieved);
             Assert.True(achieved);

@@ -30,22 +30,26 @@ namespace VeldeFen.Highwater.Tests.Exploration
         {
             ExplorationScene.NewGame();
             var level = Level.Load();
-            var body = level.Boat.GetComponent<Rigidbody>();
 
             level.Action("Move").Trigger(new Vector2(0, 1));
+            EngineLoop.Run(120);
+            Vector3 ahead = level.Boat.transform.position;
+            level.Action("Move").Trigger(new Vector2(1, 1));
             EngineLoop.Run(60);
             float power = level.Engine.EnginePower;
+            float heading = level.Boat.transform.eulerAngles.y;
             level.Action("Move").Release();
             EngineLoop.Run(30);
 
-            Assert.True(power > 0.1f);
-            Assert.True(body.velocity.z > 0);
+            Assert.True(ahead.z > 1 && Mathf.Abs(ahead.x) < 0.01f);
+            Assert.InRange(heading, 10f, 180f);
             Assert.True(level.Engine.EnginePower < power);
 
             level.Boat.transform.position = new Vector3(150, 0, 0);
             EngineLoop.RunUntil(() => level.Bounds.InReturnManoeuvre, 200);
             Assert.True(EngineLoop.RunUntil(() => !level.Bounds.InReturnManoeuvre, 1000));
             Assert.True(level.Bounds.CheckIfInBounds());
+            Assert.InRange(level.Boat.transform.position.x, 50f, 100f);
             Assert.Equal(GameState.Realtime, LevelManager.CurrentGameState);
         }
     
