@@ -1,12 +1,14 @@
 using System;
 using System.IO;
 using UnityEngine;
+using Xunit;
 
 namespace VeldeFen.Highwater.Tests
 {
     /// <summary>
     /// Base of every test: a fresh engine (no objects, time at zero, no scene), empty PlayerPrefs
-    /// and no save slots, kept in a folder of this test run.
+    /// and no save slots, kept in a folder of this test run. A test fails if the game logged an error or an exception
+    /// (the frame loop logs what it catches).
     /// </summary>
     public abstract class EngineTest : IDisposable
     {
@@ -16,13 +18,22 @@ namespace VeldeFen.Highwater.Tests
                 Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId));
         }
 
+        private static readonly TextWriter console = Console.Error;
+        private readonly StringWriter errors = new StringWriter();
+
         protected EngineTest()
         {
+            Console.SetError(errors);
             EngineLoop.Reset();
             foreach (string file in Directory.GetFiles(Application.persistentDataPath)) File.Delete(file);
             PlayerPrefs.DeleteAll();
         }
 
-        public virtual void Dispose() => EngineLoop.Reset();
+        public virtual void Dispose()
+        {
+            EngineLoop.Reset();
+            Console.SetError(console);
+            Assert.True(errors.ToString() == "", errors.ToString());
+        }
     }
 }

@@ -21,6 +21,7 @@ using VeldeFen.Highwater.Game.Realtime.Docks;
 using VeldeFen.Highwater.Game.Realtime.DriveArea;
 using VeldeFen.Highwater.Game.Realtime.Locations;
 using VeldeFen.Highwater.Inputs;
+using VeldeFen.Highwater.Inputs.Joystick;
 using VeldeFen.Highwater.SaversSystem;
 using VeldeFen.Highwater.Scenes;
 using VeldeFen.Highwater.Sound.Banks;
@@ -30,6 +31,7 @@ using VeldeFen.Highwater.UI.Dialog;
 using VeldeFen.Highwater.UI.InventoryUI;
 using VeldeFen.Highwater.UI.QuestUI;
 using VeldeFen.Highwater.UI.HUD;
+using VeldeFen.Highwater.UI.Tutorial;
 using Object = UnityEngine.Object;
 
 namespace VeldeFen.Highwater.Tests.Exploration
@@ -308,7 +310,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
             l.Manager = level.AddComponent<LevelManager>();
             var transition = Add<TransitionScreen>("Transition", l.Manager);
             transition.gameObject.AddComponent<Image>();
-            l.Hud = ExplorationScene.Fill(Add<RealtimeUIManager>("HUD", l.Manager), 2, "tutorialPanel");
+            l.Hud = ExplorationScene.Fill(Add<RealtimeUIManager>("HUD", l.Manager), 2);
             var compass = Add<CompassUI>("Compass", l.Hud);
             compass.gameObject.AddComponent<Image>();
             compass.Set("markers", new List<Image> { Add<Image>("Marker", compass), Add<Image>("Marker", compass) });
@@ -328,7 +330,10 @@ namespace VeldeFen.Highwater.Tests.Exploration
             l.Bounds.areas = new List<DriveArea> { area };
             var banks = ExplorationScene.FillAsset(ScriptableObject.CreateInstance<BanksMap>());
 
-            var uiPc = Add<UIManagerPC>("UI PC", null, false);
+            var uiPc = ExplorationScene.Fill(Add<UIManagerPC>("UI PC", null, false), 2);
+            ExplorationScene.Fill(Add<TutorialPanel>("Tutorial", uiPc).Set("mandatoryAction", Add<LongClickButton>("Action", uiPc).gameObject.AddComponent<Button>()), 0);
+            var joystick = Add<FloatingJoystick>("Joystick");
+            joystick.Set("background", Add<RectTransform>("Background", joystick));
             l.Observables = ExplorationScene.Fill(Add<ObservableInfoPanel>("Observable Panel"), 1, "dialogResponder", "inventoryUI");
             l.Observables.Set("levelManager", l.Manager);
             l.Collectables = ExplorationScene.FillAsset(ScriptableObject.CreateInstance<CollectablesIconData>());
