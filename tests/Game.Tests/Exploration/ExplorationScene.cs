@@ -194,23 +194,16 @@ namespace VeldeFen.Highwater.Tests.Exploration
         /// <summary>Raises the physics messages of an object entering another's trigger.</summary>
         public static void Enter(Component trigger, Component other) => trigger.gameObject.SendMessage("OnTriggerEnter", other.GetComponent<Collider>() ?? other.gameObject.AddComponent<BoxCollider>());
 
-        /// <summary>Starts a game of the main story in the state the main menu leaves it in.</summary>
+        /// <summary>Starts a game of the main story as the player does: New Game in the start's main menu, up to its first scene.</summary>
         public static void NewGame()
         {
-            DialogueManager.StopConversation();
-            var db = DialogueManager.databaseManager.DefaultDatabase;
-            db.conversations.Clear();
-            db.items.Clear();
-            db.variables.Clear();
-            db.actors.Clear();
-            typeof(ObservableSaver).GetField("_observedData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new List<ObservableSaver.ObservableDataItem>());
-            SaveSystem.ResetGameState();
+            Example.Scenes.Build.RegisterScenes();
             SaveSystemValues.StoryType = StoryType.Main;
-            SaveSystemValues.SetIsShouldSave();
             SaveSystemValues.SetNotLoading();
-            TransitionManager.SHOULD_LOAD_BATTLE = false;
-            InputManager.IsControllerInUse = InputManager.IsKeyboardInUse = false;
-            VeldeFen.Library.Localization.LocalizationManager.Instance.currentLanguage = SystemLanguage.English;
+            SceneManager.LoadScene("MainMenu");
+            EngineLoop.Frame();
+            Example.Player.Press("New Game");
+            Xunit.Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Chapter_00_IntroMessage", 600), "New Game loads no first scene");
         }
     }
 
