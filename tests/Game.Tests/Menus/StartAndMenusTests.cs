@@ -1,3 +1,4 @@
+using System.Linq;
 using Example;
 using Example.Scenes;
 using FMODUnity;
@@ -9,9 +10,11 @@ using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using VeldeFen.Highwater.SaversSystem;
+using VeldeFen.Highwater.Scenes;
 using VeldeFen.Highwater.UI;
 using VeldeFen.Highwater.UI.Messages;
 using VeldeFen.Highwater.UI.Settings;
+using VeldeFen.Library.Localization;
 using Xunit;
 using static Example.Scenes.Kit;
 
@@ -168,8 +171,10 @@ namespace VeldeFen.Highwater.Tests.Menus
         [Fact]
         public void Job09_EndMessagesAndCredits_FinishingTheGameOffersCredits()
         {
+            StartGame();
+            Assert.False(Shown("Credits"));
             DialogueLua.SetVariable("BattleWon", true);
-            GameObject win = null, lose = null;
+            GameObject win = null, lose = null, rolls = null;
             EngineLoop.RegisterScene("Ending", () =>
             {
                 var ending = Go("Ending");
@@ -177,6 +182,16 @@ namespace VeldeFen.Highwater.Tests.Menus
                     "coditionWinLoose", "Variable[\"BattleWon\"] == true");
                 Add<GameEndMessage>(ending, "textMeshProUGUI", Text(ending, ""), "fadeInTime", 0.5f, "fadeOutTime", 0.5f,
                     "winMessages", new System.Collections.Generic.List<MessageBase> { new MessageBase { messageID = "victory_label", duration = 1f } });
+                Add<SceneLoader>(Go("SceneLoader"), "banksMap", Example.Scenes.MainMenu.EmptyBanks());
+                Add<UnityEngine.EventSystems.EventSystem>(Go("EventSystem"));
+                rolls = Go("Credits UI", ending, false);
+                var row = Text(rolls, "");
+                row.gameObject.SetActive(false);
+                var ui = Add<CreditsUI>(rolls, "scrollSpeed", 1000f, "content", Go("Content", rolls).AddComponent<RectTransform>(), "roleTexts", row, "namesTexts", row,
+                    "roleLocalizationSettingsList", Lines("Director\nMusic"), "nameFiles", Lines("Ana\nBo"), "rougeRoleLocalizationSettingsList", Lines("Port"),
+                    "rougeNameFiles", Lines("Cy"), "testronicRoleLocalizationSettingsList", Lines("QA"), "testronicNameFiles", Lines("Di"));
+                foreach (string grid in new[] { "quateviaParent", "rougeParent", "testronicParent" }) Set(ui, grid, Go(grid, rolls).AddComponent<GridLayoutGroup>());
+                Add<Credits>(ending, "quateviaLogo", Add<Image>(Go("Logo", ending)), "menu", Add<IngameMenu>(Go("Menu", ending, false), "loadingScreen", Go("Loading")), "creditsUI", ui);
             });
             SceneManager.LoadScene("Ending");
             EngineLoop.Frame();
@@ -188,8 +203,19 @@ namespace VeldeFen.Highwater.Tests.Menus
             var text = Object.FindObjectOfType<TextMeshProUGUI>();
             Assert.Equal(("Victory", 1f), (text.text, text.color.a));
 
-            StartGame();
+            Object.FindObjectOfType<Credits>().StartCredits(); // as the win cinematic's end signal calls it
+            Assert.True(EngineLoop.RunUntil(() => rolls.activeSelf, 600));
+            Assert.Equal(new[] { "Director", "Ana", "Music", "Bo", "Port", "Cy", "QA", "Di" }, rolls.GetComponentsInChildren<TMP_Text>().Select(t => t.text));
+            Player.Settle();
+            Assert.Equal("MainMenu", Scene);
             Assert.True(Shown("Credits"));
+        }
+
+        private static LocalizationSettings Lines(string text)
+        {
+            var file = ScriptableObject.CreateInstance<LocalizationSettings>();
+            file.languageList.Add(new Language { languageID = SystemLanguage.English, languageFile = new TextAsset(text) });
+            return file;
         }
     }
 }
