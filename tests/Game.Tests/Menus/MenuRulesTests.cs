@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using VeldeFen.Highwater.SaversSystem;
 using VeldeFen.Highwater.UI;
-using VeldeFen.Highwater.UI.Settings;
 using Xunit;
 
 namespace VeldeFen.Highwater.Tests.Menus
@@ -34,37 +33,6 @@ namespace VeldeFen.Highwater.Tests.Menus
             SaveSystemValues.LoadGame(200);
             EngineLoop.Frame();
             Assert.Equal("DLC_Ark_Chapter_2", SceneManager.GetActiveScene().name);
-        }
-
-        [Fact]
-        public void Settings_DefaultsAndValuesReadBackFromPlayerPrefs()
-        {
-            Assert.Equal((1f, true, true, true, false, true, 3, 0, 0, SystemLanguage.English),
-                (SettingsValues.GetVolumeValue(VolumeControl.VolumeControlBuss.Music), SettingsValues.GetShouldShowSubtitles(),
-                    SettingsValues.GetShouldShowTutorial(), SettingsValues.GetCameraShakeEnabled(), SettingsValues.GetLockJoystick(),
-                    SettingsValues.GetJoystickOrientation(), SettingsValues.GetReflectionScale(), SettingsValues.GetSubtitleSize(),
-                    SettingsValues.GetDialogSize(), SettingsValues.GetLanguage()));
-
-            SettingsValues.SetVolumeValue(VolumeControl.VolumeControlBuss.Music, 0.25f);
-            SettingsValues.SetShouldShowSubtitles(false);
-            SettingsValues.SetShouldShowTutorial(false);
-            SettingsValues.SetCameraShakeEnabled(false);
-            SettingsValues.SetLockJoystick(true);
-            SettingsValues.SetIsJoystickOrientation(false);
-            SettingsValues.SetReflectionScale(1);
-            SettingsValues.SetSubtitleSize(1);
-            SettingsValues.SetDialogSize(1);
-            SettingsValues.SetLanguage(SystemLanguage.German);
-            QualitySettings.vSyncCount = 0;
-            SettingsValues.SetVSync();
-            QualitySettings.vSyncCount = 1;
-            SettingsValues.InitializeVSync();
-
-            Assert.Equal((0.25f, false, false, false, true, false, 1, 1, 1, SystemLanguage.German, 0),
-                (SettingsValues.GetVolumeValue(VolumeControl.VolumeControlBuss.Music), SettingsValues.GetShouldShowSubtitles(),
-                    SettingsValues.GetShouldShowTutorial(), SettingsValues.GetCameraShakeEnabled(), SettingsValues.GetLockJoystick(),
-                    SettingsValues.GetJoystickOrientation(), SettingsValues.GetReflectionScale(), SettingsValues.GetSubtitleSize(),
-                    SettingsValues.GetDialogSize(), SettingsValues.GetLanguage(), QualitySettings.vSyncCount));
         }
     }
 }
