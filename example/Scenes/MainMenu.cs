@@ -55,30 +55,30 @@ namespace Example.Scenes
 
             var buttons = Go("Buttons", menuGo);
             var extra = Button(buttons, "Extra Stories", menu.OnExtraStory);
-            Set(menu, "sceneLoader", loader);
-            Set(menu, "loadingScreen", Go("LoadingScreen", menuGo, false));
-            Set(menu, "localization", Languages());
-            Set(menu, "buttonParent", buttons);
-            Set(menu, "continueButton", Button(buttons, "Continue", menu.ContinueGame));
-            Set(menu, "newGameButton", Button(buttons, "New Game", menu.StartGame));
-            Set(menu, "ChaptersButton", Button(buttons, "Chapters", () => chapters.SetActive(true)));
-            Set(menu, "CollectablesButton", Button(buttons, "Collectables", null));
+            menu.Set("sceneLoader", loader);
+            menu.Set("loadingScreen", Go("LoadingScreen", menuGo, false));
+            menu.Set("localization", Languages());
+            menu.Set("buttonParent", buttons);
+            menu.Set("continueButton", Button(buttons, "Continue", menu.ContinueGame));
+            menu.Set("newGameButton", Button(buttons, "New Game", menu.StartGame));
+            menu.Set("ChaptersButton", Button(buttons, "Chapters", () => chapters.SetActive(true)));
+            menu.Set("CollectablesButton", Button(buttons, "Collectables", null));
             Button(buttons, "Settings", () => settings.SetActive(true));
-            Set(menu, "creditsButton", Button(buttons, "Credits", null));
-            Set(menu, "extraStoryButton", extra);
-            Set(menu, "extraStoryAnim", Add<Image>(Go("Highlight", extra.gameObject)));
+            menu.Set("creditsButton", Button(buttons, "Credits", null));
+            menu.Set("extraStoryButton", extra);
+            menu.Set("extraStoryAnim", Add<Image>(Go("Highlight", extra.gameObject)));
             var stories = Go("Stories", extra.gameObject);
             Button(stories, "Ark", menu.OnArk);
             Button(stories, "Aftermath", menu.OnAftermath);
-            Set(menu, "backToMainButton", Button(buttons, "Back", menu.OnBackToMain));
+            menu.Set("backToMainButton", Button(buttons, "Back", menu.OnBackToMain));
             Button(buttons, "Quit", menu.QuitGame);
-            Set(menu, "dialogueSystemSaver", Add<DialogueSystemSaver>(Go("Dialogue Manager", menuGo), "_internalKeyValue", "dialogue"));
-            Set(menu, "observableSaver", Add<ObservableSaver>(Go("Observables", menuGo), "_internalKeyValue", "observables"));
+            menu.Set("dialogueSystemSaver", Add<DialogueSystemSaver>(Go("Dialogue Manager", menuGo), "_internalKeyValue", "dialogue"));
+            menu.Set("observableSaver", Add<ObservableSaver>(Go("Observables", menuGo), "_internalKeyValue", "observables"));
             var info = Go("ObservableInfo", menuGo, false);
-            Set(menu, "observableInfoMainMenu", Add<ObservableInfoMainMenu>(info, "title", Text(info, ""), "lore", Text(info, ""), "background", info.AddComponent<Image>()));
-            Set(menu, "dlcInfoPopupPanel", Add<DlcInfoPopupPanel>(Go("DlcInfoPopup", menuGo, false)));
-            Set(menu, "inputActionAsset", input);
-            Set(menu, "confirmationPanel", confirm);
+            menu.Set("observableInfoMainMenu", Add<ObservableInfoMainMenu>(info, "title", Text(info, ""), "lore", Text(info, ""), "background", info.AddComponent<Image>()));
+            menu.Set("dlcInfoPopupPanel", Add<DlcInfoPopupPanel>(Go("DlcInfoPopup", menuGo, false)));
+            menu.Set("inputActionAsset", input);
+            menu.Set("confirmationPanel", confirm);
             menuGo.SetActive(true);
         }
 
@@ -112,14 +112,14 @@ namespace Example.Scenes
         public static BanksMap EmptyBanks()
         {
             var banks = ScriptableObject.CreateInstance<BanksMap>();
-            Set(banks, "map", new List<BanksMap.SceneBanks>());
+            banks.Set("map", new List<BanksMap.SceneBanks>());
             return banks;
         }
 
         private static MainMenuLookInfo Look()
         {
             var look = new MainMenuLookInfo();
-            Set(look, "switchingObjects", new List<GameObject>());
+            look.Set("switchingObjects", new List<GameObject>());
             return look;
         }
     }

@@ -37,7 +37,7 @@ namespace Example.Scenes
             var scroll = keyboard.AddComponent<MoveScrollRect>();
             var rebindGo = Go("Interact", keyboard);
             var rebind = Add<KeyBidingUI>(rebindGo, "label", Text(rebindGo, ""));
-            Set(rebind, "button", rebind.gameObject.AddComponent<Button>());
+            rebind.Set("button", rebind.gameObject.AddComponent<Button>());
             var interact = input["Player/Interact"];
             rebind.actionReference = InputActionReference.Create(interact);
             rebind.bindingId = interact.bindings[0].id.ToString();

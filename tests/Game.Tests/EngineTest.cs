@@ -1,3 +1,4 @@
+global using static Example.Scenes.Kit;
 using System;
 using System.Collections;
 using System.IO;

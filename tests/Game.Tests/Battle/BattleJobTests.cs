@@ -36,7 +36,7 @@ namespace VeldeFen.Highwater.Tests.Battle
             system.Setup(scene.Manager);
             var transition = go.AddComponent<TransitionManager>();
             transition.battleSystem = system;
-            BattleScene.Set(transition, "overrideStartBattle", true);
+            transition.Set("overrideStartBattle", true);
             scene.Manager.battleName = "Ambush";
             var screen = scene.AddResultScreen();
             go.SetActive(true);
@@ -169,7 +169,7 @@ namespace VeldeFen.Highwater.Tests.Battle
             var trapped = scene.AddUnit(scene.Enemy, "Trapped", "E3");
             scene.AddUnit(scene.Enemy, "Foe", "E0");
             var lever = scene.AddProp<KillAllUnitsProp>("B0");
-            BattleScene.Set(lever, "nodeNames", new[] { "E3" });
+            lever.Set("nodeNames", new[] { "E3" });
             scene.Start();
 
             scene.Manager.SelectAttackPhase();
@@ -279,8 +279,8 @@ namespace VeldeFen.Highwater.Tests.Battle
             Assert.Empty(scene.Enemy.units);
             Assert.Null(scene.Node("C2").GetActiveObject());
             Assert.True(screen.gameObject.activeInHierarchy);
-            Assert.Same(BattleScene.Get<Sprite>(screen, "victory"), BattleScene.Get<Image>(screen, "background").sprite);
-            Assert.False(BattleScene.Get<Button>(screen, "inventoryButton").gameObject.activeSelf);
+            Assert.Same(screen.Get("victory"), ((Image)screen.Get("background")).sprite);
+            Assert.False(((Button)screen.Get("inventoryButton")).gameObject.activeSelf);
         }
 
         [Fact]
@@ -320,13 +320,13 @@ namespace VeldeFen.Highwater.Tests.Battle
             BanksMap.SceneBanks Banks(string scene, params string[] banks)
             {
                 var entry = new BanksMap.SceneBanks();
-                BattleScene.Set(entry, "sceneName", scene);
-                BattleScene.Set(entry, "banks", banks.ToList());
+                entry.Set("sceneName", scene);
+                entry.Set("banks", banks.ToList());
                 return entry;
             }
-            BattleScene.Set(map, "map", new List<BanksMap.SceneBanks> { Banks("Menu", "Menu", "Common"), Banks("Harbour", "Combat", "Common") });
+            map.Set("map", new List<BanksMap.SceneBanks> { Banks("Menu", "Menu", "Common"), Banks("Harbour", "Combat", "Common") });
             var loader = BattleScene.Inactive("SceneLoader").AddComponent<SceneLoader>();
-            BattleScene.Set(loader, "banksMap", map);
+            loader.Set("banksMap", map);
             loader.gameObject.SetActive(true);
 
             loader.LoadScene("Harbour");

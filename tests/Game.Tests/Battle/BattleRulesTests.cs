@@ -67,8 +67,8 @@ namespace VeldeFen.Highwater.Tests.Battle
                 halfCover = scene.AddProp<HalfCover>(cover);
                 halfCover.SetDamageReduce(reduce);
                 halfCover.IsDestroyable = destroyable;
-                BattleScene.Set(halfCover, "destroyParticles", new ParticleSystem[0]);
-                BattleScene.Set(halfCover, "indicatorDebug", new GameObject("CoverIndicator"));
+                halfCover.Set("destroyParticles", new ParticleSystem[0]);
+                halfCover.Set("indicatorDebug", new GameObject("CoverIndicator"));
             }
             scene.Start();
 
@@ -133,7 +133,7 @@ namespace VeldeFen.Highwater.Tests.Battle
             scene.AddUnit(scene.Enemy, "Foe", "E4");
             var first = new GameObject("Prop1").AddComponent<BetweenPlayersProp>();
             var second = new GameObject("Prop2").AddComponent<BetweenPlayersProp>();
-            BattleScene.Set(scene.Manager, "acriveProps", new List<TurnProp> { first, second });
+            scene.Manager.Set("acriveProps", new List<TurnProp> { first, second });
             scene.Start();
 
             scene.Manager.SkipTurn();

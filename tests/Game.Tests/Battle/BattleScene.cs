@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Cinemachine;
 using TMPro;
 using UnityEngine;
@@ -47,13 +46,13 @@ namespace VeldeFen.Highwater.Tests.Battle
             Console.SetError(new Echo(Errors, BattleSceneConsole.Original));
             var shared = Inactive("Shared");
             var map = ScriptableObject.CreateInstance<AnimationMap>();
-            Set(map, "animations", Enum.GetValues(typeof(AnimationClipType)).Cast<AnimationClipType>()
+            map.Set("animations", Enum.GetValues(typeof(AnimationClipType)).Cast<AnimationClipType>()
                 .Select(k => new AnimatorOverrideParameters { key = k }).ToList());
-            Set(shared.AddComponent<ItemAnimatorController>(), "animationMap", map);
+            shared.AddComponent<ItemAnimatorController>().Set("animationMap", map);
             shared.AddComponent<VisualItemGenerator>();
             var inventoryData = ScriptableObject.CreateInstance<CharacterInventoryData>();
-            Set(inventoryData, "_items", new List<CharacterInventoryDataItem>());
-            Set(shared.AddComponent<BattleInventory>(), "inventoryDataSo", inventoryData);
+            inventoryData.Set("_items", new List<CharacterInventoryDataItem>());
+            shared.AddComponent<BattleInventory>().Set("inventoryDataSo", inventoryData);
             shared.SetActive(true);
 
             var boardGo = Inactive("BattleBoard");
@@ -62,7 +61,7 @@ namespace VeldeFen.Highwater.Tests.Battle
             Board.grid.CreateGrid(width, length);
             Board.grid.SetNodePositions(Vector3.zero, boardGo.transform);
             var buffIcons = ScriptableObject.CreateInstance<BuffIconData>();
-            Set(buffIcons, "buffIconPairs", new List<BuffIconData.BuffIconPair>());
+            buffIcons.Set("buffIconPairs", new List<BuffIconData.BuffIconPair>());
             foreach (var node in Board.grid.GetAllNodes())
             {
                 var tile = new GameObject(node.name).AddComponent<Tile>();
@@ -70,11 +69,11 @@ namespace VeldeFen.Highwater.Tests.Battle
                 tile.transform.position = node.WorldPosition;
                 var mesh = tile.gameObject.AddComponent<MeshRenderer>();
                 mesh.sharedMaterial = new Material((Shader)null);
-                Set(tile, "meshRenderer", mesh);
-                Set(tile, "buffIcon", new GameObject("Buff").AddComponent<SpriteRenderer>());
-                Set(tile, "buffIconData", buffIcons);
-                Set(node, "gridTile", tile);
-                Set(node, "tileCharacteristics", new TileCharacteristics());
+                tile.Set("meshRenderer", mesh);
+                tile.Set("buffIcon", new GameObject("Buff").AddComponent<SpriteRenderer>());
+                tile.Set("buffIconData", buffIcons);
+                node.Set("gridTile", tile);
+                node.Set("tileCharacteristics", new TileCharacteristics());
             }
             Board.gridTile = new GameObject("TileTemplate").AddComponent<Tile>();
             boardGo.SetActive(true);
@@ -83,9 +82,9 @@ namespace VeldeFen.Highwater.Tests.Battle
             var vcam = new GameObject("VCam").AddComponent<CinemachineVirtualCamera>();
             vcam.AddCinemachineComponent<CinemachineOrbitalTransposer>();
             var camera = cameraGo.AddComponent<TurnBasedCamera>();
-            Set(camera, "virtualCamera", vcam);
-            Set(camera, "activityCamera", new GameObject("ActivityCam").AddComponent<CinemachineVirtualCamera>());
-            Set(camera, "target", new GameObject("CameraTarget").transform);
+            camera.Set("virtualCamera", vcam);
+            camera.Set("activityCamera", new GameObject("ActivityCam").AddComponent<CinemachineVirtualCamera>());
+            camera.Set("target", new GameObject("CameraTarget").transform);
             cameraGo.SetActive(true);
 
             Human = new GameObject("Human").AddComponent<TBPlayerHuman>();
@@ -95,9 +94,9 @@ namespace VeldeFen.Highwater.Tests.Battle
 
             var managerGo = Inactive("BattleManager");
             Manager = managerGo.AddComponent<BattleManager>();
-            Set(Manager, "players", new List<TBPlayer> { Human, Enemy });
-            Set(Manager, "battleBoard", Board);
-            Set(Manager, "battleCamera", camera);
+            Manager.Set("players", new List<TBPlayer> { Human, Enemy });
+            Manager.Set("battleBoard", Board);
+            Manager.Set("battleCamera", camera);
             Manager.boatPusherPosition = new BattlePosition("", 0, 0, 0);
             managerGo.SetActive(true);
         }
@@ -114,25 +113,25 @@ namespace VeldeFen.Highwater.Tests.Battle
             go.AddComponent<UnitTurnBaseAgent>();
             go.AddComponent<UnitAnimatorBaseController>();
             Unit unit = player is TBPlayerAI ? go.AddComponent<AIUnit>() : go.AddComponent<Unit>();
-            Set(unit, "animator", animator);
-            Set(unit, "animationEventReceiver", receiver);
-            Set(unit, "unitName", name);
-            Set(unit, "initialHelathPoints", health);
-            Set(unit, "initialMovementPoint", move);
-            Set(unit, "movementPoints", move);
-            Set(unit, "traitsType", (traits ?? new TraitsType[0]).Select(t => new TraitsDedicated { traitsType = t }).ToList());
-            Set(unit, "weaponInventoryItems", new List<WeaponInventoryDedicated>());
-            Set(unit, "boosterInventoryItems", new List<BoosterInventoryDedicated>
+            unit.Set("animator", animator);
+            unit.Set("animationEventReceiver", receiver);
+            unit.Set("unitName", name);
+            unit.Set("initialHelathPoints", health);
+            unit.Set("initialMovementPoint", move);
+            unit.Set("movementPoints", move);
+            unit.Set("traitsType", (traits ?? new TraitsType[0]).Select(t => new TraitsDedicated { traitsType = t }).ToList());
+            unit.Set("weaponInventoryItems", new List<WeaponInventoryDedicated>());
+            unit.Set("boosterInventoryItems", new List<BoosterInventoryDedicated>
             {
                 new BoosterInventoryDedicated { inventoryType = InventoryType.HealthBoost, healthPoints = 2, turnCount = 1 }
             });
-            Set(unit, "moveActionsType", new List<MoveActionTypeDedicate>
+            unit.Set("moveActionsType", new List<MoveActionTypeDedicate>
             {
                 new MoveActionTypeDedicate { moveActionType = MoveActionType.Move, range = move, animationUnitSetup = new AnimationUnitSetup() }
             });
-            Set(unit, "attackActionsType", (attacks.Length > 0 ? attacks : new[] { Melee() }).ToList());
+            unit.Set("attackActionsType", (attacks.Length > 0 ? attacks : new[] { Melee() }).ToList());
             var character = go.AddComponent<NpcCharacter>();
-            Set(character, "character", name);
+            character.Set("character", name);
             character.turnBased = unit;
             character.animator = animator;
             character.navMeshAgent = go.AddComponent<NavMeshAgent>();
@@ -164,14 +163,14 @@ namespace VeldeFen.Highwater.Tests.Battle
             var pip = Inactive("Pip");
             pip.transform.SetParent(template.transform);
             var image = pip.AddComponent<Image>();
-            Set(pip.AddComponent<HelathbarIndicator>(), "indicatorImage", image);
+            pip.AddComponent<HelathbarIndicator>().Set("indicatorImage", image);
             var background = new GameObject("Background").AddComponent<Image>();
             background.transform.SetParent(template.transform);
             var bar = template.AddComponent<Healthbar>();
-            Set(bar, "indicatorTemplate", pip);
-            Set(bar, "background", background.gameObject);
+            bar.Set("indicatorTemplate", pip);
+            bar.Set("background", background.gameObject);
             var bars = go.AddComponent<Healthbars>();
-            Set(bars, "healthbarTemplate", template);
+            bars.Set("healthbarTemplate", template);
             go.SetActive(true);
             return bars;
         }
@@ -181,13 +180,13 @@ namespace VeldeFen.Highwater.Tests.Battle
         {
             new GameObject("EventSystem").AddComponent<EventSystem>();
             var screen = Inactive("GameResult").AddComponent<GameresultScreen>();
-            Set(screen, "animator", screen.gameObject.AddComponent<Animator>());
-            foreach (var text in new[] { "title", "message" }) Set(screen, text, new GameObject(text).AddComponent<TextMeshProUGUI>());
-            Set(screen, "background", new GameObject("Background").AddComponent<Image>());
-            foreach (var sprite in new[] { "victory", "defeat" }) Set(screen, sprite, Sprite.Create(null, default, default));
-            foreach (var button in new[] { "button", "fullScreenButton", "inventoryButton" }) Set(screen, button, new GameObject(button).AddComponent<Button>());
-            Set(screen, "winColor", Color.green);
-            Set(screen, "loseColor", Color.red);
+            screen.Set("animator", screen.gameObject.AddComponent<Animator>());
+            foreach (var text in new[] { "title", "message" }) screen.Set(text, new GameObject(text).AddComponent<TextMeshProUGUI>());
+            screen.Set("background", new GameObject("Background").AddComponent<Image>());
+            foreach (var sprite in new[] { "victory", "defeat" }) screen.Set(sprite, Sprite.Create(null, default, default));
+            foreach (var button in new[] { "button", "fullScreenButton", "inventoryButton" }) screen.Set(button, new GameObject(button).AddComponent<Button>());
+            screen.Set("winColor", Color.green);
+            screen.Set("loseColor", Color.red);
             Manager.OnGameResult += win =>
             {
                 screen.SetScreenState(win);
@@ -236,28 +235,6 @@ namespace VeldeFen.Highwater.Tests.Battle
             var go = new GameObject(name);
             go.SetActive(false);
             return go;
-        }
-
-        public static void Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (f == null) continue;
-                f.SetValue(target, value);
-                return;
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
-        public static T Get<T>(object target, string field)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (f != null) return (T)f.GetValue(target);
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
         }
     }
 

@@ -45,29 +45,6 @@ namespace VeldeFen.Highwater.Tests.Exploration
         public const string Chapter1 = "Chapter_01_SunriseOverTheWasteland";
         public const string Chapter2 = "Chapter_02_BrutalistPlayground";
 
-        /// <summary>Sets a serialized field (private or public, in the type or its bases).</summary>
-        public static T Set<T>(this T target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f == null) continue;
-                f.SetValue(target, value);
-                return target;
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
-        public static object Get(this object target, string field)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) return f.GetValue(target);
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
         public static T Add<T>(string name, Component parent = null, bool active = true) where T : Component
         {
             var go = new GameObject(name);

@@ -16,7 +16,6 @@ using VeldeFen.Highwater.UI.Messages;
 using VeldeFen.Highwater.UI.Settings;
 using VeldeFen.Library.Localization;
 using Xunit;
-using static Example.Scenes.Kit;
 
 namespace VeldeFen.Highwater.Tests.Menus
 {
@@ -190,7 +189,7 @@ namespace VeldeFen.Highwater.Tests.Menus
                 var ui = Add<CreditsUI>(rolls, "scrollSpeed", 1000f, "content", Go("Content", rolls).AddComponent<RectTransform>(), "roleTexts", row, "namesTexts", row,
                     "roleLocalizationSettingsList", Lines("Director\nMusic"), "nameFiles", Lines("Ana\nBo"), "rougeRoleLocalizationSettingsList", Lines("Port"),
                     "rougeNameFiles", Lines("Cy"), "testronicRoleLocalizationSettingsList", Lines("QA"), "testronicNameFiles", Lines("Di"));
-                foreach (string grid in new[] { "quateviaParent", "rougeParent", "testronicParent" }) Set(ui, grid, Go(grid, rolls).AddComponent<GridLayoutGroup>());
+                foreach (string grid in new[] { "quateviaParent", "rougeParent", "testronicParent" }) ui.Set(grid, Go(grid, rolls).AddComponent<GridLayoutGroup>());
                 Add<Credits>(ending, "quateviaLogo", Add<Image>(Go("Logo", ending)), "menu", Add<IngameMenu>(Go("Menu", ending, false), "loadingScreen", Go("Loading")), "creditsUI", ui);
             });
             SceneManager.LoadScene("Ending");
