@@ -45,14 +45,14 @@ namespace Example.Scenes
             var scroll = keyboard.AddComponent<MoveScrollRect>();
             var pair = new KeyboardBindBlockingActions.ActionPair { actionPairs = new List<InputActionReference>() };
             var blocking = ScriptableObject.CreateInstance<KeyboardBindBlockingActions>();
-            Set(blocking, "explorationActionPairs", new List<KeyboardBindBlockingActions.ActionPair> { pair });
-            Set(blocking, "combatActionPairs", new List<KeyboardBindBlockingActions.ActionPair>());
+            blocking.Set("explorationActionPairs", new List<KeyboardBindBlockingActions.ActionPair> { pair });
+            blocking.Set("combatActionPairs", new List<KeyboardBindBlockingActions.ActionPair>());
             var rows = new List<KeyBidingUI>();
             foreach (var name in new[] { "Interact", "Pause" })
             {
                 var rowGo = Go(name, keyboard);
                 var row = Add<KeyBidingUI>(rowGo, "label", Text(rowGo, ""), "blockingActions", blocking);
-                Set(row, "button", rowGo.AddComponent<Button>());
+                row.Set("button", rowGo.AddComponent<Button>());
                 var action = input["Player/" + name];
                 pair.actionPairs.Add(row.actionReference = InputActionReference.Create(action));
                 row.bindingId = action.bindings[0].id.ToString();

@@ -21,6 +21,7 @@ using VeldeFen.Highwater.Game.Realtime.Docks;
 using VeldeFen.Highwater.Game.Realtime.DriveArea;
 using VeldeFen.Highwater.Game.Realtime.Locations;
 using VeldeFen.Highwater.Inputs;
+using VeldeFen.Highwater.Inputs.Joystick;
 using VeldeFen.Highwater.SaversSystem;
 using VeldeFen.Highwater.Scenes;
 using VeldeFen.Highwater.Sound.Banks;
@@ -30,6 +31,7 @@ using VeldeFen.Highwater.UI.Dialog;
 using VeldeFen.Highwater.UI.InventoryUI;
 using VeldeFen.Highwater.UI.QuestUI;
 using VeldeFen.Highwater.UI.HUD;
+using VeldeFen.Highwater.UI.Tutorial;
 using Object = UnityEngine.Object;
 
 namespace VeldeFen.Highwater.Tests.Exploration
@@ -42,29 +44,6 @@ namespace VeldeFen.Highwater.Tests.Exploration
     {
         public const string Chapter1 = "Chapter_01_SunriseOverTheWasteland";
         public const string Chapter2 = "Chapter_02_BrutalistPlayground";
-
-        /// <summary>Sets a serialized field (private or public, in the type or its bases).</summary>
-        public static T Set<T>(this T target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f == null) continue;
-                f.SetValue(target, value);
-                return target;
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
-        public static object Get(this object target, string field)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) return f.GetValue(target);
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
 
         public static T Add<T>(string name, Component parent = null, bool active = true) where T : Component
         {
@@ -189,23 +168,16 @@ namespace VeldeFen.Highwater.Tests.Exploration
             return asset;
         }
 
-        /// <summary>Starts a game of the main story in the state the main menu leaves it in.</summary>
+        /// <summary>Starts a game of the main story as the player does: New Game in the start's main menu, up to its first scene.</summary>
         public static void NewGame()
         {
-            DialogueManager.StopConversation();
-            var db = DialogueManager.databaseManager.DefaultDatabase;
-            db.conversations.Clear();
-            db.items.Clear();
-            db.variables.Clear();
-            db.actors.Clear();
-            typeof(ObservableSaver).GetField("_observedData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new List<ObservableSaver.ObservableDataItem>());
-            SaveSystem.ResetGameState();
+            Example.Scenes.Build.RegisterScenes();
             SaveSystemValues.StoryType = StoryType.Main;
-            SaveSystemValues.SetIsShouldSave();
             SaveSystemValues.SetNotLoading();
-            TransitionManager.SHOULD_LOAD_BATTLE = false;
-            InputManager.IsControllerInUse = InputManager.IsKeyboardInUse = false;
-            VeldeFen.Library.Localization.LocalizationManager.Instance.currentLanguage = SystemLanguage.English;
+            SceneManager.LoadScene("MainMenu");
+            EngineLoop.Frame();
+            Example.Player.Press("New Game");
+            Xunit.Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Chapter_00_IntroMessage", 600), "New Game loads no first scene");
         }
     }
 
@@ -308,7 +280,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
             l.Manager = level.AddComponent<LevelManager>();
             var transition = Add<TransitionScreen>("Transition", l.Manager);
             transition.gameObject.AddComponent<Image>();
-            l.Hud = ExplorationScene.Fill(Add<RealtimeUIManager>("HUD", l.Manager), 2, "tutorialPanel");
+            l.Hud = ExplorationScene.Fill(Add<RealtimeUIManager>("HUD", l.Manager), 2);
             var compass = Add<CompassUI>("Compass", l.Hud);
             compass.gameObject.AddComponent<Image>();
             compass.Set("markers", new List<Image> { Add<Image>("Marker", compass), Add<Image>("Marker", compass) });
@@ -328,7 +300,10 @@ namespace VeldeFen.Highwater.Tests.Exploration
             l.Bounds.areas = new List<DriveArea> { area };
             var banks = ExplorationScene.FillAsset(ScriptableObject.CreateInstance<BanksMap>());
 
-            var uiPc = Add<UIManagerPC>("UI PC", null, false);
+            var uiPc = ExplorationScene.Fill(Add<UIManagerPC>("UI PC", null, false), 2);
+            ExplorationScene.Fill(Add<TutorialPanel>("Tutorial", uiPc).Set("mandatoryAction", Add<LongClickButton>("Action", uiPc).gameObject.AddComponent<Button>()), 0);
+            var joystick = Add<FloatingJoystick>("Joystick");
+            joystick.Set("background", Add<RectTransform>("Background", joystick));
             l.Observables = ExplorationScene.Fill(Add<ObservableInfoPanel>("Observable Panel"), 1, "dialogResponder", "inventoryUI");
             l.Observables.Set("levelManager", l.Manager);
             l.Collectables = ExplorationScene.FillAsset(ScriptableObject.CreateInstance<CollectablesIconData>());
