@@ -67,26 +67,15 @@ namespace FMODUnity
 
     public class StudioEventEmitter : MonoBehaviour
     {
-        public EventReference EventReference;
         public bool AllowFadeout = true;
         public float OverrideMaxDistance = -1f;
 
         [NonSerialized] private EventInstance instance;
-
-        public void Play()
-        {
-            instance.stop(STOP_MODE.IMMEDIATE);
-            instance = RuntimeManager.CreateInstance(EventReference);
-            instance.set3DAttributes(transform.To3DAttributes());
-            instance.start();
-        }
 
         public void Stop()
         {
             instance.stop(AllowFadeout ? STOP_MODE.ALLOWFADEOUT : STOP_MODE.IMMEDIATE);
             instance.release();
         }
-
-        public bool IsPlaying() => instance.getPlaybackState(out var state) == RESULT.OK && state == PLAYBACK_STATE.PLAYING;
     }
 }

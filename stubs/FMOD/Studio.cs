@@ -13,7 +13,7 @@ namespace FMOD
 
     public struct ATTRIBUTES_3D
     {
-        public VECTOR position, velocity, forward, up;
+        public VECTOR position, forward, up;
     }
 }
 
@@ -70,7 +70,6 @@ namespace FMOD.Studio
         public RESULT setPaused(bool paused) => Do(e => { e.Sync(); e.paused = paused; });
         public RESULT getPaused(out bool paused) => Get(e => e.paused, out paused);
         public RESULT setVolume(float volume) => Do(e => e.volume = volume);
-        public RESULT getVolume(out float volume) => Get(e => e.volume, out volume);
         public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false) => Do(e => e.parameters[name] = value);
         public RESULT getParameterByName(string name, out float value) => Get(e => e.parameters.TryGetValue(name, out var v) ? v : 0f, out value);
         public RESULT set3DAttributes(ATTRIBUTES_3D attributes) => Do(e => e.attributes = attributes);
@@ -108,12 +107,6 @@ namespace FMOD.Studio
         public RESULT setVolume(float volume)
         {
             states[path] = (volume, State.paused);
-            return RESULT.OK;
-        }
-
-        public RESULT getVolume(out float volume)
-        {
-            volume = State.volume;
             return RESULT.OK;
         }
 

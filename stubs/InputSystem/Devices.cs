@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.InputSystem (Input System): the devices src reads, with controls a caller presses or moves.
+// Stand-in for UnityEngine.InputSystem (Input System): the devices src reads, their controls at rest (no device input here).
 using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine.InputSystem
@@ -29,9 +29,9 @@ namespace UnityEngine.InputSystem
         public static Mouse current { get; set; }
         public ButtonControl leftButton { get; } = new ButtonControl();
         public ButtonControl rightButton { get; } = new ButtonControl();
-        public Vector2Control position { get; } = new Vector2Control(false);
-        public Vector2Control delta { get; } = new Vector2Control(true);
-        public Vector2Control scroll { get; } = new Vector2Control(true);
+        public Vector2Control position { get; } = new Vector2Control();
+        public Vector2Control delta { get; } = new Vector2Control();
+        public Vector2Control scroll { get; } = new Vector2Control();
     }
 
     public class Touchscreen : InputDevice
@@ -50,62 +50,25 @@ namespace UnityEngine.InputSystem.DualShock
 
 namespace UnityEngine.InputSystem.Controls
 {
+    /// <summary>No device input reaches the stand-in: every control stays at rest.</summary>
     public class ButtonControl
     {
-        private int changedFrame = -1;
-
-        public bool isPressed { get; private set; }
-        public bool wasPressedThisFrame => isPressed && changedFrame == Time.frameCount;
-        public bool wasReleasedThisFrame => !isPressed && changedFrame == Time.frameCount;
-
-        /// <summary>Host entries: the button goes down / up (counted for the frame running or, between frames, the next one).</summary>
-        public void Press() => Set(true);
-        public void Release() => Set(false);
-
-        private void Set(bool pressed)
-        {
-            if (isPressed == pressed) return;
-            isPressed = pressed;
-            changedFrame = Time.frameCount;
-        }
+        public bool isPressed => false;
+        public bool wasPressedThisFrame => false;
+        public bool wasReleasedThisFrame => false;
     }
 
     public class AxisControl
     {
-        private readonly bool perFrame;
-        private float value;
-        private int frame;
-
-        internal AxisControl(bool perFrame) => this.perFrame = perFrame;
-
-        public float ReadValue() => perFrame && frame != Time.frameCount ? 0f : value;
-
-        /// <summary>Host entry; a delta axis keeps the value for one frame only.</summary>
-        public void Set(float newValue)
-        {
-            value = newValue;
-            frame = Time.frameCount;
-        }
+        public float ReadValue() => 0f;
     }
 
     public class Vector2Control
     {
-        internal Vector2Control(bool perFrame)
-        {
-            x = new AxisControl(perFrame);
-            y = new AxisControl(perFrame);
-        }
-
-        public AxisControl x { get; }
-        public AxisControl y { get; }
+        public AxisControl x { get; } = new AxisControl();
+        public AxisControl y { get; } = new AxisControl();
 
         public Vector2 ReadValue() => new Vector2(x.ReadValue(), y.ReadValue());
-
-        public void Set(Vector2 value)
-        {
-            x.Set(value.x);
-            y.Set(value.y);
-        }
     }
 
     public class TouchControl

@@ -40,8 +40,6 @@ namespace UnityEngine.InputSystem
             return maps.Select(m => m.FindAction(actionNameOrId)).FirstOrDefault(a => a != null);
         }
 
-        public void Enable() => maps.ForEach(m => m.Enable());
-        public void Disable() => maps.ForEach(m => m.Disable());
         public void RemoveAllBindingOverrides() => maps.ForEach(m => m.RemoveAllBindingOverrides());
 
         public string SaveBindingOverridesAsJson()
@@ -77,7 +75,6 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
         public ReadOnlyArray<InputAction> actions => new ReadOnlyArray<InputAction>(list.ToArray());
-        public bool enabled => list.Exists(a => a.enabled);
 
         public InputAction this[string actionNameOrId] => FindAction(actionNameOrId) ?? throw new KeyNotFoundException(actionNameOrId);
 
@@ -114,7 +111,7 @@ namespace UnityEngine.InputSystem
         public InputActionPhase phase { get; private set; }
         public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(list.ToArray());
 
-        public event Action<CallbackContext> started, performed, canceled;
+        public event Action<CallbackContext> performed, canceled;
 
         public void Enable()
         {
@@ -136,12 +133,6 @@ namespace UnityEngine.InputSystem
             list.Add(binding);
         }
 
-        public CompositeSyntax AddCompositeBinding(string composite)
-        {
-            AddBinding(new InputBinding(composite) { isComposite = true });
-            return new CompositeSyntax(this);
-        }
-
         public void ApplyBindingOverride(int bindingIndex, string path)
         {
             var b = list[bindingIndex];
@@ -156,8 +147,6 @@ namespace UnityEngine.InputSystem
             for (int i = 0; i < list.Count; i++) RemoveBindingOverride(i);
         }
 
-        public string GetBindingDisplayString(int bindingIndex, InputBinding.DisplayStringOptions options = default) => list[bindingIndex].ToDisplayString(options);
-
         /// <summary>Host entry: a control bound to this action is actuated with this value (started unless already going, then performed unless perform is false).</summary>
         public void Trigger(object value, bool perform = true)
         {
@@ -165,7 +154,7 @@ namespace UnityEngine.InputSystem
             if (type != InputActionType.PassThrough && phase == InputActionPhase.Waiting)
             {
                 startTime = Time.realtimeSinceStartupAsDouble;
-                Raise(started, InputActionPhase.Started, value);
+                phase = InputActionPhase.Started;
             }
             if (perform) Raise(performed, InputActionPhase.Performed, value);
         }
@@ -180,38 +169,22 @@ namespace UnityEngine.InputSystem
         private void Raise(Action<CallbackContext> handlers, InputActionPhase newPhase, object value)
         {
             phase = newPhase;
-            handlers?.Invoke(new CallbackContext(this, newPhase, value, startTime));
-        }
-
-        public readonly struct CompositeSyntax
-        {
-            private readonly InputAction action;
-
-            internal CompositeSyntax(InputAction action) => this.action = action;
-
-            public CompositeSyntax With(string name, string binding)
-            {
-                action.AddBinding(new InputBinding(binding) { name = name, isPartOfComposite = true });
-                return this;
-            }
+            handlers?.Invoke(new CallbackContext(newPhase, value, startTime));
         }
 
         public readonly struct CallbackContext
         {
             private readonly object value;
 
-            internal CallbackContext(InputAction action, InputActionPhase phase, object value, double startTime)
+            internal CallbackContext(InputActionPhase phase, object value, double startTime)
             {
-                this.action = action;
                 this.phase = phase;
                 this.value = value;
                 this.startTime = startTime;
             }
 
-            public InputAction action { get; }
             public InputActionPhase phase { get; }
             public double startTime { get; }
-            public bool started => phase == InputActionPhase.Started;
             public bool performed => phase == InputActionPhase.Performed;
             public bool canceled => phase == InputActionPhase.Canceled;
 
@@ -230,20 +203,12 @@ namespace UnityEngine.InputSystem
         public InputBinding(string path) : this() => this.path = path;
 
         public Guid id { get; set; }
-        public string name { get; set; }
         public string path { get; set; }
         public string overridePath { get; set; }
         public string action { get; set; }
         public bool isComposite { get; set; }
         public bool isPartOfComposite { get; set; }
         public string effectivePath => overridePath ?? path;
-
-        public string ToDisplayString(DisplayStringOptions options = default)
-        {
-            var p = (options & DisplayStringOptions.IgnoreBindingOverrides) != 0 ? path : effectivePath;
-            var control = p?.Substring(p.LastIndexOf('/') + 1) ?? "";
-            return control.Length > 0 ? char.ToUpperInvariant(control[0]) + control.Substring(1) : control;
-        }
     }
 
     public class InputActionReference : ScriptableObject

@@ -11,9 +11,8 @@ namespace UnityEngine.InputSystem
         public sealed class RebindingOperation : IDisposable
         {
             private static readonly List<RebindingOperation> running = new List<RebindingOperation>();
-            private readonly List<string> excluded = new List<string>();
             private string cancelPath;
-            private int bindingIndex;
+            private readonly int bindingIndex;
             private Action<RebindingOperation> onComplete, onCancel;
 
             internal RebindingOperation(InputAction action, int bindingIndex)
@@ -24,25 +23,11 @@ namespace UnityEngine.InputSystem
 
             public InputAction action { get; }
 
-            public RebindingOperation WithControlsExcluding(string path)
-            {
-                excluded.Add(path);
-                return this;
-            }
-
             public RebindingOperation WithCancelingThrough(string path)
             {
                 cancelPath = path;
                 return this;
             }
-
-            public RebindingOperation WithTargetBinding(int bindingIndex)
-            {
-                this.bindingIndex = bindingIndex;
-                return this;
-            }
-
-            public RebindingOperation OnMatchWaitForAnother(float seconds) => this;
 
             public RebindingOperation OnComplete(Action<RebindingOperation> callback)
             {
@@ -75,7 +60,7 @@ namespace UnityEngine.InputSystem
                 foreach (var op in running.ToArray())
                 {
                     if (op.cancelPath == controlPath) op.Cancel();
-                    else if (!op.excluded.Exists(controlPath.StartsWith))
+                    else
                     {
                         running.Remove(op);
                         op.action.ApplyBindingOverride(Math.Max(op.bindingIndex, 0), controlPath);

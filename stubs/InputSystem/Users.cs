@@ -9,17 +9,7 @@ namespace UnityEngine.InputSystem.Users
     {
         public static event Action<InputUser, InputUserChange, InputDevice> onChange;
 
-        public InputControlScheme? controlScheme { get; private set; }
-
-        /// <summary>Host entry: the user switches to the named scheme (e.g. "Gamepad", "Keyboard&amp;Mouse").</summary>
-        public void ActivateControlScheme(string schemeName)
-        {
-            controlScheme = new InputControlScheme(schemeName);
-            Notify(InputUserChange.ControlSchemeChanged, null);
-        }
-
-        /// <summary>Host entry: reports any other change, such as a lost device.</summary>
-        public void Notify(InputUserChange change, InputDevice device) => onChange?.Invoke(this, change, device);
+        public InputControlScheme? controlScheme { get; }
     }
 }
 
@@ -27,8 +17,6 @@ namespace UnityEngine.InputSystem
 {
     public readonly struct InputControlScheme
     {
-        public InputControlScheme(string name) => this.name = name;
-
         public string name { get; }
     }
 }

@@ -36,10 +36,9 @@ namespace PixelCrushers.DialogueSystem
     {
     }
 
-    /// <summary>A scene chosen in the inspector, by name.</summary>
+    /// <summary>A scene chosen in the inspector.</summary>
     [System.Serializable]
     public class SceneField
     {
-        public string sceneName;
     }
 }

@@ -35,15 +35,6 @@ namespace PixelCrushers.DialogueSystem
         {
             return items.Find(i => i.Name == itemName);
         }
-
-        /// <summary>Adds another database's assets to this one.</summary>
-        public void Add(DialogueDatabase database)
-        {
-            actors.AddRange(database.actors);
-            items.AddRange(database.items);
-            variables.AddRange(database.variables);
-            conversations.AddRange(database.conversations);
-        }
     }
 
     public class DatabaseManager

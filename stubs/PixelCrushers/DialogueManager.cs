@@ -101,13 +101,6 @@ namespace PixelCrushers.DialogueSystem
 
         public static bool isConversationActive => conversation != null;
 
-        /// <summary>Adds a database to the default one and puts its variables and quests into Lua.</summary>
-        public static void AddDatabase(DialogueDatabase database)
-        {
-            databaseManager.DefaultDatabase.Add(database);
-            DialogueLua.AddDefaults(database);
-        }
-
         /// <summary>Sets the variables and quests back to the databases' initial values.</summary>
         public static void ResetDatabase()
         {

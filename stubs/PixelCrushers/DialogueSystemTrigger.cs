@@ -1,4 +1,4 @@
-// Stand-in for Pixel Crushers Dialogue System: DialogueSystemTrigger (starts a conversation on use, on trigger enter or when asked).
+// Stand-in for Pixel Crushers Dialogue System: DialogueSystemTrigger (starts a conversation on trigger enter or when asked).
 using UnityEngine;
 
 namespace PixelCrushers.DialogueSystem
@@ -16,11 +16,6 @@ namespace PixelCrushers.DialogueSystem
         public Transform conversationActor;
         public Transform conversationConversant;
         public int startConversationEntryID = -1;
-
-        public void OnUse(Transform actor)
-        {
-            if (enabled && trigger == DialogueSystemTriggerEvent.OnUse) TryStart(actor);
-        }
 
         protected virtual void OnTriggerEnter(Collider other)
         {

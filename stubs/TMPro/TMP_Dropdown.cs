@@ -1,4 +1,4 @@
-// Stand-in for TMPro (TextMeshPro): TMP_Dropdown keeps its options and chosen index; setting value invokes the listeners.
+// Stand-in for TMPro (TextMeshPro): TMP_Dropdown keeps its options and chosen index.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -26,23 +26,7 @@ namespace TMPro
 
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 
-        public int value
-        {
-            get => m_Value;
-            set => Set(value, true);
-        }
-
-        public void SetValueWithoutNotify(int input) => Set(input, false);
-
-        private void Set(int input, bool notify)
-        {
-            input = Mathf.Clamp(input, 0, Mathf.Max(0, options.Count - 1));
-            if (m_Value == input)
-                return;
-            m_Value = input;
-            if (notify)
-                onValueChanged.Invoke(input);
-        }
+        public void SetValueWithoutNotify(int input) => m_Value = Mathf.Clamp(input, 0, Mathf.Max(0, options.Count - 1));
 
         public void ClearOptions()
         {

@@ -21,7 +21,6 @@ namespace UnityEngine.Playables
         public double time { get; set; }
         public double duration => playableAsset != null ? playableAsset.duration : 0;
         [field: NonSerialized] public PlayState state { get; private set; }
-        public PlayableGraph playableGraph => graph;
 
         public event Action<PlayableDirector> played;
         public event Action<PlayableDirector> paused;

@@ -53,7 +53,6 @@ namespace UnityEngine.Playables
         public GraphData graph;
         public PlayableBehaviour behaviour;
         public readonly List<PlayableNode> inputs = new List<PlayableNode>();
-        public readonly List<float> weights = new List<float>();
         public double time;
 
         public PlayableNode(GraphData graph, PlayableBehaviour behaviour, int inputCount)
@@ -64,15 +63,11 @@ namespace UnityEngine.Playables
             graph?.nodes.Add(this);
         }
 
-        public void SetInput(int index, PlayableNode input, float weight = 0f)
+        public void SetInput(int index, PlayableNode input)
         {
             while (inputs.Count <= index)
-            {
                 inputs.Add(null);
-                weights.Add(0f);
-            }
             inputs[index] = input;
-            weights[index] = weight;
         }
     }
 
@@ -110,7 +105,6 @@ namespace UnityEngine.Playables
 
         public int GetInputCount() => n.inputs.Count;
         public Playable GetInput(int inputIndex) => new Playable(n.inputs[inputIndex]);
-        public float GetInputWeight(int inputIndex) => n.weights[inputIndex];
         public double GetTime() => n.time;
         public PlayableGraph GetGraph() => new PlayableGraph { d = n.graph };
     }

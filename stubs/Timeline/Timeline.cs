@@ -24,9 +24,7 @@ namespace UnityEngine.Timeline
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class TrackClipTypeAttribute : Attribute
     {
-        public readonly Type inspectedType;
-
-        public TrackClipTypeAttribute(Type clipClass) => inspectedType = clipClass;
+        public TrackClipTypeAttribute(Type clipClass) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -93,8 +91,8 @@ namespace UnityEngine.Timeline
             public readonly List<(TrackAsset track, List<TimelineClip> clips, Playable mixer, Type bindingType)> tracks = new List<(TrackAsset, List<TimelineClip>, Playable, Type)>();
 
             /// <summary>
-            /// Weights each clip 1 inside [start, end) and 0 outside, then runs the track's mixer with
-            /// the track's binding (a bound GameObject gives its component of the track's binding type).
+            /// Sets each clip's local time, then runs the track's mixer with the track's binding
+            /// (a bound GameObject gives its component of the track's binding type).
             /// </summary>
             public override void ProcessFrame(Playable playable, FrameData info, object playerData)
             {
@@ -106,10 +104,7 @@ namespace UnityEngine.Timeline
                     if (binding is GameObject go && bindingType != null && typeof(Component).IsAssignableFrom(bindingType)) binding = go.GetComponent(bindingType);
                     mixer.n.time = time;
                     for (int i = 0; i < clips.Count; i++)
-                    {
-                        mixer.n.weights[i] = time >= clips[i].start && time < clips[i].end ? 1f : 0f;
                         mixer.n.inputs[i].time = Math.Max(0, time - clips[i].start);
-                    }
                     try
                     {
                         mixer.n.behaviour?.ProcessFrame(mixer, info, binding);

@@ -12,8 +12,6 @@ namespace UnityEngine
     {
         private static string persistent;
 
-        public static event Action quitting;
-
         public static bool isEditor => false;
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
         public static string dataPath => Path.Combine(AppContext.BaseDirectory, "Data");
@@ -43,7 +41,6 @@ namespace UnityEngine
                 if (!b.isDestroyed) EngineLoop.CallMessage(b, "OnApplicationQuit");
             }
             PlayerPrefs.Save();
-            quitting?.Invoke();
         }
     }
 

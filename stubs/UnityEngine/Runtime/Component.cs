@@ -21,7 +21,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => go.GetComponent<T>();
         public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
-        public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();

@@ -335,17 +335,6 @@ namespace UnityEngine
             }
         }
 
-        internal static int RootIndex(Transform t)
-        {
-            int i = 0;
-            foreach (var go in objects)
-            {
-                if (go.tr == t) return i;
-                if (go.tr.parentT == null && go.sceneHandle == t.go.sceneHandle) i++;
-            }
-            return -1;
-        }
-
         internal static void DestroyNow(Object obj)
         {
             if (obj is null || obj.isDestroyed) return;

@@ -38,8 +38,6 @@ namespace UnityEngine
         public bool activeInHierarchy => activeSelfField && (tr.parentT == null || tr.parentT.go.activeInHierarchy);
         public Scene scene => new Scene(tr.Root.go.sceneHandle);
 
-        public bool CompareTag(string tag) => this.tag == tag;
-
         public void SetActive(bool value)
         {
             if (activeSelfField == value) return;

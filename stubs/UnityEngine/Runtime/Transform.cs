@@ -110,12 +110,6 @@ namespace UnityEngine
 
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
 
-        public Vector3 TransformVector(Vector3 v)
-        {
-            v = localRot * Vector3.Scale(localScl, v);
-            return parentT == null ? v : parentT.TransformVector(v);
-        }
-
         public Vector3 InverseTransformVector(Vector3 v)
         {
             if (parentT != null) v = parentT.InverseTransformVector(v);

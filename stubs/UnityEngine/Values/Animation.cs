@@ -57,8 +57,6 @@ namespace UnityEngine
 
         public AnimatorState[] states { get; }
         public AnimatorTransition[] transitions { get; set; } = new AnimatorTransition[0];
-
-        internal AnimatorState Find(string name) => states.First(s => s.name == name);
     }
 
     /// <summary>A state playing its clip once; at the clip's end it moves on to exitState, or holds when that is null.</summary>
@@ -201,8 +199,6 @@ namespace UnityEngine
                 normalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime
             };
         }
-
-        public void Play(string stateName, int layer = -1, float normalizedTime = 0f) => Play(StringToHash(stateName), layer, normalizedTime);
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
             states.TryGetValue(layerIndex, out Playing p) ? new AnimatorStateInfo { shortNameHash = p.hash, normalizedTime = p.normalizedTime } : default;

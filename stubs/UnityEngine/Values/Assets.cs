@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine (Unity engine core): asset types (Material, Shader, textures, Sprite, Mesh, TextAsset) keeping their values.
 using System;
 using System.Collections.Generic;
-using System.Text;
 
 namespace UnityEngine
 {
@@ -34,8 +33,6 @@ namespace UnityEngine
     public class Material : Object
     {
         private readonly Dictionary<int, object> values = new Dictionary<int, object>();
-        private readonly HashSet<string> keywords = new HashSet<string>();
-        private static readonly int ColorId = Shader.PropertyToID("_Color");
 
         public Material(Shader shader) { this.shader = shader; objectName = ""; }
 
@@ -45,30 +42,17 @@ namespace UnityEngine
             objectName = source.objectName;
             foreach (var kv in source.values)
                 values[kv.Key] = kv.Value;
-            keywords.UnionWith(source.keywords);
         }
 
         public Shader shader { get; set; }
-        public Color color { get => GetColor(ColorId); set => SetColor(ColorId, value); }
 
-        public bool HasProperty(int id) => values.ContainsKey(id);
-        public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
         public void SetFloat(int id, float v) => values[id] = v;
-        public void SetFloat(string name, float v) => SetFloat(Shader.PropertyToID(name), v);
         public float GetFloat(int id) => values.TryGetValue(id, out object v) ? Convert.ToSingle(v) : 0f;
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
         public void SetInt(int id, int v) => values[id] = (float)v;
         public void SetInt(string name, int v) => SetInt(Shader.PropertyToID(name), v);
         public int GetInt(int id) => (int)GetFloat(id);
         public void SetColor(int id, Color v) => values[id] = v;
-        public void SetColor(string name, Color v) => SetColor(Shader.PropertyToID(name), v);
         public Color GetColor(int id) => values.TryGetValue(id, out object v) && v is Color c ? c : Color.white;
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
-        public void SetVector(int id, Vector4 v) => values[id] = v;
-        public void SetVector(string name, Vector4 v) => SetVector(Shader.PropertyToID(name), v);
-        public void SetTexture(int id, Texture v) => values[id] = v;
-        public void SetTexture(string name, Texture v) => SetTexture(Shader.PropertyToID(name), v);
-        public void EnableKeyword(string k) => keywords.Add(k);
     }
 
     public sealed class MaterialPropertyBlock
@@ -212,6 +196,5 @@ namespace UnityEngine
         }
 
         public string text { get; }
-        public byte[] bytes => Encoding.UTF8.GetBytes(text);
     }
 }

@@ -12,8 +12,6 @@ namespace UnityEngine
         public float inTangent { get; set; }
         public float outTangent { get; set; }
 
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-
         public Keyframe(float time, float value, float inTangent, float outTangent)
         {
             this.time = time;
@@ -45,7 +43,6 @@ namespace UnityEngine
         }
 
         public int length => keyList.Count;
-        public Keyframe this[int index] => keyList[index];
 
         public float Evaluate(float time)
         {
@@ -73,46 +70,17 @@ namespace UnityEngine
 
         public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
             new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float t = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, t), new Keyframe(timeEnd, valueEnd, t, 0f));
-        }
     }
 
     public static class Random
     {
-        private static System.Random rng = new System.Random();
-
-        public static void InitState(int seed) => rng = new System.Random(seed);
+        private static readonly System.Random rng = new System.Random();
 
         public static float value => (float)rng.NextDouble();
 
         public static int Range(int minInclusive, int maxExclusive) => maxExclusive <= minInclusive ? minInclusive : rng.Next(minInclusive, maxExclusive);
 
         public static float Range(float minInclusive, float maxInclusive) => minInclusive + (float)rng.NextDouble() * (maxInclusive - minInclusive);
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = Range(-1f, 1f), a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(1f - z * z);
-                return new Vector3(r * Mathf.Cos(a), r * Mathf.Sin(a), z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere => onUnitSphere * Mathf.Pow(value, 1f / 3f);
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(value);
-                return new Vector2(r * Mathf.Cos(a), r * Mathf.Sin(a));
-            }
-        }
-
     }
 
     /// <summary>Editor drawing: the calls keep the state they set and draw nothing.</summary>

@@ -10,13 +10,9 @@ namespace UnityEngine
 
         [SerializeField] private int m_Mask;
 
-        public int value { get => m_Mask; set => m_Mask = value; }
-
         public static implicit operator int(LayerMask m) => m.m_Mask;
-        public static implicit operator LayerMask(int i) => new LayerMask { m_Mask = i };
 
         public static int NameToLayer(string layerName) => Array.IndexOf(Names, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < Names.Length ? Names[layer] ?? "" : "";
 
         public static int GetMask(params string[] layerNames)
         {

@@ -12,7 +12,6 @@ namespace UnityEngine
         public Bounds(Vector3 center, Vector3 size) { m_Center = center; m_Extents = size * 0.5f; }
 
         public Vector3 center { get => m_Center; set => m_Center = value; }
-        public Vector3 extents { get => m_Extents; set => m_Extents = value; }
         public Vector3 size { get => m_Extents * 2f; set => m_Extents = value * 0.5f; }
         public Vector3 min { get => m_Center - m_Extents; set => SetMinMax(value, max); }
         public Vector3 max { get => m_Center + m_Extents; set => SetMinMax(min, value); }
@@ -24,13 +23,6 @@ namespace UnityEngine
         }
 
         public void Encapsulate(Vector3 p) => SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p));
-        public void Encapsulate(Bounds b)
-        {
-            Encapsulate(b.min);
-            Encapsulate(b.max);
-        }
-
-        public void Expand(float amount) => m_Extents += new Vector3(amount, amount, amount) * 0.5f;
 
         public bool Contains(Vector3 p)
         {

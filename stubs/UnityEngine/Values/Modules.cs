@@ -29,28 +29,21 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         private bool playing;
-        private float startTime;
         private readonly Values values = new Values();
 
         private class Values
         {
-            public float duration = 5f, startLifetimeMultiplier = 1f;
-            public bool loop = true;
+            public float startLifetimeMultiplier = 1f;
         }
 
         public struct MainModule
         {
             private readonly Values v;
             internal MainModule(ParticleSystem p) => v = p.values;
-            public float duration { get => v.duration; set => v.duration = value; }
-            public bool loop { get => v.loop; set => v.loop = value; }
             public float startLifetimeMultiplier { get => v.startLifetimeMultiplier; set => v.startLifetimeMultiplier = value; }
         }
 
         public MainModule main => new MainModule(this);
-
-        /// <summary>A system that does not loop stops by itself after its duration.</summary>
-        public bool isPlaying => playing && (values.loop || Time.time - startTime < values.duration);
 
         private IEnumerable<ParticleSystem> Tree(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>() : new[] { this };
 
@@ -59,11 +52,7 @@ namespace UnityEngine
         public void Play(bool withChildren)
         {
             foreach (ParticleSystem p in Tree(withChildren))
-            {
-                if (!p.isPlaying)
-                    p.startTime = Time.time;
                 p.playing = true;
-            }
         }
 
         public void Stop() => Stop(true);
@@ -124,7 +113,6 @@ namespace UnityEngine.AI
         public Vector3 velocity { get; set; }
         public bool hasPath => moving;
         public bool isOnNavMesh => enabled && gameObject.activeInHierarchy;
-        public float remainingDistance => moving ? Vector3.Distance(transform.position, target) : 0f;
 
         public Vector3 destination
         {

@@ -19,8 +19,6 @@ namespace UnityEngine
         /// <summary>The world-space box around the collider.</summary>
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
-        internal virtual Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
-
         internal bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
@@ -53,13 +51,6 @@ namespace UnityEngine
         public Vector3 size { get; set; } = Vector3.one;
 
         public override Bounds bounds => WorldBox(transform, center, size);
-
-        internal override Vector3 ClosestPoint(Vector3 position)
-        {
-            Vector3 local = transform.InverseTransformPoint(position) - center, h = size * 0.5f;
-            var c = new Vector3(Mathf.Clamp(local.x, -h.x, h.x), Mathf.Clamp(local.y, -h.y, h.y), Mathf.Clamp(local.z, -h.z, h.z));
-            return transform.TransformPoint(c + center);
-        }
 
         /// <summary>Exact for rotated and scaled boxes: the test runs in the box's own space.</summary>
         internal override bool Intersect(Ray ray, out float distance, out Vector3 normal)
@@ -107,13 +98,6 @@ namespace UnityEngine
 
         public override Bounds bounds => new Bounds(transform.TransformPoint(center), Vector3.one * (2f * WorldRadius));
 
-        internal override Vector3 ClosestPoint(Vector3 position)
-        {
-            Vector3 c = transform.TransformPoint(center), d = position - c;
-            float r = WorldRadius;
-            return d.sqrMagnitude <= r * r ? position : c + d.normalized * r;
-        }
-
         internal override bool Intersect(Ray ray, out float distance, out Vector3 normal)
         {
             Vector3 c = transform.TransformPoint(center), oc = ray.origin - c;
@@ -140,8 +124,6 @@ namespace UnityEngine
         public RigidbodyInterpolation interpolation { get; set; }
 
         public Vector3 position { get => transform.position; set => transform.position = value; }
-
-        public void MovePosition(Vector3 p) => transform.position = p;
 
         private Vector3 Change(Vector3 f, ForceMode mode) => mode switch
         {
@@ -197,20 +179,12 @@ namespace UnityEngine
     public struct ContactPoint
     {
         public Vector3 point { get; }
-
-        public ContactPoint(Vector3 point) => this.point = point;
     }
 
-    /// <summary>What OnCollision* receives; built by whoever raises the message.</summary>
+    /// <summary>What OnCollision* receives.</summary>
     public class Collision
     {
         private readonly ContactPoint[] contactPoints;
-
-        public Collision(Collider collider, params ContactPoint[] contacts)
-        {
-            this.collider = collider;
-            contactPoints = contacts ?? new ContactPoint[0];
-        }
 
         public Collider collider { get; }
         public ContactPoint GetContact(int index) => contactPoints[index];
@@ -219,7 +193,6 @@ namespace UnityEngine
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~4;
-        public const int AllLayers = -1;
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers { get; set; } = true;
@@ -277,17 +250,6 @@ namespace UnityEngine
             return hits.OrderBy(h => h.distance).ToArray();
         }
 
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            RaycastAll(new Ray(origin, direction), maxDistance, layerMask, q);
-
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-        {
-            RaycastHit[] all = RaycastAll(ray, maxDistance, layerMask, q);
-            int n = Math.Min(all.Length, results.Length);
-            Array.Copy(all, results, n);
-            return n;
-        }
-
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
         {
             RaycastHit[] all = RaycastAll(ray, maxDistance, layerMask, q);
@@ -298,48 +260,10 @@ namespace UnityEngine
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask, q);
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            Raycast(new Ray(origin, direction), out _, maxDistance, layerMask, q);
-
         public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             Raycast(new Ray(start, end - start), out hitInfo, Vector3.Distance(start, end), layerMask, q);
 
         public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             Linecast(start, end, out _, layerMask, q);
-
-        /// <summary>Approximated by a ray test against the colliders' boxes grown by the radius.</summary>
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-        {
-            hitInfo = default;
-            float best = float.PositiveInfinity;
-            foreach (Collider c in Candidates(layerMask, q))
-            {
-                Bounds b = c.bounds;
-                b.Expand(radius * 2f);
-                if (b.IntersectRay(ray, out float d) && d <= maxDistance && d < best)
-                {
-                    best = d;
-                    Vector3 centre = ray.GetPoint(d), p = c.ClosestPoint(centre);
-                    hitInfo = new RaycastHit { point = p, normal = (centre - p).sqrMagnitude > 0f ? (centre - p).normalized : -ray.direction, distance = d, collider = c };
-                }
-            }
-            return hitInfo.collider != null;
-        }
-
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            SphereCast(new Ray(origin, direction), radius, out hitInfo, maxDistance, layerMask, q);
-
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            Candidates(layerMask, q).Where(c => (c.ClosestPoint(position) - position).sqrMagnitude <= radius * radius).ToArray();
-
-        /// <summary>Tests the colliders' world boxes against the box's world box.</summary>
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-        {
-            var box = new Bounds(center, Vector3.zero);
-            for (int i = 0; i < 8; i++)
-                box.Encapsulate(center + orientation * Vector3.Scale(halfExtents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1)));
-            return Candidates(layerMask, q).Where(c => c.bounds.Intersects(box)).ToArray();
-        }
-
     }
 }
