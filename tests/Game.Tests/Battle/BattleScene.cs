@@ -261,10 +261,11 @@ namespace VeldeFen.Highwater.Tests.Battle
         }
     }
 
-    internal sealed class Echo : System.IO.StringWriter
+    internal sealed class Echo : System.IO.TextWriter
     {
         private readonly System.IO.TextWriter copy, original;
         public Echo(System.IO.TextWriter copy, System.IO.TextWriter original) => (this.copy, this.original) = (copy, original);
+        public override System.Text.Encoding Encoding => original.Encoding;
         public override void Write(char value)
         {
             copy.Write(value);
