@@ -38,7 +38,7 @@ namespace VeldeFen.Highwater.Tests.Battle
             transition.battleSystem = system;
             BattleScene.Set(transition, "overrideStartBattle", true);
             scene.Manager.battleName = "Ambush";
-            var screen = scene.AddResultScreen();
+            var screen = scene.ResultScreen;
             go.SetActive(true);
 
             scene.Settle();
@@ -264,7 +264,7 @@ namespace VeldeFen.Highwater.Tests.Battle
             var scene = new BattleScene();
             scene.AddUnit(scene.Human, "Hero", "C1");
             scene.AddUnit(scene.Enemy, "Foe", "C2", health: 2, facing: 4);
-            var screen = scene.AddResultScreen();
+            var screen = scene.ResultScreen;
             scene.Start();
             bool? result = null;
             scene.Manager.OnGameResult += win => result = win;
@@ -290,11 +290,8 @@ namespace VeldeFen.Highwater.Tests.Battle
             scene.AddUnit(scene.Human, "Hero", "C1");
             var foe = scene.AddUnit(scene.Enemy, "Foe", "C2", health: 5, facing: 4);
             scene.AddUnit(scene.Enemy, "Other", "E4");
-            var healthbars = BattleScene.AddHealthbars();
             scene.Start();
-            healthbars.Setup(scene.Human.units.Concat(scene.Enemy.units).ToList());
-            scene.Manager.OnUnitTargetChanged += healthbars.TargetUnit;
-            var foeBar = healthbars.GetComponentsInChildren<Healthbar>().Single(b => b.OwnerUnit == foe);
+            var foeBar = scene.Healthbars.GetComponentsInChildren<Healthbar>().Single(b => b.OwnerUnit == foe);
             Color[] Pips() => foeBar.GetComponentsInChildren<HelathbarIndicator>().Select(p => p.GetComponent<Image>().color).ToArray();
 
             scene.Manager.SelectAttackPhase();

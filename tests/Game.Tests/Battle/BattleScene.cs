@@ -22,6 +22,9 @@ using VeldeFen.Highwater.Cameras;
 using VeldeFen.Highwater.Game.Characters;
 using VeldeFen.Highwater.SaversSystem;
 using VeldeFen.Highwater.UI;
+using VeldeFen.Highwater.UI.Elements;
+using VeldeFen.Highwater.UI.Tutorial;
+using static Example.Scenes.Kit;
 using BattleInventory = VeldeFen.Highwater.BattleSystem.BattleItems.Inventory.Inventory;
 using GridT = VeldeFen.Highwater.BattleSystem.Grid.Grid;
 
@@ -38,6 +41,9 @@ namespace VeldeFen.Highwater.Tests.Battle
         public readonly BattleBoard Board;
         public readonly TBPlayerHuman Human;
         public readonly TBPlayerAI Enemy;
+        public readonly UIManagerPC Ui;
+        public readonly Healthbars Healthbars;
+        public readonly GameresultScreen ResultScreen;
 
         /// <summary>What the game wrote to the error console (exceptions caught by the frame loop); still echoed there.</summary>
         public readonly System.IO.StringWriter Errors = new System.IO.StringWriter();
@@ -87,6 +93,14 @@ namespace VeldeFen.Highwater.Tests.Battle
             Set(camera, "activityCamera", new GameObject("ActivityCam").AddComponent<CinemachineVirtualCamera>());
             Set(camera, "target", new GameObject("CameraTarget").transform);
             cameraGo.SetActive(true);
+
+            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            var canvas = Go("Battle UI", null, false);
+            Healthbars = Add<Healthbars>(Go("Healthbars", canvas), "healthbarTemplate", Bar(canvas, false).gameObject);
+            ResultScreen = AddResultScreen(canvas);
+            Ui = AddUi(canvas);
+            canvas.SetActive(true);
 
             Human = new GameObject("Human").AddComponent<TBPlayerHuman>();
             Human.units = new List<Unit>();
@@ -154,46 +168,83 @@ namespace VeldeFen.Highwater.Tests.Battle
             return prop;
         }
 
-        /// <summary>The HUD's health bars as the battle canvas holds them: a main camera and an inactive bar template of image pips.</summary>
-        public static Healthbars AddHealthbars()
+        /// <summary>A health bar as the HUD holds it: a bar of image pips over a background.</summary>
+        private static Healthbar Bar(GameObject parent, bool active = true)
         {
-            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-            var go = Inactive("Healthbars");
-            var template = Inactive("Healthbar");
-            template.transform.SetParent(go.transform);
-            var pip = Inactive("Pip");
-            pip.transform.SetParent(template.transform);
-            var image = pip.AddComponent<Image>();
-            Set(pip.AddComponent<HelathbarIndicator>(), "indicatorImage", image);
-            var background = new GameObject("Background").AddComponent<Image>();
-            background.transform.SetParent(template.transform);
-            var bar = template.AddComponent<Healthbar>();
-            Set(bar, "indicatorTemplate", pip);
-            Set(bar, "background", background.gameObject);
-            var bars = go.AddComponent<Healthbars>();
-            Set(bars, "healthbarTemplate", template);
-            go.SetActive(true);
-            return bars;
+            var bar = Go("Healthbar", parent, active);
+            var pip = Go("Pip", bar, false);
+            Add<HelathbarIndicator>(pip, "indicatorImage", Add<Image>(pip));
+            var buffIcons = ScriptableObject.CreateInstance<BuffIconData>();
+            Set(buffIcons, "buffIconPairs", new List<BuffIconData.BuffIconPair>());
+            return Add<Healthbar>(bar, "indicatorTemplate", pip, "background", Picture(bar, "Background").gameObject, "buffIconData", buffIcons,
+                "buffIconPrefab", Picture(bar, "Buff"), "buffIconsParent", Go("Buffs", bar).AddComponent<RectTransform>());
         }
 
-        /// <summary>The result panel, shown with the battle's result as the battle UI does.</summary>
-        public GameresultScreen AddResultScreen()
+        private static Image Picture(GameObject parent, string name = "Image") => Add<Image>(Go(name, parent));
+
+        /// <summary>The result panel the battle UI opens with the battle's result.</summary>
+        private static GameresultScreen AddResultScreen(GameObject canvas)
         {
-            new GameObject("EventSystem").AddComponent<EventSystem>();
-            var screen = Inactive("GameResult").AddComponent<GameresultScreen>();
-            Set(screen, "animator", screen.gameObject.AddComponent<Animator>());
-            foreach (var text in new[] { "title", "message" }) Set(screen, text, new GameObject(text).AddComponent<TextMeshProUGUI>());
-            Set(screen, "background", new GameObject("Background").AddComponent<Image>());
-            foreach (var sprite in new[] { "victory", "defeat" }) Set(screen, sprite, Sprite.Create(null, default, default));
-            foreach (var button in new[] { "button", "fullScreenButton", "inventoryButton" }) Set(screen, button, new GameObject(button).AddComponent<Button>());
-            Set(screen, "winColor", Color.green);
-            Set(screen, "loseColor", Color.red);
-            Manager.OnGameResult += win =>
-            {
-                screen.SetScreenState(win);
-                screen.gameObject.SetActive(true);
-            };
-            return screen;
+            var go = Go("GameResult", canvas, false);
+            return Add<GameresultScreen>(go, "animator", go.AddComponent<Animator>(), "title", Text(go, ""), "message", Text(go, ""),
+                "background", Picture(go), "victory", Sprite.Create(null, default, default), "defeat", Sprite.Create(null, default, default),
+                "button", Button(go, "Next", null), "fullScreenButton", Button(go, "Full", null), "inventoryButton", Button(go, "Inventory", null),
+                "winColor", Color.green, "loseColor", Color.red);
+        }
+
+        /// <summary>
+        /// UIManagerPC with the parts the battle canvas holds: the action bar (its animator and move, attack, booster and prop
+        /// action groups), turn indicator, character switcher, enemy panel, prop triggers, info panels and the tutorial panel.
+        /// </summary>
+        private UIManagerPC AddUi(GameObject canvas)
+        {
+            var icons = ScriptableObject.CreateInstance<CharacterIconsData>();
+            Set(icons, "characterIconPairs", new List<CharacterIconsData.CharacterIconPair>());
+            var inventoryIcons = ScriptableObject.CreateInstance<InventoryIconHolder>();
+            Set(inventoryIcons, "boosterIcons", new List<InventoryIconHolder.BoosterIcon>());
+            Set(inventoryIcons, "weaponIcons", new List<InventoryIconHolder.WeaponIcon> { new InventoryIconHolder.WeaponIcon() });
+            var info = Add<CharacterInfo>(Go("CharacterInfo", canvas, false));
+            var actionBar = Go("ActionBar", canvas);
+            actionBar.AddComponent<Animator>();
+            actionBar.AddComponent<ActionBarPlayback>();
+            var item = Go("Action", canvas, false);
+            Add<ActionSelection>(item, "animator", item.AddComponent<Animator>(), "title", Text(item, ""), "defaultImage", Picture(item),
+                "selectedFrame", Picture(item, "Frame"), "button", item.AddComponent<Button>());
+            ActionGroupSelection Group(string name) => Add<ActionGroupSelection>(Go(name, actionBar), "templateItem", item,
+                "groupLabel", Text(actionBar, name), "inventoryIconHolder", inventoryIcons);
+            var activate = Group("Activate").gameObject;
+            activate.AddComponent<RectTransform>();
+            var enemy = Go("Enemy", canvas, false);
+            enemy.AddComponent<RectTransform>();
+            Add<EnemyPanelItem>(enemy, "characterIconsData", icons, "characterInfo", info, "image", Picture(enemy), "healthbar", Bar(enemy));
+            var prop = Go("PropButton", canvas, false);
+            prop.AddComponent<RectTransform>();
+            Add<PropActivator>(prop, "animator", prop.AddComponent<Animator>(), "openHint", Go("Open", prop), "closeHint", Go("Close", prop));
+            var tutorial = Go("Tutorial", canvas, false);
+            var longClick = Button(tutorial, "Action", null);
+            longClick.gameObject.AddComponent<LongClickButton>();
+            var switcher = Go("CharacterSwitcher", canvas);
+            var window = Go("InfoWindow", canvas, false);
+            var trait = Go("TraitTrigger", canvas, false);
+            return Add<UIManagerPC>(Go("UIManagerPC", canvas),
+                "healthbars", Healthbars, "localization", Example.Scenes.MainMenu.Languages(), "gameResultPanel", ResultScreen.gameObject,
+                "unitActionPanel", actionBar, "moveActionsGroup", Group("Move"), "attackActionsGroup", Group("Attack"),
+                "boosterActionGroup", Group("Booster"), "activateActions", activate.AddComponent<ActionGroupSelectionRadial>(),
+                "graphicRaycaster", canvas.AddComponent<GraphicRaycaster>(), "characterInfo", info,
+                "halfCoverIndicator", Add<HalfCoverIndicator>(Go("HalfCover", canvas, false), "indicatorList",
+                    Enumerable.Range(0, 8).Select(i => Go("Cover" + i, canvas)).ToList()),
+                "changeTurnIndicator", Add<ChangeTurnIndicator>(Go("TurnIndicator", canvas, false), "title", Text(canvas, ""), "background", Picture(canvas)),
+                "characterSwitcher", Add<CharacterSwitcher>(switcher, "characterIconsData", icons, "characterInfo", info, "heroName", Text(switcher, ""),
+                    "heroIcon", Picture(switcher), "prevHeroIcon", Picture(switcher), "nextHeroIcon", Picture(switcher),
+                    "iconsParent", Go("Icons", switcher).AddComponent<RectTransform>(), "healthbar", Bar(switcher),
+                    "arrowIndicators", Go("Arrows", switcher), "actionBar", actionBar.AddComponent<RectTransform>()),
+                "enemyPanel", Add<EnemyPanel>(Go("EnemyPanel", canvas), "parentTemplate", Go("Row", canvas, false).AddComponent<RectTransform>(), "template", enemy),
+                "propTriggers", Add<PropTriggers>(Go("PropTriggers", canvas), "propButtonTemplate", prop),
+                "levelGoalInfo", Add<LevelGoalInfo>(Go("LevelGoal", canvas, false), "label", Text(canvas, "")),
+                "infoWindow", Add<InfoWindow>(window, "title", Text(window, ""), "smallDesc", Text(window, ""), "clickToExpandHint", Text(window, ""),
+                    "leftArrow", Go("Left", window).AddComponent<RectTransform>(), "rightArrow", Go("Right", window).AddComponent<RectTransform>()),
+                "traitTriggerUI", Add<TraitTriggerUI>(trait, "animationParent", trait.AddComponent<RectTransform>(), "image", Picture(trait), "textMeshProUGUI", Text(trait, "")),
+                "tutorial", Add<TutorialPanel>(tutorial, "mandatoryAction", longClick));
         }
 
         public static AttackActionTypeDedicated Melee(int damage = 2, string alias = "Kick") => new AttackActionTypeDedicated
@@ -217,8 +268,19 @@ namespace VeldeFen.Highwater.Tests.Battle
             Settle();
         }
 
-        /// <summary>Runs frames until the battle waits for the human (or is over).</summary>
-        public bool Settle(int maxFrames = 6000) => EngineLoop.RunUntil(() => Manager.IsInputAllowed, maxFrames);
+        /// <summary>Runs frames until the battle waits for the human: input allowed to the same unit for a second.</summary>
+        public bool Settle(int maxFrames = 6000)
+        {
+            object unit = null;
+            float since = 0;
+            return EngineLoop.RunUntil(() =>
+            {
+                object now = Manager.IsInputAllowed ? Manager.GetUnitAction() : null;
+                if (now != null && now == unit) return Time.time - since >= 1f;
+                (unit, since) = (now, Time.time);
+                return false;
+            }, maxFrames);
+        }
 
         /// <summary>A player's clicks on a tile in later frames: the first selects it, the second confirms.</summary>
         public void ClickTwice(Node node)
@@ -276,6 +338,20 @@ namespace VeldeFen.Highwater.Tests.Battle
     internal static class BattleSceneConsole
     {
         public static readonly System.IO.TextWriter Original = Console.Error;
+    }
+
+    /// <summary>The action bar's controller until the Animator stand-in plays controller data: "Show" enters action_bar_show.</summary>
+    public class ActionBarPlayback : MonoBehaviour
+    {
+        private bool shown;
+
+        private void Update()
+        {
+            var animator = GetComponent<Animator>();
+            bool show = animator.GetBool(Animator.StringToHash("Show"));
+            if (show && !shown) animator.Play("action_bar_show", 0);
+            shown = show;
+        }
     }
 
     /// <summary>
