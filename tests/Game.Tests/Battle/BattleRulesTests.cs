@@ -1,7 +1,7 @@
-using System;
-using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using VeldeFen.Highwater.BattleSystem;
+using VeldeFen.Highwater.BattleSystem.BattleItems;
 using VeldeFen.Highwater.BattleSystem.Grid;
 using VeldeFen.Highwater.BattleSystem.Props;
 using VeldeFen.Highwater.BattleSystem.Traits;
@@ -124,36 +124,24 @@ namespace VeldeFen.Highwater.Tests.Battle
             Assert.Equal(expected, new ShouldMoveZOC().Decide((AIUnit)foe));
         }
 
-        /// <summary>Props that act between players (as the librarian does) each act once, and the cycle's end runs only once per cycle.</summary>
+        /// <summary>Props that act between players (the librarian) each act once, and the cycle's end runs only once per cycle.</summary>
         [Fact]
         public void PropsBetweenPlayers_AllActOncePerTurn()
         {
             var scene = new BattleScene();
-            scene.AddUnit(scene.Human, "Hero", "A0");
+            var hero = scene.AddUnit(scene.Human, "Hero", "A0");
             scene.AddUnit(scene.Enemy, "Foe", "E4");
-            var first = new GameObject("Prop1").AddComponent<BetweenPlayersProp>();
-            var second = new GameObject("Prop2").AddComponent<BetweenPlayersProp>();
-            BattleScene.Set(scene.Manager, "acriveProps", new List<TurnProp> { first, second });
+            var librarians = new[] { scene.AddProp<TheLibrarian>("C0"), scene.AddProp<TheLibrarian>("A4") };
+            foreach (var librarian in librarians) scene.Manager.AddActiveProp(librarian);
             scene.Start();
 
             scene.Manager.SkipTurn();
             scene.Settle();
 
+            Assert.Equal("", scene.Errors.ToString());
             Assert.True(scene.Manager.IsHumanPlayer);
-            Assert.Equal(1, first.Turns);
-            Assert.Equal(1, second.Turns);
-        }
-
-        public class BetweenPlayersProp : TurnProp
-        {
-            public int Turns;
-            public override void OnTurnEnd(Action onActionFinished)
-            {
-                Turns++;
-                onActionFinished();
-            }
-            public override bool HasVisibleActivity() => false;
-            public override bool ShouldActivateOnHumanTurn() => true;
+            Assert.Equal(2, scene.Manager.ActiveEffects.OfType<TheLibrarianMarkEffect>().Count(e => e.UnitTarget == (object)hero));
+            Assert.All(librarians, l => Assert.NotEqual(Quaternion.identity, l.transform.rotation));
         }
     }
 }

@@ -161,6 +161,7 @@ namespace VeldeFen.Highwater.Tests.Battle
         public T AddProp<T>(string node) where T : VeldeFen.Highwater.BattleSystem.Props.Prop
         {
             var go = Inactive(typeof(T).Name);
+            go.transform.position = Node(node).WorldPosition;
             var prop = go.AddComponent<T>();
             prop.currentNode = Node(node);
             Board.AddProp(prop);
