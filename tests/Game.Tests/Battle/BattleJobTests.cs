@@ -91,16 +91,28 @@ namespace VeldeFen.Highwater.Tests.Battle
         {
             var scene = new BattleScene();
             var hero = scene.AddUnit(scene.Human, "Hero", "A0");
+            var second = scene.AddUnit(scene.Human, "Second", "B0");
             var foe = scene.AddUnit(scene.Enemy, "Foe", "E4");
+            var turns = new List<bool>();
+            scene.Manager.OnPlayerTurnStarted += (human, _) => turns.Add(human);
             scene.Start();
-
-            Assert.True(scene.Manager.IsHumanPlayer);
             Assert.Same(hero, scene.Manager.GetUnitAction());
-            Assert.Same(scene.Node("A0"), hero.currentNode);
+
             scene.Manager.SkipTurn();
             scene.Settle();
+            Assert.Same(second, scene.Manager.GetUnitAction());
+            Assert.Equal(0, hero.GetMovementPoints());
+
+            scene.Manager.SkipTurn();
+            scene.Settle();
+
             Assert.Equal("", scene.Errors.ToString());
-            Assert.True(scene.Manager.IsHumanPlayer);
+            Assert.Equal(new[] { true, false, true }, turns);
+            Assert.NotSame(scene.Node("E4"), foe.currentNode);
+            Assert.Same(hero, scene.Manager.GetUnitAction());
+            Assert.Equal(3, hero.GetMovementPoints());
+            Assert.Equal(3, second.GetMovementPoints());
+            Assert.True(hero.GetActionPoints() > 0);
         }
 
         [Fact]
