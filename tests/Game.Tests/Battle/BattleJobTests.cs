@@ -122,17 +122,19 @@ namespace VeldeFen.Highwater.Tests.Battle
             scene.AddUnit(scene.Human, "Hero", "A0");
             var second = scene.AddUnit(scene.Human, "Second", "C1");
             scene.AddUnit(scene.Enemy, "Foe", "C2", facing: 4);
+            var battle = scene.AddInput();
             scene.Start();
             List<DamageInfo> preview = null;
             scene.Manager.OnUnitTargetChanged += d => preview = d ?? preview;
 
+            battle["SelectCharacter"].Trigger(1f);
+            scene.Settle();
+            battle["Select"].Trigger(1f);
             EngineLoop.Frame();
-            scene.Manager.OnNodeClick(scene.Node("C1"));
-            scene.Manager.SelectAttackPhase();
-            scene.Manager.SelectAttackAction(0);
+            battle["SelectTarget"].Trigger(1f);
             EngineLoop.Frame();
-            scene.Manager.OnFocusNode(scene.Node("C2"));
 
+            Assert.Equal("", scene.Errors.ToString());
             Assert.Same(second, scene.Manager.GetUnitAction());
             Assert.Equal(TBPlayer.PlayerSelectedAction.Attack, scene.Manager.SelectedPhase);
             Assert.Equal(2, Assert.Single(preview).Damage);

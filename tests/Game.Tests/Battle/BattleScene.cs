@@ -7,6 +7,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using VeldeFen.Highwater.BattleSystem;
 using VeldeFen.Highwater.BattleSystem.AI.Core;
@@ -20,6 +21,7 @@ using VeldeFen.Highwater.BattleSystem.Traits;
 using VeldeFen.Highwater.BattleSystem.Units;
 using VeldeFen.Highwater.Cameras;
 using VeldeFen.Highwater.Game.Characters;
+using VeldeFen.Highwater.Inputs;
 using VeldeFen.Highwater.SaversSystem;
 using VeldeFen.Highwater.UI;
 using VeldeFen.Highwater.UI.Elements;
@@ -246,6 +248,21 @@ namespace VeldeFen.Highwater.Tests.Battle
                     "leftArrow", Go("Left", window).AddComponent<RectTransform>(), "rightArrow", Go("Right", window).AddComponent<RectTransform>()),
                 "traitTriggerUI", Add<TraitTriggerUI>(trait, "animationParent", trait.AddComponent<RectTransform>(), "image", Picture(trait), "textMeshProUGUI", Text(trait, "")),
                 "tutorial", Add<TutorialPanel>(tutorial, "mandatoryAction", longClick));
+        }
+
+        /// <summary>
+        /// The battle's input: TbInputManager with the PC and (inactive) mobile UI, its Battle actions bound to its handlers as the
+        /// scene's PlayerInput events bind them, and a mouse.
+        /// </summary>
+        public InputActionMap AddInput()
+        {
+            Mouse.current = new Mouse();
+            var input = Add<TbInputManager>(Go("TbInputManager"), "uiInputPC", Ui, "uiInput", Go("UIManager", null, false).AddComponent<UIManager>());
+            var battle = new InputActionMap("Battle");
+            foreach (var name in new[] { "SelectCharacter", "Select", "SelectTarget" })
+                battle.AddAction(name).performed += (Action<InputAction.CallbackContext>)Delegate.CreateDelegate(typeof(Action<InputAction.CallbackContext>), input, name);
+            battle.Enable();
+            return battle;
         }
 
         public static AttackActionTypeDedicated Melee(int damage = 2, string alias = "Kick") => new AttackActionTypeDedicated
