@@ -53,18 +53,18 @@ namespace VeldeFen.Highwater.Tests.Battle
         public BattleScene(int width = 5, int length = 5)
         {
             Console.SetError(new Echo(Errors, BattleSceneConsole.Original));
-            var shared = Inactive("Shared");
+            var shared = Go("Shared", null, false);
             var map = ScriptableObject.CreateInstance<AnimationMap>();
             Set(map, "animations", Enum.GetValues(typeof(AnimationClipType)).Cast<AnimationClipType>()
                 .Select(k => new AnimatorOverrideParameters { key = k }).ToList());
-            Set(shared.AddComponent<ItemAnimatorController>(), "animationMap", map);
+            Add<ItemAnimatorController>(shared, "animationMap", map);
             shared.AddComponent<VisualItemGenerator>();
             var inventoryData = ScriptableObject.CreateInstance<CharacterInventoryData>();
             Set(inventoryData, "_items", new List<CharacterInventoryDataItem>());
-            Set(shared.AddComponent<BattleInventory>(), "inventoryDataSo", inventoryData);
+            Add<BattleInventory>(shared, "inventoryDataSo", inventoryData);
             shared.SetActive(true);
 
-            var boardGo = Inactive("BattleBoard");
+            var boardGo = Go("BattleBoard", null, false);
             Board = boardGo.AddComponent<BattleBoard>();
             Board.grid = new GridT();
             Board.grid.CreateGrid(width, length);
@@ -73,27 +73,21 @@ namespace VeldeFen.Highwater.Tests.Battle
             Set(buffIcons, "buffIconPairs", new List<BuffIconData.BuffIconPair>());
             foreach (var node in Board.grid.GetAllNodes())
             {
-                var tile = new GameObject(node.name).AddComponent<Tile>();
-                tile.transform.SetParent(boardGo.transform);
-                tile.transform.position = node.WorldPosition;
-                var mesh = tile.gameObject.AddComponent<MeshRenderer>();
+                var tileGo = Go(node.name, boardGo);
+                tileGo.transform.position = node.WorldPosition;
+                var mesh = tileGo.AddComponent<MeshRenderer>();
                 mesh.sharedMaterial = new Material((Shader)null);
-                Set(tile, "meshRenderer", mesh);
-                Set(tile, "buffIcon", new GameObject("Buff").AddComponent<SpriteRenderer>());
-                Set(tile, "buffIconData", buffIcons);
-                Set(node, "gridTile", tile);
+                Set(node, "gridTile", Add<Tile>(tileGo, "meshRenderer", mesh, "buffIcon", Add<SpriteRenderer>(Go("Buff")), "buffIconData", buffIcons));
                 Set(node, "tileCharacteristics", new TileCharacteristics());
             }
             Board.gridTile = new GameObject("TileTemplate").AddComponent<Tile>();
             boardGo.SetActive(true);
 
-            var cameraGo = Inactive("BattleCamera");
-            var vcam = new GameObject("VCam").AddComponent<CinemachineVirtualCamera>();
+            var cameraGo = Go("BattleCamera", null, false);
+            var vcam = Add<CinemachineVirtualCamera>(Go("VCam"));
             vcam.AddCinemachineComponent<CinemachineOrbitalTransposer>();
-            var camera = cameraGo.AddComponent<TurnBasedCamera>();
-            Set(camera, "virtualCamera", vcam);
-            Set(camera, "activityCamera", new GameObject("ActivityCam").AddComponent<CinemachineVirtualCamera>());
-            Set(camera, "target", new GameObject("CameraTarget").transform);
+            var camera = Add<TurnBasedCamera>(cameraGo, "virtualCamera", vcam, "activityCamera", Add<CinemachineVirtualCamera>(Go("ActivityCam")),
+                "target", Go("CameraTarget").transform);
             cameraGo.SetActive(true);
 
             new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
@@ -109,12 +103,9 @@ namespace VeldeFen.Highwater.Tests.Battle
             Enemy = new GameObject("Enemy").AddComponent<TBPlayerAI>();
             Enemy.units = new List<Unit>();
 
-            var managerGo = Inactive("BattleManager");
-            Manager = managerGo.AddComponent<BattleManager>();
-            Set(Manager, "players", new List<TBPlayer> { Human, Enemy });
-            Set(Manager, "battleBoard", Board);
-            Set(Manager, "battleCamera", camera);
-            Manager.boatPusherPosition = new BattlePosition("", 0, 0, 0);
+            var managerGo = Go("BattleManager", null, false);
+            Manager = Add<BattleManager>(managerGo, "players", new List<TBPlayer> { Human, Enemy }, "battleBoard", Board, "battleCamera", camera,
+                "boatPusherPosition", new BattlePosition("", 0, 0, 0));
             managerGo.SetActive(true);
         }
 
@@ -122,36 +113,26 @@ namespace VeldeFen.Highwater.Tests.Battle
         public Unit AddUnit(TBPlayer player, string name, string node, int health = 5, int move = 3, int facing = 0,
             TraitsType[] traits = null, params AttackActionTypeDedicated[] attacks)
         {
-            var go = Inactive(name);
+            var go = Go(name, null, false);
             go.transform.position = Board.grid.GetNode(node).WorldPosition;
             go.transform.eulerAngles = new Vector3(0, facing * 45, 0);
             var animator = go.AddComponent<Animator>();
-            var receiver = go.AddComponent<AnimationEventReceiver>();
             go.AddComponent<UnitTurnBaseAgent>();
             go.AddComponent<UnitAnimatorBaseController>();
-            Unit unit = player is TBPlayerAI ? go.AddComponent<AIUnit>() : go.AddComponent<Unit>();
-            Set(unit, "animator", animator);
-            Set(unit, "animationEventReceiver", receiver);
-            Set(unit, "unitName", name);
-            Set(unit, "initialHelathPoints", health);
-            Set(unit, "initialMovementPoint", move);
-            Set(unit, "movementPoints", move);
-            Set(unit, "traitsType", (traits ?? new TraitsType[0]).Select(t => new TraitsDedicated { traitsType = t }).ToList());
-            Set(unit, "weaponInventoryItems", new List<WeaponInventoryDedicated>());
-            Set(unit, "boosterInventoryItems", new List<BoosterInventoryDedicated>
-            {
-                new BoosterInventoryDedicated { inventoryType = InventoryType.HealthBoost, healthPoints = 2, turnCount = 1 }
-            });
-            Set(unit, "moveActionsType", new List<MoveActionTypeDedicate>
-            {
-                new MoveActionTypeDedicate { moveActionType = MoveActionType.Move, range = move, animationUnitSetup = new AnimationUnitSetup() }
-            });
-            Set(unit, "attackActionsType", (attacks.Length > 0 ? attacks : new[] { Melee() }).ToList());
-            var character = go.AddComponent<NpcCharacter>();
-            Set(character, "character", name);
-            character.turnBased = unit;
-            character.animator = animator;
-            character.navMeshAgent = go.AddComponent<NavMeshAgent>();
+            var fields = new object[] { "animator", animator, "animationEventReceiver", Add<AnimationEventReceiver>(go), "unitName", name,
+                "initialHelathPoints", health, "initialMovementPoint", move, "movementPoints", move,
+                "traitsType", (traits ?? new TraitsType[0]).Select(t => new TraitsDedicated { traitsType = t }).ToList(),
+                "boosterInventoryItems", new List<BoosterInventoryDedicated>
+                {
+                    new BoosterInventoryDedicated { inventoryType = InventoryType.HealthBoost, healthPoints = 2, turnCount = 1 }
+                },
+                "moveActionsType", new List<MoveActionTypeDedicate>
+                {
+                    new MoveActionTypeDedicate { moveActionType = MoveActionType.Move, range = move, animationUnitSetup = new AnimationUnitSetup() }
+                },
+                "attackActionsType", (attacks.Length > 0 ? attacks : new[] { Melee() }).ToList() };
+            Unit unit = player is TBPlayerAI ? Add<AIUnit>(go, fields) : Add<Unit>(go, fields);
+            Add<NpcCharacter>(go, "character", name, "turnBased", unit, "animator", animator, "navMeshAgent", go.AddComponent<NavMeshAgent>());
             go.AddComponent<ClipPlayback>();
             go.transform.SetParent(player.transform);
             go.SetActive(true);
@@ -162,7 +143,7 @@ namespace VeldeFen.Highwater.Tests.Battle
         /// <summary>A prop standing on a board node, listed in the board's props.</summary>
         public T AddProp<T>(string node) where T : VeldeFen.Highwater.BattleSystem.Props.Prop
         {
-            var go = Inactive(typeof(T).Name);
+            var go = Go(typeof(T).Name, null, false);
             go.transform.position = Node(node).WorldPosition;
             var prop = go.AddComponent<T>();
             prop.currentNode = Node(node);
