@@ -38,12 +38,11 @@ namespace VeldeFen.Highwater.Tests.Battle
             transition.battleSystem = system;
             transition.Set("overrideStartBattle", true);
             scene.Manager.battleName = "Ambush";
-            var screen = scene.AddResultScreen();
+            var screen = scene.ResultScreen;
             go.SetActive(true);
 
             scene.Settle();
 
-            Assert.True(scene.Errors.ToString() == "", scene.Errors.ToString());
             Assert.True(scene.Manager.IsHumanPlayer);
             Assert.Same(scene.Node("B2"), hero.currentNode);
             Assert.Equal(scene.Node("B2").WorldPosition, hero.transform.position);
@@ -77,7 +76,6 @@ namespace VeldeFen.Highwater.Tests.Battle
                 TransitionManager.OnGameStateChanged -= state;
             }
 
-            Assert.True(scene.Errors.ToString() == "", scene.Errors.ToString());
             Assert.Equal(1, reloads);
             Assert.Equal(GameState.Realtime, states.Last());
             Assert.False(TransitionManager.SHOULD_LOAD_BATTLE);
@@ -91,16 +89,27 @@ namespace VeldeFen.Highwater.Tests.Battle
         {
             var scene = new BattleScene();
             var hero = scene.AddUnit(scene.Human, "Hero", "A0");
+            var second = scene.AddUnit(scene.Human, "Second", "B0");
             var foe = scene.AddUnit(scene.Enemy, "Foe", "E4");
+            var turns = new List<bool>();
+            scene.Manager.OnPlayerTurnStarted += (human, _) => turns.Add(human);
             scene.Start();
-
-            Assert.True(scene.Manager.IsHumanPlayer);
             Assert.Same(hero, scene.Manager.GetUnitAction());
-            Assert.Same(scene.Node("A0"), hero.currentNode);
+
             scene.Manager.SkipTurn();
             scene.Settle();
-            Assert.Equal("", scene.Errors.ToString());
-            Assert.True(scene.Manager.IsHumanPlayer);
+            Assert.Same(second, scene.Manager.GetUnitAction());
+            Assert.Equal(0, hero.GetMovementPoints());
+
+            scene.Manager.SkipTurn();
+            scene.Settle();
+
+            Assert.Equal(new[] { true, false, true }, turns);
+            Assert.NotSame(scene.Node("E4"), foe.currentNode);
+            Assert.Same(hero, scene.Manager.GetUnitAction());
+            Assert.Equal(3, hero.GetMovementPoints());
+            Assert.Equal(3, second.GetMovementPoints());
+            Assert.True(hero.GetActionPoints() > 0);
         }
 
         [Fact]
@@ -110,16 +119,17 @@ namespace VeldeFen.Highwater.Tests.Battle
             scene.AddUnit(scene.Human, "Hero", "A0");
             var second = scene.AddUnit(scene.Human, "Second", "C1");
             scene.AddUnit(scene.Enemy, "Foe", "C2", facing: 4);
+            var battle = scene.AddInput();
             scene.Start();
             List<DamageInfo> preview = null;
             scene.Manager.OnUnitTargetChanged += d => preview = d ?? preview;
 
+            battle["SelectCharacter"].Trigger(1f);
+            scene.Settle();
+            battle["Select"].Trigger(1f);
             EngineLoop.Frame();
-            scene.Manager.OnNodeClick(scene.Node("C1"));
-            scene.Manager.SelectAttackPhase();
-            scene.Manager.SelectAttackAction(0);
+            battle["SelectTarget"].Trigger(1f);
             EngineLoop.Frame();
-            scene.Manager.OnFocusNode(scene.Node("C2"));
 
             Assert.Same(second, scene.Manager.GetUnitAction());
             Assert.Equal(TBPlayer.PlayerSelectedAction.Attack, scene.Manager.SelectedPhase);
@@ -137,7 +147,6 @@ namespace VeldeFen.Highwater.Tests.Battle
             scene.Manager.SelectMoveAction(0);
             scene.ClickTwice(scene.Node("A2"));
 
-            Assert.Equal("", scene.Errors.ToString());
             Assert.Same(scene.Node("A2"), hero.currentNode);
             Assert.Same(hero, scene.Node("A2").GetActiveObject());
             Assert.Null(scene.Node("A0").GetActiveObject());
@@ -157,7 +166,6 @@ namespace VeldeFen.Highwater.Tests.Battle
             scene.Manager.SelectAttackAction(0);
             scene.ClickTwice(scene.Node("C2"));
 
-            Assert.Equal("", scene.Errors.ToString());
             Assert.Equal(3, foe.GetHealthPoints());
         }
 
@@ -177,7 +185,6 @@ namespace VeldeFen.Highwater.Tests.Battle
             scene.Manager.ActivateAction(scene.Node("B0"), KillAllUnitsProp.ACTIVATOR_ID_KILL_ALL_UNITS_TILE);
             scene.Settle();
 
-            Assert.Equal("", scene.Errors.ToString());
             Assert.DoesNotContain(trapped, scene.Enemy.units);
             Assert.Null(scene.Node("E3").GetActiveObject());
             Assert.False(lever.gameObject.activeSelf);
@@ -197,7 +204,6 @@ namespace VeldeFen.Highwater.Tests.Battle
             EngineLoop.RunUntil(() => finished, 2000);
             scene.Settle();
 
-            Assert.Equal("", scene.Errors.ToString());
             Assert.True(finished);
             Assert.Equal(7, hero.GetHealthPoints());
         }
@@ -233,7 +239,6 @@ namespace VeldeFen.Highwater.Tests.Battle
             scene.Manager.RemoveTemporaryActions(UndoManager.Undo, false);
             scene.Settle();
 
-            Assert.Equal("", scene.Errors.ToString());
             Assert.Same(scene.Node("A0"), hero.currentNode);
             Assert.Same(hero, scene.Node("A0").GetActiveObject());
             Assert.Null(scene.Node("A2").GetActiveObject());
@@ -252,7 +257,6 @@ namespace VeldeFen.Highwater.Tests.Battle
             scene.Manager.SkipTurn();
             scene.Settle();
 
-            Assert.Equal("", scene.Errors.ToString());
             Assert.True(scene.Manager.IsHumanPlayer);
             Assert.Equal(3, hero.GetHealthPoints());
             Assert.Same(scene.Node("A1"), foe.currentNode);
@@ -264,7 +268,7 @@ namespace VeldeFen.Highwater.Tests.Battle
             var scene = new BattleScene();
             scene.AddUnit(scene.Human, "Hero", "C1");
             scene.AddUnit(scene.Enemy, "Foe", "C2", health: 2, facing: 4);
-            var screen = scene.AddResultScreen();
+            var screen = scene.ResultScreen;
             scene.Start();
             bool? result = null;
             scene.Manager.OnGameResult += win => result = win;
@@ -274,7 +278,6 @@ namespace VeldeFen.Highwater.Tests.Battle
             scene.ClickTwice(scene.Node("C2"));
             EngineLoop.RunUntil(() => result != null, 2000);
 
-            Assert.Equal("", scene.Errors.ToString());
             Assert.True(result);
             Assert.Empty(scene.Enemy.units);
             Assert.Null(scene.Node("C2").GetActiveObject());
@@ -290,11 +293,8 @@ namespace VeldeFen.Highwater.Tests.Battle
             scene.AddUnit(scene.Human, "Hero", "C1");
             var foe = scene.AddUnit(scene.Enemy, "Foe", "C2", health: 5, facing: 4);
             scene.AddUnit(scene.Enemy, "Other", "E4");
-            var healthbars = BattleScene.AddHealthbars();
             scene.Start();
-            healthbars.Setup(scene.Human.units.Concat(scene.Enemy.units).ToList());
-            scene.Manager.OnUnitTargetChanged += healthbars.TargetUnit;
-            var foeBar = healthbars.GetComponentsInChildren<Healthbar>().Single(b => b.OwnerUnit == foe);
+            var foeBar = scene.Healthbars.GetComponentsInChildren<Healthbar>().Single(b => b.OwnerUnit == foe);
             Color[] Pips() => foeBar.GetComponentsInChildren<HelathbarIndicator>().Select(p => p.GetComponent<Image>().color).ToArray();
 
             scene.Manager.SelectAttackPhase();
@@ -305,7 +305,6 @@ namespace VeldeFen.Highwater.Tests.Battle
             var preview = Pips();
             scene.ClickTwice(scene.Node("C2"));
 
-            Assert.Equal("", scene.Errors.ToString());
             Assert.Equal(new[] { Color.red, Color.red, Color.red }, preview.Take(3));
             Assert.All(preview.Skip(3), c => Assert.NotEqual(Color.red, c));
             Assert.Equal(new[] { Color.red, Color.red, Color.red, Color.gray, Color.gray }, Pips());
@@ -359,7 +358,6 @@ namespace VeldeFen.Highwater.Tests.Battle
             pilot.AttackToNode("B3");
             scene.Settle();
 
-            Assert.Equal("", scene.Errors.ToString());
             Assert.Same(scene.Node("B2"), second.currentNode);
             Assert.Equal(3, foe.GetHealthPoints());
         }

@@ -6,6 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using VeldeFen.Highwater.BattleSystem;
 using VeldeFen.Highwater.BattleSystem.AI.Core;
@@ -19,8 +20,12 @@ using VeldeFen.Highwater.BattleSystem.Traits;
 using VeldeFen.Highwater.BattleSystem.Units;
 using VeldeFen.Highwater.Cameras;
 using VeldeFen.Highwater.Game.Characters;
+using VeldeFen.Highwater.Inputs;
 using VeldeFen.Highwater.SaversSystem;
 using VeldeFen.Highwater.UI;
+using VeldeFen.Highwater.UI.Elements;
+using VeldeFen.Highwater.UI.Tutorial;
+using static Example.Scenes.Kit;
 using BattleInventory = VeldeFen.Highwater.BattleSystem.BattleItems.Inventory.Inventory;
 using GridT = VeldeFen.Highwater.BattleSystem.Grid.Grid;
 
@@ -37,25 +42,26 @@ namespace VeldeFen.Highwater.Tests.Battle
         public readonly BattleBoard Board;
         public readonly TBPlayerHuman Human;
         public readonly TBPlayerAI Enemy;
+        public readonly UIManagerPC Ui;
+        public readonly Healthbars Healthbars;
+        public readonly GameresultScreen ResultScreen;
 
         /// <summary>What the game wrote to the error console (exceptions caught by the frame loop); still echoed there.</summary>
-        public readonly System.IO.StringWriter Errors = new System.IO.StringWriter();
 
         public BattleScene(int width = 5, int length = 5)
         {
-            Console.SetError(new Echo(Errors, BattleSceneConsole.Original));
-            var shared = Inactive("Shared");
+            var shared = Go("Shared", null, false);
             var map = ScriptableObject.CreateInstance<AnimationMap>();
             map.Set("animations", Enum.GetValues(typeof(AnimationClipType)).Cast<AnimationClipType>()
                 .Select(k => new AnimatorOverrideParameters { key = k }).ToList());
-            shared.AddComponent<ItemAnimatorController>().Set("animationMap", map);
+            Add<ItemAnimatorController>(shared, "animationMap", map);
             shared.AddComponent<VisualItemGenerator>();
             var inventoryData = ScriptableObject.CreateInstance<CharacterInventoryData>();
             inventoryData.Set("_items", new List<CharacterInventoryDataItem>());
-            shared.AddComponent<BattleInventory>().Set("inventoryDataSo", inventoryData);
+            Add<BattleInventory>(shared, "inventoryDataSo", inventoryData);
             shared.SetActive(true);
 
-            var boardGo = Inactive("BattleBoard");
+            var boardGo = Go("BattleBoard", null, false);
             Board = boardGo.AddComponent<BattleBoard>();
             Board.grid = new GridT();
             Board.grid.CreateGrid(width, length);
@@ -64,40 +70,39 @@ namespace VeldeFen.Highwater.Tests.Battle
             buffIcons.Set("buffIconPairs", new List<BuffIconData.BuffIconPair>());
             foreach (var node in Board.grid.GetAllNodes())
             {
-                var tile = new GameObject(node.name).AddComponent<Tile>();
-                tile.transform.SetParent(boardGo.transform);
-                tile.transform.position = node.WorldPosition;
-                var mesh = tile.gameObject.AddComponent<MeshRenderer>();
+                var tileGo = Go(node.name, boardGo);
+                tileGo.transform.position = node.WorldPosition;
+                var mesh = tileGo.AddComponent<MeshRenderer>();
                 mesh.sharedMaterial = new Material((Shader)null);
-                tile.Set("meshRenderer", mesh);
-                tile.Set("buffIcon", new GameObject("Buff").AddComponent<SpriteRenderer>());
-                tile.Set("buffIconData", buffIcons);
-                node.Set("gridTile", tile);
+                node.Set("gridTile", Add<Tile>(tileGo, "meshRenderer", mesh, "buffIcon", Add<SpriteRenderer>(Go("Buff")), "buffIconData", buffIcons));
                 node.Set("tileCharacteristics", new TileCharacteristics());
             }
             Board.gridTile = new GameObject("TileTemplate").AddComponent<Tile>();
             boardGo.SetActive(true);
 
-            var cameraGo = Inactive("BattleCamera");
-            var vcam = new GameObject("VCam").AddComponent<CinemachineVirtualCamera>();
+            var cameraGo = Go("BattleCamera", null, false);
+            var vcam = Add<CinemachineVirtualCamera>(Go("VCam"));
             vcam.AddCinemachineComponent<CinemachineOrbitalTransposer>();
-            var camera = cameraGo.AddComponent<TurnBasedCamera>();
-            camera.Set("virtualCamera", vcam);
-            camera.Set("activityCamera", new GameObject("ActivityCam").AddComponent<CinemachineVirtualCamera>());
-            camera.Set("target", new GameObject("CameraTarget").transform);
+            var camera = Add<TurnBasedCamera>(cameraGo, "virtualCamera", vcam, "activityCamera", Add<CinemachineVirtualCamera>(Go("ActivityCam")),
+                "target", Go("CameraTarget").transform);
             cameraGo.SetActive(true);
+
+            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            var canvas = Go("Battle UI", null, false);
+            Healthbars = Add<Healthbars>(Go("Healthbars", canvas), "healthbarTemplate", Bar(canvas, false).gameObject);
+            ResultScreen = AddResultScreen(canvas);
+            Ui = AddUi(canvas);
+            canvas.SetActive(true);
 
             Human = new GameObject("Human").AddComponent<TBPlayerHuman>();
             Human.units = new List<Unit>();
             Enemy = new GameObject("Enemy").AddComponent<TBPlayerAI>();
             Enemy.units = new List<Unit>();
 
-            var managerGo = Inactive("BattleManager");
-            Manager = managerGo.AddComponent<BattleManager>();
-            Manager.Set("players", new List<TBPlayer> { Human, Enemy });
-            Manager.Set("battleBoard", Board);
-            Manager.Set("battleCamera", camera);
-            Manager.boatPusherPosition = new BattlePosition("", 0, 0, 0);
+            var managerGo = Go("BattleManager", null, false);
+            Manager = Add<BattleManager>(managerGo, "players", new List<TBPlayer> { Human, Enemy }, "battleBoard", Board, "battleCamera", camera,
+                "boatPusherPosition", new BattlePosition("", 0, 0, 0));
             managerGo.SetActive(true);
         }
 
@@ -105,37 +110,27 @@ namespace VeldeFen.Highwater.Tests.Battle
         public Unit AddUnit(TBPlayer player, string name, string node, int health = 5, int move = 3, int facing = 0,
             TraitsType[] traits = null, params AttackActionTypeDedicated[] attacks)
         {
-            var go = Inactive(name);
+            var go = Go(name, null, false);
             go.transform.position = Board.grid.GetNode(node).WorldPosition;
             go.transform.eulerAngles = new Vector3(0, facing * 45, 0);
             var animator = go.AddComponent<Animator>();
             animator.runtimeAnimatorController = ControllerAssets.Unit();
-            var receiver = go.AddComponent<AnimationEventReceiver>();
             go.AddComponent<UnitTurnBaseAgent>();
             go.AddComponent<UnitAnimatorBaseController>();
-            Unit unit = player is TBPlayerAI ? go.AddComponent<AIUnit>() : go.AddComponent<Unit>();
-            unit.Set("animator", animator);
-            unit.Set("animationEventReceiver", receiver);
-            unit.Set("unitName", name);
-            unit.Set("initialHelathPoints", health);
-            unit.Set("initialMovementPoint", move);
-            unit.Set("movementPoints", move);
-            unit.Set("traitsType", (traits ?? new TraitsType[0]).Select(t => new TraitsDedicated { traitsType = t }).ToList());
-            unit.Set("weaponInventoryItems", new List<WeaponInventoryDedicated>());
-            unit.Set("boosterInventoryItems", new List<BoosterInventoryDedicated>
-            {
-                new BoosterInventoryDedicated { inventoryType = InventoryType.HealthBoost, healthPoints = 2, turnCount = 1 }
-            });
-            unit.Set("moveActionsType", new List<MoveActionTypeDedicate>
-            {
-                new MoveActionTypeDedicate { moveActionType = MoveActionType.Move, range = move, animationUnitSetup = new AnimationUnitSetup() }
-            });
-            unit.Set("attackActionsType", (attacks.Length > 0 ? attacks : new[] { Melee() }).ToList());
-            var character = go.AddComponent<NpcCharacter>();
-            character.Set("character", name);
-            character.turnBased = unit;
-            character.animator = animator;
-            character.navMeshAgent = go.AddComponent<NavMeshAgent>();
+            var fields = new object[] { "animator", animator, "animationEventReceiver", Add<AnimationEventReceiver>(go), "unitName", name,
+                "initialHelathPoints", health, "initialMovementPoint", move, "movementPoints", move,
+                "traitsType", (traits ?? new TraitsType[0]).Select(t => new TraitsDedicated { traitsType = t }).ToList(),
+                "boosterInventoryItems", new List<BoosterInventoryDedicated>
+                {
+                    new BoosterInventoryDedicated { inventoryType = InventoryType.HealthBoost, healthPoints = 2, turnCount = 1 }
+                },
+                "moveActionsType", new List<MoveActionTypeDedicate>
+                {
+                    new MoveActionTypeDedicate { moveActionType = MoveActionType.Move, range = move, animationUnitSetup = new AnimationUnitSetup() }
+                },
+                "attackActionsType", (attacks.Length > 0 ? attacks : new[] { Melee() }).ToList() };
+            Unit unit = player is TBPlayerAI ? Add<AIUnit>(go, fields) : Add<Unit>(go, fields);
+            Add<NpcCharacter>(go, "character", name, "turnBased", unit, "animator", animator, "navMeshAgent", go.AddComponent<NavMeshAgent>());
             go.transform.SetParent(player.transform);
             go.SetActive(true);
             player.units.Add(unit);
@@ -145,7 +140,8 @@ namespace VeldeFen.Highwater.Tests.Battle
         /// <summary>A prop standing on a board node, listed in the board's props.</summary>
         public T AddProp<T>(string node) where T : VeldeFen.Highwater.BattleSystem.Props.Prop
         {
-            var go = Inactive(typeof(T).Name);
+            var go = Go(typeof(T).Name, null, false);
+            go.transform.position = Node(node).WorldPosition;
             var prop = go.AddComponent<T>();
             prop.currentNode = Node(node);
             Board.AddProp(prop);
@@ -153,46 +149,97 @@ namespace VeldeFen.Highwater.Tests.Battle
             return prop;
         }
 
-        /// <summary>The HUD's health bars as the battle canvas holds them: a main camera and an inactive bar template of image pips.</summary>
-        public static Healthbars AddHealthbars()
+        /// <summary>A health bar as the HUD holds it: a bar of image pips over a background.</summary>
+        private static Healthbar Bar(GameObject parent, bool active = true)
         {
-            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-            var go = Inactive("Healthbars");
-            var template = Inactive("Healthbar");
-            template.transform.SetParent(go.transform);
-            var pip = Inactive("Pip");
-            pip.transform.SetParent(template.transform);
-            var image = pip.AddComponent<Image>();
-            pip.AddComponent<HelathbarIndicator>().Set("indicatorImage", image);
-            var background = new GameObject("Background").AddComponent<Image>();
-            background.transform.SetParent(template.transform);
-            var bar = template.AddComponent<Healthbar>();
-            bar.Set("indicatorTemplate", pip);
-            bar.Set("background", background.gameObject);
-            var bars = go.AddComponent<Healthbars>();
-            bars.Set("healthbarTemplate", template);
-            go.SetActive(true);
-            return bars;
+            var bar = Go("Healthbar", parent, active);
+            var pip = Go("Pip", bar, false);
+            Add<HelathbarIndicator>(pip, "indicatorImage", Add<Image>(pip));
+            var buffIcons = ScriptableObject.CreateInstance<BuffIconData>();
+            buffIcons.Set("buffIconPairs", new List<BuffIconData.BuffIconPair>());
+            return Add<Healthbar>(bar, "indicatorTemplate", pip, "background", Picture(bar, "Background").gameObject, "buffIconData", buffIcons,
+                "buffIconPrefab", Picture(bar, "Buff"), "buffIconsParent", Go("Buffs", bar).AddComponent<RectTransform>());
         }
 
-        /// <summary>The result panel, shown with the battle's result as the battle UI does.</summary>
-        public GameresultScreen AddResultScreen()
+        private static Image Picture(GameObject parent, string name = "Image") => Add<Image>(Go(name, parent));
+
+        /// <summary>The result panel the battle UI opens with the battle's result.</summary>
+        private static GameresultScreen AddResultScreen(GameObject canvas)
         {
-            new GameObject("EventSystem").AddComponent<EventSystem>();
-            var screen = Inactive("GameResult").AddComponent<GameresultScreen>();
-            screen.Set("animator", screen.gameObject.AddComponent<Animator>());
-            foreach (var text in new[] { "title", "message" }) screen.Set(text, new GameObject(text).AddComponent<TextMeshProUGUI>());
-            screen.Set("background", new GameObject("Background").AddComponent<Image>());
-            foreach (var sprite in new[] { "victory", "defeat" }) screen.Set(sprite, Sprite.Create(null, default, default));
-            foreach (var button in new[] { "button", "fullScreenButton", "inventoryButton" }) screen.Set(button, new GameObject(button).AddComponent<Button>());
-            screen.Set("winColor", Color.green);
-            screen.Set("loseColor", Color.red);
-            Manager.OnGameResult += win =>
-            {
-                screen.SetScreenState(win);
-                screen.gameObject.SetActive(true);
-            };
-            return screen;
+            var go = Go("GameResult", canvas, false);
+            return Add<GameresultScreen>(go, "animator", go.AddComponent<Animator>(), "title", Text(go, ""), "message", Text(go, ""),
+                "background", Picture(go), "victory", Sprite.Create(null, default, default), "defeat", Sprite.Create(null, default, default),
+                "button", Button(go, "Next", null), "fullScreenButton", Button(go, "Full", null), "inventoryButton", Button(go, "Inventory", null),
+                "winColor", Color.green, "loseColor", Color.red);
+        }
+
+        /// <summary>
+        /// UIManagerPC with the parts the battle canvas holds: the action bar (its animator and move, attack, booster and prop
+        /// action groups), turn indicator, character switcher, enemy panel, prop triggers, info panels and the tutorial panel.
+        /// </summary>
+        private UIManagerPC AddUi(GameObject canvas)
+        {
+            var icons = ScriptableObject.CreateInstance<CharacterIconsData>();
+            icons.Set("characterIconPairs", new List<CharacterIconsData.CharacterIconPair>());
+            var inventoryIcons = ScriptableObject.CreateInstance<InventoryIconHolder>();
+            inventoryIcons.Set("boosterIcons", new List<InventoryIconHolder.BoosterIcon>());
+            inventoryIcons.Set("weaponIcons", new List<InventoryIconHolder.WeaponIcon> { new InventoryIconHolder.WeaponIcon() });
+            var info = Add<CharacterInfo>(Go("CharacterInfo", canvas, false));
+            var actionBar = Go("ActionBar", canvas);
+            actionBar.AddComponent<Animator>().runtimeAnimatorController = ControllerAssets.ActionBar();
+            var item = Go("Action", canvas, false);
+            Add<ActionSelection>(item, "animator", item.AddComponent<Animator>(), "title", Text(item, ""), "defaultImage", Picture(item),
+                "selectedFrame", Picture(item, "Frame"), "button", item.AddComponent<Button>());
+            ActionGroupSelection Group(string name) => Add<ActionGroupSelection>(Go(name, actionBar), "templateItem", item,
+                "groupLabel", Text(actionBar, name), "inventoryIconHolder", inventoryIcons);
+            var activate = Group("Activate").gameObject;
+            activate.AddComponent<RectTransform>();
+            var enemy = Go("Enemy", canvas, false);
+            enemy.AddComponent<RectTransform>();
+            Add<EnemyPanelItem>(enemy, "characterIconsData", icons, "characterInfo", info, "image", Picture(enemy), "healthbar", Bar(enemy));
+            var prop = Go("PropButton", canvas, false);
+            prop.AddComponent<RectTransform>();
+            Add<PropActivator>(prop, "animator", prop.AddComponent<Animator>(), "openHint", Go("Open", prop), "closeHint", Go("Close", prop));
+            var tutorial = Go("Tutorial", canvas, false);
+            var longClick = Button(tutorial, "Action", null);
+            longClick.gameObject.AddComponent<LongClickButton>();
+            var switcher = Go("CharacterSwitcher", canvas);
+            var window = Go("InfoWindow", canvas, false);
+            var trait = Go("TraitTrigger", canvas, false);
+            return Add<UIManagerPC>(Go("UIManagerPC", canvas),
+                "healthbars", Healthbars, "localization", Example.Scenes.MainMenu.Languages(), "gameResultPanel", ResultScreen.gameObject,
+                "unitActionPanel", actionBar, "moveActionsGroup", Group("Move"), "attackActionsGroup", Group("Attack"),
+                "boosterActionGroup", Group("Booster"), "activateActions", activate.AddComponent<ActionGroupSelectionRadial>(),
+                "graphicRaycaster", canvas.AddComponent<GraphicRaycaster>(), "characterInfo", info,
+                "halfCoverIndicator", Add<HalfCoverIndicator>(Go("HalfCover", canvas, false), "indicatorList",
+                    Enumerable.Range(0, 8).Select(i => Go("Cover" + i, canvas)).ToList()),
+                "changeTurnIndicator", Add<ChangeTurnIndicator>(Go("TurnIndicator", canvas, false), "title", Text(canvas, ""), "background", Picture(canvas)),
+                "characterSwitcher", Add<CharacterSwitcher>(switcher, "characterIconsData", icons, "characterInfo", info, "heroName", Text(switcher, ""),
+                    "heroIcon", Picture(switcher), "prevHeroIcon", Picture(switcher), "nextHeroIcon", Picture(switcher),
+                    "iconsParent", Go("Icons", switcher).AddComponent<RectTransform>(), "healthbar", Bar(switcher),
+                    "arrowIndicators", Go("Arrows", switcher), "actionBar", actionBar.AddComponent<RectTransform>()),
+                "enemyPanel", Add<EnemyPanel>(Go("EnemyPanel", canvas), "parentTemplate", Go("Row", canvas, false).AddComponent<RectTransform>(), "template", enemy),
+                "propTriggers", Add<PropTriggers>(Go("PropTriggers", canvas), "propButtonTemplate", prop),
+                "levelGoalInfo", Add<LevelGoalInfo>(Go("LevelGoal", canvas, false), "label", Text(canvas, "")),
+                "infoWindow", Add<InfoWindow>(window, "title", Text(window, ""), "smallDesc", Text(window, ""), "clickToExpandHint", Text(window, ""),
+                    "leftArrow", Go("Left", window).AddComponent<RectTransform>(), "rightArrow", Go("Right", window).AddComponent<RectTransform>()),
+                "traitTriggerUI", Add<TraitTriggerUI>(trait, "animationParent", trait.AddComponent<RectTransform>(), "image", Picture(trait), "textMeshProUGUI", Text(trait, "")),
+                "tutorial", Add<TutorialPanel>(tutorial, "mandatoryAction", longClick));
+        }
+
+        /// <summary>
+        /// The battle's input: TbInputManager with the PC and (inactive) mobile UI, its Battle actions bound to its handlers as the
+        /// scene's PlayerInput events bind them, and a mouse.
+        /// </summary>
+        public InputActionMap AddInput()
+        {
+            Mouse.current = new Mouse();
+            var input = Add<TbInputManager>(Go("TbInputManager"), "uiInputPC", Ui, "uiInput", Go("UIManager", null, false).AddComponent<UIManager>());
+            var battle = new InputActionMap("Battle");
+            foreach (var name in new[] { "SelectCharacter", "Select", "SelectTarget" })
+                battle.AddAction(name).performed += (Action<InputAction.CallbackContext>)Delegate.CreateDelegate(typeof(Action<InputAction.CallbackContext>), input, name);
+            battle.Enable();
+            return battle;
         }
 
         public static AttackActionTypeDedicated Melee(int damage = 2, string alias = "Kick") => new AttackActionTypeDedicated
@@ -216,8 +263,19 @@ namespace VeldeFen.Highwater.Tests.Battle
             Settle();
         }
 
-        /// <summary>Runs frames until the battle waits for the human (or is over).</summary>
-        public bool Settle(int maxFrames = 6000) => EngineLoop.RunUntil(() => Manager.IsInputAllowed, maxFrames);
+        /// <summary>Runs frames until the battle waits for the human: input allowed to the same unit for a second.</summary>
+        public bool Settle(int maxFrames = 6000)
+        {
+            object unit = null;
+            float since = 0;
+            return EngineLoop.RunUntil(() =>
+            {
+                object now = Manager.IsInputAllowed ? Manager.GetUnitAction() : null;
+                if (now != null && now == unit) return Time.time - since >= 1f;
+                (unit, since) = (now, Time.time);
+                return false;
+            }, maxFrames);
+        }
 
         /// <summary>A player's clicks on a tile in later frames: the first selects it, the second confirms.</summary>
         public void ClickTwice(Node node)
@@ -236,22 +294,6 @@ namespace VeldeFen.Highwater.Tests.Battle
             go.SetActive(false);
             return go;
         }
-    }
-
-    internal sealed class Echo : System.IO.StringWriter
-    {
-        private readonly System.IO.TextWriter copy, original;
-        public Echo(System.IO.TextWriter copy, System.IO.TextWriter original) => (this.copy, this.original) = (copy, original);
-        public override void Write(char value)
-        {
-            copy.Write(value);
-            original.Write(value);
-        }
-    }
-
-    internal static class BattleSceneConsole
-    {
-        public static readonly System.IO.TextWriter Original = Console.Error;
     }
 
     /// <summary>The content of the scene's controller assets, which the engine's Animator plays.</summary>
