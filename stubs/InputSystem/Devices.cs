@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.InputSystem (Input System): the devices src reads, their controls at rest (no device input here).
+// Stand-in for UnityEngine.InputSystem (Input System): the devices src reads; a caller presses and releases buttons and sets the pointer position.
 using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine.InputSystem
@@ -50,17 +50,31 @@ namespace UnityEngine.InputSystem.DualShock
 
 namespace UnityEngine.InputSystem.Controls
 {
-    /// <summary>No device input reaches the stand-in: every control stays at rest.</summary>
     public class ButtonControl
     {
-        public bool isPressed => false;
-        public bool wasPressedThisFrame => false;
-        public bool wasReleasedThisFrame => false;
+        private int changedFrame = -1;
+
+        public bool isPressed { get; private set; }
+        public bool wasPressedThisFrame => isPressed && changedFrame == Time.frameCount;
+        public bool wasReleasedThisFrame => !isPressed && changedFrame == Time.frameCount;
+
+        /// <summary>Host entries: the button goes down / up (counted for the frame running or, between frames, the next one).</summary>
+        public void Press() => Set(true);
+        public void Release() => Set(false);
+
+        private void Set(bool pressed)
+        {
+            if (isPressed == pressed) return;
+            isPressed = pressed;
+            changedFrame = Time.frameCount;
+        }
     }
 
     public class AxisControl
     {
-        public float ReadValue() => 0f;
+        internal float value;
+
+        public float ReadValue() => value;
     }
 
     public class Vector2Control
@@ -69,6 +83,13 @@ namespace UnityEngine.InputSystem.Controls
         public AxisControl y { get; } = new AxisControl();
 
         public Vector2 ReadValue() => new Vector2(x.ReadValue(), y.ReadValue());
+
+        /// <summary>Host entry: the pointer moves to value.</summary>
+        public void Set(Vector2 value)
+        {
+            x.value = value.x;
+            y.value = value.y;
+        }
     }
 
     public class TouchControl

@@ -126,6 +126,14 @@ namespace VeldeFen.Highwater.Tests.Battle
 
             battle["SelectCharacter"].Trigger(1f);
             scene.Settle();
+            var (mouse, tile) = (UnityEngine.InputSystem.Mouse.current, scene.Node("E1"));
+            mouse.position.Set(Camera.main.WorldToScreenPoint(tile.WorldPosition));
+            mouse.leftButton.Press();
+            EngineLoop.Frame();
+            mouse.leftButton.Release();
+            EngineLoop.Frame();
+            Assert.Same(tile, scene.Manager.FocusNode);
+            Assert.Equal(1, tile.GridTile.GetComponent<MeshRenderer>().material.GetInt(Shader.PropertyToID("_TileHighlight")));
             battle["Select"].Trigger(1f);
             EngineLoop.Frame();
             battle["SelectTarget"].Trigger(1f);

@@ -72,6 +72,8 @@ namespace VeldeFen.Highwater.Tests.Battle
             {
                 var tileGo = Go(node.name, boardGo);
                 tileGo.transform.position = node.WorldPosition;
+                tileGo.layer = LayerMask.NameToLayer("UI");
+                tileGo.AddComponent<BoxCollider>().size = new Vector3(1.5f, 0.1f, 1.5f);
                 var mesh = tileGo.AddComponent<MeshRenderer>();
                 mesh.sharedMaterial = new Material((Shader)null);
                 node.Set("gridTile", Add<Tile>(tileGo, "meshRenderer", mesh, "buffIcon", Add<SpriteRenderer>(Go("Buff")), "buffIconData", buffIcons));
@@ -87,7 +89,9 @@ namespace VeldeFen.Highwater.Tests.Battle
                 "target", Go("CameraTarget").transform);
             cameraGo.SetActive(true);
 
-            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            var main = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            main.transform.position = new Vector3(3, 12, -6);
+            main.transform.LookAt(new Vector3(3, 0, 3));
             new GameObject("EventSystem").AddComponent<EventSystem>();
             var canvas = Go("Battle UI", null, false);
             Healthbars = Add<Healthbars>(Go("Healthbars", canvas), "healthbarTemplate", Bar(canvas, false).gameObject);
