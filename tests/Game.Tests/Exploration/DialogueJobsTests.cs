@@ -20,7 +20,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
         [Fact]
         public void Job18_Dialogue_BubblesResponsesAndDialogPositions()
         {
-            ExplorationScene.NewGame();
+            NewGame();
             InteractiveDialogueResponder responder = null;
             Transform spot = null;
             var level = Level.Load(extra: l =>
@@ -36,14 +36,16 @@ namespace VeldeFen.Highwater.Tests.Exploration
                 talk.dialogueEntries[3].userScript = "Variable[\"WentSouth\"] = true";
                 db.conversations.Add(talk);
 
-                spot = ExplorationScene.Add<CharacterDialogPosition>("George Spot").Set("character", Level.CompanionId).transform;
+                var position = Add<CharacterDialogPosition>(Go("George Spot"), "character", Level.CompanionId);
+                spot = position.transform;
                 spot.position = new Vector3(4, 0, 30);
-                responder = ExplorationScene.Fill(ExplorationScene.Add<InteractiveDialogueResponder>("George Talk"), 0, "dialogCamera");
-                responder.transform.position = new Vector3(10, 0, 25);
-                responder.gameObject.AddComponent<BoxCollider>().isTrigger = true;
-                responder.Set("activationTriger", responder.gameObject.AddComponent<DialogueSystemTrigger>())
-                    .Set("characterPositions", new List<CharacterDialogPosition> { spot.GetComponent<CharacterDialogPosition>() });
-                ((DialogueSystemTrigger)responder.Get("activationTriger")).conversation = "Ch1/GeorgeTalk";
+                var talkArea = Go("George Talk");
+                talkArea.transform.position = new Vector3(10, 0, 25);
+                talkArea.AddComponent<BoxCollider>().isTrigger = true;
+                var trigger = talkArea.AddComponent<DialogueSystemTrigger>();
+                trigger.conversation = "Ch1/GeorgeTalk";
+                responder = Fill(Add<InteractiveDialogueResponder>(talkArea, "activationTriger", trigger,
+                    "characterPositions", new List<CharacterDialogPosition> { position }), 0, "dialogCamera");
                 l.Manager.Set("dialogResponders", new List<DialogResponder> { responder });
             });
             var ui = level.DialogueUi;

@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
+using UnityEngine.Playables;
+using UnityEngine.Timeline;
 using VeldeFen.Highwater.Cinematics;
 using VeldeFen.Highwater.Game.Realtime;
 using VeldeFen.Highwater.SaversSystem;
@@ -73,21 +74,22 @@ namespace VeldeFen.Highwater.Tests.Exploration
             finally
             {
                 localization.OnLanguageChange -= changed;
-                typeof(LocalizationManager).GetField("settings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(localization, null);
-                ((Dictionary<string, string>)typeof(LocalizationManager).GetField("strings", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(localization)).Clear();
+                localization.Set("settings", null);
+                ((Dictionary<string, string>)localization.Get("strings")).Clear();
                 localization.currentLanguage = SystemLanguage.English;
             }
         }
 
         private static T Cinematic<T>(string name) where T : CinematicPlayer
         {
-            var player = ExplorationScene.Add<T>(name).Set("stopsGameplay", false);
-            var director = player.GetComponent<UnityEngine.Playables.PlayableDirector>();
-            director.playableAsset = ScriptableObject.CreateInstance<UnityEngine.Timeline.TimelineAsset>();
-            ((UnityEngine.Timeline.TimelineAsset)director.playableAsset).durationMode = UnityEngine.Timeline.TimelineAsset.DurationMode.FixedLength;
-            ((UnityEngine.Timeline.TimelineAsset)director.playableAsset).fixedDuration = 0.5;
-            director.extrapolationMode = UnityEngine.Playables.DirectorWrapMode.None;
-            return player.Set("director", director);
+            var go = Go(name);
+            var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+            timeline.durationMode = TimelineAsset.DurationMode.FixedLength;
+            timeline.fixedDuration = 0.5;
+            var director = go.AddComponent<PlayableDirector>();
+            director.playableAsset = timeline;
+            director.extrapolationMode = DirectorWrapMode.None;
+            return Add<T>(go, "stopsGameplay", false, "director", director);
         }
 
         [Theory]
@@ -95,18 +97,18 @@ namespace VeldeFen.Highwater.Tests.Exploration
         [InlineData(false)]
         public void QuestObstacle_LuaConditionOnADialogueVariableDecidesIfItClears(bool hasKey)
         {
-            ExplorationScene.NewGame();
+            NewGame();
             QuestObstacle gate = null;
             CinematicPlayer locked = null, opened = null;
             var level = Level.Load(extra: l =>
             {
-                gate = ExplorationScene.Add<QuestObstacle>("Gate").Set("conditionToFinishQuest", "Variable[\"HasKey\"] == true");
+                gate = Add<QuestObstacle>(Go("Gate"), "conditionToFinishQuest", "Variable[\"HasKey\"] == true");
                 gate.gameObject.AddComponent<UnityEngine.AI.NavMeshObstacle>();
                 gate.transform.position = new Vector3(10, 0, 25);
                 gate.mandatoryQuest.quest = "Ch1/OpenGate";
                 locked = Cinematic<CinematicPlayer>("Locked");
                 opened = Cinematic<CinematicPlayer>("Opened");
-                ExplorationScene.Fill(gate.Set("firstEncounter", locked).Set("lastEncounter", opened), 0);
+                Fill(gate.Set("firstEncounter", locked).Set("lastEncounter", opened), 0);
             });
             QuestLog.SetQuestState("Ch1/OpenGate", QuestState.Active);
             DialogueLua.SetVariable("HasKey", hasKey);
@@ -134,10 +136,10 @@ namespace VeldeFen.Highwater.Tests.Exploration
         [Fact]
         public void LevelBounds_SafePositionsAreOpenWaterOnly_AndUnstuckReturnsThere()
         {
-            ExplorationScene.NewGame();
+            NewGame();
             var level = Level.Load(extra: l =>
             {
-                var island = ExplorationScene.Add<BoxCollider>("Island");
+                var island = Go("Island").AddComponent<BoxCollider>();
                 island.transform.position = new Vector3(20, 0, 0);
                 island.size = new Vector3(10, 1, 10);
             });
@@ -163,17 +165,14 @@ namespace VeldeFen.Highwater.Tests.Exploration
         [Fact]
         public void LaserDoors_PanelSwapsTheOpenColour_AndTheSaverKeepsIt()
         {
-            ExplorationScene.NewGame();
+            NewGame();
             LaserDoor red = null, blue = null;
             void Doors(Level l)
             {
-                var manager = ExplorationScene.Add<LaserDoorsManager>("Laser Doors").Set("currentDoorState", DoorType.Red);
-                manager.gameObject.AddComponent<LaserDoorsManagerSaver>();
+                Add<LaserDoorsManager>(Go("Laser Doors"), "currentDoorState", DoorType.Red).gameObject.AddComponent<LaserDoorsManagerSaver>();
                 red = Door(DoorType.Red);
                 blue = Door(DoorType.Blue);
-                var panel = ExplorationScene.Add<LaserDoorsPanelButton>("Panel").Set("doorTypeInControl", DoorType.Blue);
-                panel.transform.position = new Vector3(10, 0, 25);
-                ExplorationScene.Fill(panel, 0);
+                Fill(Add<LaserDoorsPanelButton>(Go("Panel"), "doorTypeInControl", DoorType.Blue), 0).transform.position = new Vector3(10, 0, 25);
             }
             var level = Level.Load(extra: Doors);
             Assert.False(red.GetComponent<UnityEngine.AI.NavMeshObstacle>().enabled);
@@ -186,7 +185,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
             Assert.False(blue.GetComponent<UnityEngine.AI.NavMeshObstacle>().enabled);
 
             SaveSystemValues.SaveGame();
-            ExplorationScene.Register(ExplorationScene.Chapter1, () => Level.Build(Doors));
+            Register(Chapter1, () => Level.Build(Doors));
             SaveSystemValues.LoadGame();
             EngineLoop.Run(10);
             Assert.True(red.GetComponent<UnityEngine.AI.NavMeshObstacle>().enabled);
@@ -196,9 +195,9 @@ namespace VeldeFen.Highwater.Tests.Exploration
 
         private static LaserDoor Door(DoorType colour)
         {
-            var door = ExplorationScene.Add<LaserDoor>(colour + " Door").Set("doorType", colour);
-            door.gameObject.AddComponent<UnityEngine.AI.NavMeshObstacle>();
-            return ExplorationScene.Fill(door.Set("gateAnimator", ExplorationScene.Add<Animator>("Gate", door)), 0);
+            var door = Go(colour + " Door");
+            door.AddComponent<UnityEngine.AI.NavMeshObstacle>();
+            return Fill(Add<LaserDoor>(door, "doorType", colour, "gateAnimator", Go("Gate", door).AddComponent<Animator>()), 0);
         }
     
         [Theory]
@@ -206,7 +205,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
         [InlineData(false)]
         public void Elevator_PlaysTheOptionalCinematicOnlyWhenItsConditionHolds(bool metTheGuard)
         {
-            ExplorationScene.NewGame();
+            NewGame();
             CinematicPlayer ride = null, up = null;
             ConditionalCinematic guard = null;
             var level = Level.Load(extra: l =>
@@ -214,9 +213,8 @@ namespace VeldeFen.Highwater.Tests.Exploration
                 ride = Cinematic<CinematicPlayer>("Ride");
                 up = Cinematic<CinematicPlayer>("Up");
                 guard = Cinematic<ConditionalCinematic>("Guard").Set("condition", "Variable[\"MetGuard\"] == true");
-                var elevator = ExplorationScene.Add<HightowerElevator>("Elevator").Set("elevator", ride).Set("optional", guard).Set("upCinematic", up).Set("ignoreQuestConditions", true);
+                var elevator = Fill(Add<HightowerElevator>(Go("Elevator"), "elevator", ride, "optional", guard, "upCinematic", up, "ignoreQuestConditions", true), 0);
                 elevator.transform.position = new Vector3(10, 0, 25);
-                ExplorationScene.Fill(elevator, 0);
             });
             DialogueLua.SetVariable("MetGuard", metTheGuard);
             var played = new List<string>();

@@ -1,3 +1,4 @@
+global using static VeldeFen.Highwater.Tests.Exploration.ExplorationScene;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -44,14 +45,6 @@ namespace VeldeFen.Highwater.Tests.Exploration
     {
         public const string Chapter1 = "Chapter_01_SunriseOverTheWasteland";
         public const string Chapter2 = "Chapter_02_BrutalistPlayground";
-
-        public static T Add<T>(string name, Component parent = null, bool active = true) where T : Component
-        {
-            var go = new GameObject(name);
-            if (parent != null) go.transform.SetParent(parent.transform, false);
-            go.SetActive(active);
-            return go.AddComponent<T>();
-        }
 
         private static readonly List<Action> pendingFills = new List<Action>();
 
@@ -211,123 +204,111 @@ namespace VeldeFen.Highwater.Tests.Exploration
         {
             var l = new Level();
             l.Root = new GameObject("Level");
-            new GameObject("Water") { tag = "Water" }.transform.position = new Vector3(0, 0, 0);
+            new GameObject("Water") { tag = "Water" };
             new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
-            Add<SaveSystem>("Save System");
-            Add<CharactersPool>("Characters Pool");
-            Add<LocationsPool>("Locations Pool");
+            Add<SaveSystem>(Go("Save System"));
+            Add<CharactersPool>(Go("Characters Pool"));
+            Add<LocationsPool>(Go("Locations Pool"));
             new GameObject("Brain", typeof(CinemachineBrain));
-            var dialogue = Add<DialogueSystemController>("Dialogue Manager");
-            l.DialogueUi = ExplorationScene.Fill(Add<HWStandardDialogUI>("Dialogue UI"), 0);
-            foreach (string speaker in new[] { "NPC", "PC" })
+            var dialogue = Add<DialogueSystemController>(Go("Dialogue Manager"));
+            var dialogueUi = Go("Dialogue UI");
+            Bubble Speaker(string speaker)
             {
-                var bubble = Add<Bubble>(speaker + " Bubble", l.DialogueUi);
-                bubble.subtitleText = Text(bubble);
-                bubble.portraitName = Text(bubble);
-                if (speaker == "NPC") l.DialogueUi.npcSubtitlePanel = bubble; else l.DialogueUi.pcSubtitlePanel = bubble;
+                var go = Go(speaker + " Bubble", dialogueUi);
+                return Add<Bubble>(go, "subtitleText", Text(go), "portraitName", Text(go));
             }
-            var buttons = new List<StandardUIResponseButton>();
-            for (int i = 0; i < 2; i++)
+            StandardUIResponseButton Response()
             {
-                var button = Add<DialogResponseButton>("Response", l.DialogueUi);
-                button.button = button.gameObject.AddComponent<Button>();
-                button.label = Text(button);
-                buttons.Add(button);
+                var go = Go("Response", dialogueUi);
+                return Add<DialogResponseButton>(go, "button", go.AddComponent<Button>(), "label", Text(go));
             }
-            l.DialogueUi.responseButtons = buttons.ToArray();
+            l.DialogueUi = Fill(Add<HWStandardDialogUI>(dialogueUi, "npcSubtitlePanel", Speaker("NPC"), "pcSubtitlePanel", Speaker("PC"),
+                "responseButtons", new[] { Response(), Response() }), 0);
             dialogue.dialogueUI = l.DialogueUi;
-            Add<UnityEngine.EventSystems.EventSystem>("Event System");
+            Add<UnityEngine.EventSystems.EventSystem>(Go("Event System"));
 
-            l.Radio = ExplorationScene.Fill(Add<RadioPlayer>("Radio"), 2);
+            l.Radio = Fill(Add<RadioPlayer>(Go("Radio")), 2);
 
-            l.Boat = Add<BoatController>("Boat");
-            var body = l.Boat.gameObject.AddComponent<Rigidbody>();
+            var boat = Go("Boat");
+            l.Boat = boat.AddComponent<BoatController>();
+            var body = boat.AddComponent<Rigidbody>();
             body.mass = 1500;
             body.angularDrag = 1;
-            l.Boat.gameObject.AddComponent<BoxCollider>().size = new Vector3(1.6f, 1, 5);
-            l.Boat.transform.position = new Vector3(0, 0, 0);
-            l.Engine = l.Boat.GetComponent<BoatEngine>();
-            var rudder = Add<Transform>("Rudder", l.Boat);
+            boat.AddComponent<BoxCollider>().size = new Vector3(1.6f, 1, 5);
+            var rudder = Go("Rudder", boat).transform;
             rudder.localPosition = new Vector3(0, -0.2f, -2);
-            l.Engine.Set("rudder", rudder).Set("propeller", Add<Transform>("Propeller", l.Boat)).Set("maxPropellerRotationSpeed", 100f);
-            ExplorationScene.Fill(l.Boat.gameObject.AddComponent<BoatSoundController>(), 0);
-            l.Boat.seats = new List<Transform> { Add<Transform>("0", l.Boat), Add<Transform>("1", l.Boat), Add<Transform>("2", l.Boat) };
-            ExplorationScene.Fill(l.Boat, 0);
+            l.Engine = boat.GetComponent<BoatEngine>().Set("rudder", rudder).Set("propeller", Go("Propeller", boat).transform).Set("maxPropellerRotationSpeed", 100f);
+            Fill(boat.AddComponent<BoatSoundController>(), 0);
+            l.Boat.seats = new List<Transform> { Go("0", boat).transform, Go("1", boat).transform, Go("2", boat).transform };
+            Fill(l.Boat, 0);
 
             l.Leader = Character<PlayableCharacterController>(LeaderId, new Vector3(0, 0, 0));
             l.Leader.gameObject.AddComponent<Driver>();
             l.Companion = Character<CompanionCharacterController>(CompanionId, new Vector3(1, 0, 0));
 
-            l.Dock = Add<Dock>("Dock");
+            l.Dock = Fill(Add<Dock>(Go("Dock"), "groundPosition", new Vector3(0, 0, 5), "dockingBounds", new Bounds(new Vector3(0, 0, -5), new Vector3(10, 4, 10)),
+                "dockingBoundsGround", new Bounds(new Vector3(0, 0, 5), new Vector3(6, 4, 6)), "shouldSave", true), 0, "fastTravel", "cinematicOnUnDock");
             l.Dock.transform.position = new Vector3(0, 0, 20);
-            l.Dock.Set("groundPosition", new Vector3(0, 0, 5)).Set("dockingBounds", new Bounds(new Vector3(0, 0, -5), new Vector3(10, 4, 10)))
-                .Set("dockingBoundsGround", new Bounds(new Vector3(0, 0, 5), new Vector3(6, 4, 6))).Set("shouldSave", true);
-            ExplorationScene.Fill(l.Dock, 0, "fastTravel", "cinematicOnUnDock");
 
-            var exit = Add<LoadSceneArea>("Exit");
+            var exit = Fill(Add<LoadSceneArea>(Go("Exit"), "dockingBounds", new Bounds(Vector3.zero, new Vector3(20, 4, 20)), "sceneToLoad", new GameScene { name = Chapter2 }),
+                0, "exitCinematic", "exitCamera");
             exit.transform.position = new Vector3(0, 0, -200);
-            exit.Set("dockingBounds", new Bounds(Vector3.zero, new Vector3(20, 4, 20))).Set("sceneToLoad", new GameScene { name = ExplorationScene.Chapter2 });
-            ExplorationScene.Fill(exit, 0, "exitCinematic", "exitCamera");
 
-            var cameras = Add<BoatCameras>("Boat Cameras");
-            cameras.boatVirtualCamera = Add<CinemachineFreeLook>("Boat Camera", cameras);
-            cameras.boatReverseVirtualCamera = Add<CinemachineFreeLook>("Boat Reverse Camera", cameras);
-            cameras.Set("boatEngine", l.Engine).Set("boatCamera", cameras.boatVirtualCamera.gameObject.AddComponent<BoatCamera>())
-                .Set("reverseBoatCamera", cameras.boatReverseVirtualCamera.gameObject.AddComponent<BoatCamera>());
-            ExplorationScene.Fill(cameras, 1);
+            var cameras = Add<BoatCameras>(Go("Boat Cameras"));
+            var boatCamera = Go("Boat Camera", cameras.gameObject);
+            var reverseCamera = Go("Boat Reverse Camera", cameras.gameObject);
+            Fill(cameras.Set("boatVirtualCamera", Add<CinemachineFreeLook>(boatCamera)).Set("boatReverseVirtualCamera", Add<CinemachineFreeLook>(reverseCamera))
+                .Set("boatEngine", l.Engine).Set("boatCamera", Add<BoatCamera>(boatCamera)).Set("reverseBoatCamera", Add<BoatCamera>(reverseCamera)), 1);
 
             var level = l.Root;
             l.Manager = level.AddComponent<LevelManager>();
-            var transition = Add<TransitionScreen>("Transition", l.Manager);
+            var transition = Add<TransitionScreen>(Go("Transition", level));
             transition.gameObject.AddComponent<Image>();
-            l.Hud = ExplorationScene.Fill(Add<RealtimeUIManager>("HUD", l.Manager), 2);
-            var compass = Add<CompassUI>("Compass", l.Hud);
-            compass.gameObject.AddComponent<Image>();
-            compass.Set("markers", new List<Image> { Add<Image>("Marker", compass), Add<Image>("Marker", compass) });
-            l.Hud.Set("compassUI", ExplorationScene.Fill(compass, 0));
-            l.Hint = Add<Hint>("Hint", l.Hud).Set("messageText", Add<TMPro.TextMeshProUGUI>("Text", l.Hud));
-            var hints = level.AddComponent<HintManager>().Set("_hint", l.Hint);
-            l.Hud.Set("hintManager", hints);
+            var hud = Go("HUD", level);
+            l.Hud = Fill(Add<RealtimeUIManager>(hud), 2);
+            var compass = Go("Compass", hud);
+            compass.AddComponent<Image>();
+            l.Hud.Set("compassUI", Fill(Add<CompassUI>(compass, "markers", new List<Image> { Add<Image>(Go("Marker", compass)), Add<Image>(Go("Marker", compass)) }), 0));
+            l.Hint = Add<Hint>(Go("Hint", hud), "messageText", Add<TMPro.TextMeshProUGUI>(Go("Text", hud)));
+            l.Hud.Set("hintManager", Add<HintManager>(level, "_hint", l.Hint));
             l.LevelSaver = level.AddComponent<LevelSaver>();
             level.AddComponent<PartyStateSaver>();
-            var realtime = level.AddComponent<RealtimeManager>();
-            realtime.Set("rtUiManager", l.Hud).Set("transitionScreen", transition).Set("putInBoat", true).Set("forbiddenFollowZones", new BoxCollider[0]);
-            ExplorationScene.Fill(realtime, 1, "questmap", "levelStartCinematic");
-            l.Bounds = Add<LevelBounds>("Level Bounds");
-            var area = Add<DriveArea>("Drive Area", l.Bounds);
+            var realtime = Fill(Add<RealtimeManager>(level, "rtUiManager", l.Hud, "transitionScreen", transition, "putInBoat", true), 1, "questmap", "levelStartCinematic");
+            var bounds = Go("Level Bounds");
+            var area = Add<DriveArea>(Go("Drive Area", bounds));
             area.Shape = AreaShape.Circle;
             area.Width = 100;
-            l.Bounds.areas = new List<DriveArea> { area };
-            var banks = ExplorationScene.FillAsset(ScriptableObject.CreateInstance<BanksMap>());
+            l.Bounds = Add<LevelBounds>(bounds, "areas", new List<DriveArea> { area });
+            var banks = FillAsset(ScriptableObject.CreateInstance<BanksMap>());
 
-            var uiPc = ExplorationScene.Fill(Add<UIManagerPC>("UI PC", null, false), 2);
-            ExplorationScene.Fill(Add<TutorialPanel>("Tutorial", uiPc).Set("mandatoryAction", Add<LongClickButton>("Action", uiPc).gameObject.AddComponent<Button>()), 0);
-            var joystick = Add<FloatingJoystick>("Joystick");
-            joystick.Set("background", Add<RectTransform>("Background", joystick));
-            l.Observables = ExplorationScene.Fill(Add<ObservableInfoPanel>("Observable Panel"), 1, "dialogResponder", "inventoryUI");
-            l.Observables.Set("levelManager", l.Manager);
-            l.Collectables = ExplorationScene.FillAsset(ScriptableObject.CreateInstance<CollectablesIconData>());
-            l.Manager.Set("weaponsData", ExplorationScene.FillAsset(ScriptableObject.CreateInstance<WeaponsCollectionMap>()))
-                .Set("boostersData", ExplorationScene.FillAsset(ScriptableObject.CreateInstance<BoostersCollectionMap>()))
-                .Set("attackActionsCollectionMap", ExplorationScene.FillAsset(ScriptableObject.CreateInstance<AttackActionsCollectionMap>()))
-                .Set("collectablesIconData", l.Collectables).Set("observablePanel", l.Observables);
-            l.Manager.Set("boat", l.Boat).Set("leadCharacterId", LeaderId).Set("partyCharacters", new List<string> { CompanionId })
+            var uiPc = Fill(Add<UIManagerPC>(Go("UI PC", null, false)), 2);
+            var action = Go("Action", uiPc.gameObject);
+            Add<LongClickButton>(action);
+            Fill(Add<TutorialPanel>(Go("Tutorial", uiPc.gameObject), "mandatoryAction", action.AddComponent<Button>()), 0);
+            var joystick = Go("Joystick");
+            Add<FloatingJoystick>(joystick, "background", Go("Background", joystick).AddComponent<RectTransform>());
+            l.Observables = Fill(Add<ObservableInfoPanel>(Go("Observable Panel"), "levelManager", l.Manager), 1, "dialogResponder", "inventoryUI");
+            l.Collectables = FillAsset(ScriptableObject.CreateInstance<CollectablesIconData>());
+            l.Manager.Set("weaponsData", FillAsset(ScriptableObject.CreateInstance<WeaponsCollectionMap>()))
+                .Set("boostersData", FillAsset(ScriptableObject.CreateInstance<BoostersCollectionMap>()))
+                .Set("attackActionsCollectionMap", FillAsset(ScriptableObject.CreateInstance<AttackActionsCollectionMap>()))
+                .Set("collectablesIconData", l.Collectables).Set("observablePanel", l.Observables)
+                .Set("boat", l.Boat).Set("leadCharacterId", LeaderId).Set("partyCharacters", new List<string> { CompanionId })
                 .Set("boatCameras", cameras).Set("levelBounds", l.Bounds).Set("banksMap", banks).Set("uiManagerPC", uiPc)
                 .Set("loadSceneAreas", new List<LoadSceneArea> { exit });
-            ExplorationScene.Fill(l.Manager, 2, "levelBounds", "uiManager", "uiManagerPC", "explorationCameraTriggers");
+            Fill(l.Manager, 2, "levelBounds", "uiManager", "uiManagerPC", "explorationCameraTriggers");
 
-            var loader = Add<SceneLoader>("Scene Loader").Set("banksMap", banks).Set("simulateLoadDelay", false);
+            var loader = Add<SceneLoader>(Go("Scene Loader"), "banksMap", banks, "simulateLoadDelay", false);
             ((SceneLoadEvent)l.Manager.Get("sceneLoadEvent")).AddListener(loader.LoadScene);
 
-            l.Actions = ExplorationScene.InputActions();
-            var input = Add<PlayerInput>("Input", l.Manager);
+            l.Actions = InputActions();
+            var input = Add<PlayerInput>(Go("Input", level));
             input.actions = l.Actions;
             input.defaultActionMap = "Exploration";
-            l.Map = Add<QuestMap>("Quest Map", null, false);
-            l.Inventory = Add<InventoryUI>("Inventory", null, false);
+            l.Map = Add<QuestMap>(Go("Quest Map", null, false));
+            l.Inventory = Add<InventoryUI>(Go("Inventory", null, false));
             realtime.Set("questmap", l.Map);
-            var inputManager = level.AddComponent<InputManager>().Set("input", input).Set("questMap", l.Map).Set("inventoryUI", l.Inventory);
-            ExplorationScene.Fill(inputManager, 1, "input");
+            var inputManager = Fill(Add<InputManager>(level, "input", input, "questMap", l.Map, "inventoryUI", l.Inventory), 1);
             var map = l.Actions.FindActionMap("Exploration");
             map["Move"].performed += inputManager.Move;
             map["Move"].canceled += inputManager.Move;
@@ -341,14 +322,12 @@ namespace VeldeFen.Highwater.Tests.Exploration
                 actions["Inventory"].performed += inputManager.OnInventoryPressed;
             }
             extra?.Invoke(l);
-            ExplorationScene.Fill(l.Map, 1);
-            ExplorationScene.Fill(l.Inventory, 1);
+            Fill(l.Map, 1);
+            Fill(l.Inventory, 1);
             return l;
         }
 
-        private static T Add<T>(string name, Component parent = null, bool active = true) where T : Component => ExplorationScene.Add<T>(name, parent, active);
-
-        private static UITextField Text(Component parent) => new UITextField { textMeshProUGUI = Add<TMPro.TextMeshProUGUI>("Text", parent) };
+        private static UITextField Text(GameObject parent) => new UITextField { textMeshProUGUI = Add<TMPro.TextMeshProUGUI>(Go("Text", parent)) };
 
         private static T Character<T>(string id, Vector3 position) where T : BaseCharacter
         {
@@ -358,15 +337,11 @@ namespace VeldeFen.Highwater.Tests.Exploration
             var animator = go.AddComponent<Animator>();
             go.AddComponent<Rigidbody>().isKinematic = true;
             go.AddComponent<BoxCollider>();
-            var c = go.AddComponent<T>();
-            c.navMeshAgent = agent;
-            c.animator = animator;
-            c.Set("character", id);
-            return c;
+            return go.AddComponent<T>().Set("navMeshAgent", agent).Set("animator", animator).Set("character", id);
         }
 
         /// <summary>Loads the level as the scene of that name and runs its first frames.</summary>
-        public static Level Load(string scene = ExplorationScene.Chapter1, Action<Level> extra = null)
+        public static Level Load(string scene = Chapter1, Action<Level> extra = null)
         {
             Level l = null;
             ExplorationScene.Load(scene, () => l = Build(extra));

@@ -23,12 +23,12 @@ namespace VeldeFen.Highwater.Tests.Exploration
 
         private static CommonObservable Book(Level l)
         {
-            var book = ExplorationScene.Add<CommonObservable>("Book");
+            var book = Add<CommonObservable>(Go("Book"));
             book.transform.position = new Vector3(10, 0, 25);
             book.itemTitle = "ch1_book_title";
             book.flavorText = "ch1_book_lore";
             book.mandatoryQuest.quest = "Chapter_01/ReadTheBook";
-            ExplorationScene.Fill(book, 0);
+            Fill(book, 0);
             var db = DialogueManager.databaseManager.DefaultDatabase;
             db.items.Add(new Item { Name = "Chapter_01/ReadTheBook", Description = "Read the old book", State = QuestState.Active });
             l.Collectables.Set("collectablesIconPairs", new List<CollectablesIconData.CollectablesIconPair> { new CollectablesIconData.CollectablesIconPair { id = "ch1_book_title" } });
@@ -38,7 +38,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
         [Fact]
         public void Job13_Interact_ObservableShowsHintPanelAndCompletesItsQuest()
         {
-            ExplorationScene.NewGame();
+            NewGame();
             CommonObservable book = null;
             var level = Level.Load(extra: l => book = Book(l));
             QuestLog.SetQuestState("Chapter_01/ReadTheBook", QuestState.Active);
@@ -68,11 +68,11 @@ namespace VeldeFen.Highwater.Tests.Exploration
             AchievementTrigger trigger = null;
             var level = Level.Load(extra: l =>
             {
-                var prefab = ExplorationScene.Add<SteamPlatform>("Steam Platform Prefab");
+                var prefab = Add<SteamPlatform>(Go("Steam Platform Prefab"));
                 var platform = new Platform().Set("target", SocialPlatformTarget.Steam).Set("prefab", prefab);
                 var platforms = ScriptableObject.CreateInstance<SocialPlatforms>().Set("platforms", new List<Platform> { platform });
-                ExplorationScene.Add<AchievementManager>("Achievements").Set("socialPlatforms", platforms);
-                trigger = ExplorationScene.Add<AchievementTrigger>("Ferris Wheel").Set("tagToTrigger", "Player").Set("achievementId", AchievementId.Hurricane);
+                Add<AchievementManager>(Go("Achievements"), "socialPlatforms", platforms);
+                trigger = Add<AchievementTrigger>(Go("Ferris Wheel"), "tagToTrigger", "Player", "achievementId", AchievementId.Hurricane);
                 trigger.transform.position = new Vector3(0, 0, 8);
                 trigger.gameObject.AddComponent<BoxCollider>().isTrigger = true;
                 l.Leader.tag = "Player";

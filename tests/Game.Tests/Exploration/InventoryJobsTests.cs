@@ -19,13 +19,13 @@ namespace VeldeFen.Highwater.Tests.Exploration
     {
         private static InventoryItem Slot(string name, Component parent, InventoryIconHolder icons)
         {
-            var slot = ExplorationScene.Add<InventoryItem>(name, parent, false).Set("iconHolder", icons);
+            var slot = Add<InventoryItem>(Go(name, parent.gameObject, false), "iconHolder", icons);
             slot.gameObject.AddComponent<Button>().onClick.AddPersistentListener(slot, nameof(InventoryItem.OnSelectedItem));
             slot.gameObject.AddComponent<ScrollMoveButton>();
-            return ExplorationScene.Fill(slot, 0);
+            return Fill(slot, 0);
         }
 
-        private static RectTransform Content(ScrollRect scroll) => scroll.content = ExplorationScene.Add<RectTransform>("Content", scroll);
+        private static RectTransform Content(ScrollRect scroll) => scroll.content = Go("Content", scroll.gameObject).AddComponent<RectTransform>();
 
         private static void Click(Component target) =>
             ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
@@ -33,7 +33,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
         [Fact]
         public void Job22_Inventory_MovesAWeaponAndABoosterFromStockToACharacter()
         {
-            ExplorationScene.NewGame();
+            NewGame();
             SaveSystemValues.IsNewGame = true;
             var crowbar = new WeaponInventoryDedicated { Weapon = WeaponItemType.Crowbar, AttackActions = { new AttackActionTypeDedicated() } };
             var harpoon = new WeaponInventoryDedicated { Weapon = WeaponItemType.Harpoon, EquiptableByCharacters = { Level.CompanionId } };
@@ -43,26 +43,25 @@ namespace VeldeFen.Highwater.Tests.Exploration
             Button boostersTab = null;
             var level = Level.Load(extra: l =>
             {
-                var icons = ExplorationScene.FillAsset(ScriptableObject.CreateInstance<InventoryIconHolder>());
+                var icons = FillAsset(ScriptableObject.CreateInstance<InventoryIconHolder>());
                 ((System.Collections.IList)icons.Get("weaponIcons")).Add(new InventoryIconHolder.WeaponIcon());
                 var start = ScriptableObject.CreateInstance<CharacterInventoryData>().Set("_items", new List<CharacterInventoryDataItem>
                 {
                     new CharacterInventoryDataItem { CharacterId = Level.LeaderId, boosterItems = { tea } },
                     new CharacterInventoryDataItem { CharacterId = Level.CompanionId },
                 });
-                inventory = ExplorationScene.Add<Inventory>("Inventory Data").Set("inventoryDataSo", start);
+                inventory = Add<Inventory>(Go("Inventory Data"), "inventoryDataSo", start);
 
                 var ui = l.Inventory.Set("_levelManager", l.Manager).Set("_inventorySaver", inventory.gameObject.AddComponent<InventorySaver>());
-                var row = ExplorationScene.Add<CharacterInventoryItem>("Character", ui, false);
+                var row = Add<CharacterInventoryItem>(Go("Character", ui.gameObject, false), "characterIconsData", FillAsset(ScriptableObject.CreateInstance<CharacterIconsData>()));
                 row.inventoryItems = new List<InventoryItem> { Slot("Slot 1", row, icons), Slot("Slot 2", row, icons) };
-                row.Set("characterIconsData", ExplorationScene.FillAsset(ScriptableObject.CreateInstance<CharacterIconsData>()));
                 row.gameObject.AddComponent<Button>().onClick.AddPersistentListener(row, nameof(CharacterInventoryItem.OnCharacterSelected));
-                ExplorationScene.Fill(row, 0);
-                boostersTab = ExplorationScene.Add<Button>("Boosters", ui);
+                Fill(row, 0);
+                boostersTab = Go("Boosters", ui.gameObject).AddComponent<Button>();
                 boostersTab.onClick.AddPersistentListener(ui, nameof(InventoryUI.ShowBoosters));
-                var characters = ExplorationScene.Add<ScrollRect>("Characters", ui);
-                var own = ExplorationScene.Add<ScrollRect>("Character Items", ui);
-                var stock = ExplorationScene.Add<MoveScrollRect>("Stock", ui);
+                var characters = Go("Characters", ui.gameObject).AddComponent<ScrollRect>();
+                var own = Go("Character Items", ui.gameObject).AddComponent<ScrollRect>();
+                var stock = Go("Stock", ui.gameObject).AddComponent<MoveScrollRect>();
                 Content(characters);
                 Content(own);
                 Content(stock);

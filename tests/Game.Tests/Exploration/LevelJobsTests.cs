@@ -13,7 +13,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
         [Fact]
         public void Job10_StartLevel_NewGameSavesAndSeatsThePartyInTheBoat()
         {
-            ExplorationScene.NewGame();
+            NewGame();
 
             var level = Level.Load();
 
@@ -21,14 +21,14 @@ namespace VeldeFen.Highwater.Tests.Exploration
             Assert.True(level.Leader.IsInBoat());
             Assert.True(level.Boat.CanDock());
             Assert.Equal(new[] { Level.LeaderId, Level.CompanionId, "" }, level.Boat.GetBoatPassangers());
-            Assert.Equal(ExplorationScene.Chapter1, SaveSystem.storer.RetrieveSavedGameData(0).sceneName);
+            Assert.Equal(Chapter1, SaveSystem.storer.RetrieveSavedGameData(0).sceneName);
             Assert.True(SaveSystem.HasSavedGameInSlot(1));
         }
     
         [Fact]
         public void Job11_SailTheBoat_ThrottlesAndTurnsBackAtTheLevelBounds()
         {
-            ExplorationScene.NewGame();
+            NewGame();
             var level = Level.Load();
 
             level.Action("Move").Trigger(new Vector2(0, 1));
@@ -56,7 +56,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
         [Fact]
         public void Job12_DockAndWalk_PartyLeavesTheBoatAndFollowsTheLeader()
         {
-            ExplorationScene.NewGame();
+            NewGame();
             var level = Level.Load();
 
             level.Boat.transform.position = new Vector3(0, 0, 14);
@@ -90,10 +90,10 @@ namespace VeldeFen.Highwater.Tests.Exploration
         [Fact]
         public void Job16_LevelTransition_LoadsNextScene()
         {
-            ExplorationScene.NewGame();
+            NewGame();
             var level = Level.Load();
             Level next = null;
-            ExplorationScene.Register(ExplorationScene.Chapter2, () => next = Level.Build());
+            Register(Chapter2, () => next = Level.Build());
 
             level.Boat.transform.position = new Vector3(0, 0, -200);
             EngineLoop.Run(10);
@@ -103,22 +103,22 @@ namespace VeldeFen.Highwater.Tests.Exploration
             EngineLoop.RunUntil(() => next != null, 600);
             EngineLoop.Run(10);
 
-            Assert.Equal(ExplorationScene.Chapter2, SceneManager.GetActiveScene().name);
+            Assert.Equal(Chapter2, SceneManager.GetActiveScene().name);
             Assert.True(next.Leader.IsInBoat());
-            Assert.Equal(ExplorationScene.Chapter2, SaveSystem.storer.RetrieveSavedGameData(0).sceneName);
+            Assert.Equal(Chapter2, SaveSystem.storer.RetrieveSavedGameData(0).sceneName);
         }
     
         [Fact]
         public void Job20_SaveAndLoad_SaversRestoreTheDockedParty()
         {
-            ExplorationScene.NewGame();
+            NewGame();
             var level = Level.Load();
             level.DockBoat();
             level.Leader.transform.position = new Vector3(3, 0, 27);
             level.LevelSaver.JustSaveGame();
 
             Level loaded = null;
-            ExplorationScene.Register(ExplorationScene.Chapter1, () => loaded = Level.Build());
+            Register(Chapter1, () => loaded = Level.Build());
             SaveSystemValues.LoadGame();
             EngineLoop.Run(30);
 

@@ -14,28 +14,25 @@ namespace VeldeFen.Highwater.Tests.Exploration
         [Fact]
         public void Job14_Photo_TakenPictureShowsInTheGallery()
         {
-            ExplorationScene.NewGame();
+            NewGame();
             CameraUI cameraUi = null;
             PhotoshootObservable shoot = null;
             PhotoPanel gallery = null;
             FullPhotoPanel full = null;
             var level = Level.Load(extra: l =>
             {
-                shoot = ExplorationScene.Add<PhotoshootObservable>("Ferris Wheel Photo").Set("photoName", "FerrisWheel")
-                    .Set("photoCamera", ExplorationScene.Add<CinemachineVirtualCamera>("Photo Camera"));
+                shoot = Fill(Add<PhotoshootObservable>(Go("Ferris Wheel Photo"), "photoName", "FerrisWheel", "photoCamera", Add<CinemachineVirtualCamera>(Go("Photo Camera"))),
+                    0, "_photoPosingPlayable");
                 shoot.transform.position = new Vector3(10, 0, 25);
-                ExplorationScene.Fill(shoot, 0, "_photoPosingPlayable");
-                cameraUi = ExplorationScene.Add<CameraUI>("Camera UI").Set("_realtimeUIManager", l.Hud);
+                cameraUi = Fill(Add<CameraUI>(Go("Camera UI"), "_realtimeUIManager", l.Hud), 0);
                 cameraUi.gameObject.AddComponent<GraphicRaycaster>();
-                ExplorationScene.Fill(cameraUi, 0);
                 l.Actions.FindAction("TakePhoto").performed += cameraUi.Interact;
 
-                gallery = ExplorationScene.Add<PhotoPanel>("Photos", null, false);
-                var cell = ExplorationScene.Add<CollectablesPanelItem>("Cell", gallery, false);
+                var photos = Go("Photos", null, false);
+                var cell = Add<CollectablesPanelItem>(Go("Cell", photos, false));
                 cell.gameObject.AddComponent<Image>();
-                full = ExplorationScene.Fill(ExplorationScene.Add<FullPhotoPanel>("Full Photo", null, false), 0);
-                gallery.Set("cellItemTemplate", ExplorationScene.Fill(cell, 0)).Set("fullPhotoPanel", full);
-                ExplorationScene.Fill(gallery, 1);
+                full = Fill(Add<FullPhotoPanel>(Go("Full Photo", null, false)), 0);
+                gallery = Fill(Add<PhotoPanel>(photos, "cellItemTemplate", Fill(cell, 0), "fullPhotoPanel", full), 1);
             });
             level.DockBoat();
 

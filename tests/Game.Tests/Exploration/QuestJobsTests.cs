@@ -20,7 +20,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
         [Fact]
         public void Job17_Quests_CompletionPlaysItsConversationAndShowsOnTheMap()
         {
-            ExplorationScene.NewGame();
+            NewGame();
             QuestMap map = null;
             MapPositions icons = null;
             var level = Level.Load(extra: l =>
@@ -34,19 +34,17 @@ namespace VeldeFen.Highwater.Tests.Exploration
                 talk.dialogueEntries.Add(new DialogueEntry { id = 4, ActorID = 2, DialogueText = "Got it!", Sequence = "", conditionsString = "", userScript = "Variable[\"FuelLine\"] = true" });
                 db.conversations.Add(talk);
 
-                var fuel = ExplorationScene.Add<QuestCollectable>("Fuel");
+                var fuel = Fill(Add<QuestCollectable>(Go("Fuel"), "mandatoryQuest",
+                    new QuestConversationItem { quest = "Ch1/FindFuel", conversation = "Ch1/FuelFound", entry = "Got it!", questToUnlock = "Ch1/GoHome" }), 0, "collectableBoatSaver");
                 fuel.transform.position = new Vector3(10, 0, 25);
-                fuel.mandatoryQuest = new QuestConversationItem { quest = "Ch1/FindFuel", conversation = "Ch1/FuelFound", entry = "Got it!", questToUnlock = "Ch1/GoHome" };
-                ExplorationScene.Fill(fuel, 0, "collectableBoatSaver");
-                var info = ExplorationScene.Add<FlavourDialogResponder>("Quest Info Dialog");
-                info.Set("activationTriger", info.gameObject.AddComponent<DialogueSystemTrigger>());
-                l.Manager.Set("questInfoDialogResponder", ExplorationScene.Fill(info, 1, "dialogCamera"));
+                var info = Go("Quest Info Dialog");
+                l.Manager.Set("questInfoDialogResponder", Fill(Add<FlavourDialogResponder>(info, "activationTriger", info.AddComponent<DialogueSystemTrigger>()), 1, "dialogCamera"));
 
                 var quests = ScriptableObject.CreateInstance<LevelQuestData>().Set("levelQuestList", new List<LevelQuestPair>
                 {
                     new LevelQuestPair
                     {
-                        scene = ExplorationScene.Chapter1, mapOrientationAngle = 90,
+                        scene = Chapter1, mapOrientationAngle = 90,
                         markers = new List<LevelQuestMarker>
                         {
                             new LevelQuestMarker { mapMarkerPos = new Vector2(0, 0), worldMarkerPos = new Vector3(0, 0, 0) },
@@ -56,10 +54,10 @@ namespace VeldeFen.Highwater.Tests.Exploration
                         optionalQuests = new List<QuestConversationItem> { Quest("Ch1/Secret") },
                     },
                 });
-                icons = ExplorationScene.Fill(ExplorationScene.Add<MapPositions>("Positions", l.Map), 0);
+                icons = Fill(Add<MapPositions>(Go("Positions", l.Map.gameObject)), 0);
                 map = l.Map.Set("levelQuestData", quests).Set("mapPositions", icons)
-                    .Set("iconsData", ExplorationScene.FillAsset(ScriptableObject.CreateInstance<CharacterIconsData>()));
-                map.Set("questTaskPrefab", ExplorationScene.Fill(ExplorationScene.Add<QuestTask>("Task", map, false), 0));
+                    .Set("iconsData", FillAsset(ScriptableObject.CreateInstance<CharacterIconsData>()))
+                    .Set("questTaskPrefab", Fill(Add<QuestTask>(Go("Task", l.Map.gameObject, false)), 0));
             });
             QuestLog.SetQuestState("Ch1/FindFuel", QuestState.Active);
             level.DockBoat();

@@ -25,7 +25,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
         [Fact]
         public void Job19_Radio_PlaysWithSubtitlesPausesAshoreAndKeepsItsProgress()
         {
-            ExplorationScene.NewGame();
+            NewGame();
             var level = Level.Load(extra: Episode);
             EngineLoop.Run(120);
 
@@ -42,7 +42,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
             Assert.InRange(pausedAt, 2f, 2.5f);
 
             Level loaded = null;
-            ExplorationScene.Register(ExplorationScene.Chapter1, () => { loaded = Level.Build(Episode); });
+            Register(Chapter1, () => loaded = Level.Build(Episode));
             SaveSystemValues.LoadGame();
             EngineLoop.Run(30);
 
