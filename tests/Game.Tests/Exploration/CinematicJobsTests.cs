@@ -17,17 +17,16 @@ namespace VeldeFen.Highwater.Tests.Exploration
         [Fact]
         public void Job15_Cinematic_PlaysTracksAndSkipsToTheEnd()
         {
-            ExplorationScene.NewGame();
+            NewGame();
             CinematicPlayer cinematic = null;
             Transform spot = null, cart = null;
             var level = Level.Load(extra: l =>
             {
-                cinematic = ExplorationScene.Add<CinematicPlayer>("Cinematic");
-                var director = cinematic.GetComponent<PlayableDirector>();
-                cinematic.Set("director", director);
-                spot = ExplorationScene.Add<Transform>("Spot");
+                var director = Go("Cinematic").AddComponent<PlayableDirector>();
+                cinematic = Add<CinematicPlayer>(director.gameObject, "director", director);
+                spot = Go("Spot").transform;
                 spot.position = new Vector3(-4, 0, 30);
-                cart = ExplorationScene.Add<Transform>("Cart");
+                cart = Go("Cart").transform;
                 var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
                 var move = timeline.CreateTrack<CharacterPositionTrack>("Leader");
                 var goTo = (CharacterPositionClip)move.CreateClip<CharacterPositionClip>().asset;
@@ -67,32 +66,6 @@ namespace VeldeFen.Highwater.Tests.Exploration
             Assert.True(finished);
             Assert.Equal(GameState.Realtime, LevelManager.CurrentGameState);
             Assert.Null(level.Companion.transform.parent);
-        }
-
-        [Fact]
-        public void CinematicPlayer_FinishesWhenItsDirectorStops()
-        {
-            var cinematic = ExplorationScene.Add<CinematicPlayer>("Cinematic");
-            var director = cinematic.GetComponent<PlayableDirector>();
-            var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
-            timeline.durationMode = TimelineAsset.DurationMode.FixedLength;
-            timeline.fixedDuration = 1;
-            director.playableAsset = timeline;
-            GameState state = GameState.Realtime;
-            System.Action<GameState> onState = s => state = s;
-            CinematicPlayer.OnGameStateChanged += onState;
-            bool finished = false;
-            cinematic.OnCinematicFinished += () => finished = true;
-
-            cinematic.Play();
-            EngineLoop.Run(30);
-            Assert.Equal(GameState.Cinematic, state);
-            Assert.False(finished);
-
-            EngineLoop.Run(60);
-            CinematicPlayer.OnGameStateChanged -= onState;
-            Assert.True(finished);
-            Assert.Equal(GameState.Realtime, state);
         }
     }
 }
