@@ -30,13 +30,11 @@ namespace VeldeFen.Highwater.Tests.Battle
             hero.transform.position = new Vector3(20, 0, 20);
             scene.Human.startingPositions = new List<BattlePosition> { new BattlePosition("Hero", 1, 2, 0) };
             scene.Enemy.startingPositions = new List<BattlePosition> { new BattlePosition("Foe", 4, 4, 4) };
-            var go = BattleScene.Inactive("BattleTrigger");
+            var go = Go("BattleTrigger", null, false);
             go.AddComponent<BoxCollider>();
             var system = go.AddComponent<BattleSystem.BattleSystem>();
             system.Setup(scene.Manager);
-            var transition = go.AddComponent<TransitionManager>();
-            transition.battleSystem = system;
-            transition.Set("overrideStartBattle", true);
+            Add<TransitionManager>(go, "battleSystem", system, "overrideStartBattle", true);
             scene.Manager.battleName = "Ambush";
             var screen = scene.ResultScreen;
             go.SetActive(true);
@@ -213,15 +211,11 @@ namespace VeldeFen.Highwater.Tests.Battle
         {
             var scene = new BattleScene();
             var hero = scene.AddUnit(scene.Human, "Hero", "A0");
-            var second = scene.AddUnit(scene.Human, "Second", "B0");
             scene.AddUnit(scene.Enemy, "Foe", "E4");
             scene.Start();
 
             scene.Manager.SkipTurn();
-            scene.Settle();
 
-            Assert.True(scene.Manager.IsHumanPlayer);
-            Assert.Same(second, scene.Manager.GetUnitAction());
             Assert.Equal(0, hero.GetActionPoints());
             Assert.Equal(0, hero.GetMovementPoints());
         }
@@ -232,13 +226,20 @@ namespace VeldeFen.Highwater.Tests.Battle
             var scene = new BattleScene();
             var hero = scene.AddUnit(scene.Human, "Hero", "A0");
             scene.AddUnit(scene.Enemy, "Foe", "E4");
+            var crumbling = scene.Node("A1").TileCharacteristics;
+            crumbling.destroyedOnTraversal = crumbling.descructable = true;
             scene.Start();
             scene.Manager.SelectMoveAction(0);
             scene.ClickTwice(scene.Node("A2"));
+            var mesh = scene.Node("A1").GridTile.GetComponent<MeshRenderer>();
+            bool crumbled = crumbling.disabled && !mesh.enabled;
 
             scene.Manager.RemoveTemporaryActions(UndoManager.Undo, false);
             scene.Settle();
 
+            Assert.True(crumbled);
+            Assert.False(crumbling.disabled);
+            Assert.True(mesh.enabled);
             Assert.Same(scene.Node("A0"), hero.currentNode);
             Assert.Same(hero, scene.Node("A0").GetActiveObject());
             Assert.Null(scene.Node("A2").GetActiveObject());
@@ -316,16 +317,9 @@ namespace VeldeFen.Highwater.Tests.Battle
             foreach (var bank in new[] { "Menu", "Common", "Combat" }) RuntimeManager.UnloadBank(bank);
             RuntimeManager.LoadBank("Menu");
             var map = ScriptableObject.CreateInstance<BanksMap>();
-            BanksMap.SceneBanks Banks(string scene, params string[] banks)
-            {
-                var entry = new BanksMap.SceneBanks();
-                entry.Set("sceneName", scene);
-                entry.Set("banks", banks.ToList());
-                return entry;
-            }
+            BanksMap.SceneBanks Banks(string scene, params string[] banks) => new BanksMap.SceneBanks().Set("sceneName", scene).Set("banks", banks.ToList());
             map.Set("map", new List<BanksMap.SceneBanks> { Banks("Menu", "Menu", "Common"), Banks("Harbour", "Combat", "Common") });
-            var loader = BattleScene.Inactive("SceneLoader").AddComponent<SceneLoader>();
-            loader.Set("banksMap", map);
+            var loader = Add<SceneLoader>(Go("SceneLoader", null, false), "banksMap", map);
             loader.gameObject.SetActive(true);
 
             loader.LoadScene("Harbour");

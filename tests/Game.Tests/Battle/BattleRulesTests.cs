@@ -6,7 +6,6 @@ using VeldeFen.Highwater.BattleSystem.Grid;
 using VeldeFen.Highwater.BattleSystem.Props;
 using VeldeFen.Highwater.BattleSystem.Traits;
 using VeldeFen.Highwater.BattleSystem.AI.Queries;
-using VeldeFen.Highwater.BattleSystem.UndoSystem;
 using VeldeFen.Highwater.BattleSystem.Units;
 using Xunit;
 
@@ -78,30 +77,6 @@ namespace VeldeFen.Highwater.Tests.Battle
 
             Assert.Equal(foeHealthAfter, foe.GetHealthPoints());
             if (cover != null) Assert.Equal(!destroyable, scene.Node(cover).GetActiveObject() == (object)halfCover);
-        }
-
-        /// <summary>Undo after a move over a crumbling tile restores the tile along with the unit.</summary>
-        [Fact]
-        public void Undo_RestoresTileThatCrumbledUnderTheMove()
-        {
-            var scene = new BattleScene();
-            var hero = scene.AddUnit(scene.Human, "Hero", "A0");
-            scene.AddUnit(scene.Enemy, "Foe", "E4");
-            var crumbling = scene.Node("A1").TileCharacteristics;
-            crumbling.destroyedOnTraversal = crumbling.descructable = true;
-            scene.Start();
-            scene.Manager.SelectMoveAction(0);
-            scene.ClickTwice(scene.Node("A2"));
-            var mesh = scene.Node("A1").GridTile.GetComponent<MeshRenderer>();
-            bool crumbled = crumbling.disabled && !mesh.enabled;
-
-            scene.Manager.RemoveTemporaryActions(UndoManager.Undo, false);
-            scene.Settle();
-
-            Assert.True(crumbled);
-            Assert.False(crumbling.disabled);
-            Assert.True(mesh.enabled);
-            Assert.Same(scene.Node("A0"), hero.currentNode);
         }
 
         [Theory]

@@ -46,8 +46,6 @@ namespace VeldeFen.Highwater.Tests.Battle
         public readonly Healthbars Healthbars;
         public readonly GameresultScreen ResultScreen;
 
-        /// <summary>What the game wrote to the error console (exceptions caught by the frame loop); still echoed there.</summary>
-
         public BattleScene(int width = 5, int length = 5)
         {
             var shared = Go("Shared", null, false);
@@ -286,13 +284,6 @@ namespace VeldeFen.Highwater.Tests.Battle
             Manager.OnNodeClick(node);
             EngineLoop.Frame();
             Settle();
-        }
-
-        public static GameObject Inactive(string name)
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            return go;
         }
     }
 
