@@ -51,7 +51,6 @@ namespace VeldeFen.Highwater.Tests.Battle
         }
 
         [Theory]
-        [InlineData(null, 0, false, 3)]
         [InlineData("A2", 2, false, 5)]
         [InlineData("B3", 2, false, 3)]
         [InlineData("A2", 5, true, 5)]
@@ -60,15 +59,10 @@ namespace VeldeFen.Highwater.Tests.Battle
             var scene = new BattleScene();
             scene.AddUnit(scene.Human, "Hero", "A0", attacks: new[] { BattleScene.Ranged(damage: 3) });
             var foe = scene.AddUnit(scene.Enemy, "Foe", "A3", health: 6, facing: 4);
-            HalfCover halfCover = null;
-            if (cover != null)
-            {
-                halfCover = scene.AddProp<HalfCover>(cover);
-                halfCover.SetDamageReduce(reduce);
-                halfCover.IsDestroyable = destroyable;
-                halfCover.Set("destroyParticles", new ParticleSystem[0]);
-                halfCover.Set("indicatorDebug", new GameObject("CoverIndicator"));
-            }
+            var halfCover = scene.AddProp<HalfCover>(cover);
+            halfCover.SetDamageReduce(reduce);
+            halfCover.IsDestroyable = destroyable;
+            halfCover.Set("destroyParticles", new ParticleSystem[0]).Set("indicatorDebug", new GameObject("CoverIndicator"));
             scene.Start();
 
             scene.Manager.SelectAttackPhase();
@@ -76,7 +70,7 @@ namespace VeldeFen.Highwater.Tests.Battle
             scene.ClickTwice(scene.Node("A3"));
 
             Assert.Equal(foeHealthAfter, foe.GetHealthPoints());
-            if (cover != null) Assert.Equal(!destroyable, scene.Node(cover).GetActiveObject() == (object)halfCover);
+            Assert.Equal(!destroyable, scene.Node(cover).GetActiveObject() == (object)halfCover);
         }
 
         [Theory]

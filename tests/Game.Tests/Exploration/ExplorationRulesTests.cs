@@ -113,19 +113,12 @@ namespace VeldeFen.Highwater.Tests.Exploration
             QuestLog.SetQuestState("Ch1/OpenGate", QuestState.Active);
             DialogueLua.SetVariable("HasKey", hasKey);
             bool lockedPlayed = false, openedPlayed = false;
-            CinematicPlayer.CinematicFinishedPlaying += Played;
-            void Played(CinematicPlayer c) { lockedPlayed |= c == locked; openedPlayed |= c == opened; }
+            locked.OnCinematicFinished += () => lockedPlayed = true;
+            opened.OnCinematicFinished += () => openedPlayed = true;
             level.DockBoat();
-            try
-            {
-                level.WalkRight();
-                level.Press("Interact");
-                EngineLoop.Run(60);
-            }
-            finally
-            {
-                CinematicPlayer.CinematicFinishedPlaying -= Played;
-            }
+            level.WalkRight();
+            level.Press("Interact");
+            EngineLoop.Run(60);
 
             Assert.Equal(!hasKey, gate.IsActive);
             Assert.Equal(hasKey ? QuestState.Success : QuestState.Active, QuestLog.GetQuestState("Ch1/OpenGate"));
@@ -218,19 +211,11 @@ namespace VeldeFen.Highwater.Tests.Exploration
             });
             DialogueLua.SetVariable("MetGuard", metTheGuard);
             var played = new List<string>();
-            void Played(CinematicPlayer c) => played.Add(c.name);
-            CinematicPlayer.CinematicFinishedPlaying += Played;
+            foreach (var cinematic in new[] { ride, guard, up }) cinematic.OnCinematicFinished += () => played.Add(cinematic.name);
             level.DockBoat();
-            try
-            {
-                level.WalkRight();
-                level.Press("Interact");
-                EngineLoop.Run(180);
-            }
-            finally
-            {
-                CinematicPlayer.CinematicFinishedPlaying -= Played;
-            }
+            level.WalkRight();
+            level.Press("Interact");
+            EngineLoop.Run(180);
 
             Assert.Equal(metTheGuard ? new[] { "Ride", "Guard", "Up" } : new[] { "Ride", "Up" }, played);
         }

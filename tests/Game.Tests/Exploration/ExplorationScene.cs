@@ -132,14 +132,6 @@ namespace VeldeFen.Highwater.Tests.Exploration
             });
         }
 
-        /// <summary>Registers the scene's builder and loads it, as the game loads a scene by name.</summary>
-        public static void Load(string scene, Action build)
-        {
-            Register(scene, build);
-            SceneManager.LoadScene(scene);
-            EngineLoop.Frame();
-        }
-
         /// <summary>The input asset the scene's PlayerInput holds, with the actions the handlers read.</summary>
         public static InputActionAsset InputActions()
         {
@@ -344,8 +336,9 @@ namespace VeldeFen.Highwater.Tests.Exploration
         public static Level Load(string scene = Chapter1, Action<Level> extra = null)
         {
             Level l = null;
-            ExplorationScene.Load(scene, () => l = Build(extra));
-            EngineLoop.Run(10);
+            Register(scene, () => l = Build(extra));
+            SceneManager.LoadScene(scene);
+            EngineLoop.Run(11);
             return l;
         }
 

@@ -59,10 +59,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
             NewGame();
             var level = Level.Load();
 
-            level.Boat.transform.position = new Vector3(0, 0, 14);
-            EngineLoop.Run(5);
-            level.Press("Interact");
-            EngineLoop.Run(2);
+            level.DockBoat();
 
             Assert.False(level.Leader.IsInBoat());
             Assert.False(level.Boat.CanDock());

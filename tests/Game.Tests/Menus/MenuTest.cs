@@ -43,8 +43,6 @@ namespace VeldeFen.Highwater.Tests.Menus
 
         protected static string Scene => SceneManager.GetActiveScene().name;
 
-        protected const string Chapter1 = "Chapter_01_SunriseOverTheWasteland";
-
         protected static void StartGame()
         {
             SceneManager.LoadScene("Splash");
