@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using VeldeFen.Highwater.BattleSystem;
 using VeldeFen.Highwater.BattleSystem.BattleItems;
 using VeldeFen.Highwater.BattleSystem.Grid;
 using VeldeFen.Highwater.BattleSystem.Props;

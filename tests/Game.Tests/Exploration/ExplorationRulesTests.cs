@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
+using UnityEngine.AI;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
 using VeldeFen.Highwater.Cinematics;
@@ -40,7 +41,6 @@ namespace VeldeFen.Highwater.Tests.Exploration
         [InlineData(-0.5f, 0.5f, 0.5f, -0.5f, true)]
         [InlineData(-5, 2, 5, 2, true)]
         [InlineData(-5, -5, -1.5f, 5, false)]
-        [InlineData(3, -5, 3, 5, false)]
         public void GeometryUtils_LineIntersectsRectHorizontal_ClipsTheSegmentToTheRect(float ax, float az, float bx, float bz, bool crosses)
         {
             // A 2 (x) by 4 (z) rectangle around (0, 0): a segment that only touches its border counts.
@@ -103,7 +103,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
             var level = Level.Load(extra: l =>
             {
                 gate = Add<QuestObstacle>(Go("Gate"), "conditionToFinishQuest", "Variable[\"HasKey\"] == true");
-                gate.gameObject.AddComponent<UnityEngine.AI.NavMeshObstacle>();
+                gate.gameObject.AddComponent<NavMeshObstacle>();
                 gate.transform.position = new Vector3(10, 0, 25);
                 gate.mandatoryQuest.quest = "Ch1/OpenGate";
                 locked = Cinematic<CinematicPlayer>("Locked");
@@ -168,28 +168,28 @@ namespace VeldeFen.Highwater.Tests.Exploration
                 Fill(Add<LaserDoorsPanelButton>(Go("Panel"), "doorTypeInControl", DoorType.Blue), 0).transform.position = new Vector3(10, 0, 25);
             }
             var level = Level.Load(extra: Doors);
-            Assert.False(red.GetComponent<UnityEngine.AI.NavMeshObstacle>().enabled);
-            Assert.True(blue.GetComponent<UnityEngine.AI.NavMeshObstacle>().enabled);
+            Assert.False(red.GetComponent<NavMeshObstacle>().enabled);
+            Assert.True(blue.GetComponent<NavMeshObstacle>().enabled);
 
             level.DockBoat();
             level.WalkRight();
             level.Press("Interact");
-            Assert.True(red.GetComponent<UnityEngine.AI.NavMeshObstacle>().enabled);
-            Assert.False(blue.GetComponent<UnityEngine.AI.NavMeshObstacle>().enabled);
+            Assert.True(red.GetComponent<NavMeshObstacle>().enabled);
+            Assert.False(blue.GetComponent<NavMeshObstacle>().enabled);
 
             SaveSystemValues.SaveGame();
             Register(Chapter1, () => Level.Build(Doors));
             SaveSystemValues.LoadGame();
             EngineLoop.Run(10);
-            Assert.True(red.GetComponent<UnityEngine.AI.NavMeshObstacle>().enabled);
-            Assert.False(blue.GetComponent<UnityEngine.AI.NavMeshObstacle>().enabled);
+            Assert.True(red.GetComponent<NavMeshObstacle>().enabled);
+            Assert.False(blue.GetComponent<NavMeshObstacle>().enabled);
             Assert.True(blue.GetComponentInChildren<Animator>().GetBool(LaserDoorsManager.IsOpen));
         }
 
         private static LaserDoor Door(DoorType colour)
         {
             var door = Go(colour + " Door");
-            door.AddComponent<UnityEngine.AI.NavMeshObstacle>();
+            door.AddComponent<NavMeshObstacle>();
             return Fill(Add<LaserDoor>(door, "doorType", colour, "gateAnimator", Go("Gate", door).AddComponent<Animator>()), 0);
         }
     

@@ -82,8 +82,6 @@ namespace VeldeFen.Highwater.Tests.Exploration
             }
         }
 
-        private static bool IsGame(Type type) => type.Assembly.GetName().Name == "Game";
-
         private static object Create(Type type, string name, Transform parent, int depth, int nest)
         {
             if (type == typeof(string)) return "";
@@ -98,7 +96,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
                     type = concrete.Length == 1 ? concrete[0] : concrete.FirstOrDefault(x => x.Name.EndsWith("UGUI")) ?? type;
                 }
                 if (type.IsAbstract) return null;
-                if (!IsGame(type)) return type == typeof(Transform) || type == typeof(RectTransform) ? Child(name, parent).transform : Child(name, parent).AddComponent(type);
+                if (type.Assembly.GetName().Name != "Game") return type == typeof(Transform) || type == typeof(RectTransform) ? Child(name, parent).transform : Child(name, parent).AddComponent(type);
                 var existing = ((IEnumerable)typeof(Object).GetMethod("FindObjectsOfType", new[] { typeof(bool) }).MakeGenericMethod(type).Invoke(null, new object[] { true })).Cast<Object>().FirstOrDefault();
                 if (existing != null || depth <= 0) return existing;
                 var c = Child(name, parent).AddComponent(type);
@@ -139,10 +137,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
             var exploration = asset.AddActionMap("Exploration");
             exploration.AddAction("Move");
             exploration.AddAction("MoveGround");
-            exploration.AddAction("Interact", InputActionType.Button);
-            exploration.AddAction("Unstuck", InputActionType.Button);
-            exploration.AddAction("Inventory", InputActionType.Button);
-            exploration.AddAction("Map", InputActionType.Button);
+            foreach (string button in new[] { "Interact", "Unstuck", "Inventory", "Map" }) exploration.AddAction(button, InputActionType.Button);
             var ui = asset.AddActionMap("UI");
             ui.AddAction("Inventory", InputActionType.Button);
             ui.AddAction("Map", InputActionType.Button);

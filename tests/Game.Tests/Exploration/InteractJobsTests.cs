@@ -23,12 +23,9 @@ namespace VeldeFen.Highwater.Tests.Exploration
 
         private static CommonObservable Book(Level l)
         {
-            var book = Add<CommonObservable>(Go("Book"));
+            var book = Fill(Add<CommonObservable>(Go("Book"), "itemTitle", "ch1_book_title", "flavorText", "ch1_book_lore"), 0);
             book.transform.position = new Vector3(10, 0, 25);
-            book.itemTitle = "ch1_book_title";
-            book.flavorText = "ch1_book_lore";
             book.mandatoryQuest.quest = "Chapter_01/ReadTheBook";
-            Fill(book, 0);
             var db = DialogueManager.databaseManager.DefaultDatabase;
             db.items.Add(new Item { Name = "Chapter_01/ReadTheBook", Description = "Read the old book", State = QuestState.Active });
             l.Collectables.Set("collectablesIconPairs", new List<CollectablesIconData.CollectablesIconPair> { new CollectablesIconData.CollectablesIconPair { id = "ch1_book_title" } });

@@ -25,7 +25,12 @@ namespace VeldeFen.Highwater.Tests.Exploration
             return Fill(slot, 0);
         }
 
-        private static RectTransform Content(ScrollRect scroll) => scroll.content = Go("Content", scroll.gameObject).AddComponent<RectTransform>();
+        private static T Scroll<T>(string name, Component parent) where T : ScrollRect
+        {
+            var scroll = Go(name, parent.gameObject).AddComponent<T>();
+            scroll.content = Go("Content", scroll.gameObject).AddComponent<RectTransform>();
+            return scroll;
+        }
 
         private static void Click(Component target) =>
             ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
@@ -59,15 +64,9 @@ namespace VeldeFen.Highwater.Tests.Exploration
                 Fill(row, 0);
                 boostersTab = Go("Boosters", ui.gameObject).AddComponent<Button>();
                 boostersTab.onClick.AddPersistentListener(ui, nameof(InventoryUI.ShowBoosters));
-                var characters = Go("Characters", ui.gameObject).AddComponent<ScrollRect>();
-                var own = Go("Character Items", ui.gameObject).AddComponent<ScrollRect>();
-                var stock = Go("Stock", ui.gameObject).AddComponent<MoveScrollRect>();
-                Content(characters);
-                Content(own);
-                Content(stock);
                 ui.Set("_characterItemTemplate", row).Set("_inventoryItemTemplate", Slot("Stock Item", ui, icons))
-                    .Set("_characterInventoryItem", Slot("Own Item", ui, icons)).Set("_charactersScroll", characters)
-                    .Set("_characterInvetoryScroll", own).Set("_commonInventoryScroll", stock);
+                    .Set("_characterInventoryItem", Slot("Own Item", ui, icons)).Set("_charactersScroll", Scroll<ScrollRect>("Characters", ui))
+                    .Set("_characterInvetoryScroll", Scroll<ScrollRect>("Character Items", ui)).Set("_commonInventoryScroll", Scroll<MoveScrollRect>("Stock", ui));
             });
             var stockRows = level.Inventory.Get("_commonInventoryScroll") as ScrollRect;
             inventory.AddToInventory(crowbar);

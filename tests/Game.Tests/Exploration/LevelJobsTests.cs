@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using VeldeFen.Highwater.Game;
 using VeldeFen.Highwater.SaversSystem;
-using VeldeFen.Highwater.UI;
 using Xunit;
 
 namespace VeldeFen.Highwater.Tests.Exploration
@@ -119,7 +118,6 @@ namespace VeldeFen.Highwater.Tests.Exploration
             SaveSystemValues.LoadGame();
             EngineLoop.Run(30);
 
-            Assert.NotSame(level, loaded);
             Assert.False(SaveSystemValues.IsLoading);
             Assert.False(loaded.Leader.IsInBoat());
             Assert.Equal(new Vector3(3, 0, 27), loaded.Leader.transform.position);

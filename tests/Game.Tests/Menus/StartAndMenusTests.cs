@@ -211,7 +211,7 @@ namespace VeldeFen.Highwater.Tests.Menus
                 Add<GameEndMessage>(ending, "textMeshProUGUI", Text(ending, ""), "fadeInTime", 0.5f, "fadeOutTime", 0.5f,
                     "winMessages", new System.Collections.Generic.List<MessageBase> { new MessageBase { messageID = "victory_label", duration = 1f } });
                 Add<SceneLoader>(Go("SceneLoader"), "banksMap", Example.Scenes.MainMenu.EmptyBanks());
-                Add<UnityEngine.EventSystems.EventSystem>(Go("EventSystem"));
+                Add<EventSystem>(Go("EventSystem"));
                 rolls = Go("Credits UI", ending, false);
                 var row = Text(rolls, "");
                 row.gameObject.SetActive(false);
