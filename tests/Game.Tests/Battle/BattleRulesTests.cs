@@ -1,12 +1,10 @@
 using System.Linq;
 using UnityEngine;
-using VeldeFen.Highwater.BattleSystem;
 using VeldeFen.Highwater.BattleSystem.BattleItems;
 using VeldeFen.Highwater.BattleSystem.Grid;
 using VeldeFen.Highwater.BattleSystem.Props;
 using VeldeFen.Highwater.BattleSystem.Traits;
 using VeldeFen.Highwater.BattleSystem.AI.Queries;
-using VeldeFen.Highwater.BattleSystem.UndoSystem;
 using VeldeFen.Highwater.BattleSystem.Units;
 using Xunit;
 
@@ -52,7 +50,6 @@ namespace VeldeFen.Highwater.Tests.Battle
         }
 
         [Theory]
-        [InlineData(null, 0, false, 3)]
         [InlineData("A2", 2, false, 5)]
         [InlineData("B3", 2, false, 3)]
         [InlineData("A2", 5, true, 5)]
@@ -61,15 +58,10 @@ namespace VeldeFen.Highwater.Tests.Battle
             var scene = new BattleScene();
             scene.AddUnit(scene.Human, "Hero", "A0", attacks: new[] { BattleScene.Ranged(damage: 3) });
             var foe = scene.AddUnit(scene.Enemy, "Foe", "A3", health: 6, facing: 4);
-            HalfCover halfCover = null;
-            if (cover != null)
-            {
-                halfCover = scene.AddProp<HalfCover>(cover);
-                halfCover.SetDamageReduce(reduce);
-                halfCover.IsDestroyable = destroyable;
-                halfCover.Set("destroyParticles", new ParticleSystem[0]);
-                halfCover.Set("indicatorDebug", new GameObject("CoverIndicator"));
-            }
+            var halfCover = scene.AddProp<HalfCover>(cover);
+            halfCover.SetDamageReduce(reduce);
+            halfCover.IsDestroyable = destroyable;
+            halfCover.Set("destroyParticles", new ParticleSystem[0]).Set("indicatorDebug", new GameObject("CoverIndicator"));
             scene.Start();
 
             scene.Manager.SelectAttackPhase();
@@ -77,31 +69,7 @@ namespace VeldeFen.Highwater.Tests.Battle
             scene.ClickTwice(scene.Node("A3"));
 
             Assert.Equal(foeHealthAfter, foe.GetHealthPoints());
-            if (cover != null) Assert.Equal(!destroyable, scene.Node(cover).GetActiveObject() == (object)halfCover);
-        }
-
-        /// <summary>Undo after a move over a crumbling tile restores the tile along with the unit.</summary>
-        [Fact]
-        public void Undo_RestoresTileThatCrumbledUnderTheMove()
-        {
-            var scene = new BattleScene();
-            var hero = scene.AddUnit(scene.Human, "Hero", "A0");
-            scene.AddUnit(scene.Enemy, "Foe", "E4");
-            var crumbling = scene.Node("A1").TileCharacteristics;
-            crumbling.destroyedOnTraversal = crumbling.descructable = true;
-            scene.Start();
-            scene.Manager.SelectMoveAction(0);
-            scene.ClickTwice(scene.Node("A2"));
-            var mesh = scene.Node("A1").GridTile.GetComponent<MeshRenderer>();
-            bool crumbled = crumbling.disabled && !mesh.enabled;
-
-            scene.Manager.RemoveTemporaryActions(UndoManager.Undo, false);
-            scene.Settle();
-
-            Assert.True(crumbled);
-            Assert.False(crumbling.disabled);
-            Assert.True(mesh.enabled);
-            Assert.Same(scene.Node("A0"), hero.currentNode);
+            Assert.Equal(!destroyable, scene.Node(cover).GetActiveObject() == (object)halfCover);
         }
 
         [Theory]

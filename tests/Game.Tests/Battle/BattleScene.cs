@@ -2,19 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cinemachine;
-using TMPro;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using VeldeFen.Highwater.BattleSystem;
-using VeldeFen.Highwater.BattleSystem.AI.Core;
 using VeldeFen.Highwater.BattleSystem.Animations;
 using VeldeFen.Highwater.BattleSystem.BattleItems;
 using VeldeFen.Highwater.BattleSystem.BattleItems.Inventory;
 using VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator;
-using VeldeFen.Highwater.BattleSystem.Character;
 using VeldeFen.Highwater.BattleSystem.Grid;
 using VeldeFen.Highwater.BattleSystem.Traits;
 using VeldeFen.Highwater.BattleSystem.Units;
@@ -25,7 +22,6 @@ using VeldeFen.Highwater.SaversSystem;
 using VeldeFen.Highwater.UI;
 using VeldeFen.Highwater.UI.Elements;
 using VeldeFen.Highwater.UI.Tutorial;
-using static Example.Scenes.Kit;
 using BattleInventory = VeldeFen.Highwater.BattleSystem.BattleItems.Inventory.Inventory;
 using GridT = VeldeFen.Highwater.BattleSystem.Grid.Grid;
 
@@ -45,8 +41,6 @@ namespace VeldeFen.Highwater.Tests.Battle
         public readonly UIManagerPC Ui;
         public readonly Healthbars Healthbars;
         public readonly GameresultScreen ResultScreen;
-
-        /// <summary>What the game wrote to the error console (exceptions caught by the frame loop); still echoed there.</summary>
 
         public BattleScene(int width = 5, int length = 5)
         {
@@ -290,13 +284,6 @@ namespace VeldeFen.Highwater.Tests.Battle
             Manager.OnNodeClick(node);
             EngineLoop.Frame();
             Settle();
-        }
-
-        public static GameObject Inactive(string name)
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            return go;
         }
     }
 
