@@ -134,7 +134,6 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        private static readonly List<Animator> all = new List<Animator>();
         private readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
         private readonly HashSet<int> triggers = new HashSet<int>();
         private readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
@@ -148,8 +147,6 @@ namespace UnityEngine
             public float normalizedTime;
             public bool started;
         }
-
-        public Animator() => all.Add(this);
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
@@ -216,8 +213,7 @@ namespace UnityEngine
         /// <summary>The animation step of a frame: every active animator takes its transitions and advances its states.</summary>
         internal static void UpdateAll()
         {
-            all.RemoveAll(a => a.isDestroyed);
-            foreach (var a in all.ToArray())
+            foreach (var a in FindObjectsOfType<Animator>())
             {
                 if (a.isActiveAndEnabled) a.Step(Time.deltaTime * a.speed);
             }
