@@ -8,8 +8,10 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.Users;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using VeldeFen.Highwater.Inputs;
 using VeldeFen.Highwater.SaversSystem;
 using VeldeFen.Highwater.Scenes;
 using VeldeFen.Highwater.UI;
@@ -237,6 +239,39 @@ namespace VeldeFen.Highwater.Tests.Menus
             Player.Settle();
             Assert.Equal("MainMenu", Scene);
             Assert.True(Shown("Credits"));
+        }
+
+        [Fact]
+        public void Job09_DeviceLost_UnpluggingTheGamepadInUseShowsTheNotice()
+        {
+            CanvasGroup notice = null;
+            EngineLoop.RegisterScene("MainMenu", () =>
+            {
+                Example.Scenes.MainMenu.Build();
+                var canvas = Go("Device Lost");
+                Add<DeviceLost>(canvas, "duration", 1f, "fadeInTime", 0.5f, "fadeOutTime", 0.5f, "canvasGroup", notice = Add<CanvasGroup>(Go("Message", canvas)));
+            });
+            StartGame();
+            var gamepad = new Gamepad();
+            var keyboard = new Keyboard();
+            var user = InputUser.PerformPairingWithDevice(gamepad);
+            InputUser.PerformPairingWithDevice(keyboard, user);
+
+            user.ActivateControlScheme("Gamepad");
+            Assert.True(InputManager.IsControllerInUse && !InputManager.IsKeyboardInUse);
+            InputSystem.RemoveDevice(gamepad);
+            Assert.True(EngineLoop.RunUntil(() => notice.alpha == 1f, 120));
+            float shown = Time.unscaledTime;
+            Assert.True(EngineLoop.RunUntil(() => notice.alpha < 1f, 600));
+            Assert.InRange(Time.unscaledTime - shown, 1f, 1.1f);
+            Assert.True(EngineLoop.RunUntil(() => !notice.gameObject.activeSelf, 120));
+            Assert.Equal(0f, notice.alpha);
+
+            user.ActivateControlScheme("Keyboard&Mouse");
+            Assert.True(InputManager.IsKeyboardInUse && !InputManager.IsControllerInUse);
+            InputSystem.RemoveDevice(keyboard);
+            EngineLoop.Run(60);
+            Assert.False(notice.gameObject.activeSelf);
         }
 
         private static LocalizationSettings Lines(string text)
