@@ -47,6 +47,7 @@ namespace VeldeFen.Highwater.BattleSystem.AI.DecisionTree
                         if (client.AttackActions[i] is AttackItemAction action && !action.IsInCooldown() && action.GetRange() > 1)
                         {
                             client.SelectLastAttackAction();
+                            selectedItem = client.GetSelectedItemAction();
                             break;
                         }
                     }
