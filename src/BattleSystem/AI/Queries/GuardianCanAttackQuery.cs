@@ -27,7 +27,7 @@ namespace VeldeFen.Highwater.BattleSystem.AI.Queries
                 // otherwise the result is null and the fallbacks below run.
                 targetUnit = reachableNodes.Find(node => node.GetActiveObject() == unit.Owner.Attacker)?.GetActiveObject() as IUnit;
             }
-            else if(unit.Attacker != null)
+            if(targetUnit == null && unit.Attacker != null)
             {
                 targetUnit = reachableNodes.Find(node => node.GetActiveObject() == unit.Attacker)?.GetActiveObject() as IUnit;
             }
