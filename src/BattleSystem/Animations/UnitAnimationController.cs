@@ -163,7 +163,7 @@ namespace VeldeFen.Highwater.BattleSystem.Animations
 
         public bool IsInTransition(params int[] nameHash)
         {
-            if (!animator.IsInTransition(0))
+            if (!animator.IsInTransition(TB_LAYER_INDEX))
             {
                 return false;
             }
