@@ -142,7 +142,7 @@ namespace VeldeFen.Highwater.BattleSystem.Animations
 			{
 				// Picks one of the unit's death clips at random. With the integer Random.Range the
 				// upper bound is exclusive.
-				unitAnimationController.OverrideAnimation(unitAnimationOverride.Death[Random.Range(0, unitAnimationOverride.Death.Count - 1)], AnimationIndex.Death);
+				unitAnimationController.OverrideAnimation(unitAnimationOverride.Death[Random.Range(0, unitAnimationOverride.Death.Count)], AnimationIndex.Death);
 				return;
 			}
 
