@@ -180,7 +180,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 });
                 // The stopping node is the node just before the prop. It is occupied only when
                 // that is the charger's own node or another unit stands there.
-                if (stoppingNode.GetActiveObject() is Unit targetUnit)
+                if (stoppingNode.GetActiveObject() is Unit targetUnit && targetUnit != unit)
                 {
                     HandleTargetHit(targetUnit);
                 }
