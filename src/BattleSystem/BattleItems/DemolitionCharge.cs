@@ -369,6 +369,8 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
         private void ActionOnFlammablePileProp(FlammablePileProp flammablePileProp)
         {
+            // The wait counter is reset before the fire registers one Started per hit.
+            animationWaitingSystem.SetInitial(0);
             visualItem?.GetComponent<VisuaItemObject>().Reset();
             if (target.GetActiveObject() != null)
             {
@@ -380,9 +382,9 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                     if (n.GetActiveObject() is IAttackable attackable)
                     {
                         animationWaitingSystem.Started();
-                        // A null callback means these hits never report back, even though each one
-                        // calls Started.
-                        attackable.TakeDamage(flammablePileProp.Damage, null);
+                        // Each hit reports back through OnReactionFinished to match its Started
+                        // call.
+                        attackable.TakeDamage(flammablePileProp.Damage, OnReactionFinished);
                     }
 
                 });
