@@ -126,10 +126,13 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             {
                 targetHookPosition = librarian.HookPosition;
             }
-            // When there is no hook or the owner is not a Unit, the coroutine ends before
-            // OnHitAnimationFinished runs and the trail is never destroyed.
+            // When there is no hook, the trail is removed and the animation wait completes. When
+            // the owner is not a Unit, the coroutine ends before OnHitAnimationFinished runs and
+            // the trail is never destroyed.
             if (targetHookPosition == null)
             {
+                Object.Destroy(trail.gameObject);
+                OnHitAnimationFinished();
                 yield break;
             }
 
