@@ -362,7 +362,16 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems{
             targetEnemy.GetAnimationController().OverrideAnimation(animationOverride);
             targetEnemy.GetAnimationController().HitReaction();
             targetEnemy.CheckIsAnimationFinished(AnimatorParameters.States.HIT_REACTION, OnReactionFinished);
-            targetEnemy.GetAnimationEventReceiver().AnimationEvent += OnAnimationEventReceived;
+            targetEnemy.GetAnimationEventReceiver().AnimationEvent += OnStumbleAnimationEvent;
+
+            // Each stumbling unit gets its own handler, so it unsubscribes and restores only itself.
+            void OnStumbleAnimationEvent(AnimationEvents animationEvent)
+            {
+                if (animationEvent != AnimationEvents.AnimationStarted) return;
+                targetEnemy.GetAnimationEventReceiver().AnimationEvent -= OnStumbleAnimationEvent;
+                targetUnit = targetEnemy;
+                OnAnimationEventReceived(animationEvent);
+            }
         }
 
         private void MovePrimaryTarget(IActiveObject enemyUnit, Node enemyNode, int requiredNode, int enemyFallDamage, System.Action onFallen)
