@@ -24,6 +24,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems.MoveActions
         private readonly ItemAnimator.AnimationUnitSetup animationSetup;
         protected Node goalNode;
         private Node targetNode;
+        private bool jumpStarted;
         public bool IsExecutableOnUnits => false;
         public bool Overtaken { get; set; }
 
@@ -69,6 +70,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems.MoveActions
             owner.GetAnimationController().HitActionDefault();
             // Subscribed after the animation starts; events already fired before this line are
             // missed.
+            jumpStarted = false;
             owner.GetAnimationEventReceiver().AnimationEvent += OnAnimationReceive;
         }
 
@@ -76,8 +78,9 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems.MoveActions
         {
             // The flight starts when the jump-up animation begins and the idle pose is held
             // through the air.
-            if (animationEvent == AnimationEvents.AnimationStarted)
+            if (animationEvent == AnimationEvents.AnimationStarted && !jumpStarted)
             {
+                jumpStarted = true;
                 owner.StartCoroutine(Jump());
                 owner.GetAnimationController()
                     .OverrideAnimation(ItemAnimatorController.Instance.GetAnimation(AnimationClipType.JumpIdle));
