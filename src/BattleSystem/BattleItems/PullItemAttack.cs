@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using VeldeFen.Highwater.BattleSystem.Animations;
 using VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator;
 using VeldeFen.Highwater.BattleSystem.BattleItems.Utils;
@@ -22,6 +23,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
         private readonly string alias;
         private Unit targetUnit;
+        private readonly List<Unit> fallenUnits = new List<Unit>();
 
         private bool shouldCallback = true;
 
@@ -164,6 +166,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                     if (activeObject is Unit secondEnemy)
                     {
                         int middleNodeIndex = ActionPullTargetFinderUtils.FindMyNodeIndex(enemyUnit, secondEnemy.currentNode);
+                        Node middleStartNode = secondEnemy.currentNode;
                         if (CanMoveUnitFromNode(secondEnemy.currentNode, requiredNode) &&
                             secondEnemy.currentNode.Neighbours[requiredNode].GetActiveObject() == null)
                         {
@@ -186,8 +189,8 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                                         secondEnemy.SetOnNode(secondEnemy.currentNode.Neighbours[requiredNode]);
                                         // Read inside the callback after SetOnNode, so currentNode
                                         // is already the landing node and the level difference is
-                                        // measured from the pulled enemy's original node.
-                                        int fallLevel = Math.Abs(enemyNode.tileLevel - secondEnemy.currentNode.tileLevel);
+                                        // measured from the middle unit's original node.
+                                        int fallLevel = Math.Abs(middleStartNode.tileLevel - secondEnemy.currentNode.tileLevel);
                                         if (fallLevel > 0)
                                         {
                                             TakeDamageByFall(secondEnemy, secondEnemy.currentNode.Neighbours[requiredNode], fallLevel);
@@ -214,6 +217,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                                             // OnAnimationEventReceived, which also unsubscribes
                                             // and restores basic animations.
                                             targetUnit.GetAnimationEventReceiver().AnimationEvent += OnAnimationEventReceived;
+                                            fallenUnits.Add(targetUnit);
                                             return;
                                         }
 
@@ -234,12 +238,13 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
                                         targetUnit.GetAnimationController().HitReaction();
                                         targetUnit.GetAnimationEventReceiver().AnimationEvent += OnAnimationEventReceived;
+                                        fallenUnits.Add(targetUnit);
                                     });
                             }
                             else
                             {
                                 secondEnemy.SetOnNode(secondEnemy.currentNode.Neighbours[requiredNode]);
-                                var fallLevel = Math.Abs(enemyNode.tileLevel - secondEnemy.currentNode.tileLevel);
+                                var fallLevel = Math.Abs(middleStartNode.tileLevel - secondEnemy.currentNode.tileLevel);
 
                                 if (fallLevel > 0)
                                 {
@@ -294,6 +299,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                                             ? AnimationClipType.PrepareForDeath
                                             : AnimationClipType.PrepareForDeathBackward));
                                     targetUnit.GetAnimationEventReceiver().AnimationEvent += OnAnimationEventReceived;
+                                    fallenUnits.Add(targetUnit);
                                     return;
                                 }
 
@@ -316,6 +322,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
                                 targetUnit.GetAnimationController().HitReaction();
                                 targetUnit.GetAnimationEventReceiver().AnimationEvent += OnAnimationEventReceived;
+                                fallenUnits.Add(targetUnit);
                             });
                         return;
                     }
@@ -432,10 +439,14 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             }
             
             onActionFinished?.Invoke();
-            // targetUnit is only set inside fall callbacks, so this path relies on the handler
-            // having been subscribed to that unit first.
-            targetUnit.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
-            targetUnit.LoadBasicAnimations();
+            // Every unit subscribed inside a fall callback is unsubscribed and restored here.
+            foreach (Unit fallenUnit in fallenUnits)
+            {
+                fallenUnit.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
+                fallenUnit.LoadBasicAnimations();
+            }
+
+            fallenUnits.Clear();
         }
 
         protected override void StartItemAction(IUnit owner, Node node)
