@@ -116,6 +116,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 if (nodeBehindTarget.GetActiveObject() is { } middleEnemy)
                 {
                     if (CanMoveUnitFromNode(middleEnemy.currentNode, requiredNode) &&
+                        middleEnemy.currentNode.Neighbours[requiredNode] != null &&
                         middleEnemy.currentNode.Neighbours[requiredNode].GetActiveObject() == null)
                     {
                         // MarkTileArrow takes the direction index plus one, so index 0 is passed
