@@ -87,7 +87,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                         // Every Started() here and below needs a matching OnReactionFinished call,
                         // or the action never reports that it is done.
                         animationWaitingSystem.Started();
-                        (xg as Unit).StartCoroutine(PushObject(xg as Unit, xg.currentNode.Neighbours[requiredNode], animatePushOwner, OnReactionFinished));
+                        (xg as Unit).StartCoroutine(PushObject(xg as Unit, xg.currentNode.NeighboursAll[requiredNode], animatePushOwner, OnReactionFinished));
                         return;
                     }
                 }
