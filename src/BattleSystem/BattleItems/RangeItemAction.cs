@@ -224,12 +224,11 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                         else
                         {
                             // Scanning starts at the neighbour index equal to the owner's
-                            // orientation and does not wrap, so neighbours before it are never
-                            // tried.
-                            for (int i = owner.GetCurrentOrientation(); nodeToSet == null && owner.currentNode.Neighbours.ToList().Count > 0 && i < owner.currentNode.Neighbours.ToList().Count; i++)
+                            // orientation and wraps around, so every neighbour is tried.
+                            for (int k = 0; nodeToSet == null && k < owner.currentNode.Neighbours.ToList().Count; k++)
                             {
-                                Node node = owner.currentNode.Neighbours.ToList()[i];
-                                if (node.GetActiveObject() == null && node.ActivePropObject == null)
+                                Node node = owner.currentNode.Neighbours.ToList()[(owner.GetCurrentOrientation() + k) % owner.currentNode.Neighbours.ToList().Count];
+                                if (node != null && node.GetActiveObject() == null && node.ActivePropObject == null)
                                 {
                                     nodeToSet = node;
                                 }
