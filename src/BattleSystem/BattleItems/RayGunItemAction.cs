@@ -59,14 +59,14 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         {
             List<DamageInfo> attackList = new List<DamageInfo>
             {
-                new DamageInfo(targetNode.GetActiveObject() as IAttackable, targetNode, Damage)
+                new DamageInfo(targetNode.GetActiveObject() as IAttackable, targetNode, targetDamage)
             };
             // The preview lists the target first and then every line node, including ones with no
             // attackable object.
             List<Node> hitNodes = GridSearches.GetNodesOnLine(originNode, targetNode, null, true);
             foreach (Node node in hitNodes)
             {
-                attackList.Add(new DamageInfo(node?.GetActiveObject() as IAttackable, node, Damage));
+                attackList.Add(new DamageInfo(node?.GetActiveObject() as IAttackable, node, effectDamage));
             }
             return attackList;
         }
