@@ -46,13 +46,13 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                         if (owner.currentNode.tileLevel == node1.tileLevel)
                             return true;
                         if (owner.currentNode.tileLevel == TileLevel.Elevated)
-                            return false;
+                            continue;
                         if (node1.tileLevel == TileLevel.Elevated)
-                            return false;
+                            continue;
                         // From default level a dry sunken tile is out of reach; a flooded one is
                         // reachable.
                         if (owner.currentNode.tileLevel == default(TileLevel) && node1.tileLevel == TileLevel.Sunken && !node1.TileCharacteristics.flooded)
-                            return false;
+                            continue;
                         return true;
                     }
                 }
