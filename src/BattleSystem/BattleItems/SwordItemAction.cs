@@ -57,8 +57,8 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 {
                     unitTarget.GetAllTraitsByType<MeleeDamageReductionTrait>().ForEach(t => dmg -= t.Value);
                     // Bloodlust is triggered when this hit is expected to kill, measured after the
-                    // target's reductions.
-                    if (unitTarget.GetHealthPoints() <= dmg && xg.GetTraitByType<Bloodlust>() != null)
+                    // target's reductions, or against the fixed effectDamage for robots.
+                    if (unitTarget.GetHealthPoints() <= (unitTarget is AIUnit robotTarget && (robotTarget.IsRobot || robotTarget.IsSpecificType(DecisionTreeType.RobotAI)) ? effectDamage : dmg) && xg.GetTraitByType<Bloodlust>() != null)
                         (xg.GetTraitByType<Bloodlust>() as Bloodlust).Activate();
                 }
                 if (attackabletarget is AIUnit aiUnit)
