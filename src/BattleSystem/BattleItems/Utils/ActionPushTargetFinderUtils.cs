@@ -13,13 +13,12 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems.Utils
         {
             int indexOfMyNode = -1;
 
-            // Indexes a list with null neighbours removed, so on grid edges the result can differ
-            // from the slot index in NeighboursAll.
-            var validNeighbours  = enemyNode.NeighboursAll.Where((n)=> n != null).ToList();
+            // Indexes NeighboursAll directly, skipping null neighbours, so the result is the slot index.
+            var validNeighbours  = enemyNode.NeighboursAll;
             
-            for (int i = 0; i < validNeighbours.Count; i++)
+            for (int i = 0; i < validNeighbours.Length; i++)
             {
-                if (validNeighbours[i] == activeObject.currentNode)
+                if (validNeighbours[i] != null && validNeighbours[i] == activeObject.currentNode)
                 {
                     indexOfMyNode = i;
                     break;
