@@ -78,9 +78,10 @@ namespace VeldeFen.Highwater.BattleSystem.Grid
 
                 if (neighbor == null) continue;
                 if (!neighbor.IsAvailable()) continue;
-                // This checks the origin rather than the neighbour, so a unit on an impassable
-                // tile gets no first ring at all.
+                // The origin is checked as well, so a unit on an impassable tile gets no first
+                // ring at all.
                 if (!origin.TileCharacteristics.passable) continue;
+                if (!neighbor.TileCharacteristics.passable) continue;
                 if ((int)origin.tileLevel < 0 && SwimmerTrait == false) continue;
                 if ((int)neighbor.tileLevel < 0 && SwimmerTrait == false) continue;
 
@@ -237,6 +238,7 @@ namespace VeldeFen.Highwater.BattleSystem.Grid
                 if (neighbor == null) continue;
                 if (!neighbor.IsAvailable()) continue;
                 if (!origin.TileCharacteristics.passable) continue;
+                if (!neighbor.TileCharacteristics.passable) continue;
 
                 var transitionCost = TileTypeUtil.GetTransitionCost(origin.tileType, neighbor.tileType);
 
