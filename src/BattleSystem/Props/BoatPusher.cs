@@ -51,8 +51,7 @@ namespace VeldeFen.Highwater.BattleSystem.Props
             this.onReactionFinished = onReactionFinished;
             health -= damage;
             isTakingDamage = true;
-            // The reaction callback runs immediately when there is no animator, except on the
-            // killing hit, where HitReaction is called even so.
+            // The reaction callback runs immediately when there is no animator.
             if (health > 0)
             {
                 if (AnimatorController != null)
@@ -67,12 +66,26 @@ namespace VeldeFen.Highwater.BattleSystem.Props
 
             if (health <= 0)
             {
-                HitReaction();
+                if (AnimatorController != null)
+                {
+                    HitReaction();
+                }
+                else
+                {
+                    this.onReactionFinished?.Invoke();
+                }
                 SetDead();
                 return;
             }
 
-            StartCoroutine(WaitTakingDamage());
+            if (AnimatorController != null)
+            {
+                StartCoroutine(WaitTakingDamage());
+            }
+            else
+            {
+                isTakingDamage = false;
+            }
         }
 
         private IEnumerator WaitTakingDamage()
@@ -156,9 +169,10 @@ namespace VeldeFen.Highwater.BattleSystem.Props
                 this.transform.position = currentNode.WorldPosition;
             }
 
-            // A win is reported when two tiles ahead there is no node. This reads toNode and its
-            // neighbour without null checks.
-            if (toNode.Neighbours[orientation].Neighbours[orientation] == null)
+            // A win is reported when two tiles ahead there is no node. A missing tile directly
+            // ahead counts as well.
+            Node nextNode = toNode.Neighbours[orientation];
+            if (nextNode == null || nextNode.Neighbours[orientation] == null)
             {
                 isFinished = true;
                 GameFinished?.Invoke(true);
