@@ -51,6 +51,7 @@ namespace VeldeFen.Highwater.BattleSystem.Props
         {
             if (activeObject is IUnit)
             {
+                currentNode.OnSetActiveObject -= OnSetActiceObject;
                 (activeObject as IUnit).AddTemporaryTrait(new HoneyTrait());
                 Destroy(gameObject);
             }
