@@ -82,6 +82,10 @@ namespace VeldeFen.Highwater.BattleSystem.Props
                 onFinished.Invoke();
                 Destroy(gameObject);
             }
+            else
+            {
+                onFinished.Invoke();
+            }
         }
 
         /// <summary>
