@@ -117,15 +117,22 @@ namespace VeldeFen.Highwater.BattleSystem.Props
                 return;
             }
 
+            int pendingUnits = nodesByName.Count(x => x.GetActiveObject() is Unit);
             nodesByName.ForEach((n) =>
             {
                 Unit unit = n.GetActiveObject() as Unit;
                 if (unit != null)
                 {
                     unit.Attacker = Attacker;
-                    // Int32.MaxValue damage ensures death whatever the health; each killed unit
-                    // triggers the finish callback.
-                    unit.TakeDamage(Int32.MaxValue, OnVisualPropFinish, false);
+                    // Int32.MaxValue damage ensures death whatever the health; the finish callback
+                    // runs once the last killed unit is done.
+                    unit.TakeDamage(Int32.MaxValue, () =>
+                    {
+                        if (--pendingUnits == 0)
+                        {
+                            OnVisualPropFinish();
+                        }
+                    }, false);
                     attackedActor = true;
                 }
 
