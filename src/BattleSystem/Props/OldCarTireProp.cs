@@ -85,10 +85,11 @@ namespace VeldeFen.Highwater.BattleSystem.Props
         {
             if (animationEvent == AnimationEvents.HitTarget)
             {
+                unit.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
                 AddTireToHand();
             }
             // The glow is turned off on every animation event, not only on HitTarget. The handler
-            // is never unsubscribed here, so later events from this unit also reach it.
+            // is unsubscribed on HitTarget, so later events from this unit no longer reach it.
             DisableGlowingEffect();
         }
         
