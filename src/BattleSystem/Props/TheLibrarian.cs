@@ -35,9 +35,9 @@ namespace VeldeFen.Highwater.BattleSystem.Props
         public override void Initialise(Node node)
         {
             base.Initialise(node);
-            // Only the immediate neighbours are marked, and every entry is dereferenced, so
-            // Neighbours must not contain nulls here.
-            this.currentNode.Neighbours.ToList().ForEach(n => n.GridTile.AddBuff(BuffID.GridInHackerRange));
+            // Only the immediate neighbours are marked; null entries at the grid edge are
+            // skipped.
+            this.currentNode.Neighbours.Where(n => n != null).ToList().ForEach(n => n.GridTile.AddBuff(BuffID.GridInHackerRange));
         }
 
         public override void OnTurnEnd(System.Action OnActionFinished)
@@ -67,12 +67,15 @@ namespace VeldeFen.Highwater.BattleSystem.Props
                 Debug.Log("unit to mark with laser " + unitToMark.CharacterId);
                 yield return Rotate(() =>
                 {
-                    // Finished is called only on this branch, so with no units the Started above
-                    // stays unbalanced. The mark effect is applied only after the turn toward the
-                    // unit is complete.
+                    // With no units, the else branch below calls Finished instead. The mark effect
+                    // is applied only after the turn toward the unit is complete.
                     this.animationWaitingSystem.Finished();
                     ApplyEffect(unitToMark, unitToMark.currentNode, new TheLibrarianMarkEffect(damage, OnShooting));
                 });
+            }
+            else
+            {
+                this.animationWaitingSystem.Finished();
             }
             
             // The fixed pause runs whether or not a unit was marked, before the turn is allowed to
