@@ -130,8 +130,11 @@ namespace VeldeFen.Highwater.BattleSystem.Props {
 				return false;
 			}
 
-			// A non-unit object on the node gives a null cast here and fails on the next line.
+			// A non-unit object on the node gives a null cast here and yields false.
 			var activeObject = requiredNode.GetActiveObject() as IUnit;
+			if (activeObject == null) {
+				return false;
+			}
 
 			var strongTrait = activeObject.GetTraitByType<Strong>();
 			var isPossibleToMove = strongTrait != null;
