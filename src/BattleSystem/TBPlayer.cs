@@ -253,11 +253,9 @@ namespace VeldeFen.Highwater.BattleSystem{
                     // living unit gets selected.
                     this.selectedUnitIndex = temporarySelectedUnit != null ? units.IndexOf(temporarySelectedUnit) : 0;
                     OnUnitTurnFinished(unit);
-                }
-                
-                // Removing an earlier unit shifts indices, so the selection index is looked up
-                // again from the selected unit.
-                if (temporarySelectedUnit != null) {
+                } else if (temporarySelectedUnit != null) {
+                    // Removing an earlier unit shifts indices, so the selection index is looked up
+                    // again from the selected unit.
                     this.selectedUnitIndex = units.IndexOf(temporarySelectedUnit);
                 }
             }

@@ -108,5 +108,26 @@ namespace VeldeFen.Highwater.Tests.Battle
             Assert.Equal(2, scene.Manager.ActiveEffects.OfType<TheLibrarianMarkEffect>().Count(e => e.UnitTarget == (object)hero));
             Assert.All(librarians, l => Assert.NotEqual(Quaternion.identity, l.transform.rotation));
         }
+
+        /// <summary>The selected unit dying in its own turn hands the turn to the next unit, whose turn then runs as usual.</summary>
+        [Fact]
+        public void SelectedUnitDying_TheNextUnitTakesTheTurn()
+        {
+            var scene = new BattleScene();
+            var hero = scene.AddUnit(scene.Human, "Hero", "A0");
+            var second = scene.AddUnit(scene.Human, "Second", "B0");
+            var third = scene.AddUnit(scene.Human, "Third", "C0");
+            scene.AddUnit(scene.Enemy, "Foe", "E4");
+            scene.Start();
+
+            hero.TakeDamage(hero.GetHealthPoints());
+            EngineLoop.RunUntil(() => hero.IsDead);
+            scene.Settle();
+            Assert.Same(second, scene.Manager.GetUnitAction());
+
+            scene.Manager.SkipTurn();
+            scene.Settle();
+            Assert.Same(third, scene.Manager.GetUnitAction());
+        }
     }
 }
