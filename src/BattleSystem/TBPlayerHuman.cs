@@ -368,7 +368,7 @@ namespace VeldeFen.Highwater.BattleSystem
 
             // Release and instant detonate actions fire as soon as they are marked, then the
             // Attack action is selected again.
-            var u = units[selectedUnitIndex];
+            var u = selectedUnit;
             if (u.GetSelectedItemAction() is ReleaseItemAction || u.GetSelectedItemAction() is DetonateInstantAttack)
             {
                 if (u.TryExecuteAction(node))
