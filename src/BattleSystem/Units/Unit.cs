@@ -1186,7 +1186,7 @@ namespace VeldeFen.Highwater.BattleSystem.Units
                 {
                     // tileLevel below 0 is treated as in water, where only attacks that can be
                     // used in water are allowed.
-                    if ((int)currentNode.tileLevel > -1 || currentAttack.CanBeUsedInWater())
+                    if ((int)currentNode.tileLevel > -1 || (currentAttack?.CanBeUsedInWater() ?? false))
                     {
                         Unit unit = this;
                         // While controlling a robot, target validity is checked from that robot.
@@ -1659,13 +1659,17 @@ namespace VeldeFen.Highwater.BattleSystem.Units
         public void KillUnit(bool hideBody = false, Action onReactionFinished = null)
         {
             healthPoints = 0;
+            if (hideBody)
+            {
+                killedUnit?.Invoke(this, Attacker);
+                DestroyVisualEffects();
+                characterFadeOut = new CharacterFadeOut(gameObject);
+                OnUnitFadeout(onReactionFinished);
+                return;
+            }
             // int.MaxValue only chooses the strongest hit and death clips. It is never subtracted
             // from health.
             PlayAnimationsAfterDamage(onReactionFinished, int.MaxValue);
-            if (hideBody)
-            {
-                gameObject.SetActive(false);
-            }
         }
 
         public void KillUnitInstantly(Action onReactionFinished = null, Action onFadeOut = null)
