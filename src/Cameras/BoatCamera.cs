@@ -65,7 +65,7 @@ namespace VeldeFen.Highwater.Cameras
             if (newAbs < oldAbs)
             {
                 newAbs *= -1;
-                var dif = oldAbs - newAbs;
+                var dif = -newAbs - oldAbs;
                 dif *= -1;
                 oldAbs += dif;
                 if (newValue < 0)
