@@ -152,7 +152,13 @@ namespace VeldeFen.Highwater.Cameras
                 StopCoroutine(followCoroutine);
             }
 
-            moveToCharacterCoroutine = StartCoroutine(MoveCameraToPositionSmooth(targetPosition));
+            moveToCharacterCoroutine = StartCoroutine(MoveToPositionAndClear(targetPosition));
+        }
+
+        private IEnumerator MoveToPositionAndClear(Vector3 targetPosition)
+        {
+            yield return MoveCameraToPositionSmooth(targetPosition);
+            moveToCharacterCoroutine = null;
         }
 
         private IEnumerator MoveCameraToPositionSmooth(Vector3 targetPosition, float minDuration = 0f)
