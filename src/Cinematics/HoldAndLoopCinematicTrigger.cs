@@ -35,6 +35,7 @@ namespace VeldeFen.Highwater.Cinematics
             {
                 // Subscribed only on entry, so only the run the player starts leads into
                 // loopAfter.
+                StopAllCoroutines();
                 playableDirector.stopped += Finished;
                 playableDirector.Play();
                 
