@@ -26,15 +26,16 @@ namespace VeldeFen.Highwater.Cinematics.Parent
             var clipCount = playable.GetInputCount();
             var time = (float) playable.GetGraph().GetRootPlayable(0).GetTime();
 
+            var isTime = false;
             for (var i = 0; i < clipCount; i++)
             {
                 var playerPlayable = (ScriptPlayable<ParentBehaviour>)playable.GetInput(i);
                 var parentBehaviour = playerPlayable.GetBehaviour();
-                var isTime = time >= parentBehaviour.clip.start && time < parentBehaviour.clip.end;
-                // This runs for every clip each frame, so with several clips the last clip in
-                // input order decides the parent state.
-                Character?.SetParent(isTime ? parentTransform : null, isTime);
+                isTime |= time >= parentBehaviour.clip.start && time < parentBehaviour.clip.end;
             }
+            // This runs once each frame, so with several clips the character stays parented
+            // while the timeline is inside any clip.
+            Character?.SetParent(isTime ? parentTransform : null, isTime);
         }
 
         /// <summary>
