@@ -35,6 +35,8 @@ namespace VeldeFen.Highwater.Cinematics.Radio
                         radioPlayerBehaviour.isPlaying = true;
                         if(!radioPlayerBehaviour.isTurnOffCommand)
                             radioPlayer.PlayRadioSegment(radioPlayerBehaviour.radioEvent, 0);
+                        else
+                            radioPlayer.TurnOffRadio();
                     }
                 }
                 else
