@@ -248,7 +248,7 @@ namespace VeldeFen.Highwater.Game.Realtime.Docks
             if (QuestLog.GetQuestState(questToUnlock) != QuestState.Success &&
                 QuestLog.GetQuestState(questToUnlock) != QuestState.Failure)
             {
-                QuestLog.SetQuestState(questToUnlock, QuestState.Success);
+                QuestLog.SetQuestState(questToUnlock, QuestState.Active);
             }
         }
 
