@@ -63,7 +63,7 @@ namespace VeldeFen.Highwater.Game.Realtime.ObservableItems
                 return;
             }
 
-            // These subscriptions are removed in PhotoFinished only when takePhotoCamera exists,
+            // These subscriptions are removed by their handlers once they have run,
             // because the object is deactivated afterwards.
             _cameraInfoPanel.OnClick += PhotoFinished;
             _cameraInfoPanel.OnBackToRealtime += OnBackToRealtime;
@@ -93,11 +93,13 @@ namespace VeldeFen.Highwater.Game.Realtime.ObservableItems
 
         private void OnBackToRealtime()
         {
+            _cameraInfoPanel.OnBackToRealtime -= OnBackToRealtime;
             onPhotoFinishedBackToRealtime?.Invoke();
         }
 
         private void PhotoFinished()
         {
+            _cameraInfoPanel.OnClick -= PhotoFinished;
             if (_photoPosingPlayable != null)
             {
                 _photoPosingPlayable.Stop();
