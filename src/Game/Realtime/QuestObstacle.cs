@@ -78,11 +78,14 @@ namespace VeldeFen.Highwater.Game.Realtime
         {
             lastEncounter.Play();
             // Opening is one-way; nothing here turns the obstacle back on.
-            obstacle.enabled = false;
+            if (hasObstacle)
+            {
+                obstacle.enabled = false;
+            }
             QuestCompeted();
         }
 
-        public bool IsActive => obstacle.enabled;
+        public bool IsActive => !hasObstacle || obstacle.enabled;
 
         
     }

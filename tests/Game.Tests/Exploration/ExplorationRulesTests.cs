@@ -93,9 +93,10 @@ namespace VeldeFen.Highwater.Tests.Exploration
         }
 
         [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void QuestObstacle_LuaConditionOnADialogueVariableDecidesIfItClears(bool hasKey)
+        [InlineData(true, true)]
+        [InlineData(false, true)]
+        [InlineData(true, false)]
+        public void QuestObstacle_LuaConditionOnADialogueVariableDecidesIfItClears(bool hasKey, bool hasObstacle)
         {
             NewGame();
             QuestObstacle gate = null;
@@ -103,7 +104,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
             var level = Level.Load(extra: l =>
             {
                 gate = Add<QuestObstacle>(Go("Gate"), "conditionToFinishQuest", "Variable[\"HasKey\"] == true");
-                gate.gameObject.AddComponent<NavMeshObstacle>();
+                if (hasObstacle) gate.gameObject.AddComponent<NavMeshObstacle>();
                 gate.transform.position = new Vector3(10, 0, 25);
                 gate.mandatoryQuest.quest = "Ch1/OpenGate";
                 locked = Cinematic<CinematicPlayer>("Locked");
@@ -120,7 +121,7 @@ namespace VeldeFen.Highwater.Tests.Exploration
             level.Press("Interact");
             EngineLoop.Run(60);
 
-            Assert.Equal(!hasKey, gate.IsActive);
+            Assert.Equal(!hasKey || !hasObstacle, gate.IsActive);
             Assert.Equal(hasKey ? QuestState.Success : QuestState.Active, QuestLog.GetQuestState("Ch1/OpenGate"));
             Assert.Equal(hasKey, openedPlayed);
             Assert.Equal(!hasKey, lockedPlayed);
