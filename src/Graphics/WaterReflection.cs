@@ -95,6 +95,7 @@ namespace VeldeFen.Highwater.Graphics
             }
 
             if (reflectionTexture) RenderTexture.ReleaseTemporary(reflectionTexture);
+            reflectionTexture = null;
         }
 
         private void BeginCameraRendering(ScriptableRenderContext context, Camera currentCamera)
