@@ -59,8 +59,18 @@ public class InfoWindow : MonoBehaviour
             StopCoroutine(arrowCoroutine);
         if (windowCoroutine != null)
             StopCoroutine(windowCoroutine);
-        arrowCoroutine = StartCoroutine(ArrowAnimation(isExpanded, arrowAnimTime));
-        windowCoroutine = StartCoroutine(WindowAnimation(isExpanded, windowAnimateTime));
+        if (gameObject.activeInHierarchy)
+        {
+            arrowCoroutine = StartCoroutine(ArrowAnimation(isExpanded, arrowAnimTime));
+            windowCoroutine = StartCoroutine(WindowAnimation(isExpanded, windowAnimateTime));
+        }
+        else
+        {
+            arrowCoroutine = null;
+            windowCoroutine = null;
+            background.sizeDelta = new Vector2(background.sizeDelta.x, isExpanded ? windowHeightLarge : windowsHeightSmall);
+            leftArrow.localScale = rightArrow.localScale = (isExpanded ? -1 : 1) * Vector3.one;
+        }
     }
 
     /// <summary>
