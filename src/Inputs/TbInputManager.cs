@@ -385,7 +385,10 @@ namespace VeldeFen.Highwater.Inputs
             if (HandleTouchCameraInput())
                 return;
 
-            HandleMouseKeyboardGamepadInput();
+            if (Mouse.current != null)
+                HandleMouseKeyboardGamepadInput();
+            else
+                HandleGamepadInputMobile();
         }
 
         private void HandleMouseKeyboardGamepadInput()

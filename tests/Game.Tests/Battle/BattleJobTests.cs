@@ -140,6 +140,12 @@ namespace VeldeFen.Highwater.Tests.Battle
             Assert.Same(second, scene.Manager.GetUnitAction());
             Assert.Equal(TBPlayer.PlayerSelectedAction.Attack, scene.Manager.SelectedPhase);
             Assert.Equal(2, Assert.Single(preview).Damage);
+
+            // On a device with no mouse the battle's camera input goes on through the gamepad.
+            UnityEngine.InputSystem.Mouse.current = null;
+            battle["SelectCharacter"].Trigger(1f);
+            scene.Settle();
+            Assert.NotSame(second, scene.Manager.GetUnitAction());
         }
 
         [Fact]
