@@ -52,7 +52,7 @@ namespace VeldeFen.Highwater.SaversSystem
         {
             var data = JsonHelper.FromJson<ObservableDataItem>(s);
 
-            if (data == null) return;
+            if (data == null) { _observedData = new List<ObservableDataItem>(); return; }
 
             data.ForEach(item =>
                 {
@@ -60,8 +60,7 @@ namespace VeldeFen.Highwater.SaversSystem
                     // title.
                     if (item.itemType == ObservableItemType.Booster) return;
 
-                    // Title matching is case-insensitive here, but the check in AddItem is
-                    // case-sensitive.
+                    // Title matching is case-insensitive here, as is the check in AddItem.
                     var itemTitle = item.itemTitle.ToLower();
 
                     // A title containing both words counts as a book, because book is checked
@@ -100,7 +99,7 @@ namespace VeldeFen.Highwater.SaversSystem
                 flavorText = commonObservable.flavorText,
                 itemType = commonObservable is InventoryObservable
                     ? ObservableItemType.Booster
-                    : commonObservable.itemTitle.Contains("book")
+                    : commonObservable.itemTitle.ToLower().Contains("book")
                         ? ObservableItemType.Book
                         : ObservableItemType.Newspaper
             };
