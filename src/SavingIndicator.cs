@@ -54,9 +54,9 @@ public class SavingIndicator : MonoBehaviour
         float t = 0f;
         while (t < animationTime)
         {
-            // Maps elapsed time onto the curve's key count, e.g. 3 keys and t at half of
-            // animationTime evaluates the curve at 1.5.
-            color.a = animationCurve.Evaluate(animationCurve.length * t / animationTime);
+            // Maps elapsed time onto the curve's 0 to 1 range, e.g. t at half of
+            // animationTime evaluates the curve at 0.5.
+            color.a = animationCurve.Evaluate(t / animationTime);
             label.color = color;
             t += Time.deltaTime;
             yield return new WaitForEndOfFrame();
