@@ -225,9 +225,14 @@ namespace VeldeFen.Highwater.Sound.Radio
         return;
       }
       // In Chapter_12 the episode may need changing after a quest update; in that case the radio
-      // is restarted and the play or pause request is dropped.
+      // is restarted, and a pause request then pauses the new episode.
       if (HandleSpecialEpisode())
       {
+        if (!play)
+        {
+          TurnOffRadio(false);
+          isPaused = true;
+        }
         return;
       }
       // Read before playing so the on click sounds only when the instance was really paused.
