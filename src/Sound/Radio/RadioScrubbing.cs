@@ -59,6 +59,11 @@ namespace VeldeFen.Highwater.Sound.Radio
             subtitlePlayer.SetSubtitleSource(subText);
         }
 
+        private void OnDisable()
+        {
+            radioInstance.stop(STOP_MODE.IMMEDIATE);
+        }
+
         private void Update()
         {
             
