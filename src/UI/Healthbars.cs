@@ -171,6 +171,7 @@ namespace VeldeFen.Highwater.UI
             var healthbar = healthBars.Find(h => h.OwnerUnit == activeObject);
             if (healthbar == null) return;
             healthBars.Remove(healthbar);
+            UndoManager.RemoveItemFromHistory(healthbar);
             Destroy(healthbar.gameObject);
         }
 
