@@ -227,9 +227,9 @@ namespace VeldeFen.Highwater.UI.InventoryUI
                 var charInventory = Inventory.instance;
                 var unit = _selectedCharacter.UnitName;
                 characterInvetoryItemTemplates.ForEach(p => p.SetState(InventoryItemTest.InventoryItemState.None));
+                selectedInventoryItem = null;
                 
-                // Replacement badges are worked out only on the first pick after ShowWeapons
-                // resets selectedInventoryItem; later picks only clear the badges.
+                // Replacement badges are worked out again on every pick of a character weapon.
                 if (selectedInventoryItem == null)
                 {
                     var hasFoundReplacement = false;
