@@ -104,7 +104,9 @@ namespace VeldeFen.Highwater.UI.Messages
             skipLabel.SetSkipableIntro(false);
             StopCoroutine(coroutine);
             SetTextColor(0);
-            onFinish?.Invoke();
+            var finish = onFinish;
+            onFinish = null;
+            finish?.Invoke();
         }
 
         private IEnumerator AnimateText()
@@ -177,7 +179,9 @@ namespace VeldeFen.Highwater.UI.Messages
                 soundInstance.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
             }
 
-            onFinish?.Invoke();
+            var finishCallback = onFinish;
+            onFinish = null;
+            finishCallback?.Invoke();
         }
 
         private void SetTextColor(float alpha)
