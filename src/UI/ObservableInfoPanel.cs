@@ -228,6 +228,9 @@ namespace VeldeFen.Highwater.UI
         {
             showBoosters = false;
             showWeapons = false;
+            conversation = string.Empty;
+            entry = string.Empty;
+            onPanelClosed = null;
             
             title.text = LocalizationManager.Instance.GetString(item.itemTitle);
             var loreText = LocalizationManager.Instance.GetString(item.flavorText);
