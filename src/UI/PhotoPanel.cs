@@ -26,12 +26,13 @@ namespace VeldeFen.Highwater.UI
 
 
         /// <summary>
-        /// Sprites are created at load time, so they are destroyed here to free them.
+        /// Sprites and their textures are created at load time, so they are destroyed here to free them.
         /// </summary>
         void ClearImages()
         {
             foreach (Sprite sprite in imageList)
             {
+                Destroy(sprite.texture);
                 Destroy(sprite);
             }
 
@@ -58,12 +59,13 @@ namespace VeldeFen.Highwater.UI
         
         
         /// <summary>
-        /// Old cells are cleared first; images are only cleared on disable, so a second Show while
-        /// enabled adds the same files again.
+        /// Old cells and images are cleared first, so a second Show while enabled reloads the files
+        /// once.
         /// </summary>
         public void Show()
         {
             ClearItems();
+            ClearImages();
             gameObject.SetActive(true);
             var dir = new DirectoryInfo(Application.persistentDataPath);
             var info = dir.GetFiles();
