@@ -169,17 +169,22 @@ namespace VeldeFen.Highwater.UI
                 // statue column elements also open when a neighbouring statue column node is focused
                 if (prop is StatueColumnPorpElement)
                 {
+                    var switched = false;
                     prop.CurrentNode.Neighbours.ToList().ForEach(n =>
                     {
                         if (n == focusNode)
                         {
                             if (focusNode.ActivePropObject is StatueColumnPorpElement or StatueColumnProp)
+                            {
                                 activator.SwitchActivator();
+                                switched = true;
+                            }
                         }
                     });
-                    // The loop stops at the first statue column element, whether or not it
-                    // matched, so props listed after it are never checked.
-                    break;
+                    // The loop stops at the first statue column element that was toggled, so
+                    // props listed after it are still checked when it did not match.
+                    if (switched)
+                        break;
                 }
             }
         }
