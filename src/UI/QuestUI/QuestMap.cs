@@ -75,14 +75,19 @@ namespace VeldeFen.Highwater.UI.QuestUI
 
             levelTitle.text = LocalizationManager.Instance.GetString("title_"+activeScene);
             
-            // This reads the scene entry before PrepareQuestData checks it for null, so a scene
-            // with no quest data fails here rather than reaching the logged error.
-            image.sprite = levelQuestData.GetQuestsForScene(activeScene).mapSprite;
+            // A scene with no quest data keeps the current sprite, and PrepareQuestData logs the
+            // missing entry.
+            var sceneQuests = levelQuestData.GetQuestsForScene(activeScene);
+            if (sceneQuests != null)
+            {
+                image.sprite = sceneQuests.mapSprite;
+            }
             //create all quest for current play mode
             questTaskPrefab.gameObject.SetActive(false);
             // PrepareQuestData activates the panel, so the pause, sound and MapOpend events fire
             // only after the map is visible.
             PrepareQuestData(activeScene);
+            if (questData == null) return;
             GamePaused?.Invoke(true);
             SoundManager.Play2DEvent(MapOpenSound);
             MapOpend?.Invoke();
