@@ -209,28 +209,27 @@ namespace VeldeFen.Highwater.UI
 
         public void GoToNextScene()
         {
-            // This compares the chapter count with a build index, and then uses that index into
-            // both the chapter list and the flattened scene list.
-            if (chapters.Count - 1 <= currentSceneIndex || isLoadingScene)
+            // This finds the current scene's position among the chapter scene paths, in list order.
+            var scenePaths = chapters.SelectMany(kv => kv.Value.Select(s => SCENES_FOLDER + kv.Key + "/" + s)).ToList();
+            int position = scenePaths.IndexOf(SceneUtility.GetScenePathByBuildIndex(currentSceneIndex));
+            if (position < 0 || scenePaths.Count - 1 <= position || isLoadingScene)
                 return;
 
-            var subSceneNames = chapters.Values.SelectMany(c => c).ToList();
-            var chapterNames = chapters.Keys.Select(c => c).ToList();
             // Blocks further next or previous requests, because this controller never resets the
             // flag.
             isLoadingScene = true;
-            LoadScene(SCENES_FOLDER + chapterNames[currentSceneIndex + 1] + "/" + subSceneNames[currentSceneIndex + 1]);
+            LoadScene(scenePaths[position + 1]);
         }
 
         public void GoToPrevScene()
         {
-            if (currentSceneIndex <= 0 || chapters.Count <= currentSceneIndex || isLoadingScene)
+            var scenePaths = chapters.SelectMany(kv => kv.Value.Select(s => SCENES_FOLDER + kv.Key + "/" + s)).ToList();
+            int position = scenePaths.IndexOf(SceneUtility.GetScenePathByBuildIndex(currentSceneIndex));
+            if (position <= 0 || isLoadingScene)
                 return;
 
-            var subSceneNames = chapters.Values.SelectMany(c => c).ToList();
-            var chapterNames = chapters.Keys.Select(c => c).ToList();
             isLoadingScene = true;
-            LoadScene(SCENES_FOLDER + chapterNames[currentSceneIndex - 1] + "/" + subSceneNames[currentSceneIndex - 1]);
+            LoadScene(scenePaths[position - 1]);
         }
 
         public void OpenSceneSelector()
