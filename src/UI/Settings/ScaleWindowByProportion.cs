@@ -29,6 +29,12 @@ namespace VeldeFen.Highwater.UI.Settings
             OnResolutionChanged();
         }
 
+        private void OnDestroy()
+        {
+            ResolutionSettings.onResolutionChanged -= OnResolutionChanged;
+            ResolutionSettingsPC.onResolutionChanged -= OnResolutionChanged;
+        }
+
         private void OnResolutionChanged()
         {
             // For example 3440x1440 gives about 2.39, above 1.8, so the ultra-wide scale applies;
