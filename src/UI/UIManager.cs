@@ -124,7 +124,7 @@ namespace VeldeFen.Highwater.UI
         {
             _tutorialElements.Clear();
             _tutorialElements.Add(moveActionsGroup);
-            _tutorialElements.Add(moveActionsGroup);
+            _tutorialElements.Add(attackActionsGroup);
             _tutorialElements.Add(enemyPanel);
             _tutorialElements.Add(characterSwitcher);
             _tutorialElements.Add(this);
