@@ -170,7 +170,7 @@ namespace VeldeFen.Highwater.BattleSystem.Props
         {
             // Moving needs a unit on requiredNode. That unit must have the Strong trait unless the
             // barrel is small.
-            if (requiredNode.GetActiveObject() == null)
+            if (!(requiredNode.GetActiveObject() is IUnit))
             {
                 return false;
             }
