@@ -19,7 +19,7 @@ namespace VeldeFen.Highwater.BattleSystem.AI.DecisionTree
             {
                 target = (reachableNodes.Find((node) => node.GetActiveObject() == unit.Owner.Attacker)?.GetActiveObject() as IUnit);
             }
-            else if (unit.Attacker != null)
+            if (target == null && unit.Attacker != null)
             {
                 target = (reachableNodes.Find((node) => node.GetActiveObject() == unit.Attacker)?.GetActiveObject() as IUnit);
             }
