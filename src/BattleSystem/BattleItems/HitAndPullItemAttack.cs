@@ -358,7 +358,16 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             targetEnemy.CheckIsAnimationFinished(AnimatorParameters.States.HIT_REACTION, OnReactionFinished);
             // Subscribed after the reaction is triggered; the AnimationStarted event then removes
             // this handler.
-            targetEnemy.GetAnimationEventReceiver().AnimationEvent += OnAnimationEventReceived;
+            targetEnemy.GetAnimationEventReceiver().AnimationEvent += OnStumbleAnimationEvent;
+
+            // Each landed unit gets its own handler, so it unsubscribes and restores only itself.
+            void OnStumbleAnimationEvent(AnimationEvents animationEvent)
+            {
+                if (animationEvent != AnimationEvents.AnimationStarted) return;
+                targetEnemy.GetAnimationEventReceiver().AnimationEvent -= OnStumbleAnimationEvent;
+                targetUnit = targetEnemy;
+                OnAnimationEventReceived(animationEvent);
+            }
         }
 
         /// <summary>

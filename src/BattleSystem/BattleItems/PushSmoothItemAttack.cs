@@ -308,7 +308,16 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
             // Subscribed after the reaction starts; the handler unsubscribes on the first
             // AnimationStarted event, so it fires once per landing.
-            enemyUnit.GetAnimationEventReceiver().AnimationEvent += OnAnimationEventReceived;
+            enemyUnit.GetAnimationEventReceiver().AnimationEvent += OnStumbleAnimationEvent;
+
+            // Each landed unit gets its own handler, so it unsubscribes and restores only itself.
+            void OnStumbleAnimationEvent(Animations.AnimationEvents animationEvent)
+            {
+                if (animationEvent != Animations.AnimationEvents.AnimationStarted) return;
+                enemyUnit.GetAnimationEventReceiver().AnimationEvent -= OnStumbleAnimationEvent;
+                targetUnit = enemyUnit;
+                OnAnimationEventReceived(animationEvent);
+            }
         }
 
         protected override void OnAnimationEventReceived(Animations.AnimationEvents animationEvent)
@@ -320,8 +329,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             }
             else if (animationEvent == Animations.AnimationEvents.AnimationStarted)
             {
-                // Depends on targetUnit set in HandleFallenOnNode; only the most recent landed
-                // unit is tracked here.
+                // targetUnit is the landed unit whose own handler set it just before this call.
                 targetUnit.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
                 targetUnit.LoadBasicAnimations();
             }
