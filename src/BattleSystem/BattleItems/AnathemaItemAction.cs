@@ -35,7 +35,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             
             // Effect id 1 plays on the caster's transform and id 2 on the target's;
             // ShowParticlesWithoutVisualObject handles only these two ids.
-            ShowEffect(1, (xg as Unit).transform);
+            ShowEffect(1, (_owner as Unit).transform);
             ShowEffect(2, target.transform);
         }
         public override bool CanExecuteOnTarget(IUnit owner, Node node)
@@ -55,7 +55,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             {
                 // Unsubscribes before applying the effect, so one animation can apply the curse
                 // only once even if HitTarget fires again.
-                xg.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
+                _owner.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
                 ApplyEffectsOnHit();
             }   
         }

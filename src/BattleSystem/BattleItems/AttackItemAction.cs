@@ -26,8 +26,8 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         /// </summary>
         public int TotalAttacks { get; protected set; } = -1;
         private const float TURN_SPEED = 360f;
-        protected IUnit xg;
-        protected IUnit owner { get => xg; set => xg = value; }
+        protected IUnit _owner;
+        protected IUnit owner { get => _owner; set => _owner = value; }
         protected Node target;
         protected Action onActionFinished;
         protected int range;
@@ -41,7 +41,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             {
                 // The trait bonus applies only when the base damage is positive, so zero-damage
                 // items stay at zero even with a bonus trait.
-                DamageBonusTrait bonusTrait = xg?.GetTraitByType<DamageBonusTrait>() as DamageBonusTrait;
+                DamageBonusTrait bonusTrait = _owner?.GetTraitByType<DamageBonusTrait>() as DamageBonusTrait;
                 if (bonusTrait != null && _damage > 0)
                 {
                     return _damage + bonusTrait.bonusDamage;
@@ -76,7 +76,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             bool isTemporarily = false, bool isEquiptable = false, int cooldown = 0,
             WeaponItemType weaponItemType = WeaponItemType.None)
         {
-            xg = owner;
+            _owner = owner;
             this.range = range;
             TotalAttacks = totalAttacks;
             IsTemporarily = isTemporarily;
@@ -99,7 +99,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             // animation first, and the real attack starts only on its HitTarget event.
             if (owner.IsHacked && owner is AIUnit aiUnit)
             {
-                xg = owner;
+                _owner = owner;
                 hackerUnit = aiUnit.UnitInControl;
                 nodeToAttack = node;
                 doOnFinish = onFinish;
@@ -128,7 +128,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 // animator cannot start a second attack.
                 hackerUnit.GetAnimationEventReceiver().AnimationEvent -= HackerAnimEvents;
                 hackerUnit = null;
-                ExecuteInternal(xg, nodeToAttack, doOnFinish);
+                ExecuteInternal(_owner, nodeToAttack, doOnFinish);
             }
         }
 
@@ -252,7 +252,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
         protected void SetActionParameters(IUnit owner, Node node, Action onFinish)
         {
-            xg = owner;
+            _owner = owner;
             target = node;
             onActionFinished = onFinish;
         }
@@ -367,7 +367,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             // Projectile-style attacks from these types ignore half cover. A CanRangeItemAction
             // ignores it only when its owner is not an AI unit.
             if (halfCoverNode != null && !(this is FlamingBarrelRangeAttack or ProjectileRangeAttack or VendingMachineRangeAttack
-                                           || this is CanRangeItemAction && xg is not AIUnit))
+                                           || this is CanRangeItemAction && _owner is not AIUnit))
             {
                 HalfCover halfCover = halfCoverNode.GetActiveObject() as HalfCover;
                 // Damage is reduced by the cover's value, and destroyable cover may be consumed by
@@ -388,7 +388,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             return totalDamage;
         }
 
-        public IUnit Owner => xg;
+        public IUnit Owner => _owner;
 
         public virtual void OnAttackRemoved()
         {
@@ -529,7 +529,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
         protected void SetupOnHitAnimationFinished(int animationHash, float delayOnEnd = 0f)
         {
-            (xg as Unit).CheckIsAnimationFinished(animationHash, OnHitAnimationFinished, delayOnEnd);
+            (_owner as Unit).CheckIsAnimationFinished(animationHash, OnHitAnimationFinished, delayOnEnd);
         }
 
         protected virtual void OnHitAnimationFinished()
@@ -560,7 +560,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 return;
             if (!HasVisualItem)
                 return;
-            Unit owner = xg as Unit;
+            Unit owner = _owner as Unit;
             if (owner != null)
             {
                 owner.UnitAnimatorBaseController.SetBasicIdle();

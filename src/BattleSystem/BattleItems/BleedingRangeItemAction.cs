@@ -40,7 +40,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             LockedTeslaCoil lockedTeslaCoil = target?.GetActiveObject() as LockedTeslaCoil;
             if (lockedTeslaCoil != null) {
                 lockedTeslaCoil.Activate();
-                (xg as Unit).StartCoroutine(FinishAttack());
+                (_owner as Unit).StartCoroutine(FinishAttack());
                 return;
             }
 
@@ -49,7 +49,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             // for other targets.
             if (ato is GateProp || ato is GatePropElement) {
                 (target.GetActiveObject() as IAttackable).TakeDamage(Damage);
-                (xg as Unit).StartCoroutine(FinishAttack());
+                (_owner as Unit).StartCoroutine(FinishAttack());
                 return;
             }
 
@@ -63,7 +63,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
             // Damage is reduced by half cover first, then Lucky may lower it further, so the order
             // matters for the final value.
-            int calculatedDamage = GetCalculatedHalfCoveredDamage(xg.currentNode, target, true);
+            int calculatedDamage = GetCalculatedHalfCoveredDamage(_owner.currentNode, target, true);
             SetLucky(ref calculatedDamage, target);
 
             if (target.GetActiveObject() != null) {
@@ -71,8 +71,8 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 // Only units bleed; other attackable objects take damage without the effect or
                 // sound.
                 if (target.GetActiveObject() is Unit unit) {
-                    ShowEffect(2, unit.transform, (xg as Unit).transform);
-                    ApplyEffect(xg, target, new ActionEffectBleeding(effectDamage));
+                    ShowEffect(2, unit.transform, (_owner as Unit).transform);
+                    ApplyEffect(_owner, target, new ActionEffectBleeding(effectDamage));
                     ItemSoundPool.PlaySound("EffectBleeding", target.GridTile.transform);
                 }
             }

@@ -50,7 +50,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             {
                 // The handler unsubscribes itself before applying effects so a repeated HitTarget
                 // event cannot bless allies twice.
-                xg.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
+                _owner.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
                 ApplyEffectsOnHit();
             }
         }
@@ -68,14 +68,14 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         public override void ApplyEffectsOnHit() 
         {
             SetupOnHitAnimationFinished(AnimatorParameters.States.IN_DEFAULT_HIT);
-            ShowEffect(1, (xg as Unit).transform, null);
-            foreach (var unit in GetAllies(xg.currentNode))
+            ShowEffect(1, (_owner as Unit).transform, null);
+            foreach (var unit in GetAllies(_owner.currentNode))
             {
                 // Each blessing lasts TURN_COUNT turns, one turn with the current constant.
                 ApplyEffect(unit, null, new ActionEffectBlessed(TURN_COUNT));
                 // The caster already shows the cast particle (id 1), so only the other allies get
                 // the "BuffGood" particle.
-                if (unit != xg as Unit)
+                if (unit != _owner as Unit)
                 {
                     ShowEffect(2, unit.transform, null);
                 }

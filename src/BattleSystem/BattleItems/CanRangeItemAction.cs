@@ -112,7 +112,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
             IAttackable attackable = target.GetActiveObject() as IAttackable;
             if (attackable != null) {
-                int calculatedDamage = GetCalculatedHalfCoveredDamage(xg.currentNode, target, true);
+                int calculatedDamage = GetCalculatedHalfCoveredDamage(_owner.currentNode, target, true);
                 SetLucky(ref calculatedDamage);
 
                 attackable.TakeDamage(calculatedDamage);
@@ -125,16 +125,16 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 SetHitByFireCan();
             }
 
-            (xg as Unit).StartCoroutine(FinishAttack());
+            (_owner as Unit).StartCoroutine(FinishAttack());
 
-            ShowEffect(1, target.GridTile.transform, (xg as Unit).transform);
+            ShowEffect(1, target.GridTile.transform, (_owner as Unit).transform);
         }
 
         private void SetHitByFireCan()
         {
             if (_firecanProp.TryGetComponent<FireCanPileProp>(out var fireCanPileProp))
             {
-                ApplyEffect(xg, target, new ActionEffectSetOnFire(               
+                ApplyEffect(_owner, target, new ActionEffectSetOnFire(               
                     1,
                     fireCanPileProp.fireTemplate,
                     _turns));
@@ -145,7 +145,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         {
             // The prop is activated only if it can move away from the thrower's node; otherwise
             // nothing happens and onActionFinished is not called here.
-            if (multipleTilesProp.IsPossibleToMove(xg.currentNode)) {
+            if (multipleTilesProp.IsPossibleToMove(_owner.currentNode)) {
                 visualItem?.GetComponent<VisuaItemObject>().Reset();
                 multipleTilesProp.Activate(null, null, onActionFinished);
             }
@@ -162,7 +162,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 target.Neighbours.Where(n => n != null).ToList().ForEach(n => nodesOnFire.Add(n));
 
                 nodesOnFire.ForEach(n => {
-                    ApplyEffect(xg, n, new ActionEffectSetOnFire(
+                    ApplyEffect(_owner, n, new ActionEffectSetOnFire(
                         1,
                         flammablePileProp.fireTemplate,
                         flammablePileProp.Turns));
@@ -187,7 +187,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 {
                     // Lucky only protects against throws from a non-adjacent tile; at point blank
                     // it is ignored and its charge is not used.
-                    bool theUnitIsNeighbour = xg.currentNode.Neighbours.OfType<Node>().Any(N => N == target);
+                    bool theUnitIsNeighbour = _owner.currentNode.Neighbours.OfType<Node>().Any(N => N == target);
 
                     //Если юнит над тайлом, то не проверяем расстояние
                     if (!theUnitIsNeighbour)
@@ -225,8 +225,8 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             {
                 // Unsubscribe before launching so a repeated HitTarget cannot start a second
                 // projectile.
-                xg.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
-                ((Unit)xg).StartCoroutine(MoveProjectile());
+                _owner.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
+                ((Unit)_owner).StartCoroutine(MoveProjectile());
             }
         }
 
@@ -255,11 +255,11 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             int res = range;
 
             // The eyesight traits change the range by ±1; having both cancels out.
-            if (xg.GetTraitByType<GoodEyesight>() != null) {
+            if (_owner.GetTraitByType<GoodEyesight>() != null) {
                 res += 1;
             }
 
-            if (xg.GetTraitByType<BadEyesight>() != null) {
+            if (_owner.GetTraitByType<BadEyesight>() != null) {
                 res -= 1;
             }
 
@@ -279,7 +279,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         public void SetCanInHand() {
             visualItem = VisualItemGenerator.Instance.Get(WeaponItemType.Can);
             visualItem.gameObject.SetActive(true);
-            visualItem.transform.SetParent(xg.GetUnitEquipPositions().GetEquipPosition(UnitEquipPositions.EquipPosition.RightHand), false);
+            visualItem.transform.SetParent(_owner.GetUnitEquipPositions().GetEquipPosition(UnitEquipPositions.EquipPosition.RightHand), false);
             visualItem.transform.localPosition = Vector3.zero;
         }
         

@@ -74,7 +74,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
         public override void ApplyEffectsOnHit()
         {
-            xg.GetAgent().StartCoroutine(Move());
+            _owner.GetAgent().StartCoroutine(Move());
         }
 
         /// <summary>
@@ -85,14 +85,14 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         {
             if (animationEvent == AnimationEvents.AnimationStarted)
             {
-                xg.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
+                _owner.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
                 ApplyEffectsOnHit();
             }
         }
 
         private IEnumerator Move()
         {
-            var unit = xg as Unit;
+            var unit = _owner as Unit;
             if (unit == null)
             {
                 yield break;
@@ -100,7 +100,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
             // The line excludes the owner's own node. The last flag is false here and true below,
             // so the two calls can return different node sets.
-            var nodesOnLine = GridSearches.GetNodesOnLine(xg.currentNode, target, unit.getGrid(), false);
+            var nodesOnLine = GridSearches.GetNodesOnLine(_owner.currentNode, target, unit.getGrid(), false);
             // The first prop on the line blocks the charge: the unit stops on the node just before
             // it. If the prop is adjacent (index 0), the unit stays on its own node.
             var propNode = nodesOnLine.FirstOrDefault(node => node.GetActiveObject() is Prop);
@@ -120,7 +120,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             
             // The units to damage are collected once, before moving. The list only shrinks as
             // units are passed, so each is hit at most once.
-            var unitsOnLine = GridSearches.GetNodesOnLine(xg.currentNode, stoppingNode, unit.getGrid(), true)
+            var unitsOnLine = GridSearches.GetNodesOnLine(_owner.currentNode, stoppingNode, unit.getGrid(), true)
                 .Where(node => node.GetActiveObject() is Unit)
                 .Select(node => node.GetActiveObject() as Unit).ToList();
 
@@ -243,7 +243,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         /// </summary>
         private Node GetPushToPosition(Unit targetUnit)
         {
-            int indexAdvanced = Utils.ActionPullTargetFinderUtils.DirectionTargetNode(xg.currentNode, targetUnit.currentNode);
+            int indexAdvanced = Utils.ActionPullTargetFinderUtils.DirectionTargetNode(_owner.currentNode, targetUnit.currentNode);
             var targetNode = targetUnit.currentNode.NeighboursAll[indexAdvanced];
             // A null neighbour also passes this check and is returned as null, so the caller then
             // kills the target.

@@ -75,19 +75,19 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
         public override void ApplyEffectsOnHit()
         {
-            (xg as Unit).StartCoroutine(CloneAndMoveUnit());
+            (_owner as Unit).StartCoroutine(CloneAndMoveUnit());
         }
 
         private IEnumerator CloneAndMoveUnit()
         {
             // The clone is created already aimed at the target node. It is only registered as the
             // node's active object after it lands.
-            clonedUnit = (xg as Unit).CloneSelf(target) as Unit;
+            clonedUnit = (_owner as Unit).CloneSelf(target) as Unit;
             ItemSoundPool.PlaySound("RobotSpawn", clonedUnit.transform);
-            clonedUnit.SetHelathPoints(xg.GetHealthPoints() - 1);
+            clonedUnit.SetHelathPoints(_owner.GetHealthPoints() - 1);
             // The clone starts one unit in front of the owner and one unit up, then arcs to the
             // target along a parabola with height 3.
-            Vector3 startPos = (xg as Unit).transform.position + (xg as Unit).transform.forward + Vector3.up;
+            Vector3 startPos = (_owner as Unit).transform.position + (_owner as Unit).transform.forward + Vector3.up;
             Vector3 endPos = target.WorldPosition;
             clonedUnit.transform.position = startPos;
             clonedUnit.GetAnimationController().SetTurnBaseInstant();
@@ -130,7 +130,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         {
             if (animationEvent == AnimationEvents.HitTarget)
             {
-                xg.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
+                _owner.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
                 ApplyEffectsOnHit();
             }
         }
@@ -142,7 +142,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
         public void ShowParticle()
         {
-            var vfx = UnityEngine.Object.Instantiate(VisualItemGenerator.Instance.GetParticle("Stun Gun"), (xg as Unit).transform);
+            var vfx = UnityEngine.Object.Instantiate(VisualItemGenerator.Instance.GetParticle("Stun Gun"), (_owner as Unit).transform);
             vfx.transform.localPosition = Vector3.zero;
             vfx.transform.localEulerAngles = Vector3.zero;
             vfx.transform.SetParent(null, true);

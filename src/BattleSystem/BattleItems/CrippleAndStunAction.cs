@@ -60,7 +60,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             {
                 if (unit.GetTraitByType<CrippleImmunity>() == null)
                 {
-                    ApplyEffect(xg, target, new CrippleActionEffect(FIXED_TURN_COUNT));
+                    ApplyEffect(_owner, target, new CrippleActionEffect(FIXED_TURN_COUNT));
                 }
             }
 
@@ -69,10 +69,10 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             // The stun is blocked across different tile levels when either side is Elevated, or
             // when the attacker is at level 0 and the target is in a Sunken tile that is not
             // flooded.
-            if (xg.currentNode.tileLevel != target.tileLevel)
+            if (_owner.currentNode.tileLevel != target.tileLevel)
             {
-                if (xg.currentNode.tileLevel == TileLevel.Elevated || target.tileLevel == TileLevel.Elevated ||
-                    ((int)xg.currentNode.tileLevel == 0 && target.tileLevel == TileLevel.Sunken &&
+                if (_owner.currentNode.tileLevel == TileLevel.Elevated || target.tileLevel == TileLevel.Elevated ||
+                    ((int)_owner.currentNode.tileLevel == 0 && target.tileLevel == TileLevel.Sunken &&
                      !target.TileCharacteristics.flooded))
                 {
                     canApplyStun = false;
@@ -83,7 +83,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             {
                 if (unit.GetTraitByType<StunImmunity>() == null)
                 {
-                    ApplyEffect(xg, target, new ActionEffectStun(FIXED_TURN_COUNT));
+                    ApplyEffect(_owner, target, new ActionEffectStun(FIXED_TURN_COUNT));
                 }
             }
 
@@ -99,7 +99,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         {
             if (animationEvent == AnimationEvents.HitTarget)
             {
-                xg.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
+                _owner.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
                 ApplyEffectsOnHit();
             }
         }
@@ -133,7 +133,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 if (particle != null)
                 {
                     var vfx =  UnityEngine.Object.Instantiate(particle);
-                    vfx.transform.SetParent((xg as Unit).transform);
+                    vfx.transform.SetParent((_owner as Unit).transform);
                     vfx.transform.localPosition = Vector3.zero;
                     vfx.transform.localEulerAngles = Vector3.zero;
                     startedVisualEffect = vfx;
@@ -148,7 +148,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                     vfx.transform.SetParent(parent);
                     vfx.transform.localPosition = Vector3.zero;
                     vfx.transform.localEulerAngles = Vector3.zero;
-                    vfx.transform.LookAt((xg as Unit).transform, Vector3.up);
+                    vfx.transform.LookAt((_owner as Unit).transform, Vector3.up);
                 }
             }
         }

@@ -79,7 +79,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         {
             if (animationEvent == AnimationEvents.HitTarget)
             {
-                xg.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
+                _owner.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
                 ApplyEffectsOnHit();
             }
         }
@@ -104,7 +104,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             {
                 if (unit.GetTraitByType<CrippleImmunity>() == null)
                 {
-                    ApplyEffect(xg, target, new CrippleActionEffect(fixedTurnCount));
+                    ApplyEffect(_owner, target, new CrippleActionEffect(fixedTurnCount));
                 }
             }
 

@@ -55,7 +55,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             // animated transform.
             visualItem.GetBullet().SetParent(null);
 
-            (xg as Unit).StartCoroutine(MoveBullet(visualItem.GetBullet(), target.WorldPosition, OnFireballHit));
+            (_owner as Unit).StartCoroutine(MoveBullet(visualItem.GetBullet(), target.WorldPosition, OnFireballHit));
         }
 
         private IEnumerator MoveBullet(Transform transform, Vector3 targetPos, Action onFinish)
@@ -88,7 +88,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             {
                 // The main target takes damage without the SetLucky roll that the surrounding
                 // tiles get.
-                var dmg = GetCalculatedHalfCoveredDamage(xg.currentNode, target);
+                var dmg = GetCalculatedHalfCoveredDamage(_owner.currentNode, target);
                 reactionNeeded = true;
                 animationWaitingSystem.Started();
                 // Lethality is checked before TakeDamage, while the health points are still the
@@ -96,22 +96,22 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 wasKilled = unit.GetHealthPoints() <= dmg;
 
                 unit.TakeDamage(dmg, OnReactionFinished);
-                ApplyEffect(xg, target, new ActionEffectSetOnFire(1, propObj, 1));
+                ApplyEffect(_owner, target, new ActionEffectSetOnFire(1, propObj, 1));
             }
 
             foreach (var node in affectedNodes)
             {
                 if (node.GetActiveObject() is IAttackable attackable)
                 {
-                    var dmg = GetCalculatedHalfCoveredDamage(xg.currentNode, node);
+                    var dmg = GetCalculatedHalfCoveredDamage(_owner.currentNode, node);
                     SetLucky(ref dmg, node);
                     reactionNeeded = true;
                     animationWaitingSystem.Started();
 
                     if (attackable is Unit nextUnit)
                     {
-                        ShowEffect(EffectId.HIT_FIRE, nextUnit.transform, (xg as Unit)?.transform);
-                        ApplyEffect(xg, node, new ActionEffectSetOnFire(1, propObj, 1));
+                        ShowEffect(EffectId.HIT_FIRE, nextUnit.transform, (_owner as Unit)?.transform);
+                        ApplyEffect(_owner, node, new ActionEffectSetOnFire(1, propObj, 1));
                         // Once any hit is lethal, wasKilled stays true; later units are not
                         // checked again.
                         if (!wasKilled)
@@ -123,14 +123,14 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 }
             }
 
-            var bloodlust = xg.GetTraitByType<Traits.Bloodlust>() as Traits.Bloodlust;
+            var bloodlust = _owner.GetTraitByType<Traits.Bloodlust>() as Traits.Bloodlust;
             if (wasKilled && bloodlust != null)
             {
                 bloodlust.Activate();
             }
 
             // The thrower's own tile is also set on fire.
-            ApplyEffect(xg, xg.currentNode, new ActionEffectSetOnFire(1, propObj, 1));
+            ApplyEffect(_owner, _owner.currentNode, new ActionEffectSetOnFire(1, propObj, 1));
             // Each TakeDamage call registers with animationWaitingSystem and finishes through
             // OnReactionFinished. If nothing was hit, nothing will call back, so the action has to
             // end here.
@@ -219,12 +219,12 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         private DamageInfo GetDamageInfo(Node originNode, Node newNode)
         {
             return new DamageInfo(newNode.GetActiveObject() as IAttackable, newNode,
-                    GetCalculatedDamage(originNode, xg, newNode.GetActiveObject() as IAttackable, true),
+                    GetCalculatedDamage(originNode, _owner, newNode.GetActiveObject() as IAttackable, true),
                     GetAttackBuffs(newNode.GetActiveObject() as IUnit));
         }
 
-        public Node GetOriginNode() => xg.currentNode;
-        public override bool CanBeExecutedOnEmptyTile(Node node) => node != xg.currentNode;
+        public Node GetOriginNode() => _owner.currentNode;
+        public override bool CanBeExecutedOnEmptyTile(Node node) => node != _owner.currentNode;
 
         /// <summary>
         /// Ends the action only after every registered reaction has reported back.
@@ -280,7 +280,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         private IEnumerator TravelToPosition()
         {
             propObj.transform.SetParent(null);
-            ((Unit)xg).LoadBasicAnimations();
+            ((Unit)_owner).LoadBasicAnimations();
             Vector3 startPos = propObj.transform.position;
             Vector3 endPos = target.WorldPosition + Vector3.up;
             // Flight time scales with distance at a fixed speed. For example, 6 units at speed 12
@@ -354,7 +354,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                     }
                     // Fire is applied to every tile in the blast, whether or not it holds
                     // something.
-                    ApplyEffect(xg, n, new ActionEffectSetOnFire(1, barrelProp.fireTemplate, 1));
+                    ApplyEffect(_owner, n, new ActionEffectSetOnFire(1, barrelProp.fireTemplate, 1));
                 });
             }
 
@@ -378,7 +378,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 target.Neighbours.Where(n => n != null).ToList().ForEach(n => { nodesOnFire.Add(n); });
                 nodesOnFire.ForEach(n =>
                 {
-                    ApplyEffect(xg, n, new ActionEffectSetOnFire(1, flammablePileProp.fireTemplate, flammablePileProp.Turns));
+                    ApplyEffect(_owner, n, new ActionEffectSetOnFire(1, flammablePileProp.fireTemplate, flammablePileProp.Turns));
                     if (n.GetActiveObject() is IAttackable attackable)
                     {
                         animationWaitingSystem.Started();
@@ -414,11 +414,11 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 // Setting this flag makes ApplyEffectsOnHit put the barrel back instead of
                 // throwing it, until OnPutDownBarrelFinished clears it.
                 dropingItem = true;
-                xg.GetAnimationController().OverrideAnimation(ItemAnimatorController.Instance.GetAnimation(AnimationClipType.PutDownBarrel));
-                ((Unit)xg).CheckIsAnimationFinished(AnimatorParameters.States.IN_DEFAULT_HIT, OnPutDownBarrelFinished);
+                _owner.GetAnimationController().OverrideAnimation(ItemAnimatorController.Instance.GetAnimation(AnimationClipType.PutDownBarrel));
+                ((Unit)_owner).CheckIsAnimationFinished(AnimatorParameters.States.IN_DEFAULT_HIT, OnPutDownBarrelFinished);
 
-                xg.GetAnimationEventReceiver().AnimationEvent += OnAnimationEventReceived;
-                xg.GetAnimationController().HitActionDefault();
+                _owner.GetAnimationEventReceiver().AnimationEvent += OnAnimationEventReceived;
+                _owner.GetAnimationController().HitActionDefault();
                 OnDropItemFinish = onFinish;
             }
         }
@@ -433,11 +433,11 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 {
                     barrelProp.SetOnOriginalNode();
                 }
-                ((Unit)xg).LoadBasicAnimations();
+                ((Unit)_owner).LoadBasicAnimations();
             }
             else
             {
-                (xg as Unit).StartCoroutine(TravelToPosition());
+                (_owner as Unit).StartCoroutine(TravelToPosition());
 
                 ItemSoundPool.PlaySound("ThrowBarrel", propObj.transform);
             }

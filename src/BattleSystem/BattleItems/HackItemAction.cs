@@ -87,7 +87,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 return;
             }
 
-            var unit = xg as Unit;
+            var unit = _owner as Unit;
             if (unit == null)
             {
                 return;
@@ -105,8 +105,8 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
             // The handler unsubscribes on the first HitTarget event, so the hack coroutine starts
             // only once per use.
-            xg.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
-            ((MonoBehaviour)xg).StartCoroutine(HackTarget());
+            _owner.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
+            ((MonoBehaviour)_owner).StartCoroutine(HackTarget());
         }
 
         private IEnumerator HackTarget()
@@ -136,7 +136,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 yield break;
             }
 
-            if (xg is not Unit unit)
+            if (_owner is not Unit unit)
             {
                 yield break;
             }

@@ -23,7 +23,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             Grid.Node enemyNode = enemyUnit.currentNode;
             // Direction index 0..7 from the struck unit toward the tile it is pushed to; it
             // indexes NeighboursAll of the struck unit's node.
-            int requiredNode = GetFallRequiredNode(xg.currentNode, enemyNode);
+            int requiredNode = GetFallRequiredNode(_owner.currentNode, enemyNode);
             bool animatePushOwner = true;
 
 
@@ -34,7 +34,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 {
                     // A push that would put the struck unit back onto the attacker's own tile does
                     // nothing.
-                    if (secondLocationObject != xg)
+                    if (secondLocationObject != _owner)
                     {// Unit is falling 
                      // Get fall damage & secondary unit resolve
                         isPrimaryFallingOnSecondary = false;
@@ -87,7 +87,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                         // Every Started() here and below needs a matching OnReactionFinished call,
                         // or the action never reports that it is done.
                         animationWaitingSystem.Started();
-                        (xg as Unit).StartCoroutine(PushObject(xg as Unit, xg.currentNode.NeighboursAll[requiredNode], animatePushOwner, OnReactionFinished));
+                        (_owner as Unit).StartCoroutine(PushObject(_owner as Unit, _owner.currentNode.NeighboursAll[requiredNode], animatePushOwner, OnReactionFinished));
                         return;
                     }
                 }
@@ -164,7 +164,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 {
                     aiUnit.GetAnimationController().OverrideAnimation(ItemAnimator.ItemAnimatorController.Instance.GetAnimation(ItemAnimator.AnimationClipType.FallBackwardsOnGround));
                     aiUnit.GetAnimationController().HitActionDefault();
-                    (xg as Unit).StartCoroutine(SuicideAiCoroutine(aiUnit, OnReactionFinished));
+                    (_owner as Unit).StartCoroutine(SuicideAiCoroutine(aiUnit, OnReactionFinished));
                 }
                 else
                 {
@@ -224,7 +224,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 {
                     aiUnit.GetAnimationController().OverrideAnimation(ItemAnimator.ItemAnimatorController.Instance.GetAnimation(ItemAnimator.AnimationClipType.FallBackwardsOnGround));
                     aiUnit.GetAnimationController().HitActionDefault();
-                    (xg as Unit).StartCoroutine(SuicideAiCoroutine(aiUnit, OnReactionFinished));
+                    (_owner as Unit).StartCoroutine(SuicideAiCoroutine(aiUnit, OnReactionFinished));
                 }
                 else if (enemyUnit.healthPoints <= 0)
                 {
@@ -324,7 +324,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         {
             if (animationEvent == Animations.AnimationEvents.HitTarget)
             {
-                xg.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
+                _owner.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
                 ApplyEffectsOnHit();
             }
             else if (animationEvent == Animations.AnimationEvents.AnimationStarted)

@@ -44,7 +44,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 isAttacking = true;
                 animationWaitingSystem.Started();
                 unit.TakeDamage(Damage, OnReactionFinished);
-                ApplyEffect(xg, target, new ActionEffectStun(1));
+                ApplyEffect(_owner, target, new ActionEffectStun(1));
             }
             // affectedNodes is filled by GetAffectedNodes, so that must run before the hit lands
             // or this loop has nothing to walk.
@@ -53,7 +53,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                 IActiveObject activeObject = node.GetActiveObject();
                 // Cone damage is recomputed per node with half-cover rules rather than taken from
                 // the DamageInfo preview.
-                int damage = GetCalculatedHalfCoveredDamage(xg.currentNode, node, true);
+                int damage = GetCalculatedHalfCoveredDamage(_owner.currentNode, node, true);
                 SetLucky(ref damage, node, false);
                 if (activeObject is IAttackable attackable)
                 {
@@ -64,7 +64,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                     attackable.TakeDamage(damage, OnReactionFinished);
                     if (attackable is Unit unit1)
                     {
-                        ShowEffect(2, unit1.transform, ((Unit)xg).transform);
+                        ShowEffect(2, unit1.transform, ((Unit)_owner).transform);
                     }
 
                     // Re-read after TakeDamage because the hit may have removed the object from
@@ -73,9 +73,9 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                     {
                         if (node.GetActiveObject() is Unit unit2 && unit2 != null)
                         {
-                            ShowEffect(2, unit2.transform, ((Unit)xg).transform);
+                            ShowEffect(2, unit2.transform, ((Unit)_owner).transform);
                         }
-                        ApplyEffect(xg, node, new ActionEffectStun(1));
+                        ApplyEffect(_owner, node, new ActionEffectStun(1));
                     }
                 }
             }
@@ -132,7 +132,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
         private DamageInfo GetDamageInfo(Node originNode, Node newNode)
         {
-            return new DamageInfo(newNode.GetActiveObject() as IAttackable, newNode, GetCalculatedDamage(originNode,xg,newNode.GetActiveObject() as IAttackable,true),GetAttackBuffs(newNode.GetActiveObject() as IUnit));
+            return new DamageInfo(newNode.GetActiveObject() as IAttackable, newNode, GetCalculatedDamage(originNode,_owner,newNode.GetActiveObject() as IAttackable,true),GetAttackBuffs(newNode.GetActiveObject() as IUnit));
         }
 
         public override List<BuffID> GetAttackBuffs(IUnit targetUnit)
@@ -146,7 +146,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
         public override bool CanBeExecutedOnEmptyTile(Node node)
         {
-            return node != xg.currentNode;
+            return node != _owner.currentNode;
         }
 
         protected override void CheckFinish()

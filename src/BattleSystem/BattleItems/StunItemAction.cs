@@ -59,7 +59,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
             // Unsubscribes at the first HitTarget so the hit applies only once per action; other
             // events leave it subscribed.
-            xg.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
+            _owner.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
             ApplyEffectsOnHit();
         }
 
@@ -84,12 +84,12 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             {
                 return;
             }
-            unit.TakeDamage(GetCalculatedDamage(xg.currentNode, xg,unit, false), OnReactionFinished);
+            unit.TakeDamage(GetCalculatedDamage(_owner.currentNode, _owner,unit, false), OnReactionFinished);
             animationWaitingSystem.Started();
             SetupOnHitAnimationFinished(AnimatorParameters.States.IN_DEFAULT_HIT);
             if (unit.GetTraitByType<StunImmunity>() == null)
-                ApplyEffect(xg, target, new ActionEffectStun(1));
-            ShowEffect(1, (xg as Unit)?.transform);
+                ApplyEffect(_owner, target, new ActionEffectStun(1));
+            ShowEffect(1, (_owner as Unit)?.transform);
             ShowEffect(2, unit.transform);
         }
         
@@ -123,7 +123,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                     if (particle != null)
                     {
                         GameObject particleObj = Object.Instantiate(particle);
-                        particleObj.transform.SetParent(((Unit)xg).transform);
+                        particleObj.transform.SetParent(((Unit)_owner).transform);
                         particleObj.transform.localPosition = Vector3.zero;
                         particleObj.transform.localEulerAngles = Vector3.zero;
                         startedVisualEffect = particleObj;
@@ -141,7 +141,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
                     particleObj.transform.SetParent(parent.transform);
                     particleObj.transform.localPosition = Vector3.zero;
                     particleObj.transform.localEulerAngles = Vector3.zero;
-                    particleObj.transform.LookAt(((Unit)xg).transform, Vector3.up);
+                    particleObj.transform.LookAt(((Unit)_owner).transform, Vector3.up);
                 }
             }
         }

@@ -24,7 +24,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             if (target?.GetActiveObject() is LockedTeslaCoil)
             {
                 (target?.GetActiveObject() as LockedTeslaCoil).Activate();
-                (xg as Unit).StartCoroutine(FinishAttack());
+                (_owner as Unit).StartCoroutine(FinishAttack());
                 return;
             }
 
@@ -37,29 +37,29 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             this.finishAttack = finishAttack;
             // One extra point when the target faces the attacker's tile, read by indexing the
             // attacker's neighbours with the target's orientation.
-            int dmg = attackabletarget != null && attackabletarget.GetCurrentOrientation() >= 0 && xg.currentNode.Neighbours[attackabletarget.GetCurrentOrientation()] == targetNode ? Damage + 1 : Damage;
+            int dmg = attackabletarget != null && attackabletarget.GetCurrentOrientation() >= 0 && _owner.currentNode.Neighbours[attackabletarget.GetCurrentOrientation()] == targetNode ? Damage + 1 : Damage;
             // Coward below half health or Weak loses one; integer halving means 7 max HP gives 3.
-            if (xg.GetTraitByType<Coward>() != null && xg.GetHealthPoints() < xg.GetInitialHealthPoints() / 2 || xg.GetTraitByType<Weak>() != null)
+            if (_owner.GetTraitByType<Coward>() != null && _owner.GetHealthPoints() < _owner.GetInitialHealthPoints() / 2 || _owner.GetTraitByType<Weak>() != null)
                 --dmg;
-            if (xg.GetTraitByType<Brave>() != null && xg.GetHealthPoints() < xg.GetInitialHealthPoints() / 2 || xg.GetTraitByType<Strong>() != null)
+            if (_owner.GetTraitByType<Brave>() != null && _owner.GetHealthPoints() < _owner.GetInitialHealthPoints() / 2 || _owner.GetTraitByType<Strong>() != null)
                 ++dmg;
             // Berserker doubles at or below half health, after the flat changes and before trait
             // bonuses: 3 becomes 6, then bonuses add on.
-            if (xg.GetTraitByType<Berseker>() != null && xg.GetHealthPoints() <= xg.GetInitialHealthPoints() / 2)
+            if (_owner.GetTraitByType<Berseker>() != null && _owner.GetHealthPoints() <= _owner.GetInitialHealthPoints() / 2)
                 dmg *= 2;
-            xg.GetAllTraitsByType<MeleeBonusTrait>()?.ForEach(t => dmg += t.Value);
-            xg.GetAllTraitsByType<DamageAnatheme>()?.ForEach(t => dmg -= t.Value);
+            _owner.GetAllTraitsByType<MeleeBonusTrait>()?.ForEach(t => dmg += t.Value);
+            _owner.GetAllTraitsByType<DamageAnatheme>()?.ForEach(t => dmg -= t.Value);
             // An active Evasive trait swaps the whole strike for triggering Evasive, so no damage
             // is dealt.
-            if (!(xg.GetTraitByType<Evasive>() is Evasive { IsActive: true }))
+            if (!(_owner.GetTraitByType<Evasive>() is Evasive { IsActive: true }))
             {
                 if (attackabletarget is IUnit unitTarget)
                 {
                     unitTarget.GetAllTraitsByType<MeleeDamageReductionTrait>().ForEach(t => dmg -= t.Value);
                     // Bloodlust is triggered when this hit is expected to kill, measured after the
                     // target's reductions, or against the fixed effectDamage for robots.
-                    if (unitTarget.GetHealthPoints() <= (unitTarget is AIUnit robotTarget && (robotTarget.IsRobot || robotTarget.IsSpecificType(DecisionTreeType.RobotAI)) ? effectDamage : dmg) && xg.GetTraitByType<Bloodlust>() != null)
-                        (xg.GetTraitByType<Bloodlust>() as Bloodlust).Activate();
+                    if (unitTarget.GetHealthPoints() <= (unitTarget is AIUnit robotTarget && (robotTarget.IsRobot || robotTarget.IsSpecificType(DecisionTreeType.RobotAI)) ? effectDamage : dmg) && _owner.GetTraitByType<Bloodlust>() != null)
+                        (_owner.GetTraitByType<Bloodlust>() as Bloodlust).Activate();
                 }
                 if (attackabletarget is AIUnit aiUnit)
                 {
@@ -81,12 +81,12 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
                 if (visualItem == null)
                 {
-                    ShowEffect(1, (xg as Unit).transform);
+                    ShowEffect(1, (_owner as Unit).transform);
                 }
             }
 
             // Evasive Role
-            else if (xg.GetTraitByType<Evasive>() is Evasive { IsActive: true } evasive)
+            else if (_owner.GetTraitByType<Evasive>() is Evasive { IsActive: true } evasive)
                 evasive.Activate();
         }
     }

@@ -27,7 +27,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
         public override void ApplyEffectsOnHit()
         {
-            (target.GetActiveObject() as Unit).AddAttackActionEffect(new ActionEffectTaunt(xg));
+            (target.GetActiveObject() as Unit).AddAttackActionEffect(new ActionEffectTaunt(_owner));
             animationWaitingSystem.Started();
             SetupOnHitAnimationFinished(AnimatorParameters.States.IN_DEFAULT_HIT);
         }
@@ -49,7 +49,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         {
             // Unsubscribes on the first event of any kind, so a non-hit event first means no hit
             // is ever applied.
-            xg.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
+            _owner.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
             if (animationEvent == AnimationEvents.HitTarget)
                 ApplyEffectsOnHit();
         }

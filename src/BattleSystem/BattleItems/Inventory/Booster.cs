@@ -45,7 +45,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems.Inventory
         /// </summary>
         protected override void OnAnimationEventReceived(AnimationEvents animationEvent)
         {
-            xg.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
+            _owner.GetAnimationEventReceiver().AnimationEvent -= OnAnimationEventReceived;
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems.Inventory
         /// </summary>
         public override void ApplyEffectsOnHit()
         {
-            ApplyEffect(xg, xg.currentNode, new ActionEffectDamageReduction(_damage, TotalAttacks));
+            ApplyEffect(_owner, _owner.currentNode, new ActionEffectDamageReduction(_damage, TotalAttacks));
             
             // Signals completion after the effect is applied, so listeners see the updated state.
             onActionFinished?.Invoke();

@@ -30,7 +30,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems.Inventory
         public override void ApplyEffectsOnHit()
         {
             // Both reductions share TotalAttacks as their duration.
-            ApplyEffect(xg, xg.currentNode, new ActionEffectDamageReductionWithMoveReduction(_damage, _reductionMovePoints, TotalAttacks));
+            ApplyEffect(_owner, _owner.currentNode, new ActionEffectDamageReductionWithMoveReduction(_damage, _reductionMovePoints, TotalAttacks));
             
             onActionFinished?.Invoke();
         }

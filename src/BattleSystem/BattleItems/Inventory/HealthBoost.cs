@@ -28,7 +28,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems.Inventory
         public override void ApplyEffectsOnHit()
         {
             // Applied to the user's own node; the heal is a one-off with no duration argument.
-            ApplyEffect(xg, xg.currentNode, new ActionEffectHealth(_healthPoints));
+            ApplyEffect(_owner, _owner.currentNode, new ActionEffectHealth(_healthPoints));
             
             onActionFinished?.Invoke();
         }

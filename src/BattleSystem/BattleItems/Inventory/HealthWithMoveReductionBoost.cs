@@ -31,7 +31,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems.Inventory
         public override void ApplyEffectsOnHit()
         {
             // Health amount comes first, then move reduction, then duration.
-            ApplyEffect(xg, xg.currentNode,new ActionEffectHealthWithMoveReduction(_healthPoints, _reductionMovePoints, TotalAttacks));
+            ApplyEffect(_owner, _owner.currentNode,new ActionEffectHealthWithMoveReduction(_healthPoints, _reductionMovePoints, TotalAttacks));
             
             onActionFinished?.Invoke();
         }

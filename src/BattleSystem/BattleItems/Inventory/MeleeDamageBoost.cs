@@ -27,7 +27,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems.Inventory
         /// </summary>
         public override void ApplyEffectsOnHit()
         {
-            ApplyEffect(xg, xg.currentNode, new ActionEffectMeleeDamage(_damage, TotalAttacks));
+            ApplyEffect(_owner, _owner.currentNode, new ActionEffectMeleeDamage(_damage, TotalAttacks));
             
             onActionFinished?.Invoke();
         }

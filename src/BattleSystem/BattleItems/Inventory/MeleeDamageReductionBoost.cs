@@ -25,7 +25,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems.Inventory
         public override void ApplyEffectsOnHit()
         {
             // Duration is TotalAttacks; targets the user's own node regardless of the chosen node.
-            ApplyEffect(xg, xg.currentNode, new ActionEffectMeleeDamageReductionBooster(_damage, TotalAttacks));
+            ApplyEffect(_owner, _owner.currentNode, new ActionEffectMeleeDamageReductionBooster(_damage, TotalAttacks));
             
             onActionFinished?.Invoke();
         }

@@ -30,7 +30,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems.Inventory
         public override void ApplyEffectsOnHit()
         {
             // Duration is passed as a literal one rather than TotalAttacks.
-            ApplyEffect(xg, xg.currentNode, new ActionEffectMeleeDamageWithHealthReduction(_damage, _reductionHealthPoints, 1));
+            ApplyEffect(_owner, _owner.currentNode, new ActionEffectMeleeDamageWithHealthReduction(_damage, _reductionHealthPoints, 1));
             
             onActionFinished?.Invoke();
         }

@@ -27,7 +27,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems.Inventory
         public override void ApplyEffectsOnHit()
         {
             // Damage first, then move reduction, both lasting TotalAttacks.
-            ApplyEffect(xg, xg.currentNode, new ActionEffectMeleeDamageWithMoveReduction(_damage, _reductionMovePoints, TotalAttacks));
+            ApplyEffect(_owner, _owner.currentNode, new ActionEffectMeleeDamageWithMoveReduction(_damage, _reductionMovePoints, TotalAttacks));
             
             onActionFinished?.Invoke();
         }

@@ -24,7 +24,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems.Inventory
         public override void ApplyEffectsOnHit()
         {
             // Affects the user's own node, with the duration set by TotalAttacks.
-            ApplyEffect(xg, xg.currentNode, new ActionEffectMove(_movePoints, TotalAttacks));
+            ApplyEffect(_owner, _owner.currentNode, new ActionEffectMove(_movePoints, TotalAttacks));
             
             onActionFinished?.Invoke();
         }
