@@ -89,7 +89,7 @@ namespace VeldeFen.Highwater.BattleSystem.Grid
                 // touches an enemy unit on the origin's level, or when the step changes tile
                 // level. Such tiles may be entered but get infinite cost, so they are never
                 // expanded further.
-                var IsEnpitomisedEnemy = (origin.GetActiveObject() as IUnit)?.GetTraitByType<Athletic>() == null && neighbor.Neighbours.ToList()
+                var isStoppingStep = (origin.GetActiveObject() as IUnit)?.GetTraitByType<Athletic>() == null && neighbor.Neighbours.ToList()
                             .Any(N => N != null && N != origin && N.tileLevel == origin.tileLevel && 
                                 N.GetActiveObject() != null && N.GetActiveObject() is IUnit && N.GetActiveObject().IsEnemyTo(origin.GetActiveObject()))
                             || origin.tileLevel != neighbor.tileLevel;
@@ -97,12 +97,12 @@ namespace VeldeFen.Highwater.BattleSystem.Grid
                 var transitionCost = TileTypeUtil.GetTransitionCost(origin.tileType, neighbor.tileType);
 
                 // Always add to newFront for expansion, even if beyond maxDistance
-                newFront.Add(new Grid.NodeReachCost(neighbor, IsEnpitomisedEnemy ? float.PositiveInfinity : transitionCost));
+                newFront.Add(new Grid.NodeReachCost(neighbor, isStoppingStep ? float.PositiveInfinity : transitionCost));
 
                 // Only add to reachable if within maxDistance
                 if (transitionCost <= maxDistance)
                 {
-                    reachable.Add(new Grid.NodeReachCost(neighbor, IsEnpitomisedEnemy ? float.PositiveInfinity : transitionCost));
+                    reachable.Add(new Grid.NodeReachCost(neighbor, isStoppingStep ? float.PositiveInfinity : transitionCost));
                 }
             }
 
@@ -140,7 +140,7 @@ namespace VeldeFen.Highwater.BattleSystem.Grid
                         if (connectedNode == null) continue;
                         if (!connectedNode.IsAvailable()) continue;
 
-                        var IsEnpitomisedEnemy = (origin.GetActiveObject() as IUnit)?.GetTraitByType<Athletic>() == null && connectedNode.Neighbours.ToList()
+                        var isStoppingStep = (origin.GetActiveObject() as IUnit)?.GetTraitByType<Athletic>() == null && connectedNode.Neighbours.ToList()
                             .Any(N => N != null && N != origin && N.tileLevel == origin.tileLevel &&
                                 N.GetActiveObject() != null && N.GetActiveObject() is IUnit && N.GetActiveObject().IsEnemyTo(origin.GetActiveObject()))
                             || procurado.node.tileLevel != connectedNode.tileLevel;
@@ -152,7 +152,7 @@ namespace VeldeFen.Highwater.BattleSystem.Grid
                         {
                             if (existing.cost > n) existing.cost = n;
                         }
-                        else if (connectedNode.TileCharacteristics.passable && n <= maxDistance && IsEnpitomisedEnemy == true &&
+                        else if (connectedNode.TileCharacteristics.passable && n <= maxDistance && isStoppingStep == true &&
                             ((int)connectedNode.tileLevel >= 0 || SwimmerTrait == true))
                         {
                             reachable.Add(new Grid.NodeReachCost(connectedNode, float.PositiveInfinity));
@@ -160,7 +160,7 @@ namespace VeldeFen.Highwater.BattleSystem.Grid
 
                         // Verifica se já foi visitado com um custo menor
                         Grid.NodeReachCost inFront = newFront.Find(p => p.node == connectedNode);
-                        if (inFront != null && inFront.cost > n && !IsEnpitomisedEnemy)
+                        if (inFront != null && inFront.cost > n && !isStoppingStep)
                         {
                             inFront.cost = n;
                         }
@@ -171,12 +171,12 @@ namespace VeldeFen.Highwater.BattleSystem.Grid
                         {
                             // Stopping tiles are never queued, which is what keeps movement from
                             // passing next to enemies or across level changes.
-                            if (n <= maxDistance && IsEnpitomisedEnemy == false)
+                            if (n <= maxDistance && isStoppingStep == false)
                                 tempFront.Add(new Grid.NodeReachCost(connectedNode, n));
                         }
                         else
                         {
-                            if (inFrontBefore.cost > n) inFrontBefore.cost = IsEnpitomisedEnemy ? float.PositiveInfinity : n;
+                            if (inFrontBefore.cost > n) inFrontBefore.cost = isStoppingStep ? float.PositiveInfinity : n;
                         }
                     }
                 }
