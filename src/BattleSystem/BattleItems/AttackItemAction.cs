@@ -571,7 +571,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
         public virtual bool CanBeExecutedOnOwner() => false;
 
-        public static bool IsBleedingImmune(IUnit targetUnit)
+        public static bool CanBleed(IUnit targetUnit)
         {
             return targetUnit?.GetTraitByType<BleedingImmunity>() == null &&
                    (!(targetUnit is AIUnit aiUnit) || !aiUnit.IsRobot && !aiUnit.IsSpecificType(DecisionTreeType.RobotAI));

@@ -71,8 +71,8 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         public override List<BuffID> GetAttackBuffs(IUnit targetUnit)
         {
             List<BuffID> buffs = base.GetAttackBuffs(targetUnit);
-            // Bleeding is listed as an attack buff according to IsBleedingImmune.
-            if (IsBleedingImmune(targetUnit))
+            // Bleeding is listed as an attack buff according to CanBleed.
+            if (CanBleed(targetUnit))
                 buffs.Add(BuffID.Bleeding);
             return buffs;
         }

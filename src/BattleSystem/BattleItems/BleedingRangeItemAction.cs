@@ -24,9 +24,9 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         {
             List<BuffID> res = base.GetAttackBuffs(targetUnit);
 
-            // Bleeding is added to the preview buffs only when IsBleedingImmune returns true for
+            // Bleeding is added to the preview buffs only when CanBleed returns true for
             // the target; the hit itself applies bleeding to any unit regardless of this check.
-            if (IsBleedingImmune(targetUnit)) {
+            if (CanBleed(targetUnit)) {
                 res.Add(BuffID.Bleeding);
             }
 
