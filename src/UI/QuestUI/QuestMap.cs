@@ -75,19 +75,14 @@ namespace VeldeFen.Highwater.UI.QuestUI
 
             levelTitle.text = LocalizationManager.Instance.GetString("title_"+activeScene);
             
-            // A scene with no quest data keeps the current sprite, and PrepareQuestData logs the
-            // missing entry.
-            var sceneQuests = levelQuestData.GetQuestsForScene(activeScene);
-            if (sceneQuests != null)
-            {
-                image.sprite = sceneQuests.mapSprite;
-            }
             //create all quest for current play mode
             questTaskPrefab.gameObject.SetActive(false);
             // PrepareQuestData activates the panel, so the pause, sound and MapOpend events fire
-            // only after the map is visible.
+            // only after the map is visible. A scene with no quest data keeps the map hidden and
+            // the game unpaused; PrepareQuestData logs the missing entry.
             PrepareQuestData(activeScene);
             if (questData == null) return;
+            image.sprite = questData.mapSprite;
             GamePaused?.Invoke(true);
             SoundManager.Play2DEvent(MapOpenSound);
             MapOpend?.Invoke();
