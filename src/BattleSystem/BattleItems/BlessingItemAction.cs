@@ -35,12 +35,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         public override string Name => alias;
 
         public override bool CanExecuteOnTarget(IUnit owner, Node node) {
-            // Cooldown is decreased as a side effect whenever a friendly node passes this check,
-            // so calling it repeatedly per node ticks the cooldown each time.
             bool res = node.GetActiveObject() is { } ao && !ao.IsEnemyTo(owner);
-            if (res) {
-                DecreaseCooldown();
-            }
             return res;
         }
 

@@ -49,17 +49,12 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         public override string Name => alias;
 
         /// <summary>
-        /// Any occupied node is a valid target, friend or foe. A passing check also decreases the
-        /// cooldown, so each check counts toward it.
+        /// Any occupied node is a valid target, friend or foe.
         /// </summary>
         public override bool CanExecuteOnTarget(IUnit owner, Node node)
         {
             var returnValue = node.GetActiveObject() != null;
 
-            if (returnValue)
-            {
-                DecreaseCooldown();
-            }
             
             return returnValue;
         }

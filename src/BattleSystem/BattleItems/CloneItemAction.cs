@@ -52,14 +52,9 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             {
                 return false;
             }
-            // The target node must have neither a unit nor a prop on it. A passing check decreases
-            // the cooldown.
+            // The target node must have neither a unit nor a prop on it.
             var returnValue = node.GetActiveObject() == null && node.ActivePropObject == null;
 
-            if (returnValue)
-            {
-                DecreaseCooldown();
-            }
 
             return returnValue;
         }

@@ -34,8 +34,7 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
         public override bool CanExecuteOnTarget(IUnit owner, Node node)
         {
-            // The target must be an enemy and attackable. Unlike the other actions, this check
-            // does not touch the cooldown.
+            // The target must be an enemy and attackable.
             return (node.GetActiveObject()?.IsEnemyTo(owner) ?? false) && node.GetActiveObject() is IAttackable;
         }
 

@@ -154,14 +154,9 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
         public override bool CanExecuteOnTarget(IUnit owner, Node node)
         {
-            // Any tile except the owner's own is valid. A passing check also lowers the cooldown,
-            // so this is not a side-effect-free query.
+            // Any tile except the owner's own is valid.
             var result = node != owner.currentNode;
 
-            if (result)
-            {
-                DecreaseCooldown();
-            }
 
             return result;
         }

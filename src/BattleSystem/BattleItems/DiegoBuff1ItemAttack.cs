@@ -32,8 +32,6 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             var unit = node.GetActiveObject() as IUnit;
             // Only the owner's own tile is valid.
             var result = unit != null && unit == owner;
-            if (result)
-                DecreaseCooldown();
             return  result;
         }
 

@@ -32,10 +32,8 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         public override bool CanExecuteOnTarget(IUnit owner, Node node)
         {
             var unit = node.GetActiveObject() as IUnit;
-            // Only the owner's own tile is valid; a passing check also lowers the cooldown.
+            // Only the owner's own tile is valid.
             var result = unit != null && unit == owner;
-            if (result)
-                DecreaseCooldown();
             return  result;
         }
 

@@ -38,14 +38,9 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
 
         public override bool CanExecuteOnTarget(IUnit owner, Node node)
         {
-            // A hack target is valid only if it is an enemy robot AIUnit, and only that case
-            // lowers the cooldown.
+            // A hack target is valid only if it is an enemy robot AIUnit.
             var result = node.GetActiveObject() is AIUnit unit && unit.IsEnemyTo(owner) && unit.IsRobot;
-            if (result)
-            {
-                DecreaseCooldown();
-            }
-            else if ((node.GetActiveObject() is GateProp || node.GetActiveObject() is GatePropElement || node.GetActiveObject() is TheLibrarian))
+            if (!result && (node.GetActiveObject() is GateProp || node.GetActiveObject() is GatePropElement || node.GetActiveObject() is TheLibrarian))
             {
                 var librarian = node.GetActiveObject() as TheLibrarian;
 

@@ -32,13 +32,8 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
         public override bool CanExecuteOnTarget(IUnit owner, Node node)
         {
             var activeObject = node.GetActiveObject();
-            // Allies, neutrals and the owner qualify. Each passing check also ticks the cooldown
-            // down by one.
+            // Allies, neutrals and the owner qualify.
             bool canExecute = activeObject != null && !activeObject.IsEnemyTo(owner);
-            if (canExecute)
-            {
-                DecreaseCooldown();
-            }
 
             return canExecute;
         }

@@ -32,12 +32,6 @@ namespace VeldeFen.Highwater.BattleSystem.BattleItems
             IActiveObject activeObject = node.GetActiveObject();
             // Empty tiles and enemies are rejected; friendly units, including the owner, pass.
             bool result = activeObject != null && !activeObject.IsEnemyTo(owner);
-            if(result)
-            {
-                // Each successful check also lowers the cooldown, so the cooldown ticks on every
-                // positive query, not only on use.
-                DecreaseCooldown();
-            }
             return result;
         }
         protected override void OnAnimationEventReceived(AnimationEvents animationEvent)

@@ -129,5 +129,25 @@ namespace VeldeFen.Highwater.Tests.Battle
             scene.Settle();
             Assert.Same(third, scene.Manager.GetUnitAction());
         }
+            /// <summary>An item's cooldown, set on use, is not spent by checking which tiles it could take.</summary>
+        [Fact]
+        public void ItemCooldown_TargetChecksLeaveItRunning()
+        {
+            var scene = new BattleScene();
+            var water = new AttackActionTypeDedicated { attackActionType = AttackActionType.HollyWater, range = 2, effectCooldown = 2,
+                alias = "", totalAttacks = -1, animationUnitSetup = new VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator.AnimationUnitSetup() };
+            var hero = scene.AddUnit(scene.Human, "Hero", "A0", attacks: new[] { water });
+            scene.AddUnit(scene.Human, "Second", "B0");
+            scene.AddUnit(scene.Enemy, "Foe", "E4");
+            scene.Start();
+
+            scene.Manager.SelectAttackPhase();
+            scene.Manager.SelectAttackAction(0);
+            scene.ClickTwice(scene.Node("B0"));
+            var action = (AttackItemAction)hero.AttackActions[0];
+            foreach (var tile in new[] { "A0", "B0", "B0" }) action.CanExecuteOnTarget(hero, scene.Node(tile));
+
+            Assert.Equal(3, action.RemaingingCooldown);
+        }
     }
 }

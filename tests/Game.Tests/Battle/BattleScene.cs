@@ -49,7 +49,7 @@ namespace VeldeFen.Highwater.Tests.Battle
             map.Set("animations", Enum.GetValues(typeof(AnimationClipType)).Cast<AnimationClipType>()
                 .Select(k => new AnimatorOverrideParameters { key = k }).ToList());
             Add<ItemAnimatorController>(shared, "animationMap", map);
-            shared.AddComponent<VisualItemGenerator>();
+            Add<VisualItemGenerator>(shared, "visualEffects", new List<VisualEffect> { new VisualEffect { effectName = "HollyWater", particleEffect = new GameObject("HollyWater") } });
             var inventoryData = ScriptableObject.CreateInstance<CharacterInventoryData>();
             inventoryData.Set("_items", new List<CharacterInventoryDataItem>());
             Add<BattleInventory>(shared, "inventoryDataSo", inventoryData);
