@@ -377,8 +377,8 @@ namespace VeldeFen.Highwater.BattleSystem.Units
                 }
 
                 transform.position = nextNode.WorldPosition;
-                baseAnimator.SetBasicSwimming();
-                baseAnimator.SetBasicSwimmingIdle();
+                baseAnimator.SetBasicWalk();
+                baseAnimator.SetBasicIdle();
             }
             else
             {

@@ -1,6 +1,8 @@
 using System.Linq;
 using UnityEngine;
+using VeldeFen.Highwater.BattleSystem.Animations;
 using VeldeFen.Highwater.BattleSystem.BattleItems;
+using VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator;
 using VeldeFen.Highwater.BattleSystem.Grid;
 using VeldeFen.Highwater.BattleSystem.Props;
 using VeldeFen.Highwater.BattleSystem.Traits;
@@ -148,6 +150,32 @@ namespace VeldeFen.Highwater.Tests.Battle
             foreach (var tile in new[] { "A0", "B0", "B0" }) action.CanExecuteOnTarget(hero, scene.Node(tile));
 
             Assert.Equal(3, action.RemaingingCooldown);
+        }
+    
+        /// <summary>A unit swimming out of the water onto land walks from there on, and does not swim.</summary>
+        [Fact]
+        public void MoveOutOfWater_TheUnitWalksAgainOnLand()
+        {
+            var scene = new BattleScene();
+            var clips = new System.Collections.Generic.Dictionary<AnimationClipType, AnimationClip>();
+            foreach (var (type, index) in new[] { (AnimationClipType.Walk, AnimationIndex.EmptyHandsWalk),
+                (AnimationClipType.Swimming, AnimationIndex.EmptyHandsWalk), (AnimationClipType.ClimbOnEdge, AnimationIndex.HitDefault) })
+            {
+                var entry = ItemAnimatorController.Instance.GetAnimation(type);
+                (entry.animationIndex, entry.overrideClip) = (index, clips[type] = new AnimationClip { name = type.ToString(), length = 1 });
+            }
+            scene.Node("E4").tileLevel = TileLevel.Sunken;
+            scene.Node("E4").TileCharacteristics.flooded = true;
+            scene.AddUnit(scene.Human, "Hero", "A0");
+            var foe = scene.AddUnit(scene.Enemy, "Foe", "E4", traits: new[] { TraitsType.Swimmer });
+            scene.Start();
+
+            scene.Manager.SkipTurn();
+            scene.Settle();
+
+            Assert.NotSame(scene.Node("E4"), foe.currentNode);
+            var slots = ((AnimatorOverrideController)foe.GetComponent<Animator>().runtimeAnimatorController).animationClips;
+            Assert.Contains(clips[AnimationClipType.Walk], slots);
         }
     }
 }

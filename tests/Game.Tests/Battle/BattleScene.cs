@@ -296,6 +296,7 @@ namespace VeldeFen.Highwater.Tests.Battle
         /// </summary>
         public static AnimatorController Unit() => new AnimatorController(new AnimatorControllerLayer(), new AnimatorControllerLayer(
             new AnimatorState("EmptyHands", Clip("EmptyHandsIdle")),
+            new AnimatorState("Walk", Clip("EmptyHandsWalk")),
             new AnimatorState("Hit-Default", Clip("HitDefault", (0.5f, "HitTarget"), (1f, "AnimationFinished")), "EmptyHands"),
             new AnimatorState("ReactToHit", Clip("EmptyHandsReact", (1f, "AnimationFinished")), "EmptyHands"),
             new AnimatorState("Resurrect", Clip("Resurrect", (1f, "AnimationFinished")), "EmptyHands"),
