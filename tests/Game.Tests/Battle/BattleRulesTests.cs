@@ -6,6 +6,7 @@ using VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator;
 using VeldeFen.Highwater.BattleSystem.Grid;
 using VeldeFen.Highwater.BattleSystem.Props;
 using VeldeFen.Highwater.BattleSystem.Traits;
+using VeldeFen.Highwater.BattleSystem.AI.DecisionTree;
 using VeldeFen.Highwater.BattleSystem.AI.Queries;
 using VeldeFen.Highwater.BattleSystem.Units;
 using Xunit;
@@ -176,6 +177,22 @@ namespace VeldeFen.Highwater.Tests.Battle
             Assert.NotSame(scene.Node("E4"), foe.currentNode);
             var slots = ((AnimatorOverrideController)foe.GetComponent<Animator>().runtimeAnimatorController).animationClips;
             Assert.Contains(clips[AnimationClipType.Walk], slots);
+        }
+    
+        /// <summary>A bear goes for a foe carrying honey, and never for a friend carrying it.</summary>
+        [Fact]
+        public void BearAttack_TakesHoneyOnlyFromAFoe()
+        {
+            var scene = new BattleScene();
+            var hero = scene.AddUnit(scene.Human, "Hero", "C1");
+            var bear = scene.AddUnit(scene.Enemy, "Bear", "C2");
+            var cub = scene.AddUnit(scene.Enemy, "Cub", "C3");
+            scene.Start();
+            cub.AddTemporaryTrait(new HoneyTrait());
+
+            var target = new BearAttackResult().GetTargetUnit(new() { scene.Node("C3"), scene.Node("C1") }, (AIUnit)bear);
+
+            Assert.Same(hero, target);
         }
     }
 }

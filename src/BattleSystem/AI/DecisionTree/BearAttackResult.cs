@@ -8,8 +8,8 @@ using VeldeFen.Highwater.BattleSystem.Units;
 namespace VeldeFen.Highwater.BattleSystem.AI.DecisionTree
 {
     /// <summary>
-    /// Bear priority: honey carriers first, then the first attackable prop in node order, then the
-    /// weakest targetable enemy.
+    /// Bear priority: targetable enemy honey carriers first, then the first attackable prop in node
+    /// order, then the weakest targetable enemy.
     /// </summary>
     public class BearAttackResult : AttackResult
     {
@@ -22,6 +22,7 @@ namespace VeldeFen.Highwater.BattleSystem.AI.DecisionTree
             {
                 if (reachableNodes[i].GetActiveObject() != null && 
                     reachableNodes[i].GetActiveObject() is IUnit && 
+                    unit.IsEnemyTo(reachableNodes[i].GetActiveObject()) && reachableNodes[i].GetActiveObject().IsTargetable &&
                     (reachableNodes[i].GetActiveObject() as IUnit).GetTraitByType<HoneyTrait>() != null)
                 {
                     var honeyUnit = reachableNodes[i].GetActiveObject() as IUnit;
