@@ -43,8 +43,9 @@ namespace VeldeFen.Highwater.Game.Realtime
         {
             base.ExecuteInteraction();
             // Disabling the component ends the PeriodicCharacterCheck loop, so the elevator stops
-            // reporting proximity after one use.
+            // reporting proximity after one use; its prompt is cleared as it switches off.
             enabled = false;
+            TurningOff();
 
             PlayCinematics();
         }

@@ -219,6 +219,8 @@ namespace VeldeFen.Highwater.Tests.Exploration
             EngineLoop.Run(180);
 
             Assert.Equal(metTheGuard ? new[] { "Ride", "Guard", "Up" } : new[] { "Ride", "Up" }, played);
+            // Once used, the elevator is no longer what the interact button would run.
+            Assert.Null(UnityEngine.Object.FindObjectOfType<VeldeFen.Highwater.Game.RealtimeManager>().Get("nearByObject"));
         }
     }
 }
