@@ -132,13 +132,14 @@ namespace VeldeFen.Highwater.Tests.Battle
             scene.Settle();
             Assert.Same(third, scene.Manager.GetUnitAction());
         }
-            /// <summary>An item's cooldown, set on use, is not spent by checking which tiles it could take.</summary>
+
+        /// <summary>An item's cooldown, set on use, is not spent by checking which tiles it could take.</summary>
         [Fact]
         public void ItemCooldown_TargetChecksLeaveItRunning()
         {
             var scene = new BattleScene();
             var water = new AttackActionTypeDedicated { attackActionType = AttackActionType.HollyWater, range = 2, effectCooldown = 2,
-                alias = "", totalAttacks = -1, animationUnitSetup = new VeldeFen.Highwater.BattleSystem.BattleItems.ItemAnimator.AnimationUnitSetup() };
+                alias = "", totalAttacks = -1, animationUnitSetup = new AnimationUnitSetup() };
             var hero = scene.AddUnit(scene.Human, "Hero", "A0", attacks: new[] { water });
             scene.AddUnit(scene.Human, "Second", "B0");
             scene.AddUnit(scene.Enemy, "Foe", "E4");
@@ -152,7 +153,7 @@ namespace VeldeFen.Highwater.Tests.Battle
 
             Assert.Equal(3, action.RemaingingCooldown);
         }
-    
+
         /// <summary>A unit swimming out of the water onto land walks from there on, and does not swim.</summary>
         [Fact]
         public void MoveOutOfWater_TheUnitWalksAgainOnLand()
@@ -178,7 +179,7 @@ namespace VeldeFen.Highwater.Tests.Battle
             var slots = ((AnimatorOverrideController)foe.GetComponent<Animator>().runtimeAnimatorController).animationClips;
             Assert.Contains(clips[AnimationClipType.Walk], slots);
         }
-    
+
         /// <summary>A bear goes for a foe carrying honey, and never for a friend carrying it.</summary>
         [Fact]
         public void BearAttack_TakesHoneyOnlyFromAFoe()
